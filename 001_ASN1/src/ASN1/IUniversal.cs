@@ -1,0 +1,7 @@
+namespace ASN1
+{
+    public interface IUniversal
+    {
+        byte[] getByteArrayFromValue();
+    }
+}

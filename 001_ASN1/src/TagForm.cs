@@ -1,0 +1,6 @@
+//specifies the form of the value
+public enum TagForm
+{
+    Primitive,       //indicates a primitive value encoding
+    Constructed      //indicates a corstructed value encoding
+}

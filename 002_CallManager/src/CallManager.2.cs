@@ -1,0 +1,51 @@
+using System;
+using GlobalTypes.Log;
+using GlobalTypes.User;
+using GlobalTypes.Call;
+using GlobalTypes.SoftPhone;
+using GlobalTypes.Monitoring;
+using GlobalTypes.Monitoring.Activity;
+using CallManager.Signaling;
+using CallManager.Media;
+using CallManager.Tools;
+using System.Net.Sockets;
+using GlobalTypes.Media;
+using GlobalTypes.Configurations.AppSettings;
+using GlobalTypes.ServicesOperation;
+using GlobalTypes.VoipPhones;
+using GlobalTypes.IVR;
+using GlobalTypes.Queue.Label;
+using GlobalTypes.Queue.LabelCounter;
+using GlobalTypes.Queue.CallHistory;
+using GlobalTypes.Queue.Worker;
+using GlobalTypes.Queue.Worker.AbstractWorker;
+using GlobalTypes.Queue.Worker.AbstractWorker.Call;
+using GlobalTypes.Queue.Worker.AbstractWorker.Call.Start.CallBack;
+using GlobalTypes.Queue.Item;
+using CallManager.IVR;
+using GlobalTypes.Queue.LabelCounter.ItemCounter.TimeoutMode;
+using GlobalTypes.Queue.Position.QueuePosition;
+using GlobalTypes.Queue.Worker.AbstractWorker.Generator;
+using GlobalTypes.Queue;
+using BradaTro.TCP.TcpConsole;
+using SIPSorcery.Net;
+using BradaTro.RestRequestProvider.ClientServer;
+
+namespace CallManager
+{
+    public delegate void CallManagerCallChanged();
+    /// <summary>
+    /// ResponseStatusCode is -1 when no response status was given.
+    /// </summary>
+    public delegate void CallStatetHandler(CallStates callState, Guid accountID, Guid itemID, int ResponseStatusCode = -1);
+    public delegate void RegistrationResultHandler(string result, Guid accountID);
+    /// <summary>
+    /// currentCall is optional and defaults to null.
+    /// </summary>
+    public delegate void CallEndedHandler(string callID, CallStates callStates, CallResults callResult, Guid callManagerID, Call currentCall = null);
+    /// <summary>
+    /// Событие возникает после завершения вызова
+    /// </summary>
+    /// <param name="item">Объект вызова</param>
+    public delegate void CallManagerCallEndEvent(QueueItem item);
+}

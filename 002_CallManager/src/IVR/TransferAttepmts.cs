@@ -1,0 +1,29 @@
+using GlobalTypes.Call;
+using GlobalTypes.Configurations;
+using GlobalTypes.IVR;
+using GlobalTypes.Monitoring;
+using GlobalTypes.Monitoring.Activity;
+using GlobalTypes.Queue.Item;
+using GlobalTypes.Queue.LabelCounter.ItemCounter.TimeoutMode;
+using GlobalTypes.Queue.Position.QueuePosition;
+using GlobalTypes;
+using GlobalTypes.Log;
+using BradaTro.RestRequestProvider.ReportingServer;
+using BradaTro.TCP.TcpConsole;
+
+namespace CallManager.IVR
+{
+    /// <summary>
+    /// Pairs a menu node with how many transfers were tried from it.
+    /// </summary>
+    internal class TransferAttepmts
+    {
+        public IvrNodePoint NodeID { get; set; }
+        public int Attempts { get; set; }
+
+        public TransferAttepmts()
+        {
+
+        }
+    }
+}

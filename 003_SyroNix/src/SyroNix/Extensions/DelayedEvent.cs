@@ -1,0 +1,9 @@
+namespace SyroNix.Extensions
+{
+    /// <summary>
+    /// Компонента отложенного выполнения событий
+    /// </summary>
+    public class DelayedEvent
+    {
+    }
+}

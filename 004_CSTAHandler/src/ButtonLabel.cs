@@ -1,0 +1,71 @@
+namespace CSTAHandler
+{
+    /// <summary>
+    /// The numbering has gaps. Values 22 to 34 are unused, and the flex buttons start at 1001, so
+    /// FlexButtonN equals 1000 plus N. For example, FlexButton12 is 1012.
+    /// </summary>
+    public enum ButtonLabel
+    {
+        Zero          = 0,
+        One           = 1,
+        Two           = 2,
+        Three         = 3,
+        Four          = 4,
+        Five          = 5,
+        Six           = 6,
+        Seven         = 7,
+        Eight         = 8,
+        Nine          = 9,
+        Asterisk      = 10,
+        Sharp         = 11,
+        SoftButton1   = 12,
+        SoftButton2   = 13,
+        SoftButton3   = 14,
+        SoftButton4   = 15,
+
+        Enter         = 16,
+        Up            = 17,
+        Right         = 18,
+        Down          = 19,
+        Left          = 20,
+        Cancel        = 21,
+
+        Intercom      = 35,
+        AutoAnsMute   = 36,
+        AutoDialStore = 37,
+        Conf          = 38,
+        FwdDnd        = 39,
+        Pause         = 40,
+        Message       = 41,
+        Redial        = 42,
+        Transfer      = 43,
+        FlashRecall   = 44,
+        Hold          = 45,
+        SpPhone       = 46,
+        Program       = 47,
+        FlexButton1   = 1001,
+        FlexButton2   = 1002,
+        FlexButton3   = 1003,
+        FlexButton4   = 1004,
+        FlexButton5   = 1005,
+        FlexButton6   = 1006,
+        FlexButton7   = 1007,
+        FlexButton8   = 1008,
+        FlexButton9   = 1009,
+        FlexButton10  = 1010,
+        FlexButton11  = 1011,
+        FlexButton12  = 1012,
+        FlexButton13  = 1013,
+        FlexButton14  = 1014,
+        FlexButton15  = 1015,
+        FlexButton16  = 1016,
+        FlexButton17  = 1017,
+        FlexButton18  = 1018,
+        FlexButton19  = 1019,
+        FlexButton20  = 1020,
+        FlexButton21  = 1021,
+        FlexButton22  = 1022,
+        FlexButton23  = 1023,
+        FlexButton24  = 1024
+    }
+}

@@ -1,0 +1,13 @@
+namespace CSTAHandler.Event
+{
+    /// <summary>
+    /// Has no members, so it does not subscribe to anything.
+    /// </summary>
+    class ConfGroupControl
+    {
+        public ConfGroupControl()
+        {
+            
+        }
+    }
+}

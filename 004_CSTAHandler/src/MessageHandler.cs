@@ -1,0 +1,7 @@
+namespace CSTAHandler
+{
+    /// <summary>
+    /// Signature used to receive general messages.
+    /// </summary>
+    public delegate void MessageHandler(Message message); 
+}

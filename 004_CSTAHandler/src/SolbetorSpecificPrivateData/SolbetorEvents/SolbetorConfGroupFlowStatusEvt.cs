@@ -1,0 +1,11 @@
+namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorEvents
+{
+    class SolbetorConfGroupFlowStatusEvt
+    {
+        public SolbetorConfGroupFlowStatusEvt()
+        {
+
+        }
+
+    }
+}

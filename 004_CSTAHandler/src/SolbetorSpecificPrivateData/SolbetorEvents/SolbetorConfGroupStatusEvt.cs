@@ -1,0 +1,11 @@
+namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorEvents
+{
+    class SolbetorConfGroupStatusEvt
+    {
+        public SolbetorConfGroupStatusEvt()
+        {
+
+        }
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorEvents
+{
+    class SolbetorFreeOgmPortEvt
+    {
+        public SolbetorFreeOgmPortEvt()
+        {
+        }
+
+
+
+    }
+}

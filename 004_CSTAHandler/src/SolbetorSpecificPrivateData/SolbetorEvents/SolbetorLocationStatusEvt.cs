@@ -1,0 +1,10 @@
+namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorEvents
+{
+    class SolbetorLocationStatusEvt
+    {
+        public SolbetorLocationStatusEvt()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorEvents
+{
+    class SolbetorWakeUpResultEvt
+    {
+        public SolbetorWakeUpResultEvt()
+        {
+        }
+
+
+    }
+}

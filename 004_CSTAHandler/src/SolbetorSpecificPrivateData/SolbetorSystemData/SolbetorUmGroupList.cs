@@ -1,0 +1,9 @@
+namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorSystemData
+{
+    public class SolbetorUmGroupList
+    {
+        public SolbetorUmGroupList()
+        {
+        }
+    }
+}

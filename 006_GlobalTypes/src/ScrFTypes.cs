@@ -1,0 +1,5 @@
+using System.Net.Sockets;
+
+namespace GlobalTypes
+{
+}

@@ -1,0 +1,7 @@
+namespace GlobalTypes
+{
+    namespace XLSX_Reports
+    {
+        public delegate void ReportRecordCompletedHandler();
+    }
+}

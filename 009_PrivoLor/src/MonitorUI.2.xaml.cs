@@ -1,0 +1,89 @@
+using ConditionsEditingForm;
+using DB_Agent;
+using FileBrowser;
+using GlobalIM.Protocol;
+using GlobalTypes.Configurations;
+using GlobalTypes.Configurations.IVR;
+using GlobalTypes.Exceptions;
+using GlobalTypes.Interaction;
+using GlobalTypes.IVR;
+using GlobalTypes.Queue;
+using GlobalTypes.Queue.Item;
+using GlobalUI;
+using LaNet.ExtendedTypes;
+using LaNet.Utilits;
+using MessageBox;
+using Newtonsoft.Json;
+using PrivoLor.Helpers;
+using PrivoLor.Properties;
+using PrivoLor.WebSockets;
+using Ring;
+using RobinSheet;
+using ScenarioManager;
+using Sounds;
+using Sounds.RequestName;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO.Compression;
+using System.Net.NetworkInformation;
+using System.Reflection.Emit;
+using System.Runtime.Serialization.Json;
+using System.Windows;
+using System.Windows.Controls;
+using WebSocketSharp;
+using PlayingEditWindow;
+using PrivoLor.IVR;
+using LanguageEditor;
+
+namespace PrivoLor
+{
+    /// <summary>
+    /// This name hides System.EventHandler inside this namespace, so handlers here must take
+    /// ExtendedEventArgs.
+    /// </summary>
+    public delegate void EventHandler(object sender, ExtendedEventArgs e);
+    public delegate void ItemChangesReceivedHandler(List<QueueItem> queueItems);
+    /// <summary>
+    /// The optional supplement lets a sender attach extra context to a batch of received queue
+    /// items.
+    /// </summary>
+    public delegate void QueueTtemsRecieved(List<QueueItem> queueItems, object supplement = null);
+    public delegate void ItemDeletedAcknowledgeHandler(List<QueueItem> queueItems);
+    public delegate void ItemAddedAcknowledgeHandler(List<QueueItem> queueItems);
+    public delegate void FileReceivedAcknowledgeHandler(JfileIntent jfileIntent);
+    public delegate void InfoElementReceivedHandler(Jinfo jinfo);
+    public delegate void RequestAcktReceivedHandler(Jrequest jrequestAck);
+    public delegate void LanguageChangedHandler(CultureInfo language);
+    public delegate void PingReceivedHandler(string pinfo);
+    public delegate void ActionExitPointSetHandler(IvrNodeBase node, int ExitMode);
+    public delegate void ActionTypeChangedHandler(IvrActions actionType, int actionIndex);
+    public delegate void NodeExitPointSetHandler(IvrNodeBase node, int ExitMode);
+    public delegate void UpdateRequestReceivedHandler(Jupdate jupdate);
+    
+
+    public delegate void ViewUI_Loaded();
+    public delegate void WindowCompletelyLoaded();
+
+    public delegate void HandleSoundFilesSent(Microsoft.Win32.OpenFileDialog ofd, List<string> soundFileNames);
+    /// <summary>
+    /// The parameter name is reused from the sound-file signature, but the list is passed along
+    /// with the scenario dialog.
+    /// </summary>
+    public delegate void HandleScenarioFilesSent(Microsoft.Win32.OpenFileDialog ofd, List<string> soundFileNames);
+
+    namespace WebSockets
+    {
+        /// <summary>
+        /// jlogin defaults to null, so state changes can be raised without login data.
+        /// </summary>
+        public delegate void ConnectionChangedHandler(ConnectionStates connectionState, Jlogin jlogin = null);
+        public delegate void ConnectionErrorHandler(string errorCode);
+        public delegate void LoginResultHandler(Jlogin loginResult);
+    }
+    /// <summary>
+    /// idle is the first member and so the default value of a ConnectionStates field.
+    /// </summary>
+    public enum ConnectionStates { idle, opened, closed };
+}
