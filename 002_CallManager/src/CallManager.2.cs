@@ -27,9 +27,8 @@ using GlobalTypes.Queue.LabelCounter.ItemCounter.TimeoutMode;
 using GlobalTypes.Queue.Position.QueuePosition;
 using GlobalTypes.Queue.Worker.AbstractWorker.Generator;
 using GlobalTypes.Queue;
-using BradaTro.TCP.TcpConsole;
+using LaNet.TCP.TcpConsole;
 using SIPSorcery.Net;
-using BradaTro.RestRequestProvider.ClientServer;
 
 namespace CallManager
 {

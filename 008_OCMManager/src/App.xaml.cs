@@ -7,8 +7,8 @@ using static GlobalTypes.CRM.OCM;
 using GlobalTypes.Configurations.AppSettings;
 using GlobalTypes.Configurations;
 
-using BradaTro.Serialization;
-using BradaTro.Utilits;
+using LaNet.Serialization;
+using LaNet.Utilits;
 
 using System;
 using System.Collections.Generic;

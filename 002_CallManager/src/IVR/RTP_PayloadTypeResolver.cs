@@ -62,7 +62,7 @@ namespace CallManager.IVR
                     {
                         this.receivedDTMFstring += this.dtmf == 10 ? "*" : this.dtmf == 11 ? "#" : this.dtmf.ToString("X");
                         if (GlobalTypes.AppData.RegistrationData.LogLevel > 4 || GlobalTypes.AppData.RegistrationData.LogCategories.Contains(GlobalTypes.Log.LogCategory.IVR))
-                            BradaTro.TCP.TcpConsole.TcpConsole.WriteLine("\r\nRFC 2833 DTMF Received = " + this.dtmf + "\r\nReceived DTMF string: " + this.receivedDTMFstring);
+                            LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\nRFC 2833 DTMF Received = " + this.dtmf + "\r\nReceived DTMF string: " + this.receivedDTMFstring);
                         // Throws NullReferenceException when no handler is subscribed.
                         this.OnRemoteDtmfToneReceived((GlobalTypes.IVR.PhoneKey)this.dtmf);
                     }

@@ -8,8 +8,7 @@ using GlobalTypes.Queue.LabelCounter.ItemCounter.TimeoutMode;
 using GlobalTypes.Queue.Position.QueuePosition;
 using GlobalTypes;
 using GlobalTypes.Log;
-using BradaTro.RestRequestProvider.ReportingServer;
-using BradaTro.TCP.TcpConsole;
+using LaNet.TCP.TcpConsole;
 
 namespace CallManager.IVR
 {

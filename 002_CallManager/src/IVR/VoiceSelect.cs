@@ -7,7 +7,7 @@ using System.Speech.Synthesis;
 using Amazon.Polly.Model;
 using GlobalTypes;
 using GlobalTypes.Log;
-using BradaTro.TCP.TcpConsole;
+using LaNet.TCP.TcpConsole;
 
 namespace CallManager.IVR
 {

@@ -3,7 +3,7 @@ using GlobalTypes;
 using GlobalTypes.Configurations;
 using GlobalTypes.Configurations.AppSettings;
 using GlobalTypes.Log;
-using BradaTro.TCP.TcpConsole;
+using LaNet.TCP.TcpConsole;
 using NAudio.Wave;
 
 namespace CallManager.Tools

@@ -8,7 +8,6 @@ using LaNet.ReportManager.excel;
 using LaNet.TCP.TcpConsole;
 using SyroNix;
 using Newtonsoft.Json;
-using SocketHandlers;
 using System;
 using System.Collections.Concurrent;
 using System.Data.OleDb;

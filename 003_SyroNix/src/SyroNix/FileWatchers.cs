@@ -9,7 +9,6 @@ using LaNet.ReportManager.excel;
 using LaNet.TCP.TcpConsole;
 using SyroNix;
 using Newtonsoft.Json;
-using SocketHandlers;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
