@@ -1,0 +1,9 @@
+// Stand-in for the WebSockets.Server web framework (not served): raised once when a web socket connection ends.
+using System;
+
+namespace WebSockets.Events
+{
+    public class ConnectionCloseEventArgs : EventArgs
+    {
+    }
+}

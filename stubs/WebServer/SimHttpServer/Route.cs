@@ -1,0 +1,12 @@
+// Stand-in for the SimHttpServer routing API (not served): a route is a method and a regex on the request path.
+using System;
+
+namespace SimHttpServer.Models
+{
+    public class Route
+    {
+        public Func<HttpRequest, HttpResponse> Callable { get; set; }
+        public string UrlRegex { get; set; }
+        public string Method { get; set; }
+    }
+}
