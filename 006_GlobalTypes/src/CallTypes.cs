@@ -3,12 +3,36 @@ namespace GlobalTypes
     namespace Call
     {
         /// <summary>
-        /// CallStates mixes signalling phases with events such as dtmfReceived; undefined is last,
-        /// so inserting members before it shifts the numeric values of those after.
+        /// CallStates mixes signalling phases with events such as dtmfReceived. The states travel as
+        /// numbers, so new members go after undefined; the other parts' names for the same states
+        /// are aliases.
         /// </summary>
-        public enum CallStates { idle, trying, ringing, answeredRinging, answered, talk, hold, transfer, failed, canceled, ending, byeByRemote, dtmfReceived, undefined }
-        public enum CallResults { idle, inProgress, answered, listened, confirmed, successful, unsuccessful, serverError }
-        public enum CallControlAction { Call, Cancel, Bye }
+        public enum CallStates { idle, trying, ringing, answeredRinging, answered, talk, hold, transfer, failed, canceled, ending, byeByRemote, dtmfReceived, undefined,
+            Ended, Hangup, Response, IvrStarted, HandShaking, AfterCall,
+            CALL_INITIAL, CALL_INVITE_NOSIPACC, CALL_INVITE_ERROR, CALL_WAITING_QUEUE, CALL_ERROR_QUEUE,
+            ALERTING, IN_PROGRESS, IVR, INITIALIZED, UNREGISTERED, RELESED, NOCALL,
+            none, restoreConnection, restoreinProgress, gsmdisconnect, callRejected, rejectedBYmultyDalling,
+            callFinishedbyHostDialler, inputSequenceFinished,
+
+            Idle = idle, IDLE = idle, FREE = idle,
+            Trying = trying, TRYING = trying, Calling = trying, Dialing = trying, callStarted = trying,
+            Ringing = ringing, RINGING = ringing, DestinationRinging = ringing, ringingStarted = ringing,
+            Answered = answered, DestinationAnswer = answered, CONFIRMED = answered,
+            Talking = talk, Established = talk, Connected = talk, callTalking = talk,
+            OnHold = hold, callOnHold = hold,
+            Error = failed, errorDALLING = failed,
+            Cancelled = canceled,
+            CallEnding = ending, Terminating = ending,
+            calldiconnectedbyabonent = byeByRemote,
+            Undefined = undefined, UNDEFINED = undefined, NotSet = undefined,
+            Terminated = Ended, TERMINATED = Ended, Closed = Ended,
+            HANGED_UP = Hangup }
+        public enum CallResults { idle, inProgress, answered, listened, confirmed, successful, unsuccessful, serverError,
+            Undefined, BUSY, ERROR, START, WAITING,
+            Idle = idle, Successful = successful, Success = successful, SUCCESS = successful, Unsuccessful = unsuccessful,
+            UNDEFINED = Undefined }
+        public enum CallControlAction { Call, Cancel, Bye, Undefined, Nothing, Reject, CURRENT,
+            CALL = Call, HANG = Bye, UNDEFINED = Undefined, Idle = Nothing }
         public delegate void RingTimeExpiredHandler(Call call);
     }
 

@@ -3,6 +3,9 @@ using System;
 
 public delegate void PacketTimerTick(object sender, HighResolutionTimerElapsedEventArgs e);
 public delegate void CoreDisposedHandler();
+/// <summary>
+/// Returns an int position in the queue for the called number and caller.
+/// </summary>
 public delegate int GetInQueueNumberHandler(string forCalledNumber, string caller);
 
 /// <summary>

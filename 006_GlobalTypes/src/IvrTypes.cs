@@ -14,7 +14,8 @@ namespace GlobalTypes
         /// <summary>
         /// Exit paths out of a voice menu; every member except ContinueIVR ends the menu.
         /// </summary>
-        public enum ExitInstructions { Cancel, CancelConfirmed, CancelCollected, ContinueIVR }
+        public enum ExitInstructions { Cancel, CancelConfirmed, CancelCollected, ContinueIVR, ApprovedExit, Disconnect, IvrTransfer, Menu, NoInstruction,
+            Continue = ContinueIVR }
 
         public enum InputParameters { CallerID, PIN, CollectedKeys, Datetime }
         /// <summary>
@@ -26,16 +27,21 @@ namespace GlobalTypes
         public enum IvrActionFunctions { waitCall, playMessage, waitOneDigit, waitDigitSequence, record, runApplication, transferCall, getDataFromExcel, getDataFromDB }
 
 
-        public enum Methods { InQueueNumber, DB_Engine, FileSearch, CustomScript }
+        public enum Methods { InQueueNumber, DB_Engine, FileSearch, CustomScript, GetPlayPointValue, GetHTTPRequestValue,
+            GetInQueueNumberValue = InQueueNumber, GetFileValue = FileSearch }
 
         /// <summary>
         /// Digits map to their own numeric values, so casting a digit 0 to 9 to PhoneKey gives that
         /// key; Star is 10, Hash 11, A to D are 12 to 15, and None is 16.
         /// </summary>
         public enum PhoneKey
-        { Zero = 0, One = 1, Two = 2, Three = 3, Four = 4, Five = 5, Six = 6, Seven = 7, Eight = 8, Nine = 9, Star = 10, Hash = 11, A = 12, B = 13, C = 14, D = 15, None = 16 }
+        { Zero = 0, One = 1, Two = 2, Three = 3, Four = 4, Five = 5, Six = 6, Seven = 7, Eight = 8, Nine = 9, Star = 10, Hash = 11, A = 12, B = 13, C = 14, D = 15, None = 16,
+            Unknown = 17, KEY_0 = Zero, KEY_9 = Nine, numeric_asterisk = Star }
 
-        public enum Males { f, m, n }
+        /// <summary>
+        /// Grammatical gender of a spoken number: feminine, masculine, neuter.
+        /// </summary>
+        public enum Males { f, m, n, Female = f, So = f, Male = m, Ma = m, Ro = n, undefined = n }
         public enum TextCase { Nominative, Genitive, Dative, Accusative, Instrumental, Prepositional }
 
         /// <summary>
@@ -46,7 +52,11 @@ namespace GlobalTypes
             [EditorBrowsable(EditorBrowsableState.Never)]
             GetVariableValue ,
             [EditorBrowsable(EditorBrowsableState.Never)]
-            Record}
+            Record,
+            TransferTo, INCOMING, None, PlayText, SendJson, CollectTimeIn, CollectTimeOut, CollectIncomingKey, SendOutCall, SendToAi,
+            Stop, ChangeGreeting, Dtmf, Goto, IncrementPaymentCounter, SendIpc, Set, Until,
+            COLLECT_KEYS = CollectKeys, CollectDigits = CollectKeys, VALIDATION = CheckPIN, LISTEN_IVR_BACK = CollectKeysTillEndKey,
+            RecordMessageNow = Record, VariableMessage = PlayVariable}
 
         /// <summary>
         /// Both validators take the keys entered so far plus a user id and return whether the input

@@ -14,7 +14,9 @@ namespace GlobalTypes
             /// finished and errorIntegrationFailed have fixed values 200 and 500; noitems follows
             /// as 501, and the members before finished count up from zero.
             /// </summary>
-            public enum QueueStates { idle, loaded, started,startedByUser, stoppedByUser, userAction, running, paused, finished=200, errorIntegrationFailed=500, noitems}
+            public enum QueueStates { idle, loaded, started,startedByUser, stoppedByUser, userAction, running, paused, finished=200, errorIntegrationFailed=500, noitems,
+                Prepared, Stopped, ScenarioOrCSVFilesNotExists, Processing, Finalized, Pausing, Resuming,
+                Idle = idle, Running = running, RUNNING = running, Finished = finished }
          
         }
 
@@ -33,12 +35,29 @@ namespace GlobalTypes
                 idle=0,waitStart,  successful=2, unsuccessful=3,
                 inProgress=4, wait, readyToRepeat,wrapUp, paused=8,
                 answered, listened, confirmed, incorrectScenario,
-                removed=13
+                removed=13,
+                // Ready and the states up to Aborted can be started again; Completed and those
+                // after it are finished.
+                Ready, ReadyToSetRepeatTimer, Queued, QUEUE_ITEM_STATE_GETTING_RESULT, QUEUE_ITEM_STATE_WAIT_RESULT, Aborted,
+                Completed, EMPTY, QUEUE_ITEM_STATE_ERROR, QN_DISABLED, QN_ANYWAYDISABLED, QN_INPROGRESS_STATIC, QN_SCENARIO_SENT,
+
+                Idle = idle, IDLE = idle,
+                WaitForStart = waitStart,
+                Successful = successful, Successfull = successful, QN_SUCCESSFUL = successful,
+                Unsuccessful = unsuccessful, Unsuccsessful = unsuccessful, QN_UNSUCCESSFUL = unsuccessful,
+                InProgress = inProgress, Performing = inProgress, QN_INPROGRESS = inProgress, QUEUE_ITEM_STATE_IN_PROCESS = inProgress,
+                Waiting = wait, WAITING = wait, QUEUE_ITEM_STATE_WAITING_2_HANDLE = wait,
+                ReadyToRepeat = readyToRepeat,
+                PlusWrapUp = wrapUp,
+                OnHold = paused,
+                IncompleteIvrStructure = incorrectScenario,
+                ReadyToStart = Ready,
+                DONE = Completed, QN_FINALIZED = Completed, QUEUE_ITEM_STATE_COMPLETE = Completed
             }
 
              
 
-            public enum QueueItemActions { Call, Cancel }
+            public enum QueueItemActions { Call, Cancel, None, PROCCESS, ITEM_UNDEF, NONE = None, Nothing = None }
             /// <summary>
             /// The event args parameter defaults to null, so callers may omit it.
             /// </summary>

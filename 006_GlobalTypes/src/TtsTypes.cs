@@ -2,7 +2,6 @@ using Amazon.Polly.Model;
 using System.Collections.Generic;
 using System.Speech.Synthesis;
 
-using GlobalTypes.Enums;
 
 namespace GlobalTypes
 {

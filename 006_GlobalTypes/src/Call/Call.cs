@@ -4,15 +4,11 @@ using System.ComponentModel;
 using System.Timers;
 
 using GlobalTypes.AppData;
-using GlobalTypes.DataStorage;
 using GlobalTypes.IVR;
 using GlobalTypes.Queue.Item;
 using GlobalTypes.TTS;
 using GlobalTypes.Log;
-using GlobalTypes.Reports;
-using GlobalTypes.Statistics;
 using Newtonsoft.Json;
-using LaNet;
 
 using LaNet.TCP.TcpConsole;
 

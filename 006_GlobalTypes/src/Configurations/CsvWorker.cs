@@ -18,7 +18,7 @@ namespace GlobalTypes.Configurations
 {
     public class CsvWorker
     {
-        private static readonly ILog logger = LogManager.GetLogger(typeof(Worker));
+        private static readonly ILog logger = LogManager.GetLogger(typeof(CsvWorker));
         private static int fields = 0;
         /// <summary>
         /// Кол-во Имен полей

@@ -2,16 +2,12 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using LaNet.TCP;
+using TcpConsole = LaNet.TCP.TcpConsole;
 using GlobalTypes;
 using GlobalTypes.IVR;
 using GlobalTypes.Configurations.IVR;
-using GlobalTypes.Configurations.IVR.Branches;
 using GlobalTypes.TTS;
-using GlobalTypes.Interfaces;
 using GlobalTypes.Configurations.AppSettings;
-using GlobalTypes.Cdr.EventParsers;
-using GlobalTypes.Cdr;
 
 namespace GlobalTypes.Configurations
 {

@@ -120,7 +120,7 @@ namespace GlobalTypes.Configurations
                 // add headers
                 for (int j = 0; j < headers.Length; j++)
                 {
-                    workbook.Worksheet(1).Cell(1, j + 1).DataType = XLCellValues.Text;
+                    workbook.Worksheet(1).Cell(1, j + 1).DataType = XLDataType.Text;
                     workbook.Worksheet(1).Cell(1, j + 1).Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
                     workbook.Worksheet(1).Cell(1, j + 1).Value = headers[j];
                     // This sets the width of the whole worksheet's columns, not just the header
@@ -146,7 +146,7 @@ namespace GlobalTypes.Configurations
                             case "ITEMPHONESSTRING":
                                 // The phone cell is set to text so that leading zeros and long
                                 // digit strings are not turned into numbers.
-                                workbook.Worksheet(1).Cell(rowNumber, j + 1).DataType = XLCellValues.Text;
+                                workbook.Worksheet(1).Cell(rowNumber, j + 1).DataType = XLDataType.Text;
                                 workbook.Worksheet(1).Cell(rowNumber, j + 1).Value = queueItem.QueueItemInfo.ItemPhonesString;
                                 break;
                             case "PREFIX":
@@ -162,7 +162,7 @@ namespace GlobalTypes.Configurations
                                 // Commas are written as semicolons, so the file does not hold the
                                 // original in-memory text of VariablesString.
                                 workbook.Worksheet(1).Cell(rowNumber, j + 1).Value = queueItem.QueueItemInfo.VariablesString.Replace(",", ";");
-                                workbook.Worksheet(1).Cell(rowNumber, j + 1).DataType = XLCellValues.Text;
+                                workbook.Worksheet(1).Cell(rowNumber, j + 1).DataType = XLDataType.Text;
                                 break;
                             case "RINGTIME":
                                 workbook.Worksheet(1).Cell(rowNumber, j + 1).Value = queueItem.QueueItemOptions.RingTime.ToString();
@@ -184,7 +184,7 @@ namespace GlobalTypes.Configurations
                                 // "none" in any case. Otherwise the cell stays empty.
                                 if (!string.IsNullOrEmpty(queueItem.QueueItemOptions.ConfirmButton) && !queueItem.QueueItemOptions.ConfirmButton.ToLower().Contains("none"))
                                 {
-                                    workbook.Worksheet(1).Cell(rowNumber, j + 1).DataType = XLCellValues.Text;
+                                    workbook.Worksheet(1).Cell(rowNumber, j + 1).DataType = XLDataType.Text;
                                     // This reverses the import mapping. For example, "StarHash" is
                                     // written as "\"*#\"". The quotes are removed again by
                                     // ImportQueue.

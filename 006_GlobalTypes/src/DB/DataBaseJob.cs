@@ -81,7 +81,7 @@ namespace GlobalTypes.DB {
             NpgsqlConnectionStringBuilder builder = new NpgsqlConnectionStringBuilder();
             builder.Host = settings.PG_IP;
             builder.Port = settings.PG_Port;
-            builder.UserName = settings.PG_Login;
+            builder.Username = settings.PG_Login;
             builder.Password = settings.PG_Psw;
             builder.Database = settings.PG_BaseName;
             // The timeout is 1 second, matching the SQL Server connect timeout.

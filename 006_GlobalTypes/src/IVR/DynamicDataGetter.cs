@@ -1,5 +1,4 @@
 using GlobalTypes.Configurations.IVR;
-using GlobalTypes.Database.GlobalDatabase;
 using GlobalTypes.Queue.Item;
 using LaNet.TCP.TcpConsole;
 using System;

@@ -1,4 +1,3 @@
-using GlobalTypes.Calendar;
 
 namespace GlobalTypes.IVR
 {

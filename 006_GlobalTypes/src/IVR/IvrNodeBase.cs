@@ -64,15 +64,15 @@ namespace GlobalTypes.IVR
         /// NodeCollectedKeys is created here only; a node built by the parameterless constructor or
         /// by XmlSerializer starts with it null unless the XML supplies it.
         /// </summary>
-        public IvrNodeBase(bool recordRequired, IvrNodePoint nodePoint, string messageFile, string ttsMessage, List<IvrAction> nodeActions, string nodeName, bool ignoreIncorrect = true, int keyWaitTime = 5000, List<string> nodeVariables = null, string variablesUsageRule = null, double minimumListenedPercent = 80, string language= "en", ExitPointer exitPointers = null, bool useTTs = false)
+        public IvrNodeBase(bool recordRequired, IvrNodePoint nodePoint, string FilePath, string TextToSpeech, List<IvrAction> actions, string nodeName, bool ignoreIncorrect = true, int keyWaitTime = 5000, List<string> nodeVariables = null, string variablesUsageRule = null, double minimumListenedPercent = 80, string language= "en", ExitPointer exitPointers = null, bool useTTs = false)
         {
             RecordRequired = recordRequired;
-            MessageFile = messageFile;
-            TempMessageFile = messageFile;
-            TtsMessage = ttsMessage;
+            MessageFile = FilePath;
+            TempMessageFile = FilePath;
+            TtsMessage = TextToSpeech;
             NodeIgnoreIncorrectDigit = ignoreIncorrect;
             NodePoint = nodePoint;
-            NodeActions = nodeActions;
+            NodeActions = actions;
             NodeName = nodeName;
             NodeKeyWaitTime = keyWaitTime;
             NodeCollectedKeys = new List<PhoneKey>();
@@ -82,6 +82,16 @@ namespace GlobalTypes.IVR
             this.language = language;
             NodeExitPointers = exitPointers;
             UseTTS = useTTs;
+        }
+
+        /// <summary>
+        /// The form the scenario builders use: description is the node name and waitDtmfTimout the
+        /// key wait time. The node keeps no wait-for-sound time, so TimeWhileWaitForSounFileFinish
+        /// is not stored.
+        /// </summary>
+        public IvrNodeBase(bool recordRequired, IvrNodePoint nodePoint, string FilePath, string TextToSpeech, List<IvrAction> actions, string description, int waitDtmfTimout = 5000, int TimeWhileWaitForSounFileFinish = 0, ExitPointer exitPointer = null, string language = "en")
+            : this(recordRequired, nodePoint, FilePath, TextToSpeech, actions, description, keyWaitTime: waitDtmfTimout, language: language, exitPointers: exitPointer)
+        {
         }
 
         #endregion Constructors

@@ -13,8 +13,8 @@ namespace GlobalTypes.TTS
 {
     public class MS_Synthezer
     {
-        private AppSettings.Settings settings;
-        public MS_Synthezer(AppSettings.Settings settings)
+        private Configurations.AppSettings.Settings settings;
+        public MS_Synthezer(Configurations.AppSettings.Settings settings)
         {
             this.settings = settings;
         }
