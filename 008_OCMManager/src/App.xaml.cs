@@ -7,7 +7,7 @@ using static GlobalTypes.CRM.OCM;
 using GlobalTypes.Configurations.AppSettings;
 using GlobalTypes.Configurations;
 
-using LaNet.Serialization;
+using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 using LaNet.Utilits;
 
 using System;

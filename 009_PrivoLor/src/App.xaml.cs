@@ -1,4 +1,4 @@
-using LaNet.Serialization;
+using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 using System;
 using System.Collections.Generic;
 using System.Data;

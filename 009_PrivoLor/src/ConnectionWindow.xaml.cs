@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Net;
 using System.Threading;
 using System.Windows.Media;
-using LaNet.Serialization;
+using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 using LaNet.Utilits;
 using PrivoLor.WebSockets.MessageProcessor;
 using PrivoLor.WebSockets;

@@ -29,7 +29,7 @@ using System.Windows.Media.Imaging;
 using System.Collections.Concurrent;
 using System.Xml.Serialization;
 using System.Timers;
-using LaNet.Serialization;
+using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 
 namespace PrivoLor {
     public delegate void WindowCompletelyLoaded();

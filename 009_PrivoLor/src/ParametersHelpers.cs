@@ -1,5 +1,5 @@
 using GlobalTypes.Interaction;
-using LaNet.Serialization;
+using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

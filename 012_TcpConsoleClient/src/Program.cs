@@ -61,7 +61,8 @@ namespace TcpConsoleClient
             handler = new ConsoleEventDelegate(ConsoleEventCallback);
             // Registration must come before any connection exists, so that closing the window
             // always broadcasts the goodbye.
-            SetConsoleCtrlHandler(handler, true);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                SetConsoleCtrlHandler(handler, true);
 
             string cpFile = string.Empty;
             string cpColors = string.Empty;
@@ -76,10 +77,13 @@ namespace TcpConsoleClient
             }
 
             Console.Title = "DCS Lab Remote Console";
-            Console.BufferHeight = 5000;
-            Console.WindowHeight = Console.LargestWindowHeight - 5;
-            Console.WindowWidth = Console.LargestWindowWidth - 20;
-            Console.BufferWidth = Console.LargestWindowWidth - 20;
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                Console.BufferHeight = 5000;
+                Console.WindowHeight = Console.LargestWindowHeight - 5;
+                Console.WindowWidth = Console.LargestWindowWidth - 20;
+                Console.BufferWidth = Console.LargestWindowWidth - 20;
+            }
 
 
             //now the code page string

@@ -4,7 +4,6 @@ using GlobalTypes.Interaction;
 using GlobalTypes.Interaction.RequestQueues;
 using GlobalTypes.Queue.Item;
 using GlobalTypes.Queue.Queue;
-using LaNet.ReportManager.excel;
 using LaNet.TCP.TcpConsole;
 using SyroNix;
 using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using GlobalTypes.Interaction.RequestQueues;
 using GlobalTypes.Queue;
 using GlobalTypes.Queue.Item;
 using GlobalTypes.Queue.Queue;
-using LaNet.ReportManager.excel;
 using LaNet.TCP.TcpConsole;
 using SyroNix;
 using Newtonsoft.Json;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using CSTAHandler;
-using LaNet.Serialization;
+using BinaryObjectSerialization = GlobalTypes.Configurations.BinaryObjectSerialization;
 
 namespace SyroNix
 {

@@ -3,7 +3,7 @@ using CSTAHandler;
 using System.Threading;
 using CSTAHandler.SolbetorSpecificPrivateData;
 using System.Linq;
-using LaNet.TCP;
+using TcpConsole = LaNet.TCP.TcpConsole;
 
 namespace SyroNix
 {

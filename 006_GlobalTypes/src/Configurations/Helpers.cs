@@ -25,7 +25,7 @@ namespace GlobalTypes.Configurations
             scnFileName = scnFileName.Trim() + ".scn";
             if (!String.IsNullOrEmpty(scnFileName))
             {
-                if (File.Exists("Scenarios\\" + scnFileName))
+                if (File.Exists(Path.Combine("Scenarios", scnFileName)))
                 {
                     var ivrConfig = new IvrConfiguration();
                     ivrConfig = (IvrConfiguration)GlobalTypes.Configurations.IVR.Serializaton.DeserializeXmlToObj("Scenarios\\" + scnFileName);
@@ -89,7 +89,7 @@ namespace GlobalTypes.Configurations
 
                     // Only the first node of the first step is checked. An empty step or node list
                     // throws here instead of returning false.
-                    bool res = File.Exists(ivrConfig.steps[0].Nodes[0].MessageFile);
+                    bool res = File.Exists(ivrConfig.steps[0].Nodes[0].MessageFile.Replace('\\', Path.DirectorySeparatorChar));
                     if (!res)
                     {
                         TcpConsole.TcpConsole.WriteLine("\r\n" + new string('-', 20) + " Scenario " + scnFileName + " uses wav file, that doesn't exists! ");
@@ -121,7 +121,7 @@ namespace GlobalTypes.Configurations
 
             if (!String.IsNullOrEmpty(scnFileName))
             {
-                if (File.Exists("Scenarios\\" + scnFileName))
+                if (File.Exists(Path.Combine("Scenarios", scnFileName)))
                 {
                     var ivrConfig = new IvrConfiguration();
                     ivrConfig = (IvrConfiguration)GlobalTypes.Configurations.IVR.Serializaton.DeserializeXmlToObj("Scenarios\\" + scnFileName);
@@ -157,7 +157,7 @@ namespace GlobalTypes.Configurations
                             // their voices are not checked per node.
                             if (!node.UseTTS && !String.IsNullOrEmpty(node.MessageFile))
                             {
-                                if (File.Exists(node.MessageFile))
+                                if (File.Exists(node.MessageFile.Replace('\\', Path.DirectorySeparatorChar)))
                                 {
                                     if (!ivrConfig.CheckPcmFormat(node.MessageFile))
                                     {

@@ -93,6 +93,8 @@ namespace GlobalTypes.IVR
                     }
                 }
             }
+            // RIFF size: the 36 header bytes after it plus the data.
+            length = DataLength + 36;
             // The returned position is where sample data begins, 44 for this fixed header.
             currentPosition = WaveHeaderOUT(writer);
 
@@ -246,6 +248,9 @@ namespace GlobalTypes.IVR
 
                     if (bitsPerSample != 16) throw new Exception("NOT 16-bit!");
                     if (sampleRate != 8000) throw new Exception("NOT 8000!");
+                    this.channels = numChannels;
+                    this.samplerate = sampleRate;
+                    this.BitsPerSample = bitsPerSample;
 
                     // For an 18-byte fmt chunk the extra Int16 says how many extension bytes to
                     // skip before the next chunk.
@@ -344,6 +349,8 @@ namespace GlobalTypes.IVR
             // Char arrays go through the writer's default UTF-8 encoding; these ASCII tags take
             // one byte each, keeping the header at 44 bytes.
             bw.Write(new[] { 'R', 'I', 'F', 'F' });
+            // The RIFF size counts everything after this field: "WAVE", the fmt chunk and the data.
+            length = 36 + DataLength;
             bw.Write(length);
             bw.Write(new[] { 'W', 'A', 'V', 'E', 'f', 'm', 't', ' ' });
             // fmt chunk size 16 and format tag 1: plain PCM with no extension.

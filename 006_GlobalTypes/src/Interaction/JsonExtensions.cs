@@ -3,12 +3,12 @@ using Newtonsoft.Json.Serialization;
 
 namespace GlobalTypes.Interaction
 {
-    public class JsonExtensions
+    public static class JsonExtensions
     {
         /// <summary>
         /// Can be used instead of JsonConvert.SerializeObject to avoid reusing contract resolvers.
         /// </summary>
-        public static string SerializeObjectNoCache<T>(T obj, JsonSerializerSettings settings = null)
+        public static string SerializeObjectNoCache<T>(this T obj, JsonSerializerSettings settings = null)
         {
             // The caller's settings object is changed for the length of the call and then
             // restored; sharing one settings instance across threads during this call is not safe.

@@ -338,9 +338,8 @@ namespace GlobalTypes.XLSX_Reports
                     
                     if (!Directory.Exists(reportPath))
                         Directory.CreateDirectory(reportPath);
-                    // The dated folder comes from the helper, and the joining backslash ties this
-                    // path to Windows.
-                    reportFullPath = $"{Helpers.Helpers.SetDatedDirectiories(reportPath)}\\{reportFileName}.xlsx";
+                    // The dated folder comes from the helper.
+                    reportFullPath = Path.Combine(Helpers.Helpers.SetDatedDirectiories(reportPath), $"{reportFileName}.xlsx");
                     // An exception from SaveAs is not caught on this thread, and the completion
                     // event is then not raised.
                     wb.SaveAs(reportFullPath);

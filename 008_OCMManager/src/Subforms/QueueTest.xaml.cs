@@ -15,7 +15,7 @@ using Path = System.IO.Path;
 using MessageBox = System.Windows.MessageBox;
 using Clipboard = System.Windows.Clipboard;
 
-using LaNet.Serialization;
+using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 using LaNet.TCP;
 using LaNet.TCP.TcpConsole;
 

@@ -40,8 +40,7 @@ using SyroNix.Database;
 using SyroNix.Sounds;
 using Wave = NAudio.Wave;
 using LaNet.TCP.TcpConsole;
-using LaNet.Serialization;
-using LaNet.Encryptions;
+using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 
 using BralerioNG.Events;
 using BralerioNG.Events.EventArgs;
@@ -1115,7 +1114,7 @@ namespace SyroNix.CLI
                             if (!string.IsNullOrEmpty(coded))
                             {
                                 object decoded = null;
-                                LaNet.Serialization.BinaryObjectSerialization.Deserialization(coded, ref decoded);
+                                GlobalTypes.Configurations.BinaryObjectSerialization.Deserialization(coded, ref decoded);
                             }
                         break;
 

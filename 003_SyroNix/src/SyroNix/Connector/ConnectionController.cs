@@ -1,9 +1,7 @@
 using GlobalTypes;
 using LaNet;
-using LaNet.Applications;
 using LaNet.Log;
 using LaNet.PROTOCOL;
-using LaNet.Security;
 using LaNet.TCP;
 using LaNet.TCP.TcpConsole;
 using LaNet.XmlUtils;

@@ -1,6 +1,6 @@
 using CallManager;
 using GlobalTypes;
-using LaNet.Serialization;
+using BinaryObjectSerialization = GlobalTypes.Configurations.BinaryObjectSerialization;
 using LaNet.TCP.TcpConsole;
 using LaNet.Utilits;
 using LaNet.XmlUtils;

@@ -122,7 +122,7 @@ namespace SyroNix.Connector
             if (!string.IsNullOrEmpty(dtFormatString))
             {
                 object temp = new System.Globalization.DateTimeFormatInfo();
-                LaNet.Serialization.BinaryObjectSerialization.Deserialization(LaNet.XmlUtils.xmlParser.FindNode(doc, "HEARTBEAT_ACK", null, null, "SERVER_DATETIME_FORMAT"), ref temp);
+                GlobalTypes.Configurations.BinaryObjectSerialization.Deserialization(LaNet.XmlUtils.xmlParser.FindNode(doc, "HEARTBEAT_ACK", null, null, "SERVER_DATETIME_FORMAT"), ref temp);
                 Core.dtFormatInfo = (System.Globalization.DateTimeFormatInfo)temp;
             } else
             {

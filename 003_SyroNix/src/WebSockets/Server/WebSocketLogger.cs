@@ -3,7 +3,7 @@ using log4net;
 
 namespace WebSockets.Server
 {
-    public class WebSocketLogger
+    public class WebSocketLogger : IWebSocketLogger
     {
         public void Information(Type type, string format, params object[] args)
         {

@@ -72,6 +72,11 @@ namespace GlobalTypes.Configurations.AppSettings
         /// This is read-only, so XmlSerializer skips it. It is always the inverse of IsBralerioUsed.
         /// </summary>
         public bool IsPbxUsed { get { return !this.IsBralerioUsed; } }
+        /// <summary>
+        /// Carmona is the other name of the Bralerio integration.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsCarmonaUsed { get { return IsBralerioUsed; } set { IsBralerioUsed = value; } }
 
         public string LocalBridgePart { get; set; }
         public int LogLevel { get; set; }
@@ -132,6 +137,8 @@ namespace GlobalTypes.Configurations.AppSettings
         public bool StartOnDownload { get; set; }
         
         public bool IsDebugOn { get; set; }
+        [XmlIgnore]
+        public bool DetailedLog { get { return IsDebugOn; } set { IsDebugOn = value; } }
         public char CsvDelimiter { get; set; }
         public bool AlwaysCreateExcelReport { get; set; }
 

@@ -2,7 +2,7 @@ using GlobalTypes.Interaction;
 using Newtonsoft.Json;
 using PrivoLor.Data;
 using WebSocketSharp;
-using static LaNet.Utilits;
+using LaNet.Utilits;
 
 namespace PrivoLor.WebSockets.MessageProcessor
 {

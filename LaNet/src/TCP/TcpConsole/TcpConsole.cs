@@ -46,7 +46,7 @@ namespace LaNet.TCP.TcpConsole
         private readonly StringBuilder outBuffer = new StringBuilder();
         private UdpClient udp;
         private TcpListener listener;
-        private Session session;
+        private volatile Session session;
         private volatile bool stopped;
 
         /// <summary>

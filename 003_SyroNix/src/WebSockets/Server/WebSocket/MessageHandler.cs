@@ -11,7 +11,6 @@ using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using GlobalTypes.Configurations.Users;
-using LaNet.Events;
 using System.Collections.Concurrent;
 namespace WebSockets.Server.WebSocket
 {
