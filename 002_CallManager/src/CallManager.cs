@@ -173,7 +173,7 @@ namespace CallManager
         bool ivrMode = false;
 
         //if true - we are performing consultation call - and answer request from remote party must be at once
-        bool isTransfering = false;
+        internal bool isTransfering = false;
 
         #region events
 

@@ -27,7 +27,7 @@ namespace CSTAHandler
                 ConditionCode =new SolbetorCdrConditionCode(argument.TLVList[3]).conditionCode;
             // The switch is acknowledged as soon as decoding succeeds; if any step above throws,
             // no result is sent.
-            ch.pbxHandler.Send(new CDRReportResult(ch.invokeID, opcode).EncodedCDRReportResult);
+            ch.pbxHandler.Send(new CDRReportResult(InvokeID, opcode).EncodedCDRReportResult);
         }
 
         public override string GetMessageDescription()

@@ -33,6 +33,12 @@ namespace CSTAHandler
         SEQ_20_ERROR = 120,
         SEQ_23_ERROR = 123,
         SEQ_30_ERROR = 130,
-        SEQ_33_ERROR = 133
+        SEQ_33_ERROR = 133,
+        // Outcomes of PBXHandler.Connect: associated, or the link could not be opened.
+        CSTA_CONNECTED = 200,
+        CSTA_XML_CSTA_PARSER = 201,
+        CSTA_CONNRESET = 202,
+        CSTA_WSAECONNREFUSED = 203,
+        CSTA_TIMEOUT_ERROR = 204
     }
 }

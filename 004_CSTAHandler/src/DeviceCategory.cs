@@ -21,6 +21,7 @@ namespace CSTAHandler
         messageInteractiveVoice = 13,
         conference      = 14,
         other           = 7,
-        _null           = 99
+        _null           = 99,
+        STATION         = station
     }
 }

@@ -582,10 +582,15 @@ namespace CSTAHandler
             }
             else
             {
+                // The handler subscribes before the request goes out, so a response that arrives
+                // before the wait begins is seen too.
+                ch.Tick += new MessageHandler(getResult);//The PBXHandler will raise the Tick event when a message arrives
                 int result = base.Reply(replyMessageArray, ch, false);
                 // The code only waits after a successful send; otherwise the send result is
                 // returned unchanged.
-                if (result == (int)ResponseCodes.Success)//If the is a connection error any response is awaited
+                if (result != (int)ResponseCodes.Success)
+                    ch.Tick -= new MessageHandler(getResult);
+                else//If the is a connection error any response is awaited
                 {
                     if (!waitForResult())//wait for the response
                     {
@@ -601,10 +606,8 @@ namespace CSTAHandler
         internal virtual bool waitForResult()
         {
 
-            // The handler subscribes before waiting, so a response that arrives during the wait is
-            // seen. If the wait times out, the handler stays subscribed.
-            ch.Tick += new MessageHandler(getResult);//The PBXHandler will raise the Tick event when a message arrives
-            // Waits at most 20000 ms, which is 20 seconds.
+            // Reply has subscribed getResult already. If the wait times out, the handler stays
+            // subscribed. Waits at most 20000 ms, which is 20 seconds.
             return waitForResponse.WaitOne(20000,true);
         }
 

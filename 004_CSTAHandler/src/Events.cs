@@ -9,6 +9,9 @@ namespace CSTAHandler
     /// </summary>
     public class Events
     {
+        // Callback ids TCPConnector passes with a delivered message and with a link-down.
+        internal const int MESSAGE_ARRIVED = 1, LOGICAL_LINK_DOWN = 2;
+
         #region Public Event Handlers 
         /// <summary>
         /// Notifies message sent/recieved

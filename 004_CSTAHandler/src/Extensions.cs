@@ -294,14 +294,13 @@ namespace CSTAHandler
         }
         internal override void getResult(Message message)
         {
-            // Here the base class sees the reply before the flag is set, which is the opposite
-            // order to MakeCall and ParkCall.
-            base.getResult(message);
-
+            // The flag is set before the base class releases the waiting caller.
             if (message is MonitorStopResult)
             {
                 IsStopped = true;
             }
+
+            base.getResult(message);
 
         }
     }

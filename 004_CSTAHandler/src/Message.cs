@@ -48,11 +48,9 @@ namespace CSTAHandler
         protected byte[] EncodeMessage(byte[] argument, bool IsReply = false)
         {
             byte[] encodedMessage = UniversalTypes.EncodeTLV(argument, TagClass.ContextSpecific, TagForm.Constructed, IsReply ? (byte)Types.Return : (byte)Types.Invoke);
-            // A two-byte header is put in front: a zero byte, then the length.
+            // A two-byte header is put in front: the length, high byte first.
             byte[] rcMessage = new byte[encodedMessage.Length + 2];
-            rcMessage[0] = (byte)0;//rose initiate
-            // The length is stored in one byte, so encoded messages over 255 bytes are truncated
-            // in this field.
+            rcMessage[0] = (byte)(encodedMessage.Length >> 8);
             rcMessage[1] = (byte)encodedMessage.Length;
             Array.Copy(encodedMessage, 0, rcMessage, 2, encodedMessage.Length);
             return rcMessage;

@@ -45,7 +45,7 @@ namespace CSTAHandler
             {   this.device.ByteArray, 
                 UniversalTypes.EncodeBool(_autoWorkOn),
                 UniversalTypes.EncodeInteger(_interval),
-                new SolbetorAdditionalData.SolbetorAdditionalDataDevice(group).Encode()
+                new SolbetorSpecificPrivateData.SolbetorAdditionalData.SolbetorAdditionalDataDevice(group).Encode()
             };
             encodedMessage = UniversalTypes.EncodeSequence(list);
             encodedMessage = EncodeInvoke(encodedMessage, 314);

@@ -54,16 +54,15 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// Unlike the other invokes, base.getResult runs before success is set, so any code reached
-        /// from base sees success still false.
+        /// success is set before base.getResult releases the waiting caller.
         /// </summary>
         internal override void getResult(Message message)
         {
-            base.getResult(message);
             if (message is SetRingerStatusResult)
             {
                 success = true;
             }
+            base.getResult(message);
         }
     }
 

@@ -40,9 +40,8 @@ namespace CSTAHandler
 
         internal void Reply(ConnectionHandler ch)
         {
-            // Uses the connection handler's current invokeID, so it must still hold the ID of this
-            // query when the reply is sent.
-            SystemStatusRes sysStatus = new SystemStatusRes(ch.invokeID);
+            // The reply carries the invoke ID of this query.
+            SystemStatusRes sysStatus = new SystemStatusRes(InvokeID);
             ch.pbxHandler.Send(sysStatus.EncodeSystemStatusReply());
             // Appended to the description so the log shows that the query was answered.
             replyMessage = "(Replied)";

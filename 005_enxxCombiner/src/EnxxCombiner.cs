@@ -172,7 +172,7 @@ namespace enxxCombiner
                         Guid _fileId = Guid.NewGuid();
                         // The same Guid names both the sequence and the output file, so concurrent
                         // calls on one node never share a name.
-                        wavCombineResult = StringToWavSequence(numberStr, _fileId.ToString(), "WavNumbers\\en");
+                        wavCombineResult = StringToWavSequence(numberStr, _fileId.ToString(), Path.Combine("WavNumbers", "en"));
 
                         if (!string.IsNullOrEmpty(wavCombineResult))
                         {
@@ -182,7 +182,7 @@ namespace enxxCombiner
                             // AssembledFileName stays empty.
                             if (justCheck) return;
 
-                            using (IVR.WavInMemoryAssembler ms = new IVR.WavInMemoryAssembler(wavCombineResult, "WavNumbers\\en"))
+                            using (IVR.WavInMemoryAssembler ms = new IVR.WavInMemoryAssembler(wavCombineResult, Path.Combine("WavNumbers", "en")))
                             {
                                 // 44 bytes is the size of a canonical WAV header, so a stream no
                                 // longer than that holds no samples and is not copied.
@@ -230,13 +230,13 @@ namespace enxxCombiner
                         Guid _fileId = Guid.NewGuid();
                         // DateToTextLong output starts with "«", so that token and the zero-padded
                         // day such as "05" are not dictionary keys and come back as "NF-" entries.
-                        string dateWavSequre = StringToWavSequence(_date, _fileId.ToString(), "WavNumbers\\en");
+                        string dateWavSequre = StringToWavSequence(_date, _fileId.ToString(), Path.Combine("WavNumbers", "en"));
 
                         if (!string.IsNullOrEmpty(dateWavSequre))
                         {
                             action.messFileName = Path.Combine("VairiabelFiles", nodeName + "-" + _fileId.ToString() + ".wav");
 
-                            using (IVR.WavInMemoryAssembler ms = new IVR.WavInMemoryAssembler(dateWavSequre, "WavNumbers\\en"))
+                            using (IVR.WavInMemoryAssembler ms = new IVR.WavInMemoryAssembler(dateWavSequre, Path.Combine("WavNumbers", "en")))
                             {
                                 if (ms.ms != null && ms.ms.Length > 44)
                                 {
@@ -281,8 +281,8 @@ namespace enxxCombiner
                         // On the hour the minute words are repeated; Minute 0 gives "" from
                         // NumberToString, so 7:00 becomes "Seven  ".
                         numberStr = _hour + " " + _min + (((_inpTime.Minute == 0) ? " " + _min + "" : ""));
-                        string wav_hour = StringToWavSequence(_hour, _wav_id.ToString(), "WavNumbers\\en");
-                        string wav_min = StringToWavSequence(_min, _wav_id.ToString(), "WavNumbers\\en");
+                        string wav_hour = StringToWavSequence(_hour, _wav_id.ToString(), Path.Combine("WavNumbers", "en"));
+                        string wav_min = StringToWavSequence(_min, _wav_id.ToString(), Path.Combine("WavNumbers", "en"));
                         // wav_hour and wav_min are each trimmed, so spaces here only separate the
                         // two sequences.
                         wavCombineResult = wav_hour + " " + wav_min + ((_inpTime.Minute == 0) ? " " + wav_min + "" : "");
@@ -292,7 +292,7 @@ namespace enxxCombiner
                         // Unlike the date branch, the time branch honours justCheck.
                         if (justCheck) return;
 
-                        using (IVR.WavInMemoryAssembler ms = new IVR.WavInMemoryAssembler(wavCombineResult, "WavNumbers\\en"))
+                        using (IVR.WavInMemoryAssembler ms = new IVR.WavInMemoryAssembler(wavCombineResult, Path.Combine("WavNumbers", "en")))
                         {
                             if (ms.ms != null && ms.ms.Length > 44)
                             {
@@ -343,10 +343,9 @@ namespace enxxCombiner
             {
                 if (numbersPrerecordedPaths.ContainsKey(n))
                 {
-                    // The probed name ends in a trailing space before it is combined, while the
-                    // path added to wavList has none; what File.Exists returns for the spaced name
-                    // decides whether a word yields a file name or an "NF-" marker.
-                    if (File.Exists(Path.Combine(mWavPath, numbersPrerecordedPaths[n] + ".wav ")))
+                    // Whether the recording exists decides whether a word yields a file name or
+                    // an "NF-" marker.
+                    if (File.Exists(Path.Combine(mWavPath, numbersPrerecordedPaths[n] + ".wav")))
                     {
                         // The sequence holds bare file names such as "7.wav" separated by spaces;
                         // WavInMemoryAssembler receives the folder separately as mWavPath.

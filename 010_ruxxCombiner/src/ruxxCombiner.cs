@@ -131,7 +131,7 @@ namespace ruxxCombiner
                             Guid mFileGuid = Guid.NewGuid();
                             // The result may hold "NF-word" entries for words with no prompt; it
                             // is still non-empty and is still passed to the assembler.
-                            wavCombineResult = StringToWavSequence(numberStr, mFileGuid.ToString(), "WavNumbers\\ru");
+                            wavCombineResult = StringToWavSequence(numberStr, mFileGuid.ToString(), Path.Combine("WavNumbers", "ru"));
                             if (!string.IsNullOrEmpty(wavCombineResult))
                             { // //Nr9p1n00q0m1000p2z0 //NF- 
                                 action.messFileName = Path.Combine("VairiabelFiles",nodeName+"-"+ mFileGuid +".wav");
@@ -139,7 +139,7 @@ namespace ruxxCombiner
                                 // is built and VariableMemoryStream is left unchanged.
                                 if (justCheck)
                                     return;
-                            using (WavInMemoryAssembler bw = new WavInMemoryAssembler(wavCombineResult, "WavNumbers\\ru"))
+                            using (WavInMemoryAssembler bw = new WavInMemoryAssembler(wavCombineResult, Path.Combine("WavNumbers", "ru")))
                             {
                                 // A WAV header alone is 44 bytes, so a stream that short holds no
                                 // sound and is not copied to the action.
@@ -181,11 +181,11 @@ namespace ruxxCombiner
                     else
                     {
                             Guid mFileGuid = Guid.NewGuid();
-                            string sqnc =  StringToWavSequence(dts, mFileGuid.ToString(), "WavNumbers\\ru");
+                            string sqnc =  StringToWavSequence(dts, mFileGuid.ToString(), Path.Combine("WavNumbers", "ru"));
                             if (!string.IsNullOrEmpty(sqnc))
                             { // //Nr9p1n00q0m1000p2z0 //NF- 
                                 action.messFileName = Path.Combine("VairiabelFiles",nodeName + "-"+ mFileGuid + ".wav");
-                                using (WavInMemoryAssembler bw = new WavInMemoryAssembler(sqnc, "WavNumbers\\ru"))
+                                using (WavInMemoryAssembler bw = new WavInMemoryAssembler(sqnc, Path.Combine("WavNumbers", "ru")))
                                 {
 
                                     if (bw.ms != null && bw.ms.Length > 44)
@@ -226,8 +226,8 @@ namespace ruxxCombiner
 
                             // Hour and minute are converted separately, so 14:05 is spoken as
                             // fourteen, five rather than as one number.
-                            var _hour_str_seq = StringToWavSequence(_hour_str, mFileGuid.ToString(), "WavNumbers\\ru");
-                            var _minute_str_seq = StringToWavSequence(_minute_str, mFileGuid.ToString(), "WavNumbers\\ru");
+                            var _hour_str_seq = StringToWavSequence(_hour_str, mFileGuid.ToString(), Path.Combine("WavNumbers", "ru"));
+                            var _minute_str_seq = StringToWavSequence(_minute_str, mFileGuid.ToString(), Path.Combine("WavNumbers", "ru"));
                             // если минуты равны 0 то повторяем их
                             wavCombineResult =  _hour_str_seq + " " + _minute_str_seq + (_time.Minute == 0 ? " " + _minute_str_seq : "");
 
@@ -236,7 +236,7 @@ namespace ruxxCombiner
                         // sequence; the file name is set whatever the lookup finds.
                         if (justCheck)
                             return;
-                        using (WavInMemoryAssembler bw = new WavInMemoryAssembler(wavCombineResult, "WavNumbers\\ru"))
+                        using (WavInMemoryAssembler bw = new WavInMemoryAssembler(wavCombineResult, Path.Combine("WavNumbers", "ru")))
                         {
                             if (bw.ms != null && bw.ms.Length > 44)
                             {
@@ -292,9 +292,7 @@ namespace ruxxCombiner
             {
                 if (numberWavFilesDictionary.ContainsKey(voiceNumber))
                 {
-                    // The path checked ends with ".wav " including a trailing space, while the
-                    // path added to wavesId does not.
-                    if (File.Exists(Path.Combine(mWavPath, numberWavFilesDictionary[voiceNumber] + ".wav ")))
+                    if (File.Exists(Path.Combine(mWavPath, numberWavFilesDictionary[voiceNumber] + ".wav")))
                     {
                         resultString += numberWavFilesDictionary[voiceNumber] + ".wav ";
                         wavesId.Add(Path.Combine(mWavPath, numberWavFilesDictionary[voiceNumber] + ".wav"));
@@ -355,11 +353,12 @@ namespace ruxxCombiner
                 if (number >= 1000000)
                 {
                     ProccesNumber(ref num, number / 1000000);
-                    // Uses only the last digit of the millions count: 11 gives "миллиона" and 21
-                    // gives "миллиона", while 5 gives "миллионов".
-                    if (((number / 1000000) % 10) < 5)
+                    // The form follows the last digit of the millions count, 11 to 19 counting as
+                    // 0: 21 gives "миллион", 3 gives "миллиона", 5, 10 and 12 give "миллионов".
+                    int lastMillions = (number / 1000000) % 100 / 10 == 1 ? 0 : (number / 1000000) % 10;
+                    if (lastMillions > 0 && lastMillions < 5)
                     {
-                        if ((number / 1000000) > 1) num += " миллиона ";
+                        if (lastMillions > 1) num += " миллиона ";
                         else num += " миллион ";
                     }
                     else num += " миллионов ";
@@ -367,7 +366,7 @@ namespace ruxxCombiner
                 }
                 if (number >= 1000)
                 {
-                    double lastDigit = GetLastDigit(number / 1000);
+                    double lastDigit = (number / 1000) % 100 / 10 == 1 ? 0 : GetLastDigit(number / 1000);
                     // Exactly one thousand is written out directly; other counts pass IsThosand so
                     // that one and two take their feminine forms, for example 2000 becomes "две
                     // тысячи".
@@ -376,7 +375,7 @@ namespace ruxxCombiner
                     {
                         ProccesNumber(ref num, number / 1000, true);
                         // The form follows the last digit: 21 000 uses "тысяча", 23 000 "тысячи",
-                        // 25 000 "тысяч"; a last digit of 0 also gives "тысяч".
+                        // 25 000 "тысяч"; a last digit of 0, and 11 000 to 19 000, also give "тысяч".
                         if (lastDigit == 1)
                         {
                             num += " тысяча ";

@@ -44,7 +44,7 @@ namespace ASN1
 
             TagClass tagClass = getTagClass(tmpBin);
             TagForm tagForm = getTagForm(tmpBin);
-            byte tag = getTagValue(message);
+            int tag = getTagValue(message);
 
             return new Tag(tagClass, tagForm, tag);
         }
@@ -97,13 +97,13 @@ namespace ASN1
             return tagForm;
         }
 
-        private byte getTagValue(byte[] message)
+        private int getTagValue(byte[] message)
         {
             string tmpBin = ToBinary(message[0]);
             int initPosn = 1;
             byteArray.Add(message[0]);
 
-            byte tagValue = Convert.ToByte(tmpBin.Substring(3, 5), 2);
+            int tagValue = Convert.ToByte(tmpBin.Substring(3, 5), 2);
 
             if (tagValue > 30)
             {
@@ -113,7 +113,7 @@ namespace ASN1
                 {
                     byteArray.Add(message[i]);
                     string newBin = ToBinary(message[i]);
-                    tagValue += Convert.ToByte(newBin.Substring(1, 7), 2);
+                    tagValue = (tagValue << 7) + Convert.ToByte(newBin.Substring(1, 7), 2);
 
                     if (newBin[0] == '0')
                     {

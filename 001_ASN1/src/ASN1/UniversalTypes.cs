@@ -5,8 +5,10 @@ namespace ASN1
 {
     public static class UniversalTypes
     {
+        public enum TagTypes { Integer = TagValues.INTEGER }
+
         //Convert byte[] to int
-        public static int FromByteArrayToInt(byte[] message)
+        public static int FromByteArrayToInt(this byte[] message)
         {
             int result = 1;
 
@@ -215,7 +217,7 @@ namespace ASN1
             return tempRes.Trim();
         }
 
-        public static string GetOctetStringHexCHar(byte[] byteArray)
+        public static string GetOctetStringHexCHar(this byte[] byteArray)
         {
             string tempRes = null;
 
@@ -237,7 +239,7 @@ namespace ASN1
             return tempRes;
         }
 
-        public static bool FromByteArrayToBool(TLV tlv)
+        public static bool FromByteArrayToBool(this TLV tlv)
         {
             if (FromByteArrayToInt(tlv.Value) != 0)
                 return true;
@@ -271,7 +273,7 @@ namespace ASN1
             return EncodedLength;
         }
 
-        //Encode tag octets ****Only for tags value below 31
+        //Encode tag octets; tags above 30 take the high-tag-number form
         private static byte[] EncodeTag(TagClass tagClass, TagForm tagForm, int tagValue)
         {
             string tmpBin = string.Empty;
@@ -291,7 +293,13 @@ namespace ASN1
                 tagArray[0] = Convert.ToByte(Convert.ToInt32(tmpBin, 2));
             }
             else
-                tagArray = new byte[1];
+            {
+                var high = new List<byte> { Convert.ToByte(Convert.ToInt32(class1 + form + "11111", 2)) };
+                for (int shift = 28; shift >= 0; shift -= 7)
+                    if ((tagValue >> shift) != 0 || shift == 0)
+                        high.Add((byte)(((tagValue >> shift) & 0x7F) | (shift > 0 ? 0x80 : 0)));
+                tagArray = high.ToArray();
+            }
 
 
             return tagArray;
@@ -338,7 +346,7 @@ namespace ASN1
                         Convert.ToInt32(generalizaedTime.Hour), Convert.ToInt32(generalizaedTime.Minute), Convert.ToInt32(generalizaedTime.Second));
         }
 
-        public static long bytesToInt(byte[] array)
+        public static long bytesToInt(this byte[] array)
         {
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(array);

@@ -3,7 +3,6 @@ using SIPSorcery.SIP;
 using System;
 using System.Linq;
 using System.Threading;
-using GlobalTypes.Logs;
 
 namespace CallManager.IVR
 {

@@ -1,8 +1,7 @@
-using CallManager.CallComponents;
 using CallManager.Tools;
-using Contracts.IVR;
-using CalLib;
 using GlobalTypes;
+using AppData = GlobalTypes.AppData;
+using Log = GlobalTypes.Log;
 using GlobalTypes.Call;
 using GlobalTypes.Configurations.IVR;
 using GlobalTypes.IVR;
@@ -15,7 +14,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NAudio.CoreAudioApi;
 using DtmfDetection;
-using System.Speech.Recognition;
 using System.Timers;
 
 
@@ -359,7 +357,7 @@ namespace CallManager.IVR
         /// <param name="phoneKey"></param>
         private void InBandDtmfToneCaptured(DtmfTone phoneKey)
         {
-            On_EventDtmfToneDetected(phoneKey.Key);
+            On_EventDtmfToneDetected((PhoneKey)phoneKey.Key);
         }
 
         /// <summary>

@@ -6,8 +6,8 @@ using System;
 using System.Runtime.CompilerServices;
 using LaNet.TCP.TcpConsole;
 using GlobalTypes.Log;
-using GlobalTypes.GlobalDB;
 using GlobalTypes.AppData;
+using AppData = GlobalTypes.AppData;
 using GlobalTypes.Call;
 
 namespace CallManager.IVR
@@ -136,11 +136,11 @@ namespace CallManager.IVR
                 {
                     // Removing the handler before adding it keeps a restarted node from raising
                     // completion twice into this step.
-                    item.EventeNodeCompleted -= new CallManager.IVR.NodeCompleted(NodeCompleted);
+                    item.EventeNodeCompleted -= new NodeCompleted(NodeCompleted);
                     currentNode = item;
                     if (AppData.RegistrationData.LogLevel > 4 || AppData.RegistrationData.LogCategories.Contains(LogCategory.IVR))
                         TcpConsole.WriteLine("Trying to start IVR node " + item.NodeName);
-                    item.EventeNodeCompleted += new CallManager.IVR.NodeCompleted(NodeCompleted); 
+                    item.EventeNodeCompleted += new NodeCompleted(NodeCompleted); 
                     item.StartNode(true);
                     break;
                 }
@@ -159,9 +159,9 @@ namespace CallManager.IVR
             {
                 if (item.NodePoint.EqualToPoint(entryPoint))
                 {
-                    item.EventeNodeCompleted -= new CallManager.IVR.NodeCompleted(NodeCompleted);
+                    item.EventeNodeCompleted -= new NodeCompleted(NodeCompleted);
                     currentNode = item;
-                    item.EventeNodeCompleted += new CallManager.IVR.NodeCompleted(NodeCompleted);
+                    item.EventeNodeCompleted += new NodeCompleted(NodeCompleted);
                     item.StartNode(true);
                     break;
                 }
@@ -209,7 +209,7 @@ namespace CallManager.IVR
         {                        
             // Unsubscribe first so closing or restarting this node cannot deliver a second
             // completion.
-            completedNode.EventeNodeCompleted -= new CallManager.IVR.NodeCompleted(NodeCompleted);
+            completedNode.EventeNodeCompleted -= new NodeCompleted(NodeCompleted);
            
             ivr.call.CallNodeActionsWithCollectedKeys.Add(completedNode.ActionsWithCollectedKeys);
 

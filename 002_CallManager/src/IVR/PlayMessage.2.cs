@@ -1,7 +1,6 @@
 using GlobalTypes;
 using GlobalTypes.Configurations;
 using GlobalTypes.IVR;
-using GlobalTypes.IVR.VAD;
 using GlobalTypes.Log;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;

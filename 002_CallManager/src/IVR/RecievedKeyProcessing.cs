@@ -1,4 +1,3 @@
-using GlobalTypes.GlobalDB;
 using GlobalTypes.IVR;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,5 @@
-using GlobalCallers;
-using GlobalManagers;
 using GlobalTypes.Configurations.SIP;
-using GlobalTypes.Controllers;
 using GlobalTypes.IVR;
-using GlobalTypes.Media;
-using GlobalTypes.MSGQueue;
-using GlobalTypes.SIP;
 using LaNet.TCP.TcpConsole;
 using System;
 using System.Collections.Generic;

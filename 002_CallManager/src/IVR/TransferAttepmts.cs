@@ -1,11 +1,7 @@
 using GlobalTypes.Call;
 using GlobalTypes.Configurations;
 using GlobalTypes.IVR;
-using GlobalTypes.Monitoring;
-using GlobalTypes.Monitoring.Activity;
 using GlobalTypes.Queue.Item;
-using GlobalTypes.Queue.LabelCounter.ItemCounter.TimeoutMode;
-using GlobalTypes.Queue.Position.QueuePosition;
 using GlobalTypes;
 using GlobalTypes.Log;
 using LaNet.TCP.TcpConsole;

@@ -17,7 +17,7 @@ namespace CallManager.IVR
         /// Returns the index in awsPolly.voices of the first configured voice whose language name
         /// contains the language text, or 33 when none matches or the cloud service is off.
         /// </summary>
-        public static int GetAwsVoiceID(AwsPolly awsPolly, string language, AppSettings.Settings settings)
+        public static int GetAwsVoiceID(AwsPolly awsPolly, string language, GlobalTypes.Configurations.AppSettings.Settings settings)
         {
             //AWS
             if (settings.UseAwsTTS == true)
@@ -49,7 +49,7 @@ namespace CallManager.IVR
         /// Picks the first configured installed voice whose Id holds the language code, otherwise
         /// the first installed voice.
         /// </summary>
-        public static InstalledVoice GetWinVoiceID(string language, AppSettings.Settings settings)
+        public static InstalledVoice GetWinVoiceID(string language, GlobalTypes.Configurations.AppSettings.Settings settings)
         {
             //WIN
             ReadOnlyCollection<InstalledVoice> voices;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using CallManager.Media;
 using GlobalTypes;
+using AppData = GlobalTypes.AppData;
 using SIPSorcery.Sys;
 using SIPSorcery.Net;
 

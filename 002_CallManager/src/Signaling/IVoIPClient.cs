@@ -3,24 +3,6 @@ using System;
 
 namespace CallManager.Signaling
 {
-    /// <summary>
-    /// Raised with the account Id once the client is initialized.
-    /// </summary>
-    public delegate void SipClientInitialized(Guid accountId);
-    /// <summary>
-    /// Gives the unique Id assigned to a call.
-    /// </summary>
-    public delegate void UniqueIDAvailableHandler(string uniqueID);
-    /// <summary>
-    /// This event fires when the call on hold
-    /// Pass unique call id for filter
-    /// </summary>
-    public delegate void HoldConfirmed(string callID);
-    /// <summary>
-    /// This event fires when while connect call REFER method present for call certain call abonent
-    /// Pass unique call id for filter
-    /// </summary>
-    public delegate void NotifyOnRefer(string callID);
 
 
 

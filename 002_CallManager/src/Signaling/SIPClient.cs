@@ -16,7 +16,6 @@ namespace CallManager.Signaling
 	using SIPSorcery.SIP.App;    
 	using System.Diagnostics;
 	using GlobalTypes.Call;
-	using GlobalTypes.Cdr;
 	using LaNet.TCP.TcpConsole;    
 	#endregion
 

@@ -3,9 +3,12 @@ using System.Timers;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using NAudio.Dsp;
+using DtmfDetection;
 using DtmfDetection.NAudio;
 using LaNet.TCP.TcpConsole;
 using GlobalTypes;
+using AppData = GlobalTypes.AppData;
+using Log = GlobalTypes.Log;
 using CallManager.Media;
 using CallManager.Signaling;
 

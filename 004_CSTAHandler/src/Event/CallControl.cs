@@ -31,61 +31,61 @@ namespace CSTAHandler.Event
         private void HandleCallControlEvent(CSTAEventReportArgument callContolEventMessage)
         {
              // Order matters only if one report type derives from another; the first match wins.
-             if (callContolEventMessage is CSTAHandler.Protocol.ConferencedEvent)
+             if (callContolEventMessage is CSTAHandler.ConferencedEvent)
             {
-                ConferencedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.ConferencedEvent);
+                ConferencedEvent?.Invoke(callContolEventMessage as CSTAHandler.ConferencedEvent);
             }
-             else if (callContolEventMessage is CSTAHandler.Protocol.ConnectionClearedEvent)
+             else if (callContolEventMessage is CSTAHandler.ConnectionClearedEvent)
             {
                 // Uses the same null check as the other branches, written out in full.
                 if (ConnectionClearedEvent != null)
                 {
-                    ConnectionClearedEvent(callContolEventMessage as CSTAHandler.Protocol.ConnectionClearedEvent);
+                    ConnectionClearedEvent(callContolEventMessage as CSTAHandler.ConnectionClearedEvent);
                 }
             }
-            else if (callContolEventMessage is CSTAHandler.Protocol.DeliveredEvent)
+            else if (callContolEventMessage is CSTAHandler.DeliveredEvent)
             {
-                DeliveredEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.DeliveredEvent);
+                DeliveredEvent?.Invoke(callContolEventMessage as CSTAHandler.DeliveredEvent);
             }
-            else if (callContolEventMessage is CSTAHandler.Protocol.DivertedEvent)
+            else if (callContolEventMessage is CSTAHandler.DivertedEvent)
             {
-                DivertedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.DivertedEvent);
+                DivertedEvent?.Invoke(callContolEventMessage as CSTAHandler.DivertedEvent);
             }
-            else if (callContolEventMessage is CSTAHandler.Protocol.EstablishedEvent)
+            else if (callContolEventMessage is CSTAHandler.EstablishedEvent)
             {
-                EstablishedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.EstablishedEvent);
+                EstablishedEvent?.Invoke(callContolEventMessage as CSTAHandler.EstablishedEvent);
             }
-            else if (callContolEventMessage is CSTAHandler.Protocol.FailedEvent)
+            else if (callContolEventMessage is CSTAHandler.FailedEvent)
             {
-                FailedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.FailedEvent);
+                FailedEvent?.Invoke(callContolEventMessage as CSTAHandler.FailedEvent);
             }
-            else if (callContolEventMessage is CSTAHandler.Protocol.HeldEvent)
+            else if (callContolEventMessage is CSTAHandler.HeldEvent)
             {
-                HeldEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.HeldEvent);
+                HeldEvent?.Invoke(callContolEventMessage as CSTAHandler.HeldEvent);
             }
-             else if (callContolEventMessage is CSTAHandler.Protocol.NetworkReachedEvent)
+             else if (callContolEventMessage is CSTAHandler.NetworkReachedEvent)
              {
-                 NetworkReachedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.NetworkReachedEvent);
+                 NetworkReachedEvent?.Invoke(callContolEventMessage as CSTAHandler.NetworkReachedEvent);
              }
-             else if(callContolEventMessage is CSTAHandler.Protocol.OriginatedEvent)
+             else if(callContolEventMessage is CSTAHandler.OriginatedEvent)
              {
-                 OriginatedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.OriginatedEvent);
+                 OriginatedEvent?.Invoke(callContolEventMessage as CSTAHandler.OriginatedEvent);
              }
-             else if (callContolEventMessage is CSTAHandler.Protocol.QueuedEvent)
+             else if (callContolEventMessage is CSTAHandler.QueuedEvent)
              {
-                 QueuedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.QueuedEvent);
+                 QueuedEvent?.Invoke(callContolEventMessage as CSTAHandler.QueuedEvent);
              }
-            else if (callContolEventMessage is CSTAHandler.Protocol.RetrievedEvent)
+            else if (callContolEventMessage is CSTAHandler.RetrievedEvent)
             {
-                RetrievedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.RetrievedEvent);
+                RetrievedEvent?.Invoke(callContolEventMessage as CSTAHandler.RetrievedEvent);
             }
-            else if (callContolEventMessage is CSTAHandler.Protocol.ServiceInitiatedEvent)
+            else if (callContolEventMessage is CSTAHandler.ServiceInitiatedEvent)
             {
-                ServiceInitiatedEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.ServiceInitiatedEvent);
+                ServiceInitiatedEvent?.Invoke(callContolEventMessage as CSTAHandler.ServiceInitiatedEvent);
             }
-            else if (callContolEventMessage is CSTAHandler.Protocol.TransferredEvent)
+            else if (callContolEventMessage is CSTAHandler.TransferredEvent)
             {
-                TransferredEvent?.Invoke(callContolEventMessage as CSTAHandler.Protocol.TransferredEvent);
+                TransferredEvent?.Invoke(callContolEventMessage as CSTAHandler.TransferredEvent);
             }
             
         }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorEvents
 {
-    class SolbetorReconfigurationEvt : CSTAEventReportArgument
+    public class SolbetorReconfigurationEvt : CSTAEventReportArgument
     {
 
         internal SolbetorReconfigurationEvt(List<ASN1.TLV> tlvlist, ConnectionHandler ch)

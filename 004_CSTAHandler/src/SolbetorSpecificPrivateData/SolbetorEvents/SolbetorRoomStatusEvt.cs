@@ -4,7 +4,7 @@ using CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices;
 
 namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorEvents
 {
-    class SolbetorRoomStatusEvt:CSTAEventReportArgument
+    public class SolbetorRoomStatusEvt:CSTAEventReportArgument
     {
 
          List<TLV> args;

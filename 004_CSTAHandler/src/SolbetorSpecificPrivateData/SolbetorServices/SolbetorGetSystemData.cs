@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using ASN1;
 using CSTAHandler.SolbetorSpecificPrivateData.SolbetorSystemData;
+using ActiveConnection = CSTAHandler;
 
 
 namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
