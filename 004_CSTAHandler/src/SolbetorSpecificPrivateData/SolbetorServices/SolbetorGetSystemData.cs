@@ -289,7 +289,8 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
 
         internal override void getResult(ActiveConnection.Message message)
         {
-            if (message is EscapeServiceResult)
+            // Only the acknowledgement of this request carries its cross-reference.
+            if (message is EscapeServiceResult && (message as EscapeServiceResult).InvokeID == InvokeID)
             {
                 // The cross-reference is decoded only when the result carries system data. With
                 // the Null type, serviceCrossRefID stays null.
@@ -308,14 +309,17 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
 
         public override bool Send()
         {
+            // Subscribe before the request goes out, so segments sent right after the
+            // acknowledgement are seen. Linked replies then reach LinkedReplyRecieved until the
+            // segment flagged lastSegment arrives.
+            ch.Tick += new ActiveConnection.MessageHandler(LinkedReplyRecieved);
             bool ret = base.Send();
             if (ret == true)
             {
-                // Subscribe only after a successful send. Linked replies then reach
-                // LinkedReplyRecieved until the segment flagged lastSegment arrives.
-                ch.Tick += new ActiveConnection.MessageHandler(LinkedReplyRecieved);
                 StartCollectingLinkedReplies();
             }
+            else
+                ch.Tick -= new ActiveConnection.MessageHandler(LinkedReplyRecieved);
             return ret;
         }
 
@@ -355,7 +359,7 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
             // Segments are matched to this request by comparing the cross-reference strings, so
             // replies to other requests on the same connection are ignored. The cross-reference is
             // the one decoded from the positive acknowledgement in getResult.
-            if (solbetorLnkRpl.serviceCrossRefID.ServiceCrossRefString == serviceCrossRefID.ServiceCrossRefString)
+            if (solbetorLnkRpl.serviceCrossRefID.ServiceCrossRefString == serviceCrossRefID?.ServiceCrossRefString)
             {
                 foreach (SolbetorGetSystemDataResp solbetorGetSystemDataResp in solbetorLnkRpl.solbetorGetSystemDataRespList)
                 {
@@ -539,14 +543,14 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
                             break;
                     }
                 }
-            }
-            // The last segment ends the collection and removes the handler from ch.Tick. A new
-            // delegate for the same method unsubscribes the one added in Send, because delegates
-            // compare equal by target and method.
-            if ((message as SolbetorSystemDataLinkedReply).lastSegment)
-            {
-                StopCollectingLinkedReplies();
-                ch.Tick -= new ActiveConnection.MessageHandler(LinkedReplyRecieved);
+                // The last segment of this request ends the collection and removes the handler
+                // from ch.Tick. A new delegate for the same method unsubscribes the one added in
+                // Send, because delegates compare equal by target and method.
+                if (solbetorLnkRpl.lastSegment)
+                {
+                    StopCollectingLinkedReplies();
+                    ch.Tick -= new ActiveConnection.MessageHandler(LinkedReplyRecieved);
+                }
             }
         }
 

@@ -1,0 +1,20 @@
+// Start of the PBX stand-in (see PbxStandIn.cs): PbxStandIn.exe [port] [first-last device] [status seconds]
+using System;
+using System.Threading;
+
+namespace PbxStandIn
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 12001;
+            string[] range = (args.Length > 1 ? args[1] : "100-199").Split('-');
+            int statusSeconds = args.Length > 2 ? int.Parse(args[2]) : 60;
+            PbxStandIn pbx = new PbxStandIn(int.Parse(range[0]), int.Parse(range[1]), statusSeconds, Console.WriteLine);
+            port = pbx.Start(port);
+            Console.WriteLine("PBX stand-in on 127.0.0.1:" + port + ", devices " + range[0] + "-" + range[1] + ", system status every " + statusSeconds + " s");
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
