@@ -1,5 +1,6 @@
 using System;
 using CSTAHandler;
+using Event = CSTAHandler.Event;
 using System.Threading;
 using System.Diagnostics.CodeAnalysis;
  

@@ -9,6 +9,7 @@ using GlobalTypes.Configurations.AppSettings;
 using GlobalTypes.Configurations.SIP;
 using GlobalTypes.Configurations.Users;
 using GlobalTypes.Helpers;
+using GlobalTypes.Integration;
 using GlobalTypes.Interaction;
 using GlobalTypes.Log;
 using GlobalTypes.Queue.Item;
@@ -151,6 +152,7 @@ namespace SyroNix
         private bool disposed;
         private Thread commandThread;
         private System.Timers.Timer licenseTimer;
+        private System.Threading.Timer reconnectTimer;
 
         /// <summary>
         /// File intents sent and not yet acknowledged, by intent id.
@@ -347,6 +349,8 @@ namespace SyroNix
                     {
                         // Ends the remote session: the console starts over and waits for a client.
                         TcpConsole.WriteLine("Session closed.");
+                        // Gives the goodbye time to reach the client before the session ends.
+                        Thread.Sleep(500);
                         Starter.tcpConsole.Stop();
                         Starter.tcpConsole = new TcpConsole("SyroNix", !RegistrationData.IsService);
                         continue;
@@ -440,10 +444,13 @@ namespace SyroNix
             {
                 heartbeatProcessor = new HeartbeatProcessor(this);
                 integrationProcessor = new IntegrationProcessor(this);
+                // The service logs in as the manager's connection test does.
                 GeneralData gd = new GeneralData
                 {
                     serverIP = settings.SrvIP,
                     serverPort = settings.SrvPort.ToString(),
+                    login = "OCM",
+                    psw = "<password>",
                     clientType = "OCM"
                 };
                 cController = new ConnectionController(this, gd);
@@ -459,16 +466,18 @@ namespace SyroNix
             }
             else
             {
-                StartPbxWorker();
+                StartPbxWorker(true);
             }
         }
 
-        private void StartPbxWorker()
+        /// <param name="connectType">true at start; a health state to recreate the PBX handler and
+        /// reconnect until the PBX answers</param>
+        private void StartPbxWorker(object connectType)
         {
             PbxWorker = new PBXWorker(settings, this);
             PBXWorker worker = PbxWorker;
             // The worker retries and reconnects on its own; it runs beside the command line.
-            Thread pbxThread = new Thread(() => worker.CstaConnect(true));
+            Thread pbxThread = new Thread(() => worker.CstaConnect(connectType));
             pbxThread.Name = "PBX Worker Thread";
             pbxThread.IsBackground = true;
             pbxThread.Start();
@@ -479,6 +488,36 @@ namespace SyroNix
             cControllerState = state;
             TcpConsole.WriteLine("Integration server connection state: " + state);
             EventConnectionStateChanged?.Invoke(state, SynchroRequired);
+
+            // A lost link is tried again 5 s later; a failed try reports the loss again.
+            if ((state == ConnectionStates.ConnectionLost || state == ConnectionStates.ServerClosed) && !disposed)
+            {
+                lock (this)
+                {
+                    if (reconnectTimer == null)
+                    {
+                        reconnectTimer = new System.Threading.Timer(ReconnectController, null, Timeout.Infinite, Timeout.Infinite);
+                    }
+                    reconnectTimer.Change(5000, Timeout.Infinite);
+                }
+            }
+        }
+
+        private void ReconnectController(object state)
+        {
+            if (disposed)
+            {
+                return;
+            }
+            TcpConsole.WriteLine("Reconnecting to the integration server at " + settings.SrvIP + ":" + settings.SrvPort + "...");
+            try
+            {
+                cController.Connect(true);
+            }
+            catch (Exception ex)
+            {
+                TcpConsole.WriteLine("Integration server connection error: " + ex.Message);
+            }
         }
 
         /// <summary>
@@ -490,7 +529,9 @@ namespace SyroNix
             PbxWorker?.Close();
             if (!disposed)
             {
-                StartPbxWorker();
+                // The monitors belonged to the closed link: the new one starts them again.
+                //PBXWorker.MOList.Clear();
+                StartPbxWorker(healthState);
             }
         }
 
@@ -1046,6 +1087,7 @@ namespace SyroNix
             }
 
             PbxWorker?.Close();
+            reconnectTimer?.Dispose();
             if (cController != null)
             {
                 cController.ConnectionStateChangedEvent -= CController_ConnectionStateChangedEvent;

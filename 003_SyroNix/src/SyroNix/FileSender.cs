@@ -1,7 +1,6 @@
 using GlobalTypes;
 using GlobalTypes.Configurations.Users;
 using GlobalTypes.Interaction;
-using GlobalTypes.Interaction.RequestQueues;
 using GlobalTypes.Queue.Item;
 using GlobalTypes.Queue.Queue;
 using LaNet.TCP.TcpConsole;

@@ -6,7 +6,6 @@ using GlobalTypes.Configurations;
 using GlobalTypes.Configurations.AppSettings;
 using GlobalTypes.Configurations.SIP;
 using GlobalTypes.Configurations.Users;
-using GlobalTypes.Serialization;
 using Newtonsoft.Json;
 using System;
 using IoPath = System.IO.Path;
@@ -22,7 +21,6 @@ using static GlobalTypes.AppData.RegistrationData;
 using static System.Environment;
 using Microsoft.Win32;
 using GlobalTypes.Log;
-using SyroNix.Resources;
 
 
 #endregion

@@ -1,7 +1,6 @@
 using GlobalTypes;
 using GlobalTypes.Configurations.Users;
 using GlobalTypes.Interaction;
-using GlobalTypes.Interaction.RequestQueues;
 using GlobalTypes.Queue;
 using GlobalTypes.Queue.Item;
 using GlobalTypes.Queue.Queue;
@@ -21,6 +20,7 @@ using System.Threading;
 using System.Timers;
 using Timer = System.Timers.Timer;
 using CallManager;
+using Call = GlobalTypes.Call;
 
 namespace SyroNix
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CSTAHandler;
 using BinaryObjectSerialization = GlobalTypes.Configurations.BinaryObjectSerialization;
+using SolbetorSpecificPrivateData = CSTAHandler.SolbetorSpecificPrivateData;
 
 namespace SyroNix
 {

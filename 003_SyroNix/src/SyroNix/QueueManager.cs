@@ -22,6 +22,8 @@ using SyroNix.HR_Timer;
 using WebSockets.Server;
 
 using TcpConsole = LaNet.TCP.TcpConsole.TcpConsole;
+using Queue = GlobalTypes.Queue.Queue;
+using AppData = GlobalTypes.AppData;
 
 namespace SyroNix
 {

@@ -13,14 +13,13 @@ using System.Linq;
 using System.Threading;
 using GlobalTypes.TTS;
 using GlobalTypes.Queue;
+using Queue = GlobalTypes.Queue.Queue;
 using static System.Environment;
 using LaNet.TCP.TcpConsole;
 using System.Collections.Concurrent;
 using GlobalTypes.Configurations.AppSettings;
 using System.Xml.Serialization;
-using GlobalTypes.Serialization;
 using SyroNix.CLI;
-using SyroNix.Resources;
 
 
 #endregion
@@ -401,7 +400,7 @@ namespace SyroNix
             {
                 core.queueManager.IsRunning = false;
                 TcpConsole.WriteLine("\r\nThere are not any items in queue! Queue has to be finalized.");
-                core.queueManager.FinalizeQueue();
+                core.queueManager.FinalizeQueue(0, true);
                 core.queueManager.ManagerQueueState = Queue.QueueStates.Finalized;
                 return n;
             }

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using GlobalTypes;
+using Queue = GlobalTypes.Queue;
+using Call = GlobalTypes.Call;
 
 namespace SyroNix
 {

@@ -126,7 +126,7 @@ namespace GlobalTypes.DB {
             updatereport = "UPDATE " + settings.MS_TableName.ToLower().Replace("input", "report")
                       + " SET AnsweredPhone =@answeredphone,AnswerTime =@answertime,Attempts = @attempts,State = @state,ListenedTime_ms =@listenedtime_ms,ErrorCode = @errorcode,IsConfirmed = @isconfirmed,RecordFile = @recordfile,StartTime = @starttime,EnteredButtons =@enteredbuttons,CollectedKeys =@collectedkeys,IsTransfered = @istransfered,TransferDest = @transferdest,IsNewState = @isnewstate" + updRequestId + " WHERE ItemId = ";
             // PostgreSQL variant of updatereport with quoted column names. It carries no RequestId
-            // fragment, and the PostgreSQL parameter setters add no @RequestId.
+            // fragment.
             pgupdatereport = "UPDATE " + settings.MS_TableName.ToLower().Replace("input", "report")
                       + " SET \"AnsweredPhone\" =@answeredphone,\"AnswerTime\" =@answertime,\"Attempts\" = @attempts,\"State\" = @state,\"ListenedTime_ms\" =@listenedtime_ms,\"ErrorCode\" = @errorcode,\"IsConfirmed\" = @isconfirmed,\"RecordFile\" = @recordfile,\"StartTime\" = @starttime,\"EnteredButtons\" = @enteredbuttons,\"CollectedKeys\" = @collectedkeys,\"IsTransfered\" = @istransfered,\"TransferDest\" = @transferdest,\"IsNewState\" = @isnewstate WHERE \"ItemId\" = ";
             insertreport = "INSERT into " + settings.MS_TableName.ToLower().Replace("input", "report")
@@ -531,6 +531,9 @@ namespace GlobalTypes.DB {
                 command.Parameters.AddWithValue("@IsTransfered", Convert.ToInt16(item.QueueItemCall.IsTransfered));
                 command.Parameters.AddWithValue("@TransferDest", item.QueueItemCall.TransferDestination);
                 command.Parameters.AddWithValue("@IsNewState", Convert.ToInt16(true));
+                if (!string.IsNullOrEmpty(requestId)) {
+                    command.Parameters.AddWithValue("@RequestId", item.QueueItemInfo.RequestId);
+                }
             }
         }
         /// <summary>
@@ -616,6 +619,9 @@ namespace GlobalTypes.DB {
                 command.Parameters.AddWithValue("@ItemId", "");
                 command.Parameters.AddWithValue("@EnqueueTime", queueData.StartTime);
                 command.Parameters.AddWithValue("@IsNewState", Convert.ToInt16(true));
+                if (!string.IsNullOrEmpty(requestId)) {
+                    command.Parameters.AddWithValue("@RequestId", DBNull.Value);
+                }
             }
         }
 
@@ -721,6 +727,9 @@ namespace GlobalTypes.DB {
                 command.Parameters.AddWithValue("@confirmbutton", item.QueueItemOptions.ConfirmButton);
                 command.Parameters.AddWithValue("@itemstart", item.QueueItemStart);
                 command.Parameters.AddWithValue("@isrecordrequired", item.QueueItemOptions.RecordRequired);
+                if (!string.IsNullOrEmpty(requestId)) {
+                    command.Parameters.AddWithValue("@RequestId", item.QueueItemInfo.RequestId);
+                }
                 command.Parameters.AddWithValue("@State", 1);
             }
         }

@@ -89,7 +89,7 @@ namespace GlobalTypes.IVR
         /// key wait time. The node keeps no wait-for-sound time, so TimeWhileWaitForSounFileFinish
         /// is not stored.
         /// </summary>
-        public IvrNodeBase(bool recordRequired, IvrNodePoint nodePoint, string FilePath, string TextToSpeech, List<IvrAction> actions, string description, int waitDtmfTimout = 5000, int TimeWhileWaitForSounFileFinish = 0, ExitPointer exitPointer = null, string language = "en")
+        public IvrNodeBase(bool recordRequired, IvrNodePoint nodePoint, string FilePath, string TextToSpeech, List<IvrAction> actions, string description, int waitDtmfTimout, int TimeWhileWaitForSounFileFinish = 0, ExitPointer exitPointer = null, string language = "en")
             : this(recordRequired, nodePoint, FilePath, TextToSpeech, actions, description, keyWaitTime: waitDtmfTimout, language: language, exitPointers: exitPointer)
         {
         }

@@ -53,7 +53,7 @@ namespace LaNet.TCP
         }
 
         /// <summary>
-        /// Connects, starts receiving and raises ServerActionEvt; false (after ExceptionEvent) on failure.
+        /// Connects, raises ServerActionEvt and starts receiving; false (after ExceptionEvent) on failure.
         /// </summary>
         public bool Connect(string serverIp, int serverPort)
         {
@@ -69,10 +69,11 @@ namespace LaNet.TCP
                 return false;
             }
             Socket s = socket;
+            // The listeners set up for the link before the first message can arrive.
+            ServerActionEvt?.Invoke(SocketID, "Connected");
             Thread receiver = new Thread(() => ReceiveLoop(s));
             receiver.IsBackground = true;
             receiver.Start();
-            ServerActionEvt?.Invoke(SocketID, "Connected");
             return true;
         }
 

@@ -20,7 +20,6 @@ using GlobalTypes;
 using GlobalTypes.Configurations;
 using GlobalTypes.Configurations.IVR;
 using GlobalTypes.Configurations.SIP;
-using GlobalTypes.Configurations.SIP.BralerioAccounts;
 using GlobalTypes.Call;
 using GlobalTypes.DB;
 using GlobalTypes.Queue;
@@ -32,23 +31,14 @@ using GlobalTypes.TTS;
 
 using lcra;
 using log4net;
-using lc;
 using NAudio;
 using Newtonsoft.Json;
-using SyroNix.Security;
-using SyroNix.Database;
-using SyroNix.Sounds;
 using Wave = NAudio.Wave;
 using LaNet.TCP.TcpConsole;
 using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 
-using BralerioNG.Events;
-using BralerioNG.Events.EventArgs;
-using BralerioNG.Sounds;
-using BralerioNG;
 using CallManager;
 using CallManager.IVR;
-using CallManager.CaCa;
 using CallManager.Signaling;
 
 namespace SyroNix.CLI
@@ -814,7 +804,7 @@ namespace SyroNix.CLI
                         }
                         break;
                     case "MS CLEAR":
-                        NodesMemoryStreamsCollection.ByteArrayCollection.Clear();
+                        NodesMemoryStreamsCollection.ByteArrayCollection?.Clear();
                         break;
                     case "PARSE REASON":
                         LaNet.TCP.TcpConsole.TcpConsole.WriteLine("Enter Reason Header string:");
@@ -1058,7 +1048,7 @@ namespace SyroNix.CLI
                                 CallManager.CallManager cM = new CallManager.CallManager(core.settings, Core.ocm_SIP_Accounts[accToRegister]);
                                 if (cM.synchroDataProvider != null)
                                 {
-                                    cM.synchroDataProvider.EventCallDataRequest += new BralerioCallDataRequestHandler(core.SynchroDataProvider_EventCallDataRequest);
+                                    cM.synchroDataProvider.EventCallDataRequest += new SynchroDataProvider.BralerioCallDataRequestHandler(core.SynchroDataProvider_EventCallDataRequest);
                                 }
                                 cM.sipClient.EventSipClientInitialized += delegate (Guid accountID)
                                 {
@@ -1401,6 +1391,7 @@ namespace SyroNix.CLI
                                 Call calltocom = new Call(new QueueItem())
                                 {
                                     VariableString = variables,
+                                    IvrScenario = "default",
                                 };
                                 IVR ivrc = new IVR(null, "222222", calltocom);                                
                                 IvrNode ivrNode = new IvrNode()

@@ -1,5 +1,7 @@
 using CallManager;
 using GlobalTypes;
+using AppData = GlobalTypes.AppData;
+using Log = GlobalTypes.Log;
 using BinaryObjectSerialization = GlobalTypes.Configurations.BinaryObjectSerialization;
 using LaNet.TCP.TcpConsole;
 using LaNet.Utilits;

@@ -5,7 +5,6 @@ using System.Text;
 using SimHttpServer;
 using SimHttpServer.Models;
 using SimHttpServer.RouteHandlers;
-using OCMLogger;
 
 namespace WebSockets.Server
 {

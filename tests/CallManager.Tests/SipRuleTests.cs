@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using CallManager.Media;
+using GlobalTypes.Configurations.SIP;
+using NAudio.Wave;
+using SIPSorcery.Net;
+using Xunit;
+
+namespace CallManagerTests
+{
+    /// <summary>
+    /// The SIP and media rules the call jobs rest on: the digest answer to a challenge, the SDP
+    /// offer and how an answer is applied, a transaction that gets no answer, a datagram that is
+    /// no SIP message.
+    /// </summary>
+    public class SipRuleTests
+    {
+        public SipRuleTests()
+        {
+            Env.Start();
+        }
+
+        private static string Register(CallManager.CallManager callManager)
+        {
+            BlockingCollection<string> results = new BlockingCollection<string>();
+            callManager.EventRegistrationResultReceived += (result, id) => results.Add(result);
+            callManager.Register(null);
+            string first;
+            return results.TryTake(out first, 10000) ? first : null;
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefusedByTheRegistrar()
+        {
+            using (Sipp sipp = new Sipp("registrar.xml"))
+            {
+                SipAccount account = Env.Account(sipp.Port);
+                account.Password = "wrong";
+                CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), account);
+                try
+                {
+                    Assert.True(Env.WaitFor(() => callManager.sipClient.sipConnections != null, 2000));
+                    Assert.Equal("Registration Failure", Register(callManager));
+                    Assert.Equal(RegisterStates.RegisterFailed, account.RegisterState);
+                    Assert.Contains(sipp.Received, m => m.Contains("Authorization: Digest") && m.Contains("username=\"100\""));
+                }
+                finally
+                {
+                    callManager.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void DatagramThatIsNoSipMessageIsDropped()
+        {
+            using (Sipp sipp = new Sipp("registrar.xml"))
+            {
+                CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(sipp.Port));
+                try
+                {
+                    Assert.True(Env.WaitFor(() => callManager.sipClient.sipConnections != null, 2000));
+                    IPEndPoint sipEndPoint = callManager.sipClient.SIPClientTransport.GetDefaultSIPEndPoint().GetIPEndPoint();
+                    using (UdpClient sender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                    {
+                        byte[] garbage = Encoding.ASCII.GetBytes("INVITE nonsense\r\nVia: ?\r\n\r\n\u0001\u0002");
+                        sender.Send(garbage, garbage.Length, sipEndPoint);
+                    }
+
+                    Assert.Equal("Registered", Register(callManager));
+                }
+                finally
+                {
+                    callManager.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void OfferNamesTheLegsMediaAndTheAnswerDecidesWhereAndHowItIsSent()
+        {
+            CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(5999));
+            MediaManager media = new MediaManager(callManager);
+            media.NewCall("200", false);
+            using (UdpClient callee = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                try
+                {
+                    string offerText = media.GetSDP(false).ToString();
+                    SDP offer = SDP.ParseSDPDescription(offerText);
+                    Assert.Equal("127.0.0.1", offer.Connection.ConnectionAddress);
+                    Assert.Equal(media._rtpManager.LocalPort, offer.Media[0].Port);
+                    Assert.Equal(new[] { 0, 8, 101 }, offer.Media[0].MediaFormats.Select(f => f.FormatID).Take(3).ToArray());
+                    SDPMediaFormat events = offer.Media[0].MediaFormats.First(f => f.FormatID == 101);
+                    Assert.Equal("event", events.Name);
+                    Assert.Equal("telephone-event/8000", events.FormatAttribute);
+                    Assert.Equal("0-15", events.FormatParameterAttribute);
+                    Assert.Contains("a=sendrecv", offerText);
+
+                    int port = ((IPEndPoint)callee.Client.LocalEndPoint).Port;
+                    media.SetRemoteSDP(SDP.ParseSDPDescription("v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio " + port +
+                        " RTP/AVP 8 96\r\na=rtpmap:8 PCMA/8000\r\na=rtpmap:96 telephone-event/8000\r\na=fmtp:96 0-15\r\n"));
+                    media._audioChannel.AudioSampleAvailable(this, new WaveInEventArgs(new byte[320], 0));
+                    media._audioChannel.AudioSampleAvailable(this, new WaveInEventArgs(new byte[] { 5, 0x0A, 0, 0xA0 }, 0), 101);
+
+                    callee.Client.ReceiveTimeout = 2000;
+                    IPEndPoint from = null;
+                    byte[] audio = callee.Receive(ref from);
+                    byte[] key = callee.Receive(ref from);
+                    Assert.Equal(8, audio[1] & 0x7F);
+                    Assert.Equal(12 + 160, audio.Length);
+                    Assert.Equal(0x80 | 96, key[1]);
+                    Assert.Equal(5, key[12]);
+                }
+                finally
+                {
+                    media.EndCall();
+                    callManager.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void InviteWithoutAnswerIsRepeatedThenGivenUp()
+        {
+            using (UdpClient silentServer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                int invites = 0;
+                new Thread(() =>
+                {
+                    IPEndPoint from = null;
+                    try
+                    {
+                        while (true)
+                        {
+                            if (Encoding.ASCII.GetString(silentServer.Receive(ref from)).StartsWith("INVITE "))
+                                Interlocked.Increment(ref invites);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }) { IsBackground = true }.Start();
+
+                CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(((IPEndPoint)silentServer.Client.LocalEndPoint).Port));
+                ManualResetEvent ended = new ManualResetEvent(false);
+                callManager.EventCallManagerCallEnd += item => ended.Set();
+                try
+                {
+                    callManager.Call("200");
+                    Assert.False(ended.WaitOne(25000));
+                    Assert.True(ended.WaitOne(15000));
+                    Assert.InRange(invites, 6, 7);
+                    Assert.Empty(callManager.sipClient.sipConnections);
+                }
+                finally
+                {
+                    callManager.Dispose();
+                }
+            }
+        }
+    }
+}

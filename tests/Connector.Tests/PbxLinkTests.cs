@@ -1,0 +1,110 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using CSTAHandler;
+using GlobalTypes.AppData;
+using GlobalTypes.Integration;
+using SyroNix;
+using Xunit;
+
+namespace Connector.Tests
+{
+    /// <summary>
+    /// SyroNix's PBX worker, started by the core from the settings, against the PBX stand-in
+    /// (devices 100-199).
+    /// </summary>
+    public class PbxLinkTests
+    {
+        public PbxLinkTests()
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            // Monitors of the cores of earlier tests.
+            PBXWorker.MOList.Clear();
+        }
+
+        private static bool Monitored(string device)
+        {
+            return PBXWorker.MOList.ToList().Any(m => m.DirectoryNumber == device);
+        }
+
+        [Fact]
+        public void WorkerMonitorsTheCallManagersExtensionAndMatchesItsCall()
+        {
+            PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 60, null);
+            int port = pbx.Start(0);
+            using (new ProgramFolder(false, port))
+            using (ConsoleCapture console = new ConsoleCapture())
+            {
+                RegistrationData.timeDelta = TimeSpan.FromHours(5);
+                Core core = new Core("", false, false);
+                try
+                {
+                    // Connected: the delta to the PBX's clock is taken.
+                    Assert.True(Wait.Until(() => RegistrationData.timeDelta < TimeSpan.FromSeconds(1), 10000), console.Text);
+                    Assert.True(core.PbxWorker.pbxHandler.IsConnected);
+
+                    // Behind the licence check: the test grants one channel itself.
+                    core.settings.ocm = 1;
+                    Assert.Equal(1, core.SetActiveCallManagers(1));
+                    Assert.True(Wait.Until(() => Monitored("101"), 10000), console.Text);
+
+                    // What the call manager records when its call to 102 starts; the PBX then
+                    // reports the call originated at 101.
+                    CallManager.CallManager cm = core.ActiveCallManagers[0];
+                    cm.cstaSynchroData = new CstaSynchroData(-1, "101", "102", cm.AccountID, DateTime.Now, string.Empty);
+                    ConnectionID call = new MakeCall(new DeviceObject("101"), new DeviceObject("102"), core.PbxWorker.pbxHandler.ch).MakeMakeCall();
+                    Assert.NotNull(call);
+                    Assert.True(Wait.Until(() => cm.cstaSynchroData.CallID == call.CallID.CallId, 5000), console.Text);
+
+                    console.Type("GET SYNCHRO REQUESTS");
+                    console.Type("GET TIME DELTA");
+                    Assert.True(console.WaitFor("Time delta between this machine and PBX is: " + RegistrationData.timeDelta, 5000), console.Text);
+                    Assert.Contains("Request:\n\t101\n\t102\n\t" + call.CallID.CallId + "\n\tActive: True", console.Text.Replace("\r\n", "\n"));
+                }
+                finally
+                {
+                    core.Dispose();
+                    pbx.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void LostPbxLinkRestartsTheWorkerAndItsMonitors()
+        {
+            // System status every second; the worker's watchdog waits 1 s + 3 s.
+            PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 1, null);
+            int port = pbx.Start(0);
+            using (new ProgramFolder(false, port, 1000))
+            using (ConsoleCapture console = new ConsoleCapture())
+            {
+                Core core = new Core("", false, false);
+                try
+                {
+                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 10000), console.Text);
+                    core.settings.ocm = 1;
+                    core.SetActiveCallManagers(1);
+                    Assert.True(Wait.Until(() => Monitored("101"), 10000), console.Text);
+                    PBXWorker first = core.PbxWorker;
+
+                    pbx.Stop();
+                    string monitorStarted = null;
+                    pbx = new PbxStandIn.PbxStandIn(100, 199, 1, s => { if (s.EndsWith("started on 101")) monitorStarted = s; });
+                    pbx.Start(port);
+
+                    Assert.True(Wait.Until(() => core.PbxWorker != first, 10000), console.Text);
+                    Assert.Contains("PBX link problem: systemStatusExpired", console.Text);
+                    // The new link monitors the extension again.
+                    Assert.True(Wait.Until(() => monitorStarted != null && Monitored("101"), 10000), console.Text);
+                    Assert.True(core.PbxWorker.pbxHandler.IsConnected);
+                }
+                finally
+                {
+                    core.Dispose();
+                    pbx.Stop();
+                }
+            }
+        }
+    }
+}

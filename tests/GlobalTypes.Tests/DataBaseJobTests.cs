@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using GlobalTypes.Configurations;
+using GlobalTypes.Configurations.AppSettings;
+using GlobalTypes.DB;
+using GlobalTypes.IVR;
+using GlobalTypes.Queue.Queue;
+using Xunit;
+
+namespace GlobalTypes.Tests
+{
+    public class DataBaseJobTests
+    {
+        private const string Columns = "\"Callee\" text, \"CalleeId\" text, \"Queue\" text, \"QueueId\" text, \"Phones\" text, \"GroupName\" text, \"Priority\" text, \"Variables\" text, \"Prefix\" text, \"RingTime\" text, \"PauseTime\" text, \"Scenario\" text, \"Attempts\" text, \"ListenPercents\" text, \"ConfirmButton\" text, \"ItemStart\" text, \"IsRecordRequired\" text, \"RequestId\" text";
+
+        [SkippableFact]
+        public void QueueIsWrittenToTheInputTableReadBackAndReported()
+        {
+            using (var pg = new PgServer())
+            using (var dir = new WorkDir())
+            {
+                pg.Execute("CREATE TABLE ocm_input (id serial, " + Columns + ", \"State\" integer, \"IsAppend\" boolean)");
+                pg.Execute("CREATE TABLE ocm_report (" + Columns + ", \"ItemId\" text, \"QueueStart\" text, \"QueueEnd\" text, \"QueueItems\" text, \"AnsweredPhone\" text, \"AnswerTime\" text, \"State\" text, \"ListenedTime_ms\" text, \"ErrorCode\" text, \"IsConfirmed\" text, \"RecordFile\" text, \"EnqueueTime\" text, \"StartTime\" text, \"EnteredButtons\" text, \"CollectedKeys\" text, \"IsTransfered\" text, \"TransferDest\" text, \"IsNewState\" text)");
+                pg.Execute("CREATE TABLE ocm_userkeys (userid text, keys text)");
+                pg.Execute("INSERT INTO ocm_userkeys VALUES ('0601', '1234')");
+
+                var settings = new Settings
+                {
+                    UseDB = true, UseMS_DB = false, PG_IP = pg.Host, PG_Port = pg.Port, PG_Login = pg.User,
+                    PG_BaseName = pg.Database, PG_TableName = "ocm_input", MS_TableName = "ocm_input"
+                };
+                new DataBaseJob(settings);
+                DataBaseJob.SetupPG_DataBaseConnectionString();
+                Assert.Contains("Phones", DataBaseJob.GetDataBaseFields("ocm_input").Rows.Cast<DataRow>().Select(r => r["Column_Name"].ToString()));
+
+                File.WriteAllText("q.csv", "CALLEENAME,ITEMPHONESSTRING,SCENARIONAME,TRIES\r\nAnn,0601;0602,greet,4\r\nBob,0603,greet,2\r\n", Encoding.UTF8);
+                foreach (var item in CsvWorker.ImportQueue("q.csv", settings))
+                    Assert.Equal("OK", DataBaseJob.ProcessItemInput(item));
+
+                DataTable fresh = DataBaseJob.GetNewItems("ocm_input");
+                Assert.Equal(2, fresh.Rows.Count);
+                Assert.Equal(0L, pg.Scalar("SELECT count(*) FROM ocm_input WHERE \"State\" = 1"));   // taken
+                Assert.Empty(DataBaseJob.GetNewItems("ocm_input").Rows.Cast<DataRow>());
+
+                var items = new DataTableWorker().ImportQueue(fresh, settings);
+                Assert.Equal(new[] { "Ann", "Bob" }, items.Select(i => i.QueueItemInfo.CalleeName));
+                Assert.Equal("0601;0602", items[0].QueueItemInfo.ItemPhonesString);
+                Assert.Equal(4, items[0].QueueItemOptions.Tries);
+
+                var queue = new QueueData { QueueName = "camp", QueueID = Guid.NewGuid(), StartTime = DateTime.Now.AddMinutes(-1), EndTime = DateTime.Now, ItemsQty = 2, State = QueueStates.finished };
+                string reported = null;
+                DataBaseJob.EventDatabaseReportCompleted += name => reported = name;
+                DataBaseJob.ProcessQueueData(queue, true);
+                Assert.Equal(pg.Database, reported);
+                Assert.Equal("2", pg.Scalar("SELECT \"QueueItems\" FROM ocm_report WHERE \"Queue\" = 'camp'"));
+
+                Assert.True(IvrGlobalEvents.OnEventDB_ValidationRequested(new List<PhoneKey> { PhoneKey.One, PhoneKey.Two, PhoneKey.Three, PhoneKey.Four, PhoneKey.Hash }, "0601"));
+                Assert.False(IvrGlobalEvents.OnEventDB_ValidationRequested(new List<PhoneKey> { PhoneKey.One, PhoneKey.Two }, "0601"));
+            }
+        }
+    }
+}

@@ -1,0 +1,228 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Net.Sockets;
+using System.Threading;
+using GlobalTypes.Extensions;
+using SyroNix.CLI;
+using Xunit;
+using TcpConsole = LaNet.TCP.TcpConsole.TcpConsole;
+
+namespace SyroNix.Tests
+{
+    public class CoreTests
+    {
+        public CoreTests()
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+        }
+
+        [Fact]
+        public void ConsoleModeStartsUnlicensedRunsTypedCommandsAndQuits()
+        {
+            using (new ProgramFolder())
+            {
+                ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SyroNix.exe") + "\" console")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true,
+                    StandardOutputEncoding = Encoding.UTF8
+                };
+                start.EnvironmentVariables["MONO_IOMAP"] = "all";
+                StringBuilder output = new StringBuilder();
+                using (Process program = Process.Start(start))
+                {
+                    program.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+                    program.BeginOutputReadLine();
+                    Func<string> text = () => { lock (output) return output.ToString(); };
+                    try
+                    {
+                        Assert.True(Wait.Until(() => text().Contains("Ready."), 30000), text());
+                        program.StandardInput.Write("HELP\nTEST ROM\n21\nn\nGET LIC\nNO SUCH COMMAND\n");
+                        program.StandardInput.Flush();
+                        Assert.True(Wait.Until(() => text().Contains("Unknown command: NO SUCH COMMAND"), 20000), text());
+                        program.StandardInput.Write("QUIT\n");
+                        program.StandardInput.Flush();
+                        Assert.True(program.WaitForExit(20000), text());
+                        Assert.Equal(0, program.ExitCode);
+                    }
+                    finally
+                    {
+                        if (!program.HasExited) program.Kill();
+                    }
+
+                    string all = text();
+                    Assert.Contains("License Not Found", all);
+                    Assert.Contains("QUEUE OPEN", all);
+                    Assert.Contains("douăzeci și unu", all);
+                    Assert.Contains("LNF", all);
+                    Assert.Contains("Stopping...", all);
+                }
+            }
+        }
+
+        [Fact]
+        public void TestRomSpellsNumbersInRomanian()
+        {
+            using (new ProgramFolder())
+            using (ConsoleCapture console = new ConsoleCapture("0\nn\n21\nn\n1001.5\ny\n"))
+            {
+                Core core = new Core("", true, false);
+                try
+                {
+                    Assert.True(Commander.Command("TEST ROM", core));
+                    Assert.True(Commander.Command("TEST ROM", core));
+                    Assert.True(Commander.Command("test rom", core));
+                    string text = console.Text;
+                    Assert.Contains("\nzero", text);
+                    Assert.Contains("douăzeci și unu", text);
+                    Assert.Contains("o mie unu lei și cincizeci de bani", text);
+                }
+                finally
+                {
+                    core.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void RomanianWordsFollowGenderAndDeRules()
+        {
+            Assert.Equal("douăsprezece mii", Conversie.ConversieNumarIntreg(12000));
+            Assert.Equal("douăzeci și una de mii trei sute doi", Conversie.ConversieNumarIntreg(21302));
+            Assert.Equal("două milioane", Conversie.ConversieNumarIntreg(2000000));
+            Assert.Equal("o sută de lei", Conversie.ConversieNumarDouble(100, true));
+            Assert.Equal("un leu și un ban", Conversie.ConversieNumarDouble(1.01, true));
+            Assert.Equal("minus cinci virgulă zero cinci", Conversie.ConversieNumarDouble(-5.05, false));
+        }
+
+        [Fact]
+        public void UnknownCommandIsRefused()
+        {
+            using (new ProgramFolder())
+            using (new ConsoleCapture(""))
+            {
+                Core core = new Core("", true, false);
+                try
+                {
+                    Assert.False(Commander.Command("NO SUCH COMMAND", core));
+                }
+                finally
+                {
+                    core.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void CallManagersAreCappedByTheLicence()
+        {
+            using (new ProgramFolder())
+            using (ConsoleCapture console = new ConsoleCapture(""))
+            {
+                Core core = new Core("", true, false);
+                try
+                {
+                    Assert.True(Core.ocm_SIP_Accounts.Count > 0);
+                    Assert.True(Commander.Command("ACTIVATE CM", core));
+                    Assert.Contains("Number of CM activated: 0", console.Text);
+
+                    // Behind the check: the test grants one channel itself.
+                    core.settings.ocm = 1;
+                    bool deactivated = false;
+                    core.EventCallManagersDeactivated += byUser => deactivated = true;
+                    Assert.Equal(1, core.SetActiveCallManagers(int.MaxValue));
+                    Assert.Equal(1, core.SetActiveCallManagers(int.MaxValue));
+                    Assert.Equal(1, core.ResetActiveCallManagers(false));
+                    Assert.True(deactivated);
+                    Assert.Empty(core.ActiveCallManagers);
+                }
+                finally
+                {
+                    core.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void PacketTimerTicksWhileStartedFromTheCommandLine()
+        {
+            using (new ProgramFolder())
+            using (ConsoleCapture console = new ConsoleCapture(""))
+            {
+                Core core = new Core("", true, false);
+                int ticks = 0;
+                GlobalEvents.EventPacketTimerTick += Count;
+                try
+                {
+                    Assert.True(Commander.Command("HR TIMER START", core));
+                    Assert.True(Commander.Command("HR TIMER GET STATE", core));
+                    Assert.Contains("Packet timer is running", console.Text);
+                    Assert.True(Wait.Until(() => ticks >= 5, 2000));
+
+                    Assert.True(Commander.Command("HR TIMER STOP", core));
+                    int stoppedAt = ticks;
+                    Thread.Sleep(200);
+                    Assert.Equal(stoppedAt, ticks);
+                    Assert.False(core.queueManager.highResolutionTimer.IsRunning);
+                }
+                finally
+                {
+                    GlobalEvents.EventPacketTimerTick -= Count;
+                    core.Dispose();
+                }
+
+                void Count(object sender, HighResolutionTimerElapsedEventArgs e)
+                {
+                    Interlocked.Increment(ref ticks);
+                }
+            }
+        }
+
+        [Fact]
+        public void ChangedSettingsFileIsReloadedWithTheLicensedLimits()
+        {
+            using (ProgramFolder folder = new ProgramFolder())
+            using (new ConsoleCapture(""))
+            {
+                Core core = new Core("", true, false);
+                try
+                {
+                    Assert.Equal(1, core.settings.LogLevel);
+                    folder.EditSettings("<LogLevel>1</LogLevel>", "<LogLevel>3</LogLevel>");
+                    Assert.True(Wait.Until(() => core.settings.LogLevel == 3, 10000));
+                    // The file holds no licensed values: the reloaded settings get the licence's again.
+                    Assert.Equal(0, core.settings.ocm);
+                }
+                finally
+                {
+                    core.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void DisposeStopsConsoleWebServerAndWatchers()
+        {
+            using (ProgramFolder folder = new ProgramFolder())
+            using (ConsoleCapture console = new ConsoleCapture(""))
+            {
+                Core core = new Core("", false, false);
+                using (new TcpClient("127.0.0.1", folder.WebPort))
+                {
+                }
+
+                core.Dispose();
+
+                Assert.Null(TcpConsole.Current);
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", folder.WebPort));
+                folder.EditSettings("<LogLevel>1</LogLevel>", "<LogLevel>3</LogLevel>");
+                Thread.Sleep(1500);
+                Assert.Equal(1, core.settings.LogLevel);
+            }
+        }
+    }
+}
