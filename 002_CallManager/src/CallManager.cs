@@ -172,7 +172,7 @@ namespace CallManager
         //if true - current call is a test call for ivr. Answer request from remote party must be at once!
         bool ivrMode = false;
 
-        //if true - we are performing consultation call - and answer request from remote party must be at once
+        //if true - we are performing consultation call - and answer request from remote party must be at once (set by the IVR node that starts a transfer)
         internal bool isTransfering = false;
 
         #region events

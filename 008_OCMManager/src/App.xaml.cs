@@ -1,7 +1,4 @@
-using GlobalTypes.CRM;
 
-using static GlobalTypes.CRM.DORDALIO_OCM;
-using static GlobalTypes.CRM.OCM;
 
 
 using GlobalTypes.Configurations.AppSettings;

@@ -11,7 +11,6 @@ using GlobalTypes.TTS;
 using ObjectToXmlSerialization = GlobalTypes.Configurations.XmlObjectSerialization;
 using LaNet.Settings.Lic;
 using LaNet.Utilits;
-using OCM_Manager.AddEditForms;
 using OCM_Manager.Adjust;
 using OCM_Manager.Helpers;
 using OCM_Manager.Subforms;

@@ -117,12 +117,19 @@ namespace System.Speech.Synthesis
             string[] parts = language.Split('-');
             for (int n = Math.Min(parts.Length, 2); n > 0; n--)
             {
+                CultureInfo c;
                 try
                 {
-                    CultureInfo c = CultureInfo.GetCultureInfo(string.Join("-", parts, 0, n));
-                    return c.IsNeutralCulture ? CultureInfo.CreateSpecificCulture(c.Name) : c;
+                    c = CultureInfo.GetCultureInfo(string.Join("-", parts, 0, n));
                 }
-                catch (ArgumentException) { }
+                catch (ArgumentException) { continue; }
+                if (!c.IsNeutralCulture)
+                    return c;
+                try
+                {
+                    return CultureInfo.CreateSpecificCulture(c.Name);
+                }
+                catch (Exception) { return c; }   // Mono has no specific culture for some languages
             }
             return CultureInfo.InvariantCulture;
         }

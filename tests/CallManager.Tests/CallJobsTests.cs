@@ -35,7 +35,7 @@ namespace CallManagerTests
 
         private static CallManager.CallManager Manager(Sipp sipp, BlockingCollection<CallStates> states)
         {
-            CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(sipp.Port));
+            CallManager.CallManager callManager = Env.Manager(Env.Account(sipp.Port));
             callManager.EventCallStateChanged += (state, account, item, code) => states.Add(state);
             return callManager;
         }
@@ -139,13 +139,12 @@ namespace CallManagerTests
         {
             using (Sipp sipp = new Sipp("uas_busy.xml"))
             {
-                CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(sipp.Port));
+                CallManager.CallManager callManager = Env.Manager(Env.Account(sipp.Port));
                 QueueItem item = Item("200", 20);
                 ManualResetEvent ended = new ManualResetEvent(false);
                 callManager.EventCallManagerCallEnd += i => ended.Set();
                 try
                 {
-                    Assert.True(Env.WaitFor(() => callManager.sipClient.sipConnections != null, 2000));
                     Assert.True(callManager.IvrCall(item));
                     Assert.True(ended.WaitOne(10000));
 
@@ -167,13 +166,12 @@ namespace CallManagerTests
         {
             using (Sipp sipp = new Sipp("uas_noanswer.xml"))
             {
-                CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(sipp.Port));
+                CallManager.CallManager callManager = Env.Manager(Env.Account(sipp.Port));
                 QueueItem item = Item("200", 2);
                 ManualResetEvent ended = new ManualResetEvent(false);
                 callManager.EventCallManagerCallEnd += i => ended.Set();
                 try
                 {
-                    Assert.True(Env.WaitFor(() => callManager.sipClient.sipConnections != null, 2000));
                     Assert.True(callManager.IvrCall(item));
                     Assert.False(ended.WaitOne(1500));
                     Assert.True(ended.WaitOne(5000));

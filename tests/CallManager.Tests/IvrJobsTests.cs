@@ -8,6 +8,7 @@ using GlobalTypes.Configurations.SIP;
 using GlobalTypes.Helpers;
 using GlobalTypes.IVR;
 using GlobalTypes.Queue.Item;
+using NAudio.Wave;
 using Xunit;
 
 namespace CallManagerTests
@@ -37,9 +38,8 @@ namespace CallManagerTests
                 Sipp = new Sipp(sippScenario, "-key rtp_sink " + Rtp.Port, calls);
                 Account = Env.Account(Sipp.Port);
                 Account.TransferMode = transferMode;
-                Manager = new CallManager.CallManager(Env.Settings(), Account);
+                Manager = Env.Manager(Account);
                 Manager.EventCallManagerCallEnd += item => Ended.Set();
-                Env.WaitFor(() => Manager.sipClient.sipConnections != null, 2000);
 
                 Item.QueueItemOptions.RingTime = 10;
                 Item.QueueItemCall.Phone = "200";
@@ -63,16 +63,24 @@ namespace CallManagerTests
             }
         }
 
+        /// <summary>
+        /// The whole message is heard (80% is enough for the item), and the callee's voice is
+        /// recorded.
+        /// </summary>
         [Fact]
         public void AnsweredCallHearsTheFirstMessageAndEndsListened()
         {
             string scenario = Env.Scenario(false, Env.Node(0, Env.Tone(1000, 1.5), 500, Env.Exits(-1, ExitInstructions.Disconnect)));
             using (IvrCall call = new IvrCall(scenario))
             {
+                call.Item.QueueItemCall.RecordRequired = true;
                 call.Start();
+                call.Rtp.PlayKeyTone(697, 1209);
                 Assert.True(call.Ended.WaitOne(10000));
 
                 Assert.InRange(call.Rtp.Packets.Count(p => p.PayloadType == 0 && p.Payload.Length == 160), 70, 80);
+                using (WaveFileReader record = new WaveFileReader(call.Item.QueueItemCall.RecordFileName))
+                    Assert.True(record.Length >= 10 * 320);
                 Assert.True(call.Rtp.ShareOfTone(0, 1000) > 0.9);
                 Assert.Equal(CallResults.Successful, call.Item.QueueItemCall.CallResult);
                 Assert.NotNull(call.Item.QueueItemCall.CallAnswerTime);

@@ -41,10 +41,9 @@ namespace CallManagerTests
             {
                 SipAccount account = Env.Account(sipp.Port);
                 account.Password = "wrong";
-                CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), account);
+                CallManager.CallManager callManager = Env.Manager(account);
                 try
                 {
-                    Assert.True(Env.WaitFor(() => callManager.sipClient.sipConnections != null, 2000));
                     Assert.Equal("Registration Failure", Register(callManager));
                     Assert.Equal(RegisterStates.RegisterFailed, account.RegisterState);
                     Assert.Contains(sipp.Received, m => m.Contains("Authorization: Digest") && m.Contains("username=\"100\""));
@@ -61,10 +60,9 @@ namespace CallManagerTests
         {
             using (Sipp sipp = new Sipp("registrar.xml"))
             {
-                CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(sipp.Port));
+                CallManager.CallManager callManager = Env.Manager(Env.Account(sipp.Port));
                 try
                 {
-                    Assert.True(Env.WaitFor(() => callManager.sipClient.sipConnections != null, 2000));
                     IPEndPoint sipEndPoint = callManager.sipClient.SIPClientTransport.GetDefaultSIPEndPoint().GetIPEndPoint();
                     using (UdpClient sender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                     {
@@ -84,7 +82,7 @@ namespace CallManagerTests
         [Fact]
         public void OfferNamesTheLegsMediaAndTheAnswerDecidesWhereAndHowItIsSent()
         {
-            CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(5999));
+            CallManager.CallManager callManager = Env.Manager(Env.Account(5999));
             MediaManager media = new MediaManager(callManager);
             media.NewCall("200", false);
             using (UdpClient callee = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
@@ -147,7 +145,7 @@ namespace CallManagerTests
                     }
                 }) { IsBackground = true }.Start();
 
-                CallManager.CallManager callManager = new CallManager.CallManager(Env.Settings(), Env.Account(((IPEndPoint)silentServer.Client.LocalEndPoint).Port));
+                CallManager.CallManager callManager = Env.Manager(Env.Account(((IPEndPoint)silentServer.Client.LocalEndPoint).Port));
                 ManualResetEvent ended = new ManualResetEvent(false);
                 callManager.EventCallManagerCallEnd += item => ended.Set();
                 try

@@ -105,6 +105,19 @@ namespace CallManagerTests
             return new Settings { SIP_IP = "127.0.0.1", RecordsPath = Path.Combine(Work, "Records"), RtpStartPort = 42000 };
         }
 
+        /// <summary>
+        /// A call manager whose SIP client is up: it raises EventSipClientInitialized once its
+        /// transport listens, a moment after construction.
+        /// </summary>
+        public static CallManager.CallManager Manager(SipAccount account)
+        {
+            CallManager.CallManager callManager = new CallManager.CallManager(Settings(), account);
+            ManualResetEvent ready = new ManualResetEvent(false);
+            callManager.sipClient.EventSipClientInitialized += id => ready.Set();
+            Xunit.Assert.True(ready.WaitOne(3000));
+            return callManager;
+        }
+
         public static SipAccount Account(int serverPort)
         {
             return new SipAccount
@@ -201,7 +214,7 @@ namespace CallManagerTests
             };
             process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { };
-            process.ErrorDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) File.AppendAllText(log + ".err", e.Data + "\n"); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             Env.WaitFor(() => process.HasExited || !CanBind(Port), 3000);

@@ -77,6 +77,36 @@ namespace Connector.Tests
         }
 
         [Fact]
+        public void StoppedServerIsReconnectedAndLoggedInAgain()
+        {
+            IntegrationServer.IntegrationServer server = new IntegrationServer.IntegrationServer(Login, Password, null);
+            int port = server.Start(0);
+            using (new ProgramFolder(true, port))
+            using (ConsoleCapture console = new ConsoleCapture())
+            {
+                Core core = new Core("", false, false);
+                try
+                {
+                    Assert.True(Wait.Until(() => core.cController.BralerioServerTcpClient?.SocketID > 0, 5000), console.Text);
+
+                    server.Stop();
+                    Assert.True(Wait.Until(() => core.cControllerState == ConnectionStates.ServerClosed, 5000), console.Text);
+                    bool loggedIn = false;
+                    server = new IntegrationServer.IntegrationServer(Login, Password, s => { if (s.EndsWith("approved")) loggedIn = true; });
+                    server.Start(port);
+
+                    Assert.True(Wait.Until(() => loggedIn, 10000), console.Text);
+                    Assert.Equal(ConnectionStates.Connected, core.cControllerState);
+                }
+                finally
+                {
+                    core.Dispose();
+                    server.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void SynchroRequestOfACallIsAnsweredAndItsEventsReachTheCallManager()
         {
             IntegrationServer.IntegrationServer server = new IntegrationServer.IntegrationServer(Login, Password, null);

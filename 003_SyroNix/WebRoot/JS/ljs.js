@@ -1,5 +1,6 @@
 // Login page: gets the server's random number over a web socket ("random" -> "rnd:<n>:<endpoint>"), then posts
-// uname, pswencm = MD5(password + random number) and browser ("name_version") to /login.
+// uname, pswencm = MD5(MD5(password) + random number) and browser ("name_version") to /login. The users file keeps
+// MD5(password), as the Manager writes it and the Monitor sends it.
 var rnd = null;
 var rndSocket = null;
 
@@ -32,7 +33,7 @@ window.onload = function () {
 
 function login(form) {
     if (rnd === null) return false;
-    form.elements.pswencm.value = md5(document.getElementById('psw').value + rnd);
+    form.elements.pswencm.value = md5(md5(document.getElementById('psw').value) + rnd);
     form.elements.browser.value = browserName();
     // The server answers a login only when no web socket is open, so this one is closed first.
     if (rndSocket.readyState === WebSocket.CLOSED) {

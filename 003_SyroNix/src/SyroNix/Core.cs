@@ -52,9 +52,10 @@ namespace SyroNix
         public static List<SipAccount> ocm_SIP_Accounts = new List<SipAccount>();
 
         /// <summary>
-        /// Folder the web server serves its pages from.
+        /// Folder the web server serves its pages from, with its trailing separator: the routes add
+        /// names to it both with and without a leading one.
         /// </summary>
-        public static string WebRoot = AppDomain.CurrentDomain.BaseDirectory + "WebRoot";
+        public static string WebRoot = AppDomain.CurrentDomain.BaseDirectory + "WebRoot" + Path.DirectorySeparatorChar;
 
         public static string ivrScenariosFolder = "Scenarios";
 
@@ -267,6 +268,9 @@ namespace SyroNix
         private void LoadConfiguration()
         {
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+
+            // The number combiners (????Combiner.dll beside the program) for variable messages.
+            new GlobalTypes.IVR.AssemblyLoader();
 
             settings = (Settings)XmlObjectSerialization.DeserializeObjSettings("settings.xml", typeof(Settings)) ?? new Settings();
             RegistrationData.LogLevel = settings.LogLevel;
@@ -530,7 +534,7 @@ namespace SyroNix
             if (!disposed)
             {
                 // The monitors belonged to the closed link: the new one starts them again.
-                //PBXWorker.MOList.Clear();
+                PBXWorker.MOList.Clear();
                 StartPbxWorker(healthState);
             }
         }

@@ -3,13 +3,12 @@ using SyroNix;
 using SyroNix.HR_Timer;
 using SyroNix.Connector;
 using GlobalTypes.Call;
-using GlobalTypes.Configurations.Codecs;
-using GlobalTypes.Configurations.EthernetCodecs;
 using GlobalTypes.Configurations.IVR;
 using GlobalTypes.Configurations.SIP;
 using GlobalTypes.Extensions;
 using GlobalTypes.Queue.Item;
 using LaNet.PROTOCOL;
+using LaNet.Logger;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,7 +18,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using LaNet.TCP.TcpConsole;
 using GlobalTypes.Queue.Queue;
-using CarmonaBL;
 
 namespace OCM_Manager.Subforms
 {
@@ -181,7 +179,8 @@ namespace OCM_Manager.Subforms
 
                             // Only newly created managers are wired to the synchro data request;
                             // reused ones already had it set when they were created.
-                            cm.EventSynchroDataRequest += new GlobalTypes.Integration.CarmonaCallDataRequestHandler(core.SynchroDataProvider_EventCallDataRequest);
+                            if (cm.synchroDataProvider != null)
+                                cm.synchroDataProvider.EventCallDataRequest += new GlobalTypes.Integration.SynchroDataProvider.BralerioCallDataRequestHandler(core.SynchroDataProvider_EventCallDataRequest);
 
                             core.ActiveCallManagers.Add(cm);
                         }
@@ -197,7 +196,7 @@ namespace OCM_Manager.Subforms
                         }
 
                         // выполняем привязку
-                        Call call = new Call()
+                        Call call = new Call(null)
                         {
                             AccountID = cm.AccountID,
                             AccountName = cm.sipAccount.AccountName,
@@ -225,22 +224,20 @@ namespace OCM_Manager.Subforms
                         // Test callee numbering is 1-based: the account at index 0 gets "TEST
                         // CALLEE 1" and phone "555000111". An index of 9 or more gives a longer
                         // number, such as "5550001110".
-                        QueueItem queueItem = new QueueItem()
-                        {
-                            QueueItemInfo = new QueueItemInfo()
+                        QueueItem queueItem = new QueueItem();
+                        queueItem.QueueItemInfo = new QueueItemInfo(queueItem)
                             {
                                 CalleeName = "TEST CALLEE " + (accIndex + 1).ToString(),
                                 ItemPhones = new List<QueueItemPhone> { new QueueItemPhone() { Phone = "55500011" + (accIndex + 1).ToString() } },
                                 Priority = 0,
                                 State = CallResults.UNDEFINED,
                                 Group = string.Empty
-                            }
-                        };
+                            };
 
                         // Tries and OriginalTries are both 1, so the item is dialed once. A caller
                         // still needs at least 70 percent of the scenario listened to for the call
                         // to count.
-                        queueItem.QueueItemOptions = new QueueItemOptions()
+                        queueItem.QueueItemOptions = new QueueItemOptions(queueItem)
                         {
                             ScenarioName = call.IvrScenario,
                             MinListenedPercent = 70,
@@ -489,8 +486,8 @@ namespace OCM_Manager.Subforms
                 if (managerUI.settings.IsPbxUsed)
                 {                    
                     PBXWorker pw = new PBXWorker(managerUI.settings, null, false);
-                    // Any reply other than the exact string "NOERRORS" counts as failure.
-                    if (pw.CheckPbxConnection(managerUI.settings.SrvIP, managerUI.settings.SrvPort) != "NOERRORS")
+                    // Any reply other than the exact string "CSTA_CONNECTED" counts as failure.
+                    if (pw.CheckPbxConnection(managerUI.settings.SrvIP, managerUI.settings.SrvPort) != "CSTA_CONNECTED")
                     {
                         return false;
                     }

@@ -128,7 +128,7 @@ namespace OCM_Manager.Subforms
 
                     if(actCallManager.synchroDataProvider != null)
                     {
-                        actCallManager.synchroDataProvider.EventCallDataRequest += new BralerioCallDataRequestHandler(xCore.SynchroDataProvider_EventCallDataRequest);
+                        actCallManager.synchroDataProvider.EventCallDataRequest += new SynchroDataProvider.BralerioCallDataRequestHandler(xCore.SynchroDataProvider_EventCallDataRequest);
                     }
 
                     xCore.ActiveCallManagers.Add(actCallManager);
@@ -397,7 +397,7 @@ namespace OCM_Manager.Subforms
                     ResponseCode = -1
                 };
 
-                ((BlockingCollection<QueueItem>)xCore.QueueItems).Add(item);
+                xCore.QueueItems.Add(item);
             }
 
             lvCalls.ItemsSource = xCore.QueueItems;
@@ -424,7 +424,7 @@ namespace OCM_Manager.Subforms
                 xCore.QueueItems.Clear();
                 // The queue object is replaced, so anything still holding the old collection no
                 // longer sees these items. miShowRunning_Click rebinds the list to the new one.
-                xCore.QueueItems = CsvWorker.ImportQueue(openFileDlg.FileName, xCore.settings, replaceItems: true);
+                xCore.QueueItems = CsvWorker.ImportQueue(openFileDlg.FileName, xCore.settings, server: true);
 
                 miShowRunning_Click(sender, e);
             }
@@ -444,10 +444,10 @@ namespace OCM_Manager.Subforms
 
                 // Appended items are copied into the existing queue. The cast requires QueueItems
                 // to be a BlockingCollection.
-                var queueItems = CsvWorker.ImportQueue(openFileDlg.FileName, xCore.settings, replaceItems:true);
+                var queueItems = CsvWorker.ImportQueue(openFileDlg.FileName, xCore.settings, server:true);
                 foreach (QueueItem queueItem in queueItems)
                 {
-                    ((BlockingCollection<QueueItem>)xCore.QueueItems).Add(queueItem);
+                    xCore.QueueItems.Add(queueItem);
                 }
 
                 miShowRunning_Click(sender, e);

@@ -238,6 +238,14 @@ namespace WebSockets.Server.WebSocket
                     aheader.Header = Jheaders.JQUEUE_TIMERS_CHANGED_ACK;
                     result = JsonExtensions.SerializeObjectNoCache<Jheader>(aheader);
                 }
+                else if (false && jheader.Header == Jheaders.JQUEUE_START || jheader.Header == Jheaders.JQUEUE_ITEM_START || jheader.Header == Jheaders.JQUEUE_ITEM_STOP
+                    || jheader.Header == Jheaders.JQUEUE_ITEM_STOPSUCCESSFUL || jheader.Header == Jheaders.JQUEUE_ITEM_RESET
+                    || jheader.Header == Jheaders.JQUEUE_ITEMS_EDITED || jheader.Header == Jheaders.JQUEUE_ITEMS_REMOVED)
+                {
+                    // The Monitor's item requests: the core applies them and sends the changed items back.
+                    Jqueue jqueue = (Jqueue)GetJsonObject(typeof(Jqueue), data);
+                    EventQueueItemChangesReceived?.Invoke(jqueue, jqueue.ITEMS, jheader, muxWebSocketService._connectionDetails.TcpClient.Client.RemoteEndPoint.ToString());
+                }
                 else if(jheader.Header == Jheaders.JSCN_PARAMETERS_SENT)
                 {
                     JfileIntent jfileIntent = (JfileIntent)GetJsonObject(typeof(JfileIntent), data);
@@ -399,6 +407,8 @@ namespace WebSockets.Server.WebSocket
                     jlogin.RESULT.ADICTIONARY.Add("lstatechns", core.settings.ocm.ToString());
                     jlogin.RESULT.ADICTIONARY.Add("lstatecsta", core.settings.ocmcsta.ToString());
                     // HERE WE SEND SCENARIOS & SOUNDS LISTS
+                    // A fresh program folder has none of these folders until a scenario, sound or report is saved.
+                    foreach (string folder in new[] { "Scenarios", "Sounds", "NotSentReports" }) Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + folder);
                     List<string> scns = Directory.GetFiles((AppDomain.CurrentDomain.BaseDirectory + "Scenarios"), "*.scn").ToList();
                     foreach (string strr in scns)
                     {

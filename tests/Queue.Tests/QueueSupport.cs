@@ -1,0 +1,319 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using GlobalTypes.Configurations.IVR;
+using GlobalTypes.Configurations.SIP;
+using GlobalTypes.IVR;
+using NAudio.Wave;
+using Npgsql;
+using SyroNix.CLI;
+using Xunit;
+
+// The program keeps its state in statics (console, accounts, database, scenario cache) and in its
+// own folder, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Queue.Tests
+{
+    /// <summary>
+    /// A core as the service builds it, started in the test output folder (the program folder,
+    /// with the shipped settings.xml). The licence refuses, so the test grants the channels
+    /// itself (settings.ocm), as the licence would, and adds its own call managers for accounts
+    /// on a sipp peer. Reports go to a folder of the test's own. The console is captured and
+    /// typed input is given per command.
+    /// </summary>
+    internal sealed class QueueRig : IDisposable
+    {
+        private static int accountIndex = 150;
+        private readonly TextWriter oldOut = Console.Out;
+        private readonly TextReader oldIn = Console.In;
+        private readonly LockedWriter writer = new LockedWriter();
+
+        public readonly SyroNix.Core Core;
+        public readonly string Work;
+
+        public QueueRig(int ocm)
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            Work = Path.Combine(Path.GetTempPath(), "queue-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(Work);
+            Console.SetOut(writer);
+            Console.SetIn(new StringReader(string.Empty));
+
+            Core = new SyroNix.Core("", true, false);
+            // Behind the licence check: the channels the licence would grant.
+            Core.settings.ocm = ocm;
+            Core.settings.FullLogFile = Path.Combine(Work, "Reports");
+            Core.settings.SIP_IP = "127.0.0.1";
+            Core.settings.RtpStartPort = 46000;
+            SyroNix.Core.ocm_SIP_Accounts = new List<SipAccount>();
+        }
+
+        public string Text => writer.Text;
+
+        /// <summary>
+        /// Runs one command line as typed, with the answers to its questions; returns what it
+        /// printed.
+        /// </summary>
+        public string Command(string command, params string[] typed)
+        {
+            int from = writer.Length;
+            Console.SetIn(new StringReader(string.Join("\n", typed) + "\n"));
+            Assert.True(Commander.Command(command, Core), command);
+            return writer.Text.Substring(from);
+        }
+
+        /// <summary>
+        /// A call manager for an account on the sipp peer, active as the core activates one.
+        /// </summary>
+        public CallManager.CallManager AddCallManager(int sippPort)
+        {
+            SipAccount account = new SipAccount
+            {
+                accountID = Guid.NewGuid(),
+                AccountName = "queue" + accountIndex,
+                ID = "100",
+                Password = "secret",
+                Extension = "100",
+                Server = "127.0.0.1:" + sippPort,
+                AccountIndex = Interlocked.Increment(ref accountIndex)
+            };
+            SyroNix.Core.ocm_SIP_Accounts.Add(account);
+            CallManager.CallManager callManager = new CallManager.CallManager(Core.settings, account, Core.queueData);
+            Core.ActiveCallManagers.Add(callManager);
+            Assert.True(Wait.Until(() => callManager.sipClient.sipConnections != null, 3000));
+            return callManager;
+        }
+
+        /// <summary>
+        /// A queue file in the test's folder.
+        /// </summary>
+        public string File(string name, string text)
+        {
+            string path = Path.Combine(Work, name);
+            System.IO.File.WriteAllText(path, text, new UTF8Encoding(false));
+            return path;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Core.Dispose();
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+                Console.SetIn(oldIn);
+            }
+        }
+
+        private sealed class LockedWriter : TextWriter
+        {
+            private readonly StringBuilder sb = new StringBuilder();
+
+            public override Encoding Encoding => Encoding.UTF8;
+
+            public string Text
+            {
+                get { lock (sb) return sb.ToString(); }
+            }
+
+            public int Length
+            {
+                get { lock (sb) return sb.Length; }
+            }
+
+            public override void Write(char value)
+            {
+                lock (sb) sb.Append(value);
+            }
+
+            public override void Write(string value)
+            {
+                lock (sb) sb.Append(value);
+            }
+        }
+    }
+
+    /// <summary>
+    /// An IVR scenario in Scenarios/ (where the queue reads it): one node that plays a short
+    /// tone; hearing 80 % of it makes the call successful; then it hangs up.
+    /// </summary>
+    internal static class TestScenario
+    {
+        public static string Tone()
+        {
+            string name = "queuetest";
+            string wav = Path.Combine("Sounds", name + ".wav");
+            if (!File.Exists(Path.Combine("Scenarios", name + ".scn")))
+            {
+                Directory.CreateDirectory("Sounds");
+                Directory.CreateDirectory("Scenarios");
+                using (WaveFileWriter writer = new WaveFileWriter(wav, new WaveFormat(8000, 16, 1)))
+                {
+                    for (int i = 0; i < 8000; i++)
+                        writer.WriteSample((float)(0.5 * Math.Sin(2 * Math.PI * 1000 * i / 8000)));
+                }
+                IvrNodePoint start = new IvrNodePoint(0, 0, PhoneKey.None);
+                IvrNodePoint none = new IvrNodePoint(-1, -1, PhoneKey.None);
+                IvrNodeBase node = new IvrNodeBase(false, start, wav, null, new List<IvrAction>(), "node0", false, 1000, null, null, 80, "en",
+                    new ExitPointer(none, none, none, ExitInstructions.Disconnect, ExitInstructions.Disconnect, ExitInstructions.Disconnect), false);
+                IvrStepBase step = new IvrStepBase("queue test", 5000, 0, new List<IvrNodeBase> { node }) { StepStartNodePoint = start };
+                IvrConfiguration configuration = new IvrConfiguration { ScenarioName = name, steps = new List<IvrStepBase> { step }, startNodePoint = start };
+                Serializaton.SerializeObjToXml(configuration, Path.Combine("Scenarios", name + ".scn"));
+            }
+            return name;
+        }
+    }
+
+    /// <summary>
+    /// The sipp peer (Debian sip-tester) on 127.0.0.1 running a scenario of stubs/sipp, its
+    /// messages traced to a file.
+    /// </summary>
+    internal sealed class Sipp : IDisposable
+    {
+        private readonly Process process;
+        private readonly string log;
+        public readonly int Port;
+
+        public Sipp(string scenario, int calls)
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "SyroNix.slnx")))
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            Port = FreeUdpPort();
+            log = Path.Combine(Path.GetTempPath(), "queue-sipp-" + Port + "-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".log");
+            ProcessStartInfo start = new ProcessStartInfo("sipp",
+                "-sf " + Path.Combine(root, "stubs", "sipp", scenario) + " -i 127.0.0.1 -p " + Port + " -mp " + FreeUdpPort() +
+                " -m " + calls + " -nostdin -timeout 60s -trace_msg -message_file " + log)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            process = Process.Start(start);
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            Wait.Until(() => process.HasExited || !CanBind(Port), 3000);
+        }
+
+        /// <summary>
+        /// The numbers dialled, in the order the INVITEs came.
+        /// </summary>
+        public List<string> Dialled
+        {
+            get
+            {
+                string text = string.Empty;
+                if (File.Exists(log))
+                {
+                    using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    using (StreamReader reader = new StreamReader(stream))
+                        text = reader.ReadToEnd();
+                }
+                return Regex.Matches(text, "^INVITE sip:([^@]+)@", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+            }
+        }
+
+        private static int FreeUdpPort()
+        {
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+        }
+
+        private static bool CanBind(int port)
+        {
+            try
+            {
+                using (new UdpClient(new IPEndPoint(IPAddress.Loopback, port)))
+                    return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                if (!process.HasExited)
+                    process.Kill();
+                process.WaitForExit(2000);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// A fresh database on the PostgreSQL named by SYRONIX_TEST_PG (the test is skipped when it is
+    /// not set).
+    /// </summary>
+    internal sealed class PgDatabase
+    {
+        public readonly NpgsqlConnectionStringBuilder Server;
+        public readonly string Name = "queue_" + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        public PgDatabase()
+        {
+            string given = Environment.GetEnvironmentVariable("SYRONIX_TEST_PG");
+            Skip.If(string.IsNullOrEmpty(given), "SYRONIX_TEST_PG is not set.");
+            Server = new NpgsqlConnectionStringBuilder(given);
+            Execute(Server.ConnectionString, "CREATE DATABASE " + Name);
+        }
+
+        public void Execute(string sql)
+        {
+            Execute(new NpgsqlConnectionStringBuilder(Server.ConnectionString) { Database = Name }.ConnectionString, sql);
+        }
+
+        public object Scalar(string sql)
+        {
+            using (NpgsqlConnection connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Server.ConnectionString) { Database = Name }.ConnectionString))
+            {
+                connection.Open();
+                using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+                    return command.ExecuteScalar();
+            }
+        }
+
+        private static void Execute(string connectionString, string sql)
+        {
+            using (NpgsqlConnection connection = new NpgsqlConnection(connectionString))
+            {
+                connection.Open();
+                using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+                    command.ExecuteNonQuery();
+            }
+        }
+    }
+
+    internal static class Wait
+    {
+        public static bool Until(Func<bool> condition, int timeoutMs)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (DateTime.Now < end)
+            {
+                if (condition()) return true;
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+    }
+}

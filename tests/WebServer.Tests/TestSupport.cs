@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using GlobalTypes.Interaction;
+using LaNet.Utilits;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using WebSocketSharp;
+using Xunit;
+
+// The web server keeps its connections, the login's random number and the core's events in statics,
+// so these tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WebServer.Tests
+{
+    /// <summary>
+    /// A core built past the licence check (as the manager builds it) whose web server is started the
+    /// way the service starts it, on a free port of 127.0.0.1.
+    /// </summary>
+    internal sealed class WebCore : IDisposable
+    {
+        public SyroNix.Core Core { get; }
+        public int Port { get; }
+        public string BaseUrl => "http://127.0.0.1:" + Port;
+
+        /// <summary>
+        /// A program's own folder (AppDomain.BaseDirectory) ends with a separator, and the web code adds names
+        /// straight to it (BaseDirectory + "Scenarios"); the test runner's domain names the same folder without
+        /// one. The runner's domain is given the program's form before the core's statics are read.
+        /// </summary>
+        static WebCore()
+        {
+            AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain)
+                .GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(AppDomain.CurrentDomain);
+            if (!setup.ApplicationBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                setup.ApplicationBase += Path.DirectorySeparatorChar;
+            }
+        }
+
+        public WebCore()
+        {
+            Core = new SyroNix.Core("", true, false);
+            SyroNix.Starter.xCore = Core;
+            Port = FreeTcpPort();
+            Core.settings.WS_IPaddress = "127.0.0.1";
+            Core.settings.Port = Port;
+            typeof(SyroNix.Core).GetMethod("StartWebServer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Core, null);
+            Assert.NotNull(Core.wsServer);
+        }
+
+        public void Dispose()
+        {
+            SyroNix.Starter.xCore = null;
+            Core.Dispose();
+        }
+
+        private static int FreeTcpPort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+
+    /// <summary>
+    /// A web socket client that speaks as the Monitor does (009 WS_Client, LoginHandler, MessageHandler):
+    /// "random" first, then a Jlogin; json answers are told apart by their header.
+    /// </summary>
+    internal sealed class MonitorClient : IDisposable
+    {
+        private const int Timeout = 10000;
+        private readonly WebSocket ws;
+        private readonly List<string> texts = new List<string>();
+        private readonly List<byte[]> binaries = new List<byte[]>();
+        private readonly List<string> pings = new List<string>();
+        private int textsTaken;
+        private int binariesTaken;
+
+        public MonitorClient(int port, string path = "/setuplongtimeconnection")
+        {
+            ws = new WebSocket("ws://127.0.0.1:" + port + path);
+            ws.EmitOnPing = true;
+            ws.OnMessage += (sender, e) =>
+            {
+                lock (texts)
+                {
+                    if (e.IsPing) pings.Add(Encoding.UTF8.GetString(e.RawData));
+                    else if (e.IsText) texts.Add(e.Data);
+                    else if (e.IsBinary) binaries.Add(e.RawData);
+                    Monitor.PulseAll(texts);
+                }
+            };
+            ws.WaitTime = TimeSpan.FromSeconds(5);
+            ws.Connect();
+            Assert.True(ws.IsAlive, "web socket did not open");
+        }
+
+        public bool IsAlive => ws.IsAlive;
+
+        public void Send(string text) => ws.Send(text);
+
+        public void Send(byte[] data) => ws.Send(data);
+
+        public void Send(Jheader message) => ws.Send(JsonConvert.SerializeObject(message));
+
+        /// <summary>
+        /// "random" → "rnd:&lt;n&gt;:&lt;endpoint&gt;"; returns n.
+        /// </summary>
+        public int Random()
+        {
+            Send("random");
+            string answer = NextText(t => t.StartsWith("rnd:"));
+            return Convert.ToInt32(answer.Split(':')[1]);
+        }
+
+        /// <summary>
+        /// The Monitor's login: PASSWORD is the MD5 of the password, SCHECK the MD5 of the negated random number.
+        /// </summary>
+        public Jlogin Login(string login, string password, int? scheckRnd = null)
+        {
+            int rnd = Random();
+            Send(new Jlogin
+            {
+                Header = Jheaders.LOGIN,
+                SELECTEDLOGIN = login,
+                PASSWORD = EnrMD5.Result(password),
+                SCHECK = EnrMD5.Result((Convert.ToInt64(scheckRnd ?? rnd) * -1).ToString()),
+                ENDPOIINT = "127.0.0.1:0",
+                CLIENTTYPE = "PRIVOLOR"
+            });
+            return Next<Jlogin>(Jheaders.LOGINRESULT);
+        }
+
+        /// <summary>
+        /// The next json message with this header (other messages are passed over).
+        /// </summary>
+        public T Next<T>(Jheaders header, int timeoutMs = Timeout) where T : Jheader
+        {
+            string text = NextText(t => HeaderOf(t) == header, timeoutMs);
+            return JsonConvert.DeserializeObject<T>(text, new ExpandoObjectConverter());
+        }
+
+        public string NextText(Func<string, bool> match, int timeoutMs = Timeout)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            lock (texts)
+            {
+                while (true)
+                {
+                    for (int i = textsTaken; i < texts.Count; i++)
+                    {
+                        if (match(texts[i]))
+                        {
+                            textsTaken = i + 1;
+                            return texts[i];
+                        }
+                    }
+                    TimeSpan left = end - DateTime.Now;
+                    if (left <= TimeSpan.Zero)
+                    {
+                        throw new TimeoutException("no such message; received:\n" + string.Join("\n", texts));
+                    }
+                    Monitor.Wait(texts, left);
+                }
+            }
+        }
+
+        public byte[] NextBinary(int timeoutMs = Timeout)
+        {
+            return Take(binaries, ref binariesTaken, timeoutMs);
+        }
+
+        public string FirstPing(int timeoutMs = Timeout)
+        {
+            int taken = 0;
+            return Take(pings, ref taken, timeoutMs);
+        }
+
+        private T Take<T>(List<T> list, ref int taken, int timeoutMs)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            lock (texts)
+            {
+                while (list.Count <= taken)
+                {
+                    TimeSpan left = end - DateTime.Now;
+                    if (left <= TimeSpan.Zero) throw new TimeoutException("nothing received");
+                    Monitor.Wait(texts, left);
+                }
+                return list[taken++];
+            }
+        }
+
+        /// <summary>
+        /// As the Monitor reads it: a text that is no json message has no header.
+        /// </summary>
+        public static Jheaders? HeaderOf(string text)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<Jheader>(text, new ExpandoObjectConverter())?.Header;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (ws.IsAlive) ws.Close();
+        }
+    }
+
+    internal static class Http
+    {
+        public static string Get(string url)
+        {
+            using (WebClient client = new WebClient())
+            {
+                return client.DownloadString(url);
+            }
+        }
+
+        public static string PostForm(string url, string body)
+        {
+            using (WebClient client = new WebClient())
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                return client.UploadString(url, "POST", body);
+            }
+        }
+
+        /// <summary>
+        /// The login page's steps (JS/ljs.js): the random number over /logrnd, that socket closed, then the form
+        /// with pswencm = MD5(MD5(password) + random number).
+        /// </summary>
+        public static string WebLogin(WebCore web, string user, string password)
+        {
+            int rnd;
+            using (MonitorClient rndSocket = new MonitorClient(web.Port, "/logrnd"))
+            {
+                rnd = rndSocket.Random();
+            }
+            // The login is answered from the open connections: the random number's socket must be gone.
+            Assert.True(Wait.Until(() => WebSockets.Server.WebServer.openConnections.Count == 0, 5000));
+            return PostForm(web.BaseUrl + "/login", "uname=" + user + "&pswencm=" + EnrMD5.Result(EnrMD5.Result(password) + rnd) + "&browser=chrome_120");
+        }
+    }
+
+    internal static class Wait
+    {
+        public static bool Until(Func<bool> condition, int timeoutMs)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (DateTime.Now < end)
+            {
+                if (condition()) return true;
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+    }
+}

@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using GlobalTypes.Interaction;
+using GlobalTypes.Queue.Item;
+using Xunit;
+
+namespace WebServer.Tests
+{
+    public class WebSocketProtocolTests
+    {
+        private static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+
+        [Fact]
+        public void MonitorLoginIsApprovedWithTheHeaderTheMonitorReadsAndPingsFollow()
+        {
+            using (WebCore web = new WebCore())
+            using (MonitorClient monitor = new MonitorClient(web.Port))
+            {
+                Jlogin answer = monitor.Login("admin", "admin");
+
+                Assert.Equal(Jheaders.LOGINRESULT, answer.Header);
+                Assert.Equal("200 OK", answer.RESULT.ADICTIONARY["approved"]);
+                Assert.Equal("admin", answer.USER.Login);
+                // The licence stand-in refuses: the Monitor shows the service as unlicensed.
+                Assert.Equal("False", answer.RESULT.ADICTIONARY["lstate"]);
+                Assert.Contains("QUEUE_STATE=False", answer.ARGLIST);
+                Assert.Contains("QUEUE_NAME=NONAME", answer.ARGLIST);
+                Assert.Equal(web.Port, answer.SERVER_SETTINGS.Port);
+
+                // The heartbeat: "<time>!<licensed channels>".
+                string[] ping = monitor.FirstPing().Split('!');
+                Assert.Equal(web.Core.settings.ocm.ToString(), ping[1]);
+                Assert.True(DateTime.Now - DateTime.Parse(ping[0]) < TimeSpan.FromMinutes(1));
+            }
+        }
+
+        [Fact]
+        public void LoginIsRefusedForAWrongPasswordAWrongCheckOrASecondController()
+        {
+            using (WebCore web = new WebCore())
+            using (MonitorClient first = new MonitorClient(web.Port))
+            using (MonitorClient second = new MonitorClient(web.Port))
+            {
+                Assert.Equal("401 Not Authorized", first.Login("admin", "wrong").RESULT.ADICTIONARY["rejected"]);
+                Assert.Equal("401 Not Authorized", first.Login("", "admin").RESULT.ADICTIONARY["rejected"]);
+                Assert.Equal("403 Forbidden", first.Login("admin", "admin", scheckRnd: 1).RESULT.ADICTIONARY["rejected"]);
+
+                Assert.True(first.Login("admin", "admin").RESULT.ADICTIONARY.ContainsKey("approved"));
+                Assert.Equal("403 User 'admin' already controls the system", second.Login("admin", "admin").RESULT.ADICTIONARY["rejected"]);
+            }
+        }
+
+        [Fact]
+        public void QueueSetRequestsAreAcknowledged()
+        {
+            using (WebCore web = new WebCore())
+            using (MonitorClient monitor = new MonitorClient(web.Port))
+            {
+                monitor.Login("admin", "admin");
+
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUEREPEAT, CLIENTID = "m", ITEMS = new List<QueueItem>() });
+                monitor.Next<Jheader>(Jheaders.JQUEUEREPEAT_ACKNOWLEDGE);
+
+                // One part of many is acknowledged as a part, the last one as the end.
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUEREPEAT_MNY, CLIENTID = "m", ITEMS = new List<QueueItem>() });
+                Assert.Equal(Jheaders.JQUEUEREPEAT_ACKNOWLEDGE, monitor.Next<Jheader>(Jheaders.JQUEUEREPEAT_ACKNOWLEDGE).Header);
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUEREPEAT_MNY_FINAL, CLIENTID = "m", ITEMS = new List<QueueItem>() });
+                monitor.Next<Jheader>(Jheaders.JQUEUEREPEAT_ACKNOWLEDGE_FINAL);
+                GlobalTypes.AppData.RegistrationData.BlockPropertChangedPropagation = false;
+
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUE_TIMERS_CHANGED, CLIENTID = "m", ITEMS = new List<QueueItem>() });
+                monitor.Next<Jheader>(Jheaders.JQUEUE_TIMERS_CHANGED_ACK);
+            }
+        }
+
+        [Fact]
+        public void MonitorItemEditIsAppliedAndPushedBack()
+        {
+            using (WebCore web = new WebCore())
+            using (MonitorClient monitor = new MonitorClient(web.Port))
+            {
+                QueueItem item = new QueueItem { ItemID = Guid.NewGuid(), OrderNumber = 1 };
+                item.QueueItemInfo.CalleeName = "Ann";
+                web.Core.QueueItems.Add(item);
+                monitor.Login("admin", "admin");
+
+                QueueItem edited = new QueueItem();
+                item.CopyToInstance(edited);
+                edited.QueueItemInfo.CalleeName = "Bob";
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUE_ITEMS_EDITED, CLIENTID = "m", ITEMS = new List<QueueItem> { edited } });
+
+                Jqueue pushed = monitor.Next<Jqueue>(Jheaders.QUEUEITEMCHANGE);
+                Assert.Equal(item.ItemID, pushed.ITEMS.Single().ItemID);
+                Assert.Equal("Bob", pushed.ITEMS.Single().QueueItemInfo.CalleeName);
+                Assert.Equal("Bob", web.Core.QueueItems[0].QueueItemInfo.CalleeName);
+
+                // The whole queue, under the name the Monitor reads.
+                monitor.Send(new Jheader { Header = Jheaders.GET_CHANGES_FORCE, CLIENTID = "m" });
+                Jqueue queue = monitor.Next<Jqueue>(Jheaders.QUEUE);
+                Assert.Equal("Bob", queue.ITEMS.Single().QueueItemInfo.CalleeName);
+            }
+        }
+
+        [Fact]
+        public void RequestedFileGoesToTheClientAsIntentAckAndBinary()
+        {
+            string file = Path.Combine(BaseDirectory, "Scenarios", "webtest.scn");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            byte[] content = new byte[70000];
+            new Random(7).NextBytes(content);
+            File.WriteAllBytes(file, content);
+            try
+            {
+                using (WebCore web = new WebCore())
+                using (MonitorClient monitor = new MonitorClient(web.Port))
+                {
+                    monitor.Login("admin", "admin");
+                    // As the Monitor's FileExchanger asks for a file the server has.
+                    monitor.Send(new Jrequest { Header = Jheaders.REQUEST, REQUESTOBJECT = "SingleFile", REQUESTARGS = new List<string> { "Scenarios/webtest.scn" }, CLIENTID = "m" });
+                    monitor.Next<Jrequest>(Jheaders.REQUESTACKNOWLEDGE);
+
+                    JfileIntent intent = monitor.Next<JfileIntent>(Jheaders.FILE_INTEND);
+                    Assert.Equal("webtest.scn", intent.FILENAME);
+                    Assert.Equal(content.Length, intent.FILELENGTH);
+                    intent.Header = Jheaders.FILE_TRANSFER_REQUESTED;
+                    monitor.Send(intent);
+
+                    Assert.Equal(content, monitor.NextBinary());
+                    intent.Header = Jheaders.FILE_CACHED;
+                    monitor.Send(intent);
+                    Assert.Equal("FileSent", monitor.Next<Jinfo>(Jheaders.JFILE_SEND_COMPLETE).INFO);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void FileSentByTheClientLandsInItsFolder()
+        {
+            string target = Path.Combine(BaseDirectory, "Sounds", "webtest.wav");
+            byte[] content = new byte[3000];
+            new Random(3).NextBytes(content);
+            try
+            {
+                using (WebCore web = new WebCore())
+                using (MonitorClient monitor = new MonitorClient(web.Port))
+                {
+                    monitor.Login("admin", "admin");
+                    // As the Monitor's FileExchanger delivers a sound.
+                    monitor.Send(new JfileIntent { Header = Jheaders.FILEINTENT, CLIENTID = "m", FILENAME = "webtest.wav", FILELENGTH = content.Length, FULLORIGINFILENAME = "/monitor/Sounds/webtest.wav", INSTRUCTION = Jinstructions.DELIVERSOUND });
+                    Assert.Equal("webtest.wav", monitor.Next<JfileIntent>(Jheaders.FILE_TRANSFER_REQUESTED).FILENAME);
+                    monitor.Send(content);
+
+                    Assert.True(Wait.Until(() => File.Exists(target), 5000));
+                    Assert.Equal(content, File.ReadAllBytes(target));
+                }
+            }
+            finally
+            {
+                File.Delete(target);
+            }
+        }
+
+        [Fact]
+        public void PlainTextCommandsAreAnswered()
+        {
+            string configFile = Path.Combine(BaseDirectory, "WebRoot", "Config", "settings.xml");
+            string config = File.ReadAllText(configFile);
+            try
+            {
+                using (WebCore web = new WebCore())
+                using (MonitorClient client = new MonitorClient(web.Port))
+                {
+                    client.Send("get connections");
+                    client.NextText(t => t.StartsWith("Open web socket connections: 1"));
+                    client.Send("print settings");
+                    client.NextText(t => t.Contains("<Port>" + web.Port + "</Port>"));
+
+                    client.Send("settingsfile<Settings><Port>1</Port></Settings>");
+                    Assert.StartsWith("settingsAckNew settings saved!", client.NextText(t => t.StartsWith("settingsAck")));
+                    Assert.Contains("<Port>1</Port>", File.ReadAllText(configFile));
+
+                    // The licence stand-in refuses the key.
+                    client.Send("activate 0123456789abcdef");
+                    client.NextText(t => t == "Start software activation...");
+                    Assert.True(Wait.Until(() => web.Core.settings.ocm == -1, 5000));
+                }
+            }
+            finally
+            {
+                File.WriteAllText(configFile, config);
+            }
+        }
+    }
+}
