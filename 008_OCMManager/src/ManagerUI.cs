@@ -372,7 +372,7 @@ namespace OCM_Manager
                     return;
                 } else {
                     if (!OCM_SIP_Accounts.CheckAccountExisits(ob.accountID)) {
-                        OCM_SIP_Accounts.OcmSipAccounts.Add((SipAccount)lvAccounts.SelectedItem);
+                        OCM_SIP_Accounts.OcmSipAccounts.Add(ob);
                     } else {
                         SipAccount oID = OCM_SIP_Accounts.GetAccountByID(oldGuid);
                         oID = ob;
@@ -400,14 +400,14 @@ namespace OCM_Manager
                 MessageBox.Show(Application.Current.FindResource("SetNIC").ToString(), Application.Current.FindResource("CHECK").ToString(), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
             }
-            Helpers.ApplyImageAnimation anim = new Helpers.ApplyImageAnimation(imgConfirmationAccounts);
+            GlobalTypes.Helpers.ApplyImageAnimation anim = new GlobalTypes.Helpers.ApplyImageAnimation(imgConfirmationAccounts);
         }
 
         private void btnStopService_Click(object sender, RoutedEventArgs e) {
             Mouse.OverrideCursor = Cursors.Wait;
             StopRunService sr = new StopRunService();
             if (sr.StopService()) {
-                Helpers.ApplyImageAnimation anim = new Helpers.ApplyImageAnimation(imgConfirmationAccounts);
+                GlobalTypes.Helpers.ApplyImageAnimation anim = new GlobalTypes.Helpers.ApplyImageAnimation(imgConfirmationAccounts);
             }
             Mouse.OverrideCursor = null;
         }
@@ -416,8 +416,8 @@ namespace OCM_Manager
             Mouse.OverrideCursor = Cursors.Wait;
             StopRunService sr = new StopRunService();
             if (sr.RestartService()) {
-                Helpers.ApplyImageAnimation anim = new Helpers.ApplyImageAnimation(imgConfirmation);
-                Helpers.ApplyImageAnimation anim1 = new Helpers.ApplyImageAnimation(imgConfirmationAccounts);
+                GlobalTypes.Helpers.ApplyImageAnimation anim = new GlobalTypes.Helpers.ApplyImageAnimation(imgConfirmation);
+                GlobalTypes.Helpers.ApplyImageAnimation anim1 = new GlobalTypes.Helpers.ApplyImageAnimation(imgConfirmationAccounts);
             }
             Mouse.OverrideCursor = null;
         }
@@ -477,7 +477,7 @@ namespace OCM_Manager
                 SetAwsVoicesDictionary();
                 SetWinVoicesDictionary();
                 XmlObjectSerialization.SerializeObjSettings("settings.xml", settings);
-                Helpers.ApplyImageAnimation anim = new Helpers.ApplyImageAnimation(imgConfirmation);
+                GlobalTypes.Helpers.ApplyImageAnimation anim = new GlobalTypes.Helpers.ApplyImageAnimation(imgConfirmation);
             }
         }
 
@@ -575,17 +575,17 @@ namespace OCM_Manager
             foreach (object ob in lvUsers.Items) {
                 Guid oldGuid = ((User)ob).UserGuid;
                 if (!OCM_Users.CheckUserExisits(((User)ob).UserGuid)) {
-                    OCM_Users.OcmUsers.Add((User)lvUsers.SelectedItem);
+                    OCM_Users.OcmUsers.Add((User)ob);
                 } else {
                     User oID = OCM_Users.GetUserByID(oldGuid);
-                    oID = (User)ob;
+                    OCM_Users.OcmUsers[OCM_Users.OcmUsers.IndexOf(oID)] = (User)ob;
                 }
             }
 
             XmlObjectSerialization.SerializeObjSettings("ocmusers.xml", OCM_Users.OcmUsers);
 
 
-            Helpers.ApplyImageAnimation anim = new Helpers.ApplyImageAnimation(imgConfirmationUsers);
+            GlobalTypes.Helpers.ApplyImageAnimation anim = new GlobalTypes.Helpers.ApplyImageAnimation(imgConfirmationUsers);
             Mouse.OverrideCursor = null;
         }
 
@@ -650,6 +650,20 @@ namespace OCM_Manager
 
         public void SetupDefaultScenarioAndDirectories() {
             DefaultScenarioBuilder db = new DefaultScenarioBuilder();
+        }
+
+        /// <summary>
+        /// The manager has no scenario editor: the default scenario is written again when Scenarios has none.
+        /// </summary>
+        public void IvrConfigManage() {
+            SetupDefaultScenarioAndDirectories();
+        }
+
+        /// <summary>
+        /// Stops the manager; its windows close through their Closing handlers.
+        /// </summary>
+        public static void StopApp() {
+            Application.Current.Shutdown();
         }
 
         private void English_Click(object sender, RoutedEventArgs e) {

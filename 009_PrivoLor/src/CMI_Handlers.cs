@@ -4,8 +4,6 @@ using GlobalTypes.Queue.Item;
 using GlobalTypes.Queue.Queue;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using PrivoLor.Resources.MonitoringItemCollections;
-using PrivoLor.Windows.IconsCollection;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Windows.Data;
-using static GlobalTypes.Queue.Item;
+using GlobalTypes.Queue.Item;
 using PrivoLor.Data;
 
 namespace PrivoLor

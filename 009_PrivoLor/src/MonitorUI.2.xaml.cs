@@ -1,27 +1,14 @@
-using ConditionsEditingForm;
-using DB_Agent;
-using FileBrowser;
-using GlobalIM.Protocol;
 using GlobalTypes.Configurations;
 using GlobalTypes.Configurations.IVR;
-using GlobalTypes.Exceptions;
 using GlobalTypes.Interaction;
 using GlobalTypes.IVR;
 using GlobalTypes.Queue;
 using GlobalTypes.Queue.Item;
-using GlobalUI;
 using LaNet.ExtendedTypes;
 using LaNet.Utilits;
-using MessageBox;
 using Newtonsoft.Json;
 using PrivoLor.Helpers;
-using PrivoLor.Properties;
 using PrivoLor.WebSockets;
-using Ring;
-using RobinSheet;
-using ScenarioManager;
-using Sounds;
-using Sounds.RequestName;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -33,9 +20,6 @@ using System.Runtime.Serialization.Json;
 using System.Windows;
 using System.Windows.Controls;
 using WebSocketSharp;
-using PlayingEditWindow;
-using PrivoLor.IVR;
-using LanguageEditor;
 
 namespace PrivoLor
 {
@@ -64,22 +48,9 @@ namespace PrivoLor
     
 
     public delegate void ViewUI_Loaded();
-    public delegate void WindowCompletelyLoaded();
-
-    public delegate void HandleSoundFilesSent(Microsoft.Win32.OpenFileDialog ofd, List<string> soundFileNames);
-    /// <summary>
-    /// The parameter name is reused from the sound-file signature, but the list is passed along
-    /// with the scenario dialog.
-    /// </summary>
-    public delegate void HandleScenarioFilesSent(Microsoft.Win32.OpenFileDialog ofd, List<string> soundFileNames);
 
     namespace WebSockets
     {
-        /// <summary>
-        /// jlogin defaults to null, so state changes can be raised without login data.
-        /// </summary>
-        public delegate void ConnectionChangedHandler(ConnectionStates connectionState, Jlogin jlogin = null);
-        public delegate void ConnectionErrorHandler(string errorCode);
         public delegate void LoginResultHandler(Jlogin loginResult);
     }
     /// <summary>

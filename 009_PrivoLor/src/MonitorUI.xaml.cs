@@ -65,8 +65,6 @@ namespace PrivoLor {
         public List<string> NotReceivedReports { get; set; }
 
         public delegate void LanguageChangedHandler(CultureInfo culture);
-        public delegate void UpdateQueueSettingHandler(UpdateQuequecControls updateControl);
-        public delegate void ItemChangeHandler(QueueItem item, QueItemChanged changeCharacteristics);
 
         public event WindowCompletelyLoaded EventWindowCompletelyLoaded;
         public event LanguageChangedHandler LanguageChangedEvent;

@@ -118,14 +118,17 @@ namespace CallManagerTests
             {
                 BlockingCollection<CallStates> states = new BlockingCollection<CallStates>();
                 CallManager.CallManager callManager = Manager(sipp, states);
+                ManualResetEvent ended = new ManualResetEvent(false);
+                callManager.EventCallManagerCallEnd += item => ended.Set();
                 try
                 {
                     callManager.Call("200");
                     Assert.True(WaitForState(states, CallStates.DestinationRinging, 10000));
 
                     callManager.CancelCall(null);
-                    Assert.True(sipp.Completed(10000));
-                    Assert.Contains("CANCEL sip:", sipp.Messages);
+                    Assert.True(ended.WaitOne(5000));
+                    Assert.Contains(sipp.Received, m => m.Contains("CANCEL sip:200@"));
+                    Assert.Contains(sipp.Received, m => m.Contains("ACK sip:200@"));
                 }
                 finally
                 {

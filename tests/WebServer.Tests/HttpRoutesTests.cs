@@ -7,6 +7,11 @@ namespace WebServer.Tests
 {
     public class HttpRoutesTests
     {
+        public HttpRoutesTests()
+        {
+            ProgramFolder.Use();
+        }
+
         [Fact]
         public void LoginPageIsServedAndTheRightMd5SignsIn()
         {

@@ -20,21 +20,14 @@ using Xunit;
 namespace WebServer.Tests
 {
     /// <summary>
-    /// A core built past the licence check (as the manager builds it) whose web server is started the
-    /// way the service starts it, on a free port of 127.0.0.1.
+    /// A program's own folder (AppDomain.BaseDirectory) ends with a separator, and the web code adds names straight
+    /// to it (BaseDirectory + "Scenarios"); the test runner's domain names the same folder without one. Each test
+    /// class gives the runner's domain the program's form in its constructor, before its test method is compiled
+    /// (compiling it may already set the core's statics, such as Core.WebRoot).
     /// </summary>
-    internal sealed class WebCore : IDisposable
+    internal static class ProgramFolder
     {
-        public SyroNix.Core Core { get; }
-        public int Port { get; }
-        public string BaseUrl => "http://127.0.0.1:" + Port;
-
-        /// <summary>
-        /// A program's own folder (AppDomain.BaseDirectory) ends with a separator, and the web code adds names
-        /// straight to it (BaseDirectory + "Scenarios"); the test runner's domain names the same folder without
-        /// one. The runner's domain is given the program's form before the core's statics are read.
-        /// </summary>
-        static WebCore()
+        public static void Use()
         {
             AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain)
                 .GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -44,6 +37,17 @@ namespace WebServer.Tests
                 setup.ApplicationBase += Path.DirectorySeparatorChar;
             }
         }
+    }
+
+    /// <summary>
+    /// A core built past the licence check (as the manager builds it) whose web server is started the
+    /// way the service starts it, on a free port of 127.0.0.1.
+    /// </summary>
+    internal sealed class WebCore : IDisposable
+    {
+        public SyroNix.Core Core { get; }
+        public int Port { get; }
+        public string BaseUrl => "http://127.0.0.1:" + Port;
 
         public WebCore()
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using GlobalTypes.Interaction;
@@ -11,7 +10,12 @@ namespace WebServer.Tests
 {
     public class WebSocketProtocolTests
     {
-        private static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        private static string BaseDirectory => AppDomain.CurrentDomain.BaseDirectory;
+
+        public WebSocketProtocolTests()
+        {
+            ProgramFolder.Use();
+        }
 
         [Fact]
         public void MonitorLoginIsApprovedWithTheHeaderTheMonitorReadsAndPingsFollow()

@@ -8,6 +8,7 @@ using GlobalTypes.Configurations;
 using GlobalTypes.Configurations.AppSettings;
 using GlobalTypes.Configurations.SIP;
 using GlobalTypes.Configurations.Users;
+using GlobalTypes.DB;
 using GlobalTypes.Helpers;
 using GlobalTypes.Integration;
 using GlobalTypes.Interaction;
@@ -280,6 +281,28 @@ namespace SyroNix
 
             LoadAccounts();
             LoadCallReasons();
+            SetupDataBase();
+        }
+
+        /// <summary>
+        /// With the database in use, the queue input and reports go to the MS SQL or PostgreSQL
+        /// server the settings name.
+        /// </summary>
+        private void SetupDataBase()
+        {
+            if (!settings.UseDB)
+            {
+                return;
+            }
+            new DataBaseJob(settings);
+            if (settings.UseMS_DB)
+            {
+                DataBaseJob.SetupMS_DataBaseConnectionString();
+            }
+            else
+            {
+                DataBaseJob.SetupPG_DataBaseConnectionString();
+            }
         }
 
         /// <summary>
@@ -361,9 +384,13 @@ namespace SyroNix
                     }
                     if (!RegistrationData.IsService)
                     {
+                        // This thread keeps the console-mode process alive: when it ends, the
+                        // process ends (Environment.Exit would wait forever under Mono on a
+                        // terminal while the console reader holds the console).
                         TcpConsole.WriteLine("Stopping...");
                         Dispose();
-                        Environment.Exit(Initialization.ExitCode);
+                        Environment.ExitCode = Initialization.ExitCode;
+                        break;
                     }
                     continue;
                 }
@@ -1021,6 +1048,7 @@ namespace SyroNix
             }
             settings = loaded;
             RegistrationData.LogLevel = settings.LogLevel;
+            SetupDataBase();
             // The licensed values are not stored in the file.
             if (checker != null)
             {

@@ -102,13 +102,13 @@ namespace SyroNix
 
             foreach (Queue.Item.QueueItem item in core.QueueItems)
             {
-                if (item.QueueItemState == Queue.Item.QueueItemStates.QUEUE_ITEM_STATE_COMPLETE)
+                if (item.QueueItemState == Queue.Item.QueueItemStates.Successful)
                     ++itemsComplete;
 
-                if (item.QueueItemState == Queue.Item.QueueItemStates.QUEUE_ITEM_STATE_ERROR)
+                if (item.QueueItemState == Queue.Item.QueueItemStates.Unsuccessful)
                     ++itemsErrors;
 
-                if (item.QueueItemState == Queue.Item.QueueItemStates.QUEUE_ITEM_STATE_WAITING_2_HANDLE)
+                if (item.QueueItemState == Queue.Item.QueueItemStates.ReadyToStart)
                     ++itemsWaiting2Handle;
 
                 if (item.QueueItemState == Queue.Item.QueueItemStates.QUEUE_ITEM_STATE_IN_PROCESS

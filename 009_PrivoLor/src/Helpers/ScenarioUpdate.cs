@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using GlobalTypes.Configurations.IVR;
 using GlobalTypes.Queue.Item;
-using GlobalTypes.Additional;
 using WebSocketSharp;
 using GlobalTypes.Interaction;
 using Newtonsoft.Json;

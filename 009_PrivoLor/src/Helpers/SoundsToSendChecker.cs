@@ -1,7 +1,5 @@
 using GlobalTypes.Configurations;
 using GlobalTypes.Queue.Item;
-using PrivoLor.Properties;
-using Sounds.RequestName;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Windows;

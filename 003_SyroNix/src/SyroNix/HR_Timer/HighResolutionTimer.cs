@@ -50,6 +50,15 @@ namespace SyroNix.HR_Timer
             }
         }
 
+        /// <summary>
+        /// Stops the timer and lets its thread end.
+        /// </summary>
+        public void Dispose()
+        {
+            Stop();
+            thread = null;
+        }
+
         private void ExecuteTimer()
         {
             float nextTrigger = 0f;

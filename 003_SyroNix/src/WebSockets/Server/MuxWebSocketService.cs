@@ -226,7 +226,7 @@ namespace WebSockets.Server
                     Console.WriteLine("Settings save command received. But rest behind command is missed");
                 }
             }
-            if (text.StartsWith("accountsfile"))
+            else if (text.StartsWith("accountsfile"))
             {
                 answ_message = "accountsAckNew accounts saved!";
                 if (!string.IsNullOrWhiteSpace(text.Remove(0, "accountsfile".Length)))
@@ -245,7 +245,7 @@ namespace WebSockets.Server
                     Console.WriteLine("Accounts save command received. But rest behind command is missed");
                 }
             }
-            if (text.StartsWith("activate"))
+            else if (text.StartsWith("activate"))
             {
                 try
                 {

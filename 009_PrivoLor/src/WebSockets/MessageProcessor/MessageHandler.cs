@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using WebSocketSharp;
+using Item = GlobalTypes.Queue.Item.QueueItem;
 
 namespace PrivoLor.WebSockets.MessageProcessor
 {

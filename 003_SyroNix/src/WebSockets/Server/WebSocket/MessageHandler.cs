@@ -53,7 +53,7 @@ namespace WebSockets.Server.WebSocket
                 {
                     case "random":
                         SyroNix.Core.rnd = NextSecureRandom(2000, 102000);
-                        connectionDetails.Rnd = NextSecureRandom(2000, 102000);
+                        connectionDetails.Rnd = SyroNix.Core.rnd;
                         result = "rnd:" + connectionDetails.Rnd.ToString() + ":" + connectionDetails.TcpClient.Client.RemoteEndPoint.ToString();
                         break;
                     case "show apps":
@@ -155,7 +155,7 @@ namespace WebSockets.Server.WebSocket
                     Jqueue jqueue = (Jqueue)GetJsonObject(typeof(Jqueue), data);
                     EventQueueItemChangesReceived?.Invoke(jqueue, jqueue.ITEMS, jheader, muxWebSocketService._connectionDetails.TcpClient.Client.RemoteEndPoint.ToString());
                     Jheader aheader = new Jheader();
-                    aheader.Header = jheader.Header == Jheaders.JQUEUEREPEAT_ACKNOWLEDGE_MNY ? Jheaders.JQUEUEREPEAT_ACKNOWLEDGE : Jheaders.JQUEUEREPEAT_ACKNOWLEDGE_FINAL;
+                    aheader.Header = jheader.Header == Jheaders.JQUEUEREPEAT_MNY ? Jheaders.JQUEUEREPEAT_ACKNOWLEDGE : Jheaders.JQUEUEREPEAT_ACKNOWLEDGE_FINAL;
                     result = JsonExtensions.SerializeObjectNoCache<Jheader>(aheader);
                 }
                 else if (jheader.Header == Jheaders.JQUEUEBREAK || jheader.Header == Jheaders.JQUEUENEXT)
@@ -238,7 +238,7 @@ namespace WebSockets.Server.WebSocket
                     aheader.Header = Jheaders.JQUEUE_TIMERS_CHANGED_ACK;
                     result = JsonExtensions.SerializeObjectNoCache<Jheader>(aheader);
                 }
-                else if (false && jheader.Header == Jheaders.JQUEUE_START || jheader.Header == Jheaders.JQUEUE_ITEM_START || jheader.Header == Jheaders.JQUEUE_ITEM_STOP
+                else if (jheader.Header == Jheaders.JQUEUE_START || jheader.Header == Jheaders.JQUEUE_ITEM_START || jheader.Header == Jheaders.JQUEUE_ITEM_STOP
                     || jheader.Header == Jheaders.JQUEUE_ITEM_STOPSUCCESSFUL || jheader.Header == Jheaders.JQUEUE_ITEM_RESET
                     || jheader.Header == Jheaders.JQUEUE_ITEMS_EDITED || jheader.Header == Jheaders.JQUEUE_ITEMS_REMOVED)
                 {

@@ -1,0 +1,1 @@
+namespace PrivoLor { public class MiHandlers { public MiHandlers(MonitorUI m){} } }
