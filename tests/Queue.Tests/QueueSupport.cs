@@ -40,10 +40,28 @@ namespace Queue.Tests
         public readonly SyroNix.Core Core;
         public readonly string Work;
 
-        public QueueRig(int ocm)
+        private readonly string settingsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.xml");
+        private readonly string settingsText;
+
+        /// <param name="ocm">the channels the licence would grant</param>
+        /// <param name="settings">the settings file's elements to change before the start, e.g. "UseDB" → "true"</param>
+        public QueueRig(int ocm, Dictionary<string, string> settings = null)
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            settingsText = System.IO.File.ReadAllText(settingsPath);
+            if (settings != null)
+            {
+                string text = settingsText;
+                foreach (KeyValuePair<string, string> setting in settings)
+                {
+                    string element = "<" + setting.Key + ">" + System.Security.SecurityElement.Escape(setting.Value) + "</" + setting.Key + ">";
+                    text = Regex.IsMatch(text, "<" + setting.Key + ">")
+                        ? Regex.Replace(text, "<" + setting.Key + ">[^<]*</" + setting.Key + ">", element.Replace("$", "$$"))
+                        : text.Replace("</Settings>", "  " + element + "\n</Settings>");
+                }
+                System.IO.File.WriteAllText(settingsPath, text);
+            }
             Work = Path.Combine(Path.GetTempPath(), "queue-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Work);
             Console.SetOut(writer);
@@ -112,6 +130,7 @@ namespace Queue.Tests
             }
             finally
             {
+                System.IO.File.WriteAllText(settingsPath, settingsText);
                 Console.SetOut(oldOut);
                 Console.SetIn(oldIn);
             }

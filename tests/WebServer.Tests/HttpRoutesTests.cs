@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using Xunit;
 
 namespace WebServer.Tests

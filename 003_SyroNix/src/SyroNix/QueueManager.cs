@@ -722,13 +722,15 @@ namespace SyroNix
         }
         /// <summary>
         /// Marks an item as enqueued and stores its current index in QueueItems. The index is -1
-        /// when the item is not in that list. As in ReenqueueItem, no post-call action is set, so
-        /// a failed attempt is redialled after its pause.
+        /// when the item is not in that list. As in ReenqueueItem, a user stop is cleared and no
+        /// post-call action is set, so the results of its calls apply and a failed attempt is
+        /// redialled after its pause.
         /// </summary>
         public void EnqueueItem(QueueItem item)
         {
             item.EnqueueueTime = DateTime.Now;
             item.IsEnqueueed = true;
+            item.IsForcedStop = false;
             item.QueueItemAction = QueueItemActions.Nothing;
             item.EnqueueListIndex = core.QueueItems.IndexOf(item);
 

@@ -88,13 +88,12 @@ namespace SyroNix
                     {
                         foreach (var item in core.QueueItems)
                         {
-                            // Precedence: the ItemID match applies only to Successfull; any
-                            // Aborted or Ready item matches regardless of ID, so the first such
-                            // item in the list is enqueued for each received item.
-                            if ((recItem.ItemID == item.ItemID &&
-                                item.QueueItemState == QueueItemStates.Successfull) ||
+                            // The received item itself, when it is Successfull, Aborted or
+                            // Ready, is enqueued.
+                            if (recItem.ItemID == item.ItemID &&
+                                (item.QueueItemState == QueueItemStates.Successfull ||
                                 item.QueueItemState == QueueItemStates.Aborted ||
-                                item.QueueItemState == QueueItemStates.Ready)
+                                item.QueueItemState == QueueItemStates.Ready))
                             {
                                 item.QueueItemState = QueueItemStates.Ready;
                                 item.IsSelected = true;
@@ -198,7 +197,7 @@ namespace SyroNix
                 if (item.ItemID == tempItem.ItemID)
                 {
                     // Only the first item with a matching ID is dequeued, so the result is 0 or 1.
-                    core.queueManager.DequeueItem(tempItem);
+                    core.queueManager.DequeueItem(tempItem, true);
                     tempItem.IsSelected = false;
                     n++;
                     if (core.settings.LogLevel >= 1)
@@ -352,7 +351,7 @@ namespace SyroNix
                     // The state-change handler is detached before each dequeue so the dequeue does
                     // not report back to core.
                     item.EventItemStateChanged -= core.ItemChangedItsStateHandler;
-                    core.queueManager.DequeueItem(item);
+                    core.queueManager.DequeueItem(item, true);
                     // Progress is one-based by list position, e.g. the third item is reported as
                     // 3.
                     core.SendInfoElement("QUEUE_STATE", "DEQUEUEING_ITEM", $"{core.QueueItems.IndexOf(item) + 1}");
@@ -374,7 +373,7 @@ namespace SyroNix
                         if (recItem.ItemID == item.ItemID)
                         {
                             item.IsSelected = false;
-                            core.queueManager.DequeueItem(item);
+                            core.queueManager.DequeueItem(item, true);
                             item.IsSelected = false;
                             if (core.settings.LogLevel >= 1)
                                 TcpConsole.WriteLine("Items Dequeued. Nr " + n.ToString() +

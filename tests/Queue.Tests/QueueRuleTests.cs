@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GlobalTypes.Call;
+using GlobalTypes.Queue.Item;
+using Xunit;
+
+namespace Queue.Tests
+{
+    /// <summary>
+    /// The dialer's rules: the order items are dialled in, the redial strategies, the licensed
+    /// number of call managers and the timeouts of stuck calls.
+    /// </summary>
+    public class QueueRuleTests
+    {
+        private const string Header = "CALLEENAME,ITEMPHONESSTRING,PRIORITY,RINGTIME,REPEATPAUSETIME,SCENARIONAME,TRIES\n";
+
+        /// <summary>
+        /// An item as the queue holds it once started, one phone, one try.
+        /// </summary>
+        private static QueueItem Item(QueueRig rig, string name, string phone, int order, QueueItemStates state)
+        {
+            QueueItem item = new QueueItem { ItemID = Guid.NewGuid(), OrderNumber = order, Queue = rig.Core.queueData };
+            item.QueueItemInfo.CalleeName = name;
+            item.QueueItemInfo.ItemPhonesString = phone;
+            item.QueueItemOptions.ScenarioName = TestScenario.Tone();
+            item.QueueItemOptions.RingTime = 5;
+            item.QueueItemOptions.Tries = 1;
+            item.QueueItemOptions.OriginalTries = 1;
+            item.CurrentPhone = phone;
+            rig.Core.QueueItems.Add(item);
+            rig.Core.queueManager.EnqueueItem(item);
+            item.QueueItemState = state;
+            return item;
+        }
+
+        [Fact]
+        public void LowerPriorityNumberIsDialledFirstThenTheFileOrder()
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", 4))
+            using (QueueRig rig = new QueueRig(1))
+            {
+                rig.AddCallManager(sipp.Port);
+                string scenario = TestScenario.Tone();
+                string file = rig.File("order.csv", Header +
+                    "A,4861,5,5,1," + scenario + ",1\n" +
+                    "B,4862,1,5,1," + scenario + ",1\n" +
+                    "C,4863,1,5,1," + scenario + ",1\n" +
+                    "D,4864,0,5,1," + scenario + ",1\n");
+                rig.Command("QUEUE OPEN", file);
+                rig.Command("START ALL ITEMS");
+
+                Assert.True(Wait.Until(() => sipp.Dialled.Count == 4, 20000), string.Join(",", sipp.Dialled));
+                Assert.Equal(new[] { "4864", "4862", "4863", "4861" }, sipp.Dialled);
+            }
+        }
+
+        [Theory]
+        [InlineData(0, "4862")]
+        [InlineData(1, "4861")]
+        public void RedialStrategyChoosesWhichRepeatComesFirst(int strategy, string first)
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", 2))
+            using (QueueRig rig = new QueueRig(1))
+            {
+                rig.AddCallManager(sipp.Port);
+                rig.Core.settings.Strategy = strategy;
+                // Both wait to be redialled; the first in the file has had one attempt more.
+                QueueItem a = Item(rig, "A", "4861", 1, QueueItemStates.ReadyToSetRepeatTimer);
+                a.QueueItemInfo.SummaryAttempts = 1;
+                Item(rig, "B", "4862", 2, QueueItemStates.ReadyToSetRepeatTimer);
+
+                rig.Core.queueManager.StartTimers();
+                Assert.True(Wait.Until(() => sipp.Dialled.Count == 2, 15000), string.Join(",", sipp.Dialled));
+                // The full loop gives every number its attempt before any gets one more; the
+                // repeated-attempts strategy redials in order as soon as a line is free.
+                Assert.Equal(first, sipp.Dialled[0]);
+            }
+        }
+
+        [Fact]
+        public void CallManagersBeyondTheLicensedCountAreNeverUsed()
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", 2))
+            using (QueueRig rig = new QueueRig(0))
+            {
+                CallManager.CallManager first = rig.AddCallManager(sipp.Port);
+                rig.AddCallManager(sipp.Port);
+                string scenario = TestScenario.Tone();
+                rig.Command("QUEUE OPEN", rig.File("two.csv", Header + "A,4861,0,5,1," + scenario + ",1\nB,4862,0,5,1," + scenario + ",1\n"));
+
+                // No licence: the queue says so and places no call.
+                string free = rig.Command("QUEUE GET FREE CM");
+                Assert.Contains("Can use CMs: 0", free);
+                Assert.Contains("Coudn't find free CM.", free);
+                Assert.Contains("License Not Found. Queue cannot start.", rig.Command("START ALL ITEMS"));
+                Assert.False(Wait.Until(() => sipp.Dialled.Count > 0, 2500));
+                Assert.All(rig.Core.QueueItems, i => Assert.Equal(QueueItemStates.ReadyToStart, i.QueueItemState));
+
+                // One licensed channel: only the first call manager dials, one item after the other.
+                rig.Core.settings.ocm = 1;
+                Assert.Contains("CM Found: " + first.accountName, rig.Command("QUEUE GET FREE CM"));
+                Assert.True(Wait.Until(() => rig.Core.QueueItems.All(i => i.QueueItemState == QueueItemStates.Unsuccessful), 15000), rig.Text);
+                Assert.Equal(2, sipp.Dialled.Count);
+                Assert.All(rig.Core.QueueItems, i => Assert.Equal(first.AccountID, i.QueueItemCall.AccountID));
+            }
+        }
+
+        [Fact]
+        public void StuckCallsAreTakenBackAfterTheirTimeouts()
+        {
+            using (QueueRig rig = new QueueRig(0))
+            {
+                // Ringing for over 90 s, with no try left.
+                QueueItem ringing = Item(rig, "A", "301", 1, QueueItemStates.Performing);
+                ringing.QueueItemCall.AccountName = "queue->301";
+                ringing.QueueItemCall.CallState = CallStates.Ringing;
+                ringing.QueueItemCall.CallStartTime = DateTime.Now.AddSeconds(-95);
+                // Talking for over 240 s, with a try left.
+                QueueItem talking = Item(rig, "B", "302", 2, QueueItemStates.Performing);
+                talking.QueueItemOptions.Tries = 2;
+                talking.QueueItemCall.AccountName = "queue->302";
+                talking.QueueItemCall.CallState = CallStates.Talking;
+                talking.QueueItemCall.CallStartTime = DateTime.Now.AddSeconds(-260);
+                talking.QueueItemCall.CallAnswerTime = DateTime.Now.AddSeconds(-250);
+                // Ringing, but only for 30 s.
+                QueueItem fresh = Item(rig, "C", "303", 3, QueueItemStates.Performing);
+                fresh.QueueItemCall.AccountName = "queue->303";
+                fresh.QueueItemCall.CallState = CallStates.Ringing;
+                fresh.QueueItemCall.CallStartTime = DateTime.Now.AddSeconds(-30);
+
+                rig.Core.queueManager.StartTimers();
+                Assert.True(Wait.Until(() => ringing.QueueItemState == QueueItemStates.Unsuccessful, 5000), ringing.QueueItemState.ToString());
+                Assert.Equal(QueueItemStates.ReadyToRepeat, talking.QueueItemState);
+                Assert.Equal(1, talking.QueueItemOptions.Tries);
+                Assert.Equal(QueueItemStates.Performing, fresh.QueueItemState);
+            }
+        }
+    }
+}
