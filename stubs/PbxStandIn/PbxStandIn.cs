@@ -4,6 +4,7 @@
 // sent: association, monitor start/stop with cross references, the vendor system-data queries
 // (device states, system time, region code), MakeCall and GenerateDigits. After a MakeCall it
 // reports ServiceInitiated, Originated and Delivered events to the monitors of the two devices,
+// then, a set time later, Established (the called device answered; by default it never does),
 // and it sends a SystemStatus (Ready) invoke a second after association and then at a set interval. Other
 // operations are rejected (unrecognized operation). Vendor numbers come from the CSTAHandler enums.
 using System;
@@ -14,6 +15,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using ASN1;
 using CSTAHandler;
 using CSTAHandler.Enums;
@@ -31,7 +33,7 @@ namespace PbxStandIn
         // CSTA application context the association request must name (1.3.12.0.218).
         private static readonly byte[] CstaContext = { 0x2B, 0x0C, 0x00, 0x81, 0x5A };
 
-        private readonly int firstDevice, lastDevice, statusSeconds;
+        private readonly int firstDevice, lastDevice, statusSeconds, answerMilliseconds;
         private readonly Action<string> log;
         private TcpListener listener;
         private readonly List<Session> sessions = new List<Session>();
@@ -39,11 +41,15 @@ namespace PbxStandIn
         // Calls made: call id -> calling and called device.
         private readonly Dictionary<string, string[]> calls = new Dictionary<string, string[]>();
 
-        public PbxStandIn(int firstDevice, int lastDevice, int statusSeconds, Action<string> log)
+        /// <summary>
+        /// answerMilliseconds: time from Delivered to Established; Timeout.Infinite: no answer.
+        /// </summary>
+        public PbxStandIn(int firstDevice, int lastDevice, int statusSeconds, Action<string> log, int answerMilliseconds = Timeout.Infinite)
         {
             this.firstDevice = firstDevice;
             this.lastDevice = lastDevice;
             this.statusSeconds = statusSeconds;
+            this.answerMilliseconds = answerMilliseconds;
             this.log = log ?? (s => { });
         }
 
@@ -307,6 +313,19 @@ namespace PbxStandIn
                 foreach (string device in new[] { calling, called })
                     Report(device, CallControlEvents.delivered, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called),
                         State(device == called ? LocalConnectionStates.alerting : LocalConnectionStates.connected), Cause(EventCauses.newCall));
+                Task.Delay(pbx.answerMilliseconds).ContinueWith(_ => Answer(callId, calling, called));
+            }
+
+            // The called device answers: Established to the monitors of both devices.
+            private void Answer(string callId, string calling, string called)
+            {
+                try
+                {
+                    foreach (string device in new[] { calling, called })
+                        Report(device, CallControlEvents.established, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called),
+                            State(LocalConnectionStates.connected), Cause(EventCauses.normal));
+                }
+                catch (Exception) { }
             }
 
             // GenerateDigits: 30{ 6B connection, 16 digits } -> NULL when the call exists.

@@ -1,4 +1,4 @@
-// Start of the PBX stand-in (see PbxStandIn.cs): PbxStandIn.exe [port] [first-last device] [status seconds]
+// Start of the PBX stand-in (see PbxStandIn.cs): PbxStandIn.exe [port] [first-last device] [status seconds] [answer ms]
 using System;
 using System.Threading;
 
@@ -11,9 +11,10 @@ namespace PbxStandIn
             int port = args.Length > 0 ? int.Parse(args[0]) : 12001;
             string[] range = (args.Length > 1 ? args[1] : "100-199").Split('-');
             int statusSeconds = args.Length > 2 ? int.Parse(args[2]) : 60;
-            PbxStandIn pbx = new PbxStandIn(int.Parse(range[0]), int.Parse(range[1]), statusSeconds, Console.WriteLine);
+            int answerMilliseconds = args.Length > 3 ? int.Parse(args[3]) : 2000;
+            PbxStandIn pbx = new PbxStandIn(int.Parse(range[0]), int.Parse(range[1]), statusSeconds, Console.WriteLine, answerMilliseconds);
             port = pbx.Start(port);
-            Console.WriteLine("PBX stand-in on 127.0.0.1:" + port + ", devices " + range[0] + "-" + range[1] + ", system status every " + statusSeconds + " s");
+            Console.WriteLine("PBX stand-in on 127.0.0.1:" + port + ", devices " + range[0] + "-" + range[1] + ", system status every " + statusSeconds + " s, calls answered after " + answerMilliseconds + " ms");
             Thread.Sleep(Timeout.Infinite);
         }
     }

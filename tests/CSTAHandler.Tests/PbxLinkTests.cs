@@ -14,7 +14,8 @@ namespace CSTAHandler.Tests
     /// </summary>
     public class PbxLinkTests : IDisposable
     {
-        private readonly PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 60, null);
+        // Called devices answer 200 ms after ringing.
+        private readonly PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 60, null, 200);
         private readonly int port;
         private readonly PBXHandler handler;
 
@@ -61,6 +62,22 @@ namespace CSTAHandler.Tests
             Assert.NotNull(evt);
             Assert.Equal(monitor.MonitorCrossRefString, evt.MonitorCrossRefID.MonitorCrossRefString);
             Assert.Equal("102", evt.alertingDevice.Number);
+        }
+
+        [Fact]
+        public void AnsweredCallIsReportedEstablished()
+        {
+            var established = new List<EstablishedEvent>();
+            handler.Events.CallControl.EstablishedEvent += e => { lock (established) established.Add(e); };
+
+            handler.MonitorStart(new DeviceObject("111"));
+            ConnectionID call = new MakeCall(new DeviceObject("111"), new DeviceObject("112"), handler.ch).MakeMakeCall();
+
+            EstablishedEvent evt = WaitFor(established, e => e.Connection.CallID.CallIDString == call.CallID.CallIDString);
+            Assert.NotNull(evt);
+            Assert.Equal("111", evt.CallingDevice.Number);
+            Assert.Equal("112", evt.CalledDevice.Number);
+            Assert.Contains("Answering device: 112", evt.GetMessageDescription());
         }
 
         [Fact]

@@ -71,6 +71,44 @@ namespace Connector.Tests
         }
 
         [Fact]
+        public void EstablishedCallReachesTheMatchingCallManagersSynchroDataProvider()
+        {
+            // The called device answers 300 ms after ringing.
+            PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 60, null, 300);
+            int port = pbx.Start(0);
+            using (new ProgramFolder(false, port))
+            using (ConsoleCapture console = new ConsoleCapture())
+            {
+                Core core = new Core("", false, false);
+                try
+                {
+                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 10000), console.Text);
+                    core.settings.ocm = 1;
+                    core.SetActiveCallManagers(1);
+                    Assert.True(Wait.Until(() => Monitored("101"), 10000), console.Text);
+
+                    // The call manager's own handler goes on to its running queue item and IVR, which
+                    // this test has none of, so the test listens on the provider in its place.
+                    CallManager.CallManager cm = core.ActiveCallManagers[0];
+                    bool established = false;
+                    cm.cstaSynchroDataProvider = new CstaSynchroDataProvider();
+                    cm.cstaSynchroDataProvider.EventEstablished += () => established = true;
+                    cm.cstaSynchroData = new CstaSynchroData(-1, "101", "102", cm.AccountID, DateTime.Now, string.Empty);
+                    ConnectionID call = new MakeCall(new DeviceObject("101"), new DeviceObject("102"), core.PbxWorker.pbxHandler.ch).MakeMakeCall();
+
+                    // Matched by the call id the originated event gave it, then deactivated.
+                    Assert.True(Wait.Until(() => established && cm.cstaSynchroData.MarkedToDelete, 10000), console.Text);
+                    Assert.Equal(call.CallID.CallId, cm.cstaSynchroData.CallID);
+                }
+                finally
+                {
+                    core.Dispose();
+                    pbx.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void LostPbxLinkRestartsTheWorkerAndItsMonitors()
         {
             // System status every second; the worker's watchdog waits 1 s + 3 s.
