@@ -51,8 +51,8 @@ namespace PrivoLor
             this.hidden = false;
             if (pw != 0 && ph != 0 && px != 0 && py != 0)
             {
-                p_x_center = Helpers.GetCenterOfParent(pw, ph, px, py)[0];
-                p_y_center = Helpers.GetCenterOfParent(pw, ph, px, py)[1];
+                p_x_center = GlobalTypes.Helpers.Helpers.GetCenterOfParent(pw, ph, px, py)[0];
+                p_y_center = GlobalTypes.Helpers.Helpers.GetCenterOfParent(pw, ph, px, py)[1];
             }
             this.monitorUI = monitorUI;
             this.settings = settings;
@@ -83,9 +83,8 @@ namespace PrivoLor
         bool hidden;
         private void ConnectionWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            // -1 marks a dialog that has no parent geometry. The second operand is compared with
-            // 1, not -1.
-            if (p_x_center != -1 && p_y_center != 1)
+            // -1 marks a dialog that has no parent geometry.
+            if (p_x_center != -1 && p_y_center != -1)
             {
                 this.Left = p_x_center - this.Width / 2;
                 this.Top = p_y_center - this.Height / 2;

@@ -231,9 +231,9 @@ namespace PrivoLor
             }
             List<string> toSendSounds = new List<string>();
             var sndArr = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Sounds").ToList();
-            // Only files whose extension is in AudioExts are taken, so the .scn files in Modified
-            // are left for the scenario check.
-            var modifArr = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Modified").Where(f => GlobalTypes.AudioExts.Exts.Contains(Path.GetExtension(f))).ToList();
+            // Only files whose extension is in AudioExts (listed without the dot) are taken, so the
+            // .scn files in Modified are left for the scenario check.
+            var modifArr = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Modified").Where(f => GlobalTypes.AudioExts.Exts.Contains(Path.GetExtension(f).TrimStart('.'))).ToList();
             #region check for sound
 
             if (sndArr != null)

@@ -54,6 +54,11 @@ namespace PrivoLor
         public delegate void LoginResultHandler(Jlogin loginResult);
     }
     /// <summary>
+    /// Named by MonitorUI's UpdateQueueSettingHandler and ItemChangeHandler; no code uses a member of them.
+    /// </summary>
+    public enum UpdateQuequecControls { }
+    public enum QueItemChanged { }
+    /// <summary>
     /// idle is the first member and so the default value of a ConnectionStates field.
     /// </summary>
     public enum ConnectionStates { idle, opened, closed };

@@ -65,6 +65,8 @@ namespace PrivoLor {
         public List<string> NotReceivedReports { get; set; }
 
         public delegate void LanguageChangedHandler(CultureInfo culture);
+        public delegate void UpdateQueueSettingHandler(UpdateQuequecControls updateControl);
+        public delegate void ItemChangeHandler(QueueItem item, QueItemChanged changeCharacteristics);
 
         public event WindowCompletelyLoaded EventWindowCompletelyLoaded;
         public event LanguageChangedHandler LanguageChangedEvent;
@@ -454,6 +456,9 @@ namespace PrivoLor {
         private void MessageHandler_EventQueueItemsReceived(List<QueueItem> receivedQueueItems, object supplement = null) {
             string response = string.Empty;
             
+            if (supplement is bool && (bool)supplement) {
+                StartOnDemandTimer();
+            }
             if (supplement is string) {
                 if (supplement.ToString() == "QUEUE_FINALIZED") { 
                     if (onDemandUpdateTimer != null) {
@@ -1020,6 +1025,19 @@ namespace PrivoLor {
             }
         }
 
+        /// <summary>
+        /// A server that sends the queue on demand only is asked for the changes every 30 s.
+        /// </summary>
+        private void StartOnDemandTimer() {
+            if (onDemandUpdateTimer != null) return;
+            onDemandUpdateTimer = new System.Timers.Timer(30000);
+            onDemandUpdateTimer.AutoReset = true;
+            onDemandUpdateTimer.Elapsed += OnDemandUpdateTimer_Elapsed;
+            onDemandUpdateTimer.Start();
+            this.DoOnUIThread(() => {
+                imgTimedUpdate.Visibility = Visibility.Visible;
+            });
+        }
         private void OnDemandUpdateTimer_Elapsed(object sender, ElapsedEventArgs e) {
             miHandlers.miShowRunning_Click(sender, null);
         }

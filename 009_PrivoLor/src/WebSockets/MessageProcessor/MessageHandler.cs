@@ -98,7 +98,7 @@ namespace PrivoLor.WebSockets.MessageProcessor
                         string ext = Path.GetExtension(jfileIntent.FILENAME);
                         if (!string.IsNullOrEmpty(ext) && GlobalTypes.AudioExts.Exts.Contains(ext.Remove(0, 1)))
                         {
-                            string soundFile = @"Sounds\" + jfileIntent.FILENAME;
+                            string soundFile = Path.Combine("Sounds", jfileIntent.FILENAME);
                             if (IsInsideFolder("Sounds", soundFile))
                             {
                                 filename = soundFile;
@@ -106,7 +106,7 @@ namespace PrivoLor.WebSockets.MessageProcessor
                         }
                         if (ext == ".scn")
                         {
-                            string scenarioFile = @"Scenarios\" + jfileIntent.FILENAME;
+                            string scenarioFile = Path.Combine("Scenarios", jfileIntent.FILENAME);
                             if (IsInsideFolder("Scenarios", scenarioFile))
                             {
                                 filename = scenarioFile;

@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using GlobalTypes.Interaction;
+using GlobalTypes.Queue.Item;
+using Xunit;
+
+namespace Monitor.Tests
+{
+    /// <summary>
+    /// The Monitor's web socket client (WS_Client, LoginHandler, MessageHandler: the part that runs without a
+    /// window) against SyroNix's web server. The messages its windows build (MiHandlers, CMI_Handlers) are built
+    /// here the same way from GlobalTypes and sent through the client.
+    /// </summary>
+    public class MonitorClientTests
+    {
+        [Fact]
+        public void LoginIsApprovedWithTheAnswerTheConnectionWindowWaitsFor()
+        {
+            using (Server server = new Server())
+            using (MonitorClient monitor = new MonitorClient())
+            {
+                Jlogin answer = monitor.Connect(server.Port, "admin", "admin");
+
+                Assert.True(answer.RESULT.ADICTIONARY.ContainsKey("approved"));
+                Assert.Equal("admin", answer.USER.Login);
+                Assert.True(answer.USER.UserRights.IsStartStopAvailable);
+                Assert.Equal(server.Port, answer.SERVER_SETTINGS.Port);
+                // MonitorUI reads these to offer the running queue.
+                Assert.Contains("QUEUE_STATE=False", answer.ARGLIST);
+                Assert.Contains(answer.ARGLIST, a => a.StartsWith("Active_Accounts="));
+            }
+        }
+
+        [Fact]
+        public void RefusedLoginNamesAReasonTheMonitorHasATextForInEveryLanguage()
+        {
+            using (Server server = new Server())
+            using (MonitorClient monitor = new MonitorClient())
+            {
+                Jlogin answer = monitor.Connect(server.Port, "admin", "wrong");
+
+                // The connection window shows FindResource(reason), which throws for a reason it has no text for.
+                string reason = answer.RESULT.ADICTIONARY["rejected"];
+                foreach (string language in new[] { "", ".ru-RU", ".ro-RO" })
+                {
+                    Assert.Contains(reason, DictionaryKeys("baselang" + language));
+                }
+            }
+        }
+
+        [Fact]
+        public void ShownQueueAndItsChangesReachTheMonitor()
+        {
+            using (Server server = new Server())
+            using (MonitorClient monitor = new MonitorClient())
+            {
+                QueueItem item = ServerItem(server, "Ann");
+                monitor.Connect(server.Port, "admin", "admin");
+
+                // "Show running queue" (MiHandlers.miShowRunning_Click).
+                monitor.Send(new Jheader { Header = Jheaders.GET_CHANGES_FORCE, CLIENTID = "m" });
+                List<QueueItem> queue = monitor.Queues.Next(q => q.Count == 1);
+                Assert.Equal("Ann", queue[0].QueueItemInfo.CalleeName);
+
+                // A change on the server is pushed to the live list.
+                item.QueueItemState = QueueItemStates.inProgress;
+                List<QueueItem> change = monitor.Changes.Next(c => c.Any(i => i.ItemID == item.ItemID));
+                Assert.Equal(QueueItemStates.inProgress, change.Single().QueueItemState);
+            }
+        }
+
+        [Fact]
+        public void ItemCommandIsAppliedAndAnswered()
+        {
+            using (Server server = new Server())
+            using (MonitorClient monitor = new MonitorClient())
+            {
+                QueueItem item = ServerItem(server, "Bob");
+                monitor.Connect(server.Port, "admin", "admin");
+
+                // "Stop as successful" on an item (CMI_Handlers.CmiStopItemAsSuccessful_Click).
+                QueueItem sent = new QueueItem();
+                item.CopyToInstance(sent);
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUE_ITEM_STOPSUCCESSFUL, CLIENTID = "m", ITEMS = new List<QueueItem> { sent } });
+                List<QueueItem> change = monitor.Changes.Next(c => c.Any(i => i.ItemID == item.ItemID && i.QueueItemState == QueueItemStates.Successful));
+                Assert.Equal(QueueItemStates.Successful, item.QueueItemState);
+
+                // Adding an item asks whether the queue runs (CMI_Handlers.cmiAddItem_Click reads the first argument).
+                monitor.Send(new Jrequest { Header = Jheaders.JREQUEST, REQUEST = "QUEUE_STATE", REQUESTOBJECT = "START_QUEUE", CLIENTID = "m" });
+                Jrequest state = monitor.Requests.Next(r => r.REQUEST == "QUEUE_STATE");
+                Assert.Equal("false", state.REQUESTARGS[0].ToLower());
+            }
+        }
+
+        [Fact]
+        public void ScenarioFilesGoBothWays()
+        {
+            string clientFolder = Path.Combine(Path.GetTempPath(), "monitor-" + Guid.NewGuid().ToString("N"));
+            string offered = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scenarios", "montest-offered.scn");
+            string uploaded = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scenarios", "montest-uploaded.scn");
+            Directory.CreateDirectory(clientFolder);
+            Directory.CreateDirectory(Path.GetDirectoryName(offered));
+            File.WriteAllText(offered, "<IvrConfiguration>offered</IvrConfiguration>");
+            try
+            {
+                using (Server server = new Server())
+                using (MonitorClient monitor = new MonitorClient())
+                {
+                    monitor.Connect(server.Port, "admin", "admin");
+
+                    // To the Monitor: the server offers the file, the client asks for it, stores it under
+                    // Scenarios in its own folder and confirms.
+                    Environment.CurrentDirectory = clientFolder;
+                    server.Core.SendFileIntent(new FileInfo(offered), Jinstructions.DELIVERSCENARIO, "SYSTEM");
+                    Jinfo stored = monitor.Infos.Next(i => i.INFO == "QUEUE_STATE" && i.INFODICTIONARY["DATA"].EndsWith("montest-offered.scn"));
+                    Assert.Equal(File.ReadAllText(offered), File.ReadAllText(Path.Combine(clientFolder, "Scenarios", "montest-offered.scn")));
+
+                    // From the Monitor: its intent (as FileExchanger sends it) is answered, and the client sends the file.
+                    Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                    string local = Path.Combine(clientFolder, "Scenarios", "montest-uploaded.scn");
+                    File.WriteAllText(local, "<IvrConfiguration>uploaded</IvrConfiguration>");
+                    monitor.Send(new JfileIntent { Header = Jheaders.FILEINTENT, CLIENTID = "m", FILENAME = "montest-uploaded.scn", FILELENGTH = (int)new FileInfo(local).Length, FULLORIGINFILENAME = local, INSTRUCTION = Jinstructions.DELIVERSCENARIO });
+                    Assert.True(Until(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains("uploaded")));
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                File.Delete(offered);
+                File.Delete(uploaded);
+                Directory.Delete(clientFolder, true);
+            }
+        }
+
+        /// <summary>
+        /// An item in the server's queue whose changes go to the clients, as a loaded queue's items do.
+        /// </summary>
+        private static QueueItem ServerItem(Server server, string callee)
+        {
+            QueueItem item = new QueueItem { ItemID = Guid.NewGuid(), OrderNumber = 1 };
+            item.QueueItemInfo.CalleeName = callee;
+            item.EventItemStateChanged += server.Core.ItemChangedItsStateHandler;
+            server.Core.QueueItems.Add(item);
+            return item;
+        }
+
+        private static List<string> DictionaryKeys(string name)
+        {
+            XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
+            return XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MonitorResources", name + ".xaml"))
+                .Root.Elements().Select(e => (string)e.Attribute(x + "Key")).ToList();
+        }
+
+        private static bool Until(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (DateTime.Now < end)
+            {
+                if (condition()) return true;
+                System.Threading.Thread.Sleep(50);
+            }
+            return false;
+        }
+    }
+}
