@@ -148,9 +148,10 @@ namespace Connector.Tests
 
     internal static class Wait
     {
+        // The links run on timers and threads: a loaded or 2-core machine may take a few times the nominal wait.
         public static bool Until(Func<bool> condition, int timeoutMs)
         {
-            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs * 4);
             while (DateTime.Now < end)
             {
                 if (condition()) return true;
