@@ -471,8 +471,7 @@ namespace OCM_Manager.Subforms
 
         /// <summary>
         /// A real CSTA check runs only when some active account waits for a signal to start IVR;
-        /// otherwise it passes. With such accounts, the check fails unless Carmona is enabled and
-        /// connects, even if the PBX check passes.
+        /// otherwise it passes. With such accounts, the chosen link (PBX or Carmona) must answer.
         /// </summary>
         private bool CheckCstaConnection()
         {
@@ -514,7 +513,7 @@ namespace OCM_Manager.Subforms
                     return true;
                 }
 
-                return false;
+                return true;
             }
             else
             {

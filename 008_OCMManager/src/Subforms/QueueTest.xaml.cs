@@ -173,16 +173,13 @@ namespace OCM_Manager.Subforms
        
         private Call GetCall(Guid accountID, Guid itemID)
         {
-            // This scans priority queues 0 to 9, so queueManager must expose at least ten
-            // PriorityQueues. An item that is not enqueued is not found, and this returns null.
-            for (int i = 0; i < 10; i++)
+            // The queue keeps its items in QueueItems and marks those it runs as enqueued. An item
+            // that is not enqueued is not found, and this returns null.
+            foreach (QueueItem queueItem in xCore.QueueItems)
             {
-                foreach (QueueItem queueItem in xCore.queueManager.PriorityQueues[i])
+                if (queueItem.IsEnqueueed && queueItem.QueueItemCall.AccountID == accountID && queueItem.QueueItemCall.ItemID == itemID)
                 {
-                    if (queueItem.QueueItemCall.AccountID == accountID && queueItem.QueueItemCall.ItemID == itemID)
-                    {
-                        return queueItem.QueueItemCall;
-                    }
+                    return queueItem.QueueItemCall;
                 }
             }
 
@@ -299,7 +296,7 @@ namespace OCM_Manager.Subforms
             ivrConfiguration.UseTTS = xCore.settings.UseAwsTTS ||  xCore.settings.UseWinTTS || xCore.settings.UseGoogleTTS;
             ivrConfiguration.IvrForIncoming = false;
             ivrConfiguration.CreateTestScenario(PhoneKey.KEY_9);
-            ivrConfiguration.CreateTestScenario(PhoneKey.KEY_0);
+            ivrConfiguration.CreateTestScenario(PhoneKey.None);
 
             List<string> testPhones = new List<string>();
 
