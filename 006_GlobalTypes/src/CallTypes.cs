@@ -31,8 +31,12 @@ namespace GlobalTypes
             Undefined, BUSY, ERROR, START, WAITING,
             Idle = idle, Successful = successful, Success = successful, SUCCESS = successful, Unsuccessful = unsuccessful,
             UNDEFINED = Undefined }
+        /// <summary>
+        /// The action a call offers next. The manager's names: UNDEFINED before a call (Call),
+        /// CALL while dialling (Cancel), HANG once answered (Bye).
+        /// </summary>
         public enum CallControlAction { Call, Cancel, Bye, Undefined, Nothing, Reject, CURRENT,
-            CALL = Call, HANG = Bye, UNDEFINED = Undefined, Idle = Nothing }
+            CALL = Cancel, HANG = Bye, UNDEFINED = Call, Idle = Nothing }
         public delegate void RingTimeExpiredHandler(Call call);
     }
 

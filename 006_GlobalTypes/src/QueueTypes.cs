@@ -46,12 +46,14 @@ namespace GlobalTypes
                 Successful = successful, Successfull = successful, QN_SUCCESSFUL = successful,
                 Unsuccessful = unsuccessful, Unsuccsessful = unsuccessful, QN_UNSUCCESSFUL = unsuccessful,
                 InProgress = inProgress, Performing = inProgress, QN_INPROGRESS = inProgress, QUEUE_ITEM_STATE_IN_PROCESS = inProgress,
-                Waiting = wait, WAITING = wait, QUEUE_ITEM_STATE_WAITING_2_HANDLE = wait,
+                Waiting = wait, QUEUE_ITEM_STATE_WAITING_2_HANDLE = wait,
                 ReadyToRepeat = readyToRepeat,
                 PlusWrapUp = wrapUp,
                 OnHold = paused,
                 IncompleteIvrStructure = incorrectScenario,
                 ReadyToStart = Ready,
+                // The manager's WAITING: an item the queue dials once started.
+                WAITING = Ready,
                 DONE = Completed, QN_FINALIZED = Completed, QUEUE_ITEM_STATE_COMPLETE = Completed
             }
 

@@ -82,10 +82,26 @@ namespace CallManagerTests
             }
         }
 
+        private static int nextPort = 20000 + Process.GetCurrentProcess().Id % 1000 * 10;
+
+        /// <summary>
+        /// A free UDP port below the ephemeral range, so that no socket bound to port 0 takes it
+        /// before sipp binds it.
+        /// </summary>
         public static int FreeUdpPort()
         {
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            while (true)
+            {
+                int port = Interlocked.Increment(ref nextPort);
+                try
+                {
+                    using (new UdpClient(new IPEndPoint(IPAddress.Loopback, port)))
+                        return port;
+                }
+                catch (SocketException)
+                {
+                }
+            }
         }
 
         public static bool WaitFor(Func<bool> condition, int milliseconds)
@@ -203,9 +219,10 @@ namespace CallManagerTests
         public Sipp(string scenario, string arguments = "", int calls = 1)
         {
             Port = Env.FreeUdpPort();
+            int mediaPort = Env.FreeUdpPort();
             log = Path.Combine(Env.Work, Path.GetFileNameWithoutExtension(scenario) + "-" + Port + ".log");
             ProcessStartInfo start = new ProcessStartInfo("sipp",
-                "-sf " + Path.Combine(Env.Root, "stubs", "sipp", scenario) + " -i 127.0.0.1 -p " + Port + " -mp " + Env.FreeUdpPort() +
+                "-sf " + Path.Combine(Env.Root, "stubs", "sipp", scenario) + " -i 127.0.0.1 -p " + Port + " -mp " + mediaPort +
                 " -m " + calls + " -nostdin -timeout 30s -trace_msg -message_file " + log + " " + arguments)
             {
                 UseShellExecute = false,
@@ -217,20 +234,17 @@ namespace CallManagerTests
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) File.AppendAllText(log + ".err", e.Data + "\n"); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            Env.WaitFor(() => process.HasExited || !CanBind(Port), 3000);
+            Env.WaitFor(() => process.HasExited || IsBound(Port), 3000);
         }
 
-        private static bool CanBind(int port)
+        /// <summary>
+        /// Whether a UDP socket is bound to the port on 127.0.0.1, read from /proc/net/udp so that
+        /// looking does not take the port itself.
+        /// </summary>
+        private static bool IsBound(int port)
         {
-            try
-            {
-                using (new UdpClient(new IPEndPoint(IPAddress.Loopback, port)))
-                    return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
+            string local = "0100007F:" + port.ToString("X4");
+            return File.ReadAllLines("/proc/net/udp").Any(line => line.Contains(" " + local + " "));
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using GlobalTypes.Configurations;
 using GlobalTypes.Configurations.AppSettings;
+using GlobalTypes.Configurations.IVR;
 using GlobalTypes.DB;
 using GlobalTypes.IVR;
 using GlobalTypes.Queue.Queue;
@@ -26,6 +27,8 @@ namespace GlobalTypes.Tests
                 pg.Execute("CREATE TABLE ocm_input (id serial, " + Columns + ", \"State\" integer, \"IsAppend\" boolean)");
                 pg.Execute("CREATE TABLE ocm_report (" + Columns + ", \"ItemId\" text, \"QueueStart\" text, \"QueueEnd\" text, \"QueueItems\" text, \"AnsweredPhone\" text, \"AnswerTime\" text, \"State\" text, \"ListenedTime_ms\" text, \"ErrorCode\" text, \"IsConfirmed\" text, \"RecordFile\" text, \"EnqueueTime\" text, \"StartTime\" text, \"EnteredButtons\" text, \"CollectedKeys\" text, \"IsTransfered\" text, \"TransferDest\" text, \"IsNewState\" text)");
                 pg.Execute("CREATE TABLE ocm_userkeys (userid text, keys text)");
+                dir.Wav(Path.Combine("Sounds", "greet.wav"));
+                new IvrConfiguration().SetNewDefault("greet", PhoneKey.Star);
                 pg.Execute("INSERT INTO ocm_userkeys VALUES ('0601', '1234')");
 
                 var settings = new Settings
@@ -37,7 +40,8 @@ namespace GlobalTypes.Tests
                 DataBaseJob.SetupPG_DataBaseConnectionString();
                 Assert.Contains("Phones", DataBaseJob.GetDataBaseFields("ocm_input").Rows.Cast<DataRow>().Select(r => r["Column_Name"].ToString()));
 
-                File.WriteAllText("q.csv", "CALLEENAME,ITEMPHONESSTRING,SCENARIONAME,TRIES\r\nAnn,0601;0602,greet,4\r\nBob,0603,greet,2\r\n", Encoding.UTF8);
+                File.WriteAllText("q.csv", "CALLEENAME,ITEMPHONESSTRING,GROUP,PRIORITY,VARIABLESSTRING,PREFIX,RINGTIME,REPEATPAUSETIME,SCENARIONAME,TRIES,MINLISTENEDPERCENT,CONFIRMBUTTON,QUEUEITEMSTARTSTR\r\n" +
+                    "Ann,0601;0602,G1,1,,,20,40,greet,4,70,,\r\nBob,0603,G1,1,,,20,40,nosuch,2,70,,\r\n", Encoding.UTF8);
                 foreach (var item in CsvWorker.ImportQueue("q.csv", settings))
                     Assert.Equal("OK", DataBaseJob.ProcessItemInput(item));
 
@@ -50,6 +54,8 @@ namespace GlobalTypes.Tests
                 Assert.Equal(new[] { "Ann", "Bob" }, items.Select(i => i.QueueItemInfo.CalleeName));
                 Assert.Equal("0601;0602", items[0].QueueItemInfo.ItemPhonesString);
                 Assert.Equal(4, items[0].QueueItemOptions.Tries);
+                Assert.False(items[0].UncompatibleScenario, items[0].ScenarioErrorTooltip);
+                Assert.True(items[1].UncompatibleScenario);                                  // its scenario does not exist
 
                 var queue = new QueueData { QueueName = "camp", QueueID = Guid.NewGuid(), StartTime = DateTime.Now.AddMinutes(-1), EndTime = DateTime.Now, ItemsQty = 2, State = QueueStates.finished };
                 string reported = null;

@@ -38,7 +38,7 @@ namespace GlobalTypes.Tests
                 if (Environment.UserName == "root")
                     Run("chown", "postgres \"" + cluster + "\"");
                 Pg("initdb", "-D \"" + cluster + "\" -A trust -U postgres");
-                Pg("pg_ctl", "-D \"" + cluster + "\" -o \"-p " + port + " -k /tmp -c listen_addresses=127.0.0.1\" -w start");
+                Pg("pg_ctl", "-D \"" + cluster + "\" -l \"" + Path.Combine(cluster, "server.log") + "\" -o \"-p " + port + " -k /tmp -c listen_addresses=127.0.0.1\" -w start");
                 given = "Host=127.0.0.1;Port=" + port + ";Username=postgres;Database=postgres";
             }
             var b = new NpgsqlConnectionStringBuilder(given);

@@ -51,7 +51,7 @@ namespace GlobalTypes.Tests
 
                 CsvWorker.SaveToCSV(items, "out.csv");
                 BlockingList<QueueItem> again = CsvWorker.ImportQueue("out.csv", settings);
-                Assert.Equal(new[] { "Ann", "Cid, Jr" }, again.Select(i => i.QueueItemInfo.CalleeName));
+                Assert.Equal(new[] { "Ann", "Cid; Jr" }, again.Select(i => i.QueueItemInfo.CalleeName));   // the delimiter inside a value is written as ";"
                 Assert.Equal("0601;0602", again[0].QueueItemInfo.ItemPhonesString);
                 Assert.Equal("%1N12", again[0].QueueItemInfo.VariablesString);
             }

@@ -136,5 +136,20 @@ namespace Queue.Tests
                 Assert.Equal(QueueItemStates.Performing, fresh.QueueItemState);
             }
         }
+    
+        [Fact]
+        public void CallCommandsTakeOnlyTheNumberOfAnActiveCallManager()
+        {
+            using (QueueRig rig = new QueueRig(1))
+            {
+                rig.AddCallManager(5);
+                // A second account that is not active.
+                SyroNix.Core.ocm_SIP_Accounts.Add(new GlobalTypes.Configurations.SIP.SipAccount { accountID = Guid.NewGuid(), AccountName = "idle" });
+                rig.Command("CALL BYE", "1");
+                rig.Command("CALL HOLD", "1");
+                rig.Command("IVR CALLS", "cm1-200");
+                Assert.Single(rig.Core.ActiveCallManagers);
+            }
+        }
     }
 }

@@ -32,13 +32,29 @@ namespace Queue.Tests
     /// </summary>
     internal sealed class QueueRig : IDisposable
     {
-        private static int accountIndex = 150;
+        private static int accountIndex = 400;
         private readonly TextWriter oldOut = Console.Out;
         private readonly TextReader oldIn = Console.In;
         private readonly LockedWriter writer = new LockedWriter();
 
         public readonly SyroNix.Core Core;
         public readonly string Work;
+
+        /// <summary>
+        /// The program's own folder ends with a separator, as its code expects
+        /// (BaseDirectory + "Queue/q.csv"); the test host's application base has none, so it is
+        /// given one (Mono keeps the setup behind SetupInformationNoCopy).
+        /// </summary>
+        static QueueRig()
+        {
+            string appBase = AppDomain.CurrentDomain.BaseDirectory;
+            if (!appBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                System.Reflection.PropertyInfo setup = typeof(AppDomain).GetProperty("SetupInformationNoCopy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                if (setup != null)
+                    ((AppDomainSetup)setup.GetValue(AppDomain.CurrentDomain)).ApplicationBase = appBase + Path.DirectorySeparatorChar;
+            }
+        }
 
         private readonly string settingsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.xml");
         private readonly string settingsText;
@@ -67,7 +83,17 @@ namespace Queue.Tests
             Console.SetOut(writer);
             Console.SetIn(new StringReader(string.Empty));
 
-            Core = new SyroNix.Core("", true, false);
+            try
+            {
+                Core = new SyroNix.Core("", true, false);
+            }
+            catch
+            {
+                System.IO.File.WriteAllText(settingsPath, settingsText);
+                Console.SetOut(oldOut);
+                Console.SetIn(oldIn);
+                throw;
+            }
             // Behind the licence check: the channels the licence would grant.
             Core.settings.ocm = ocm;
             Core.settings.FullLogFile = Path.Combine(Work, "Reports");
@@ -283,7 +309,7 @@ namespace Queue.Tests
     /// A fresh database on the PostgreSQL named by SYRONIX_TEST_PG (the test is skipped when it is
     /// not set).
     /// </summary>
-    internal sealed class PgDatabase
+    internal sealed class PgDatabase : IDisposable
     {
         public readonly NpgsqlConnectionStringBuilder Server;
         public readonly string Name = "queue_" + Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -309,6 +335,12 @@ namespace Queue.Tests
                 using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
                     return command.ExecuteScalar();
             }
+        }
+
+        public void Dispose()
+        {
+            NpgsqlConnection.ClearAllPools();
+            Execute(Server.ConnectionString, "DROP DATABASE IF EXISTS " + Name + " WITH (FORCE)");
         }
 
         private static void Execute(string connectionString, string sql)

@@ -511,7 +511,7 @@ namespace GlobalTypes.Configurations
                     {
                         GlobalTypes.IVR.VarAssemlyChecker vchek = new GlobalTypes.IVR.VarAssemlyChecker(queueItem);
 
-                        if(!string.IsNullOrEmpty(vchek.wavCombineResult.Replace("\r\n","")))
+                        if(vchek.wavCombineResult != null && !string.IsNullOrEmpty(vchek.wavCombineResult.Replace("\r\n","")))
                         {
                             queueItem.ScenarioErrorTooltip += "Variable Assembly Error: " + vchek.wavCombineResult + "; ";
 

@@ -84,8 +84,9 @@ namespace GlobalTypes.DB {
             builder.Username = settings.PG_Login;
             builder.Password = settings.PG_Psw;
             builder.Database = settings.PG_BaseName;
-            // The timeout is 1 second, matching the SQL Server connect timeout.
-            builder.Timeout = 1;
+            // A short timeout, as for SQL Server; Npgsql needs whole seconds left after connecting to
+            // read the server's types, so 1 second would always time out.
+            builder.Timeout = 3;
             pg_connectionString = builder.ConnectionString;
             SetRequestIdField();
         }

@@ -349,8 +349,6 @@ namespace GlobalTypes.IVR
             // Char arrays go through the writer's default UTF-8 encoding; these ASCII tags take
             // one byte each, keeping the header at 44 bytes.
             bw.Write(new[] { 'R', 'I', 'F', 'F' });
-            // The RIFF size counts everything after this field: "WAVE", the fmt chunk and the data.
-            length = 36 + DataLength;
             bw.Write(length);
             bw.Write(new[] { 'W', 'A', 'V', 'E', 'f', 'm', 't', ' ' });
             // fmt chunk size 16 and format tag 1: plain PCM with no extension.

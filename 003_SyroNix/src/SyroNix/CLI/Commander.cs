@@ -162,7 +162,7 @@ namespace SyroNix.CLI
                         int callByeNum1 = -1;
                         if (int.TryParse(callByeNum, out callByeNum1))
                         {
-                            if (callByeNum1 >= 0 && callByeNum1 < Core.ocm_SIP_Accounts.Count)
+                            if (callByeNum1 >= 0 && callByeNum1 < core.ActiveCallManagers.Count)
                             {
                                 core.ActiveCallManagers[callByeNum1].Bye(core.ActiveCallManagers[callByeNum1].AccountID);
                                 core.ActiveCallManagers[callByeNum1].callState = CallStates.Closed;
@@ -184,7 +184,7 @@ namespace SyroNix.CLI
                         int callNum1 = -1;
                         if (int.TryParse(callNum, out callNum1))
                         {
-                            if (callNum1 >= 0 && callNum1 < Core.ocm_SIP_Accounts.Count)
+                            if (callNum1 >= 0 && callNum1 < core.ActiveCallManagers.Count)
                             {
                                 LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\nEnter destination number:");
                                 string destinationNumber = LaNet.TCP.TcpConsole.TcpConsole.ReadLine();
@@ -218,7 +218,7 @@ namespace SyroNix.CLI
                         int callCancelNum1 = -1;
                         if (int.TryParse(callCancalNum, out callCancelNum1))
                         {
-                            if (callCancelNum1 >= 0 && callCancelNum1 < Core.ocm_SIP_Accounts.Count)
+                            if (callCancelNum1 >= 0 && callCancelNum1 < core.ActiveCallManagers.Count)
                             {
                                 core.ActiveCallManagers[callCancelNum1].CancelCall(core.ActiveCallManagers[callCancelNum1].AccountID);
                                 core.ActiveCallManagers[callCancelNum1].callState = CallStates.Closed;
@@ -240,7 +240,7 @@ namespace SyroNix.CLI
                         int callHoldRes = -1;
                         if (int.TryParse(callHoldNum, out callHoldRes))
                         {
-                            if (callHoldRes >= 0 && callHoldRes < Core.ocm_SIP_Accounts.Count)
+                            if (callHoldRes >= 0 && callHoldRes < core.ActiveCallManagers.Count)
                             {
                                 if (core.ActiveCallManagers.Count > 0)
                                 {
@@ -267,7 +267,7 @@ namespace SyroNix.CLI
                         int callReferRes = -1;
                         if (int.TryParse(callReferNum, out callReferRes))
                         {
-                            if (callReferRes >= 0 && callReferRes < Core.ocm_SIP_Accounts.Count)
+                            if (callReferRes >= 0 && callReferRes < core.ActiveCallManagers.Count)
                             {
                                 LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\nEnter destination number:");
                                 string destinationNumber = LaNet.TCP.TcpConsole.TcpConsole.ReadLine();
@@ -297,7 +297,7 @@ namespace SyroNix.CLI
                         int callUnholdRes = -1;
                         if (int.TryParse(callUnholdNum, out callUnholdRes))
                         {
-                            if (callUnholdRes >= 0 && callUnholdRes < Core.ocm_SIP_Accounts.Count)
+                            if (callUnholdRes >= 0 && callUnholdRes < core.ActiveCallManagers.Count)
                             {
                                 if (core.ActiveCallManagers.Count > 0)
                                 {
@@ -761,7 +761,7 @@ namespace SyroNix.CLI
                             int cm1 = -1;
                             if (int.TryParse(cpt.Split('-')[0].Remove(0, 2), out cm1))
                             {
-                                if (cm1 >= 0 && cm1 < Core.ocm_SIP_Accounts.Count)
+                                if (cm1 >= 0 && cm1 < core.ActiveCallManagers.Count)
                                 {
                                     string dest = cpt.Split('-')[1];
                                     LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\nStarting IVR Call for CM " + cm1 + " with destinattion number:" + dest);
