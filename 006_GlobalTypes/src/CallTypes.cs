@@ -8,7 +8,7 @@ namespace GlobalTypes
         /// are aliases.
         /// </summary>
         public enum CallStates { idle, trying, ringing, answeredRinging, answered, talk, hold, transfer, failed, canceled, ending, byeByRemote, dtmfReceived, undefined,
-            Ended, Hangup, Response, IvrStarted, HandShaking, AfterCall,
+            Ended, Hangup, IvrStarted, HandShaking, AfterCall,
             CALL_INITIAL, CALL_INVITE_NOSIPACC, CALL_INVITE_ERROR, CALL_WAITING_QUEUE, CALL_ERROR_QUEUE,
             ALERTING, IN_PROGRESS, IVR, INITIALIZED, UNREGISTERED, RELESED, NOCALL,
             none, restoreConnection, restoreinProgress, gsmdisconnect, callRejected, rejectedBYmultyDalling,
@@ -21,7 +21,7 @@ namespace GlobalTypes
             Talking = talk, Established = talk, Connected = talk, callTalking = talk,
             OnHold = hold, callOnHold = hold,
             Error = failed, errorDALLING = failed,
-            Cancelled = canceled,
+            Cancelled = canceled, Response = canceled,
             CallEnding = ending, Terminating = ending,
             calldiconnectedbyabonent = byeByRemote,
             Undefined = undefined, UNDEFINED = undefined, NotSet = undefined,

@@ -14,8 +14,8 @@ namespace GlobalTypes
         /// <summary>
         /// Exit paths out of a voice menu; every member except ContinueIVR ends the menu.
         /// </summary>
-        public enum ExitInstructions { Cancel, CancelConfirmed, CancelCollected, ContinueIVR, ApprovedExit, Disconnect, IvrTransfer, Menu, NoInstruction,
-            Continue = ContinueIVR }
+        public enum ExitInstructions { Cancel, CancelConfirmed, CancelCollected, ContinueIVR, IvrTransfer, Menu, NoInstruction,
+            Continue = ContinueIVR, Disconnect = Cancel, ApprovedExit = CancelConfirmed }
 
         public enum InputParameters { CallerID, PIN, CollectedKeys, Datetime }
         /// <summary>

@@ -50,7 +50,8 @@ namespace CallManagerTests
             item.QueueItemOptions.RingTime = ringTime;
             item.QueueItemCall.Phone = phone;
             item.QueueItemCall.ResponseCode = -1;
-            item.QueueItemCall.IvrScenario = Env.Scenario(false, Env.Node(0, Env.Tone(1000, 1), 1000, Env.Exits(-1, ExitInstructions.Disconnect)));
+            item.QueueItemCall.MinimumPercent = 80;
+            item.QueueItemCall.IvrScenario = Env.Scenario(false, Env.Node(0, Env.Tone(1000, 3), 1000, Env.Exits(-1, ExitInstructions.Disconnect)));
             return item;
         }
 
@@ -181,8 +182,35 @@ namespace CallManagerTests
 
                     Assert.Null(item.QueueItemCall.CallAnswerTime);
                     Assert.Equal(-1, item.QueueItemCall.ResponseCode);
-                    Assert.Equal("No answer", Helpers.GetSipStateText(408, "en"));
+                    Assert.Equal(0, item.QueueItemCall.Q850cause);
                     Assert.NotEqual(CallResults.Successful, item.QueueItemCall.CallResult);
+                }
+                finally
+                {
+                    callManager.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void RemoteHangUpLeavesItsCauseOnTheItem()
+        {
+            using (Sipp sipp = new Sipp("uas_hangup.xml"))
+            {
+                CallManager.CallManager callManager = Env.Manager(Env.Account(sipp.Port));
+                QueueItem item = Item("200", 20);
+                ManualResetEvent ended = new ManualResetEvent(false);
+                callManager.EventCallManagerCallEnd += i => ended.Set();
+                try
+                {
+                    Assert.True(callManager.IvrCall(item));
+                    Assert.True(ended.WaitOne(10000));
+
+                    Assert.NotNull(item.QueueItemCall.CallAnswerTime);
+                    Assert.Equal(16, item.QueueItemCall.Q850cause);
+                    Assert.Equal("Normal call clearing", Helpers.GetCauseText(item.QueueItemCall.Q850cause, "en"));
+                    Assert.NotEqual(CallResults.Successful, item.QueueItemCall.CallResult);
+                    Assert.True(sipp.Completed(5000));
                 }
                 finally
                 {
