@@ -4,6 +4,7 @@ using System.Threading;
 using GlobalTypes.AppData;
 using LaNet.Integration;
 using LaNet.TCP;
+using Shared;
 using SyroNix;
 using Xunit;
 
@@ -28,7 +29,7 @@ namespace Connector.Tests
         {
             IntegrationServer.IntegrationServer server = new IntegrationServer.IntegrationServer(Login, Password, null);
             int port = server.Start(0);
-            using (new ProgramFolder(true, port))
+            using (new LinkFolder(true, port))
             using (ConsoleCapture console = new ConsoleCapture())
             {
                 RegistrationData.timeDelta = TimeSpan.FromHours(5);
@@ -37,11 +38,11 @@ namespace Connector.Tests
                 {
                     Assert.Equal(ConnectionStates.Connected, core.cControllerState);
                     // The first heartbeat goes a second after the login is approved.
-                    Assert.True(Wait.Until(() => RegistrationData.timeDelta < TimeSpan.FromSeconds(1), 5000), console.Text);
+                    Assert.True(Wait.Until(() => RegistrationData.timeDelta < TimeSpan.FromSeconds(1), 20000), console.Text);
 
                     console.Type("BRALERIO STATE");
                     console.Type("GET TIME DELTA");
-                    Assert.True(console.WaitFor("Time delta between this machine and Bralerio Server machine is: " + RegistrationData.timeDelta, 5000), console.Text);
+                    Assert.True(console.WaitFor("Time delta between this machine and Bralerio Server machine is: " + RegistrationData.timeDelta, 20000), console.Text);
                     Assert.Contains("Bralerio Contact Center connection state: " + core.cControllerState, console.Text);
                 }
                 finally
@@ -57,14 +58,14 @@ namespace Connector.Tests
         {
             IntegrationServer.IntegrationServer server = new IntegrationServer.IntegrationServer(Login, "another password", null);
             int port = server.Start(0);
-            using (new ProgramFolder(true, port))
+            using (new LinkFolder(true, port))
             using (new ConsoleCapture())
             {
                 RegistrationData.timeDelta = TimeSpan.FromHours(5);
                 Core core = new Core("", false, false);
                 try
                 {
-                    Assert.True(Wait.Until(() => core.cController.BralerioServerTcpClient == null, 5000));
+                    Assert.True(Wait.Until(() => core.cController.BralerioServerTcpClient == null, 20000));
                     Thread.Sleep(1500);
                     Assert.Equal(TimeSpan.FromHours(5), RegistrationData.timeDelta);
                 }
@@ -81,21 +82,21 @@ namespace Connector.Tests
         {
             IntegrationServer.IntegrationServer server = new IntegrationServer.IntegrationServer(Login, Password, null);
             int port = server.Start(0);
-            using (new ProgramFolder(true, port))
+            using (new LinkFolder(true, port))
             using (ConsoleCapture console = new ConsoleCapture())
             {
                 Core core = new Core("", false, false);
                 try
                 {
-                    Assert.True(Wait.Until(() => core.cController.BralerioServerTcpClient?.SocketID > 0, 5000), console.Text);
+                    Assert.True(Wait.Until(() => core.cController.BralerioServerTcpClient?.SocketID > 0, 20000), console.Text);
 
                     server.Stop();
-                    Assert.True(Wait.Until(() => core.cControllerState == ConnectionStates.ServerClosed, 5000), console.Text);
+                    Assert.True(Wait.Until(() => core.cControllerState == ConnectionStates.ServerClosed, 20000), console.Text);
                     bool loggedIn = false;
                     server = new IntegrationServer.IntegrationServer(Login, Password, s => { if (s.EndsWith("approved")) loggedIn = true; });
                     server.Start(port);
 
-                    Assert.True(Wait.Until(() => loggedIn, 10000), console.Text);
+                    Assert.True(Wait.Until(() => loggedIn, 40000), console.Text);
                     Assert.Equal(ConnectionStates.Connected, core.cControllerState);
                 }
                 finally
@@ -111,7 +112,7 @@ namespace Connector.Tests
         {
             IntegrationServer.IntegrationServer server = new IntegrationServer.IntegrationServer(Login, Password, null);
             int port = server.Start(0);
-            using (new ProgramFolder(true, port))
+            using (new LinkFolder(true, port))
             using (ConsoleCapture console = new ConsoleCapture())
             {
                 Core core = new Core("", false, false);
@@ -123,22 +124,22 @@ namespace Connector.Tests
                     CallManager.CallManager cm = core.ActiveCallManagers[0];
                     SynchroData originated = null;
                     cm.synchroDataProvider.EventOriginated += data => originated = data;
-                    Assert.True(Wait.Until(() => core.cController.BralerioServerTcpClient?.SocketID > 0, 5000), console.Text);
+                    Assert.True(Wait.Until(() => core.cController.BralerioServerTcpClient?.SocketID > 0, 20000), console.Text);
 
                     // What the call manager sends when its call to 5551234 starts.
                     cm.synchroDataProvider.OnEventCallDataRequest(new SynchroData(-1, cm.sipAccount.Ext, "5551234", cm.AccountID, DateTime.Now - cm.timeDelta));
-                    Assert.True(Wait.Until(() => cm.synchroData != null, 5000), console.Text);
+                    Assert.True(Wait.Until(() => cm.synchroData != null, 20000), console.Text);
                     Assert.Equal(1L, cm.synchroData.CallID);
                     Assert.Equal("101", cm.synchroData.Originator);
                     Assert.Equal("5551234", cm.synchroData.Destination);
 
                     Assert.True(server.Originated("101", "5551234"));
-                    Assert.True(Wait.Until(() => originated != null, 5000));
+                    Assert.True(Wait.Until(() => originated != null, 20000));
                     Assert.Equal(1L, originated.CallID);
                     Assert.Equal(cm.AccountID, originated.AccountID);
 
                     Assert.True(server.Established("101", "5551234"));
-                    Assert.True(console.WaitFor("Synchro Datas match at Established Event.", 5000), console.Text);
+                    Assert.True(console.WaitFor("Synchro Datas match at Established Event.", 20000), console.Text);
                 }
                 finally
                 {

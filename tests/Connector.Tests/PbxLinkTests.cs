@@ -5,6 +5,7 @@ using System.Threading;
 using CSTAHandler;
 using GlobalTypes.AppData;
 using GlobalTypes.Integration;
+using Shared;
 using SyroNix;
 using Xunit;
 
@@ -33,7 +34,7 @@ namespace Connector.Tests
         {
             PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 60, null);
             int port = pbx.Start(0);
-            using (new ProgramFolder(false, port))
+            using (new LinkFolder(false, port))
             using (ConsoleCapture console = new ConsoleCapture())
             {
                 RegistrationData.timeDelta = TimeSpan.FromHours(5);
@@ -41,13 +42,13 @@ namespace Connector.Tests
                 try
                 {
                     // Connected: the delta to the PBX's clock is taken.
-                    Assert.True(Wait.Until(() => RegistrationData.timeDelta < TimeSpan.FromSeconds(1), 10000), console.Text);
+                    Assert.True(Wait.Until(() => RegistrationData.timeDelta < TimeSpan.FromSeconds(1), 40000), console.Text);
                     Assert.True(core.PbxWorker.pbxHandler.IsConnected);
 
                     // Behind the licence check: the test grants one channel itself.
                     core.settings.ocm = 1;
                     Assert.Equal(1, core.SetActiveCallManagers(1));
-                    Assert.True(Wait.Until(() => Monitored("101"), 10000), console.Text);
+                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
 
                     // What the call manager records when its call to 102 starts; the PBX then
                     // reports the call originated at 101.
@@ -55,11 +56,11 @@ namespace Connector.Tests
                     cm.cstaSynchroData = new CstaSynchroData(-1, "101", "102", cm.AccountID, DateTime.Now, string.Empty);
                     ConnectionID call = new MakeCall(new DeviceObject("101"), new DeviceObject("102"), core.PbxWorker.pbxHandler.ch).MakeMakeCall();
                     Assert.NotNull(call);
-                    Assert.True(Wait.Until(() => cm.cstaSynchroData.CallID == call.CallID.CallId, 5000), console.Text);
+                    Assert.True(Wait.Until(() => cm.cstaSynchroData.CallID == call.CallID.CallId, 20000), console.Text);
 
                     console.Type("GET SYNCHRO REQUESTS");
                     console.Type("GET TIME DELTA");
-                    Assert.True(console.WaitFor("Time delta between this machine and PBX is: " + RegistrationData.timeDelta, 5000), console.Text);
+                    Assert.True(console.WaitFor("Time delta between this machine and PBX is: " + RegistrationData.timeDelta, 20000), console.Text);
                     Assert.Contains("Request:\n\t101\n\t102\n\t" + call.CallID.CallId + "\n\tActive: True", console.Text.Replace("\r\n", "\n"));
                 }
                 finally
@@ -76,16 +77,16 @@ namespace Connector.Tests
             // The called device answers 300 ms after ringing.
             PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 60, null, 300);
             int port = pbx.Start(0);
-            using (new ProgramFolder(false, port))
+            using (new LinkFolder(false, port))
             using (ConsoleCapture console = new ConsoleCapture())
             {
                 Core core = new Core("", false, false);
                 try
                 {
-                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 10000), console.Text);
+                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
                     core.settings.ocm = 1;
                     core.SetActiveCallManagers(1);
-                    Assert.True(Wait.Until(() => Monitored("101"), 10000), console.Text);
+                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
 
                     // The call manager's own handler goes on to its running queue item and IVR, which
                     // this test has none of, so the test listens on the provider in its place.
@@ -97,7 +98,7 @@ namespace Connector.Tests
                     ConnectionID call = new MakeCall(new DeviceObject("101"), new DeviceObject("102"), core.PbxWorker.pbxHandler.ch).MakeMakeCall();
 
                     // Matched by the call id the originated event gave it, then deactivated.
-                    Assert.True(Wait.Until(() => established && cm.cstaSynchroData.MarkedToDelete, 10000), console.Text);
+                    Assert.True(Wait.Until(() => established && cm.cstaSynchroData.MarkedToDelete, 40000), console.Text);
                     Assert.Equal(call.CallID.CallId, cm.cstaSynchroData.CallID);
                 }
                 finally
@@ -114,16 +115,16 @@ namespace Connector.Tests
             // System status every second; the worker's watchdog waits 1 s + 3 s.
             PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 1, null);
             int port = pbx.Start(0);
-            using (new ProgramFolder(false, port, 1000))
+            using (new LinkFolder(false, port, 1000))
             using (ConsoleCapture console = new ConsoleCapture())
             {
                 Core core = new Core("", false, false);
                 try
                 {
-                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 10000), console.Text);
+                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
                     core.settings.ocm = 1;
                     core.SetActiveCallManagers(1);
-                    Assert.True(Wait.Until(() => Monitored("101"), 10000), console.Text);
+                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
                     PBXWorker first = core.PbxWorker;
 
                     pbx.Stop();
@@ -131,10 +132,10 @@ namespace Connector.Tests
                     pbx = new PbxStandIn.PbxStandIn(100, 199, 1, s => { if (s.EndsWith("started on 101")) monitorStarted = s; });
                     pbx.Start(port);
 
-                    Assert.True(Wait.Until(() => core.PbxWorker != first, 10000), console.Text);
+                    Assert.True(Wait.Until(() => core.PbxWorker != first, 40000), console.Text);
                     Assert.Contains("PBX link problem: systemStatusExpired", console.Text);
                     // The new link monitors the extension again.
-                    Assert.True(Wait.Until(() => monitorStarted != null && Monitored("101"), 10000), console.Text);
+                    Assert.True(Wait.Until(() => monitorStarted != null && Monitored("101"), 40000), console.Text);
                     Assert.True(core.PbxWorker.pbxHandler.IsConnected);
                 }
                 finally

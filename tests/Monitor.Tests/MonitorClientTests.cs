@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using GlobalTypes.Interaction;
 using GlobalTypes.Queue.Item;
+using Shared;
 using Xunit;
 
 namespace Monitor.Tests
@@ -19,7 +20,7 @@ namespace Monitor.Tests
         [Fact]
         public void LoginIsApprovedWithTheAnswerTheConnectionWindowWaitsFor()
         {
-            using (Server server = new Server())
+            using (WebCore server = new WebCore())
             using (MonitorClient monitor = new MonitorClient())
             {
                 Jlogin answer = monitor.Connect(server.Port, "admin", "admin");
@@ -37,7 +38,7 @@ namespace Monitor.Tests
         [Fact]
         public void RefusedLoginNamesAReasonTheMonitorHasATextForInEveryLanguage()
         {
-            using (Server server = new Server())
+            using (WebCore server = new WebCore())
             using (MonitorClient monitor = new MonitorClient())
             {
                 Jlogin answer = monitor.Connect(server.Port, "admin", "wrong");
@@ -54,7 +55,7 @@ namespace Monitor.Tests
         [Fact]
         public void ShownQueueAndItsChangesReachTheMonitor()
         {
-            using (Server server = new Server())
+            using (WebCore server = new WebCore())
             using (MonitorClient monitor = new MonitorClient())
             {
                 QueueItem item = ServerItem(server, "Ann");
@@ -75,7 +76,7 @@ namespace Monitor.Tests
         [Fact]
         public void ItemCommandIsAppliedAndAnswered()
         {
-            using (Server server = new Server())
+            using (WebCore server = new WebCore())
             using (MonitorClient monitor = new MonitorClient())
             {
                 QueueItem item = ServerItem(server, "Bob");
@@ -106,7 +107,7 @@ namespace Monitor.Tests
             File.WriteAllText(offered, "<IvrConfiguration>offered</IvrConfiguration>");
             try
             {
-                using (Server server = new Server())
+                using (WebCore server = new WebCore())
                 using (MonitorClient monitor = new MonitorClient())
                 {
                     monitor.Connect(server.Port, "admin", "admin");
@@ -123,7 +124,7 @@ namespace Monitor.Tests
                     string local = Path.Combine(clientFolder, "Scenarios", "montest-uploaded.scn");
                     File.WriteAllText(local, "<IvrConfiguration>uploaded</IvrConfiguration>");
                     monitor.Send(new JfileIntent { Header = Jheaders.FILEINTENT, CLIENTID = "m", FILENAME = "montest-uploaded.scn", FILELENGTH = (int)new FileInfo(local).Length, FULLORIGINFILENAME = local, INSTRUCTION = Jinstructions.DELIVERSCENARIO });
-                    Assert.True(Until(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains("uploaded")));
+                    Assert.True(Wait.Until(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains("uploaded"), 10000));
                 }
             }
             finally
@@ -138,7 +139,7 @@ namespace Monitor.Tests
         /// <summary>
         /// An item in the server's queue whose changes go to the clients, as a loaded queue's items do.
         /// </summary>
-        private static QueueItem ServerItem(Server server, string callee)
+        private static QueueItem ServerItem(WebCore server, string callee)
         {
             QueueItem item = new QueueItem { ItemID = Guid.NewGuid(), OrderNumber = 1 };
             item.QueueItemInfo.CalleeName = callee;
@@ -152,17 +153,6 @@ namespace Monitor.Tests
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
             return XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MonitorResources", name + ".xaml"))
                 .Root.Elements().Select(e => (string)e.Attribute(x + "Key")).ToList();
-        }
-
-        private static bool Until(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (DateTime.Now < end)
-            {
-                if (condition()) return true;
-                System.Threading.Thread.Sleep(50);
-            }
-            return false;
         }
     }
 }

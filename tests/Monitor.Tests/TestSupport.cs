@@ -1,61 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using GlobalTypes.Interaction;
 using PrivoLor.Data;
 using PrivoLor.WebSockets;
 using PrivoLor.WebSockets.MessageProcessor;
-using Xunit;
-
-// The Monitor's message handler and SyroNix's core raise static events, so these tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Monitor.Tests
 {
-    /// <summary>
-    /// SyroNix built past the licence check, with its web server started as the service starts it, on a free
-    /// port of 127.0.0.1. The test output folder is the service's folder (settings.xml, ocmusers.xml).
-    /// </summary>
-    internal sealed class Server : IDisposable
-    {
-        public SyroNix.Core Core { get; }
-        public int Port { get; }
-
-        static Server()
-        {
-            // A program's folder name ends with a separator, and the web code adds names straight to it.
-            AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain)
-                .GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(AppDomain.CurrentDomain);
-            if (!setup.ApplicationBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                setup.ApplicationBase += Path.DirectorySeparatorChar;
-        }
-
-        public Server()
-        {
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            Core = new SyroNix.Core("", true, false);
-            SyroNix.Starter.xCore = Core;
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Core.settings.WS_IPaddress = "127.0.0.1";
-            Core.settings.Port = Port;
-            typeof(SyroNix.Core).GetMethod("StartWebServer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Core, null);
-        }
-
-        public void Dispose()
-        {
-            SyroNix.Starter.xCore = null;
-            Core.Dispose();
-        }
-    }
-
     /// <summary>
     /// The Monitor's own client as its connection window starts it (WS_Client with the typed values), with
     /// what its message handler raises collected for the test.

@@ -5,6 +5,7 @@ using System.Linq;
 using ClosedXML.Excel;
 using GlobalTypes.Interaction;
 using GlobalTypes.Queue.Item;
+using Shared;
 using Xunit;
 
 namespace Queue.Tests

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GlobalTypes.Call;
 using GlobalTypes.Queue.Item;
+using Shared;
 using Xunit;
 
 namespace Queue.Tests

@@ -14,12 +14,9 @@ using GlobalTypes.Configurations.SIP;
 using GlobalTypes.IVR;
 using NAudio.Wave;
 using Npgsql;
+using Shared;
 using SyroNix.CLI;
 using Xunit;
-
-// The program keeps its state in statics (console, accounts, database, scenario cache) and in its
-// own folder, so the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Queue.Tests
 {
@@ -33,42 +30,26 @@ namespace Queue.Tests
     internal sealed class QueueRig : IDisposable
     {
         private static int accountIndex = 400;
-        private readonly TextWriter oldOut = Console.Out;
-        private readonly TextReader oldIn = Console.In;
-        private readonly LockedWriter writer = new LockedWriter();
+        private readonly ProgramFolder folder;
+        private readonly ConsoleCapture console;
 
         public readonly SyroNix.Core Core;
         public readonly string Work;
 
-        /// <summary>
-        /// The program's own folder ends with a separator, as its code expects
-        /// (BaseDirectory + "Queue/q.csv"); the test host's application base has none, so it is
-        /// given one (Mono keeps the setup behind SetupInformationNoCopy).
-        /// </summary>
         static QueueRig()
         {
-            string appBase = AppDomain.CurrentDomain.BaseDirectory;
-            if (!appBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
-            {
-                System.Reflection.PropertyInfo setup = typeof(AppDomain).GetProperty("SetupInformationNoCopy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                if (setup != null)
-                    ((AppDomainSetup)setup.GetValue(AppDomain.CurrentDomain)).ApplicationBase = appBase + Path.DirectorySeparatorChar;
-            }
+            ProgramFolder.Use();
         }
-
-        private readonly string settingsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.xml");
-        private readonly string settingsText;
 
         /// <param name="ocm">the channels the licence would grant</param>
         /// <param name="settings">the settings file's elements to change before the start, e.g. "UseDB" → "true"</param>
         public QueueRig(int ocm, Dictionary<string, string> settings = null)
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            settingsText = System.IO.File.ReadAllText(settingsPath);
+            folder = new ProgramFolder();
             if (settings != null)
             {
-                string text = settingsText;
+                string text = System.IO.File.ReadAllText(ProgramFolder.SettingsPath);
                 foreach (KeyValuePair<string, string> setting in settings)
                 {
                     string element = "<" + setting.Key + ">" + System.Security.SecurityElement.Escape(setting.Value) + "</" + setting.Key + ">";
@@ -76,12 +57,11 @@ namespace Queue.Tests
                         ? Regex.Replace(text, "<" + setting.Key + ">[^<]*</" + setting.Key + ">", element.Replace("$", "$$"))
                         : text.Replace("</Settings>", "  " + element + "\n</Settings>");
                 }
-                System.IO.File.WriteAllText(settingsPath, text);
+                System.IO.File.WriteAllText(ProgramFolder.SettingsPath, text);
             }
             Work = Path.Combine(Path.GetTempPath(), "queue-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Work);
-            Console.SetOut(writer);
-            Console.SetIn(new StringReader(string.Empty));
+            console = new ConsoleCapture(string.Empty);
 
             try
             {
@@ -89,9 +69,8 @@ namespace Queue.Tests
             }
             catch
             {
-                System.IO.File.WriteAllText(settingsPath, settingsText);
-                Console.SetOut(oldOut);
-                Console.SetIn(oldIn);
+                folder.Dispose();
+                console.Dispose();
                 throw;
             }
             // Behind the licence check: the channels the licence would grant.
@@ -102,7 +81,7 @@ namespace Queue.Tests
             SyroNix.Core.ocm_SIP_Accounts = new List<SipAccount>();
         }
 
-        public string Text => writer.Text;
+        public string Text => console.Text;
 
         /// <summary>
         /// Runs one command line as typed, with the answers to its questions; returns what it
@@ -110,10 +89,10 @@ namespace Queue.Tests
         /// </summary>
         public string Command(string command, params string[] typed)
         {
-            int from = writer.Length;
+            int from = console.Length;
             Console.SetIn(new StringReader(string.Join("\n", typed) + "\n"));
             Assert.True(Commander.Command(command, Core), command);
-            return writer.Text.Substring(from);
+            return console.Text.Substring(from);
         }
 
         /// <summary>
@@ -156,36 +135,8 @@ namespace Queue.Tests
             }
             finally
             {
-                System.IO.File.WriteAllText(settingsPath, settingsText);
-                Console.SetOut(oldOut);
-                Console.SetIn(oldIn);
-            }
-        }
-
-        private sealed class LockedWriter : TextWriter
-        {
-            private readonly StringBuilder sb = new StringBuilder();
-
-            public override Encoding Encoding => Encoding.UTF8;
-
-            public string Text
-            {
-                get { lock (sb) return sb.ToString(); }
-            }
-
-            public int Length
-            {
-                get { lock (sb) return sb.Length; }
-            }
-
-            public override void Write(char value)
-            {
-                lock (sb) sb.Append(value);
-            }
-
-            public override void Write(string value)
-            {
-                lock (sb) sb.Append(value);
+                folder.Dispose();
+                console.Dispose();
             }
         }
     }
@@ -351,20 +302,6 @@ namespace Queue.Tests
                 using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
                     command.ExecuteNonQuery();
             }
-        }
-    }
-
-    internal static class Wait
-    {
-        public static bool Until(Func<bool> condition, int timeoutMs)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (DateTime.Now < end)
-            {
-                if (condition()) return true;
-                Thread.Sleep(50);
-            }
-            return condition();
         }
     }
 }

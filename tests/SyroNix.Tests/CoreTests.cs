@@ -6,6 +6,7 @@ using System.Text;
 using System.Net.Sockets;
 using System.Threading;
 using GlobalTypes.Extensions;
+using Shared;
 using SyroNix.CLI;
 using Xunit;
 using TcpConsole = LaNet.TCP.TcpConsole.TcpConsole;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Shared;
 using Xunit;
 
 namespace WebServer.Tests

@@ -1,81 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using GlobalTypes.Interaction;
 using LaNet.Utilits;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Shared;
 using WebSocketSharp;
 using Xunit;
 
-// The web server keeps its connections, the login's random number and the core's events in statics,
-// so these tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace WebServer.Tests
 {
-    /// <summary>
-    /// A program's own folder (AppDomain.BaseDirectory) ends with a separator, and the web code adds names straight
-    /// to it (BaseDirectory + "Scenarios"); the test runner's domain names the same folder without one. Each test
-    /// class gives the runner's domain the program's form in its constructor, before its test method is compiled
-    /// (compiling it may already set the core's statics, such as Core.WebRoot).
-    /// </summary>
-    internal static class ProgramFolder
-    {
-        public static void Use()
-        {
-            AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain)
-                .GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(AppDomain.CurrentDomain);
-            if (!setup.ApplicationBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
-            {
-                setup.ApplicationBase += Path.DirectorySeparatorChar;
-            }
-        }
-    }
-
-    /// <summary>
-    /// A core built past the licence check (as the manager builds it) whose web server is started the
-    /// way the service starts it, on a free port of 127.0.0.1.
-    /// </summary>
-    internal sealed class WebCore : IDisposable
-    {
-        public SyroNix.Core Core { get; }
-        public int Port { get; }
-        public string BaseUrl => "http://127.0.0.1:" + Port;
-
-        public WebCore()
-        {
-            Core = new SyroNix.Core("", true, false);
-            SyroNix.Starter.xCore = Core;
-            Port = FreeTcpPort();
-            Core.settings.WS_IPaddress = "127.0.0.1";
-            Core.settings.Port = Port;
-            typeof(SyroNix.Core).GetMethod("StartWebServer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Core, null);
-            Assert.NotNull(Core.wsServer);
-        }
-
-        public void Dispose()
-        {
-            SyroNix.Starter.xCore = null;
-            Core.Dispose();
-        }
-
-        private static int FreeTcpPort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-    }
-
     /// <summary>
     /// A web socket client that speaks as the Monitor does (009 WS_Client, LoginHandler, MessageHandler):
     /// "random" first, then a Jlogin; json answers are told apart by their header.
@@ -259,20 +196,6 @@ namespace WebServer.Tests
             // The login is answered from the open connections: the random number's socket must be gone.
             Assert.True(Wait.Until(() => WebSockets.Server.WebServer.openConnections.Count == 0, 5000));
             return PostForm(web.BaseUrl + "/login", "uname=" + user + "&pswencm=" + EnrMD5.Result(EnrMD5.Result(password) + rnd) + "&browser=chrome_120");
-        }
-    }
-
-    internal static class Wait
-    {
-        public static bool Until(Func<bool> condition, int timeoutMs)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (DateTime.Now < end)
-            {
-                if (condition()) return true;
-                Thread.Sleep(50);
-            }
-            return condition();
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using GlobalTypes.Interaction;
 using GlobalTypes.Queue.Item;
+using Shared;
 using Xunit;
 
 namespace WebServer.Tests
