@@ -248,6 +248,51 @@ namespace Queue.Tests
         }
 
         [SkippableFact]
+        public void DataBaseReportHoldsTheAnsweredAndTheUnansweredItem()
+        {
+            using (PgDatabase db = new PgDatabase())
+            using (Sipp sipp = new Sipp("uas_queue.xml", 2))
+            {
+                db.Execute("CREATE TABLE ocm_report (\"Callee\" text, \"CalleeId\" text, \"ItemId\" text, \"Queue\" text, \"QueueId\" text, \"QueueStart\" text, " +
+                    "\"QueueEnd\" text, \"QueueItems\" text, \"AnsweredPhone\" text, \"AnswerTime\" text, \"Attempts\" text, \"State\" text, \"ListenedTime_ms\" text, " +
+                    "\"ErrorCode\" text, \"IsConfirmed\" text, \"RecordFile\" text, \"EnqueueTime\" text, \"StartTime\" text, \"EnteredButtons\" text, " +
+                    "\"CollectedKeys\" text, \"IsTransfered\" text, \"TransferDest\" text, \"IsNewState\" text)");
+                Dictionary<string, string> settings = new Dictionary<string, string>
+                {
+                    ["UseDB"] = "true",
+                    ["PG_IP"] = db.Server.Host,
+                    ["PG_Port"] = db.Server.Port.ToString(),
+                    ["PG_Login"] = db.Server.Username,
+                    ["PG_BaseName"] = db.Name,
+                    ["PG_TableName"] = "ocm_input",
+                    ["MS_TableName"] = "ocm_input"
+                };
+                using (QueueRig rig = new QueueRig(1, settings))
+                {
+                    string scenario = TestScenario.Tone();
+                    rig.AddCallManager(sipp.Port);
+                    bool reported = false;
+                    rig.Core.queueManager.EventQueueManagerReportCompleted += (name, isDataBase) => reported = isDataBase;
+                    rig.Command("QUEUE OPEN", rig.File("db.csv", Header +
+                        "Ann,200,0,10,1," + scenario + ",1\n" +
+                        "Bob,486,0,10,1," + scenario + ",1\n"));
+                    rig.Command("START ALL ITEMS");
+                    Assert.True(Wait.Until(() => reported, 30000), rig.Text);
+                    Assert.Equal(new[] { QueueItemStates.Successful, QueueItemStates.Unsuccessful }, rig.Core.QueueItems.Select(i => i.QueueItemState).ToArray());
+
+                    // One row per item, brought up to date when it ends; only the answered one has an answer time.
+                    foreach (QueueItem item in rig.Core.QueueItems)
+                    {
+                        string where = " FROM ocm_report WHERE \"ItemId\" = '" + item.ItemID + "'";
+                        Assert.Equal(1L, db.Scalar("SELECT count(*)" + where));
+                        Assert.Equal(((int)item.QueueItemState).ToString(), db.Scalar("SELECT \"State\"" + where));
+                        Assert.Equal(item.QueueItemInfo.CalleeName == "Ann", db.Scalar("SELECT \"AnswerTime\"" + where) is string);
+                    }
+                }
+            }
+        }
+
+        [SkippableFact]
         public void DataBaseInputIsUploadedListedAndTaken()
         {
             using (PgDatabase db = new PgDatabase())

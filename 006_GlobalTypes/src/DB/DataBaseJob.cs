@@ -483,13 +483,13 @@ namespace GlobalTypes.DB {
 
                 command.Parameters.AddWithValue("@ItemId", item.ItemID);
                 command.Parameters.AddWithValue("@AnsweredPhone", (item.CurrentPhone == null ? String.Empty : item.CurrentPhone));
-                command.Parameters.AddWithValue("@AnswerTime", item.QueueItemCall.CallAnswerTime);
+                command.Parameters.AddWithValue("@AnswerTime", (object)item.QueueItemCall.CallAnswerTime ?? DBNull.Value);
                 command.Parameters.AddWithValue("@Attempts", item.QueueItemInfo.SummaryAttempts);
                 command.Parameters.AddWithValue("@State", item.QueueItemState);
-                // Both call times are read through .Value, which throws if either is null. The
-                // span is rounded to whole milliseconds. For example, an answer at 10:00:00.000
-                // and an end at 10:00:05.400 give 5400.
-                command.Parameters.AddWithValue("@ListenedTime_ms", Convert.ToInt32((item.QueueItemCall.CallEndTime.Value - item.QueueItemCall.CallAnswerTime.Value).TotalMilliseconds));
+                // An unanswered call stores NULL AnswerTime and 0 ms. The span is rounded to whole
+                // milliseconds. For example, an answer at 10:00:00.000 and an end at 10:00:05.400
+                // give 5400.
+                command.Parameters.AddWithValue("@ListenedTime_ms", Helpers.Helpers.GetListenedTime(item.QueueItemCall));
                 command.Parameters.AddWithValue("@ErrorCode", item.ErrorCode);
                 command.Parameters.AddWithValue("@IsConfirmed", item.QueueItemCall.IsConfirmed);
                 command.Parameters.AddWithValue("@RecordFile", "");
@@ -516,12 +516,12 @@ namespace GlobalTypes.DB {
 
                 command.Parameters.AddWithValue("@ItemId", item.ItemID);
                 command.Parameters.AddWithValue("@AnsweredPhone", (item.CurrentPhone == null ? String.Empty : item.CurrentPhone));
-                command.Parameters.AddWithValue("@AnswerTime", item.QueueItemCall.CallAnswerTime);
+                command.Parameters.AddWithValue("@AnswerTime", (object)item.QueueItemCall.CallAnswerTime ?? DBNull.Value);
                 command.Parameters.AddWithValue("@Attempts", item.QueueItemInfo.SummaryAttempts);
                 // PostgreSQL gets State and the boolean flags as Int16, while SQL Server receives
                 // the raw values.
                 command.Parameters.AddWithValue("@State", Convert.ToInt16(item.QueueItemState));
-                command.Parameters.AddWithValue("@ListenedTime_ms", Convert.ToInt32((item.QueueItemCall.CallEndTime.Value - item.QueueItemCall.CallAnswerTime.Value).TotalMilliseconds));
+                command.Parameters.AddWithValue("@ListenedTime_ms", Helpers.Helpers.GetListenedTime(item.QueueItemCall));
                 command.Parameters.AddWithValue("@ErrorCode", item.ErrorCode);
                 command.Parameters.AddWithValue("@IsConfirmed", Convert.ToInt16(item.QueueItemCall.IsConfirmed));
                 command.Parameters.AddWithValue("@RecordFile", "");
@@ -635,12 +635,10 @@ namespace GlobalTypes.DB {
                 SqlCommand command = universalCommand as SqlCommand;
 
                 command.Parameters.AddWithValue("@AnsweredPhone", (item.CurrentPhone == null ? String.Empty : item.CurrentPhone));
-                command.Parameters.AddWithValue("@AnswerTime", item.QueueItemCall.CallAnswerTime);
+                command.Parameters.AddWithValue("@AnswerTime", (object)item.QueueItemCall.CallAnswerTime ?? DBNull.Value);
                 command.Parameters.AddWithValue("@Attempts", item.QueueItemInfo.SummaryAttempts);
                 command.Parameters.AddWithValue("@State", item.QueueItemState);
 
-                // The update path takes the listened time from Helpers.GetListenedTime, while the
-                // insert path subtracts the two call times itself.
                 command.Parameters.AddWithValue("@ListenedTime_ms", Helpers.Helpers.GetListenedTime(item.QueueItemCall));
 
                 command.Parameters.AddWithValue("@ErrorCode", item.ErrorCode);
@@ -663,7 +661,7 @@ namespace GlobalTypes.DB {
                 NpgsqlCommand command = universalCommand as NpgsqlCommand;
 
                 command.Parameters.AddWithValue("@AnsweredPhone", (item.CurrentPhone == null ? String.Empty : item.CurrentPhone));
-                command.Parameters.AddWithValue("@AnswerTime", item.QueueItemCall.CallAnswerTime);
+                command.Parameters.AddWithValue("@AnswerTime", (object)item.QueueItemCall.CallAnswerTime ?? DBNull.Value);
                 command.Parameters.AddWithValue("@Attempts", item.QueueItemInfo.SummaryAttempts);
                 command.Parameters.AddWithValue("@State", Convert.ToInt16(item.QueueItemState));
 
