@@ -123,8 +123,11 @@ namespace Monitor.Tests
                     Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     string local = Path.Combine(clientFolder, "Scenarios", "montest-uploaded.scn");
                     File.WriteAllText(local, "<IvrConfiguration>uploaded</IvrConfiguration>");
-                    monitor.Send(new JfileIntent { Header = Jheaders.FILEINTENT, CLIENTID = "m", FILENAME = "montest-uploaded.scn", FILELENGTH = (int)new FileInfo(local).Length, FULLORIGINFILENAME = local, INSTRUCTION = Jinstructions.DELIVERSCENARIO });
+                    JfileIntent intent = new JfileIntent { Header = Jheaders.FILEINTENT, CLIENTID = "m", FILENAME = "montest-uploaded.scn", FILELENGTH = (int)new FileInfo(local).Length, FULLORIGINFILENAME = local, INSTRUCTION = Jinstructions.DELIVERSCENARIO };
+                    monitor.Send(intent);
                     Assert.True(Wait.Until(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains("uploaded"), 10000));
+                    // FileExchanger sends its next file when the server confirms this one (else after 10 s).
+                    monitor.Cached.Next(c => c.ID == intent.ID);
                 }
             }
             finally
@@ -134,6 +137,123 @@ namespace Monitor.Tests
                 File.Delete(uploaded);
                 Directory.Delete(clientFolder, true);
             }
+        }
+
+        [Fact]
+        public void QueueProgressReachesTheMonitorLogWithItsItemNumber()
+        {
+            using (WebCore server = new WebCore())
+            using (MonitorClient monitor = new MonitorClient())
+            {
+                ServerItem(server, "Dan");
+                monitor.Connect(server.Port, "admin", "admin");
+
+                // START ALL ITEMS and STOP ALL ITEMS on the server's console: the Monitor's log counts the items.
+                server.Core.StartSelectedItems(true);
+                Jinfo enqueued = monitor.Infos.Next(i => i.INFOVALUE == "ITEM_ENQUEUEING");
+                Assert.Equal("1", enqueued.INFODICTIONARY["DATA"]);
+                server.Core.StopSelectedItems(true);
+                Jinfo dequeued = monitor.Infos.Next(i => i.INFOVALUE == "DEQUEUEING_ITEM");
+                Assert.Equal("1", dequeued.INFODICTIONARY["DATA"]);
+            }
+        }
+
+        [Fact]
+        public void StartAllAndStopAllFromTheMonitorRunAndStopTheQueue()
+        {
+            using (WebCore server = new WebCore())
+            using (MonitorClient monitor = new MonitorClient())
+            {
+                QueueItem item = ServerItem(server, "Eve");
+                monitor.Connect(server.Port, "admin", "admin");
+
+                // MiHandlers.miStartAll_Click / miStopAll_Click send the whole list.
+                monitor.Send(new Jqueue { Header = Jheaders.StartAll, CLIENTID = "m", ITEMS = new List<QueueItem> { Copy(item) } });
+                Assert.True(Wait.Until(() => item.IsEnqueueed && server.Core.queueManager.IsRunning, 10000));
+                monitor.Send(new Jqueue { Header = Jheaders.StopAll, CLIENTID = "m", ITEMS = new List<QueueItem> { Copy(item) } });
+                Assert.True(Wait.Until(() => !item.IsEnqueueed && !server.Core.queueManager.IsRunning, 10000));
+            }
+        }
+
+        [Fact]
+        public void ItemAddedToARunningQueueIsAddedAndStarted()
+        {
+            using (WebCore server = new WebCore())
+            using (MonitorClient monitor = new MonitorClient())
+            {
+                ServerItem(server, "Fay");
+                monitor.Connect(server.Port, "admin", "admin");
+
+                // CMI_Handlers.cmiAddItem_Click: a new item goes to a running queue only with its start command.
+                QueueItem added = new QueueItem { ItemID = Guid.NewGuid(), QueueItemState = QueueItemStates.IDLE };
+                added.QueueItemInfo.CalleeName = "Gus";
+                added.QueueItemInfo.ItemPhonesString = "101";
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUE_START, CLIENTID = "m", ITEMS = new List<QueueItem> { added } });
+
+                Assert.Equal("Gus", monitor.Added.Next(a => a.Any(i => i.ItemID == added.ItemID)).Single().QueueItemInfo.CalleeName);
+                Assert.True(Wait.Until(() => server.Core.QueueItems.Any(i => i.ItemID == added.ItemID && i.IsEnqueueed), 10000));
+            }
+        }
+
+        [Fact]
+        public void QueueThatRunsOutIsShownFinished()
+        {
+            using (WebCore server = new WebCore())
+            using (MonitorClient monitor = new MonitorClient())
+            {
+                QueueItem item = ServerItem(server, "Hal");
+                monitor.Connect(server.Port, "admin", "admin");
+
+                // The item is started, then stopped as successful: nothing is left and the queue ends.
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUE_ITEM_START, CLIENTID = "m", ITEMS = new List<QueueItem> { Copy(item) } });
+                Assert.True(Wait.Until(() => server.Core.queueManager.IsRunning, 10000));
+                monitor.Send(new Jqueue { Header = Jheaders.JQUEUE_ITEM_STOPSUCCESSFUL, CLIENTID = "m", ITEMS = new List<QueueItem> { Copy(item) } });
+
+                // MonitorUI's status line and CMI_Handlers' "queue has finished" guard test this value.
+                monitor.Infos.Next(i => i.INFO == "QUEUE_STATE_ONLINE" && i.INFOVALUE == "FINALIZED");
+            }
+        }
+
+        [Fact]
+        public void ReportOfAnUnnamedQueueReachesTheMonitorsReports()
+        {
+            List<string> reports = new List<string>();
+            try
+            {
+                using (WebCore server = new WebCore())
+                using (MonitorClient monitor = new MonitorClient())
+                {
+                    QueueItem item = ServerItem(server, "Ida");
+                    server.Core.queueManager.EventQueueManagerReportCompleted += (report, isDataBase) => { lock (reports) reports.Add(report); };
+                    monitor.Connect(server.Port, "admin", "admin");
+
+                    // The queue has no file behind it (no name); it is run twice from the Monitor.
+                    for (int run = 0; run < 2; run++)
+                    {
+                        monitor.Send(new Jqueue { Header = Jheaders.StartAll, CLIENTID = "m", ITEMS = new List<QueueItem> { Copy(item) } });
+                        Assert.True(Wait.Until(() => server.Core.queueManager.IsRunning, 10000));
+                        monitor.Send(new Jqueue { Header = Jheaders.StopAll, CLIENTID = "m", ITEMS = new List<QueueItem> { Copy(item) } });
+                        Assert.True(Wait.Until(() => server.Core.queueManager.QueueIsFinalized, 10000));
+                    }
+
+                    // The Monitor files the report under Reports by the date in its name and logs it.
+                    Jinfo received = monitor.Infos.Next(i => i.INFOVALUE == "EXCEL_REPORT_RECEIVED");
+                    string date = DateTime.Now.ToString("yyyy" + Path.DirectorySeparatorChar + "MM" + Path.DirectorySeparatorChar + "dd");
+                    Assert.StartsWith(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports", date), received.INFODICTIONARY["DATA"]);
+                    Assert.True(File.Exists(received.INFODICTIONARY["DATA"]));
+                }
+            }
+            finally
+            {
+                foreach (string report in reports) File.Delete(report);
+            }
+        }
+
+        private static QueueItem Copy(QueueItem item)
+        {
+            QueueItem copy = new QueueItem();
+            item.CopyToInstance(copy);
+            return copy;
         }
 
         /// <summary>

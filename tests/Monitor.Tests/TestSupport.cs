@@ -20,12 +20,16 @@ namespace Monitor.Tests
         public readonly Events<List<GlobalTypes.Queue.Item.QueueItem>> Changes = new Events<List<GlobalTypes.Queue.Item.QueueItem>>();
         public readonly Events<Jinfo> Infos = new Events<Jinfo>();
         public readonly Events<Jrequest> Requests = new Events<Jrequest>();
+        public readonly Events<List<GlobalTypes.Queue.Item.QueueItem>> Added = new Events<List<GlobalTypes.Queue.Item.QueueItem>>();
+        public readonly Events<JfileIntent> Cached = new Events<JfileIntent>();
 
         private readonly PrivoLor.WebSockets.MessageProcessor.LoginResultHandler onLogin;
         private readonly QueueTtemsRecieved onQueue;
         private readonly ItemChangesReceivedHandler onChange;
         private readonly InfoElementReceivedHandler onInfo;
         private readonly RequestAcktReceivedHandler onRequest;
+        private readonly ItemAddedAcknowledgeHandler onAdded;
+        private readonly PrivoLor.WebSockets.MessageProcessor.FileReceivedAcknowledgeHandler onCached;
 
         public MonitorClient()
         {
@@ -34,11 +38,15 @@ namespace Monitor.Tests
             onChange = Changes.Add;
             onInfo = Infos.Add;
             onRequest = Requests.Add;
+            onAdded = Added.Add;
+            onCached = Cached.Add;
             MessageHandler.EventLoginResultReceived += onLogin;
             MessageHandler.EventQueueItemsReceived += onQueue;
             MessageHandler.EventItemChangesReceived += onChange;
             MessageHandler.EventInfoElementReceived += onInfo;
             MessageHandler.EventRequestAcknowledgeReceived += onRequest;
+            MessageHandler.EventItemAddedAcknowledge += onAdded;
+            MessageHandler.EventFileReceivedAcknowledge += onCached;
         }
 
         /// <summary>
@@ -62,6 +70,8 @@ namespace Monitor.Tests
             MessageHandler.EventItemChangesReceived -= onChange;
             MessageHandler.EventInfoElementReceived -= onInfo;
             MessageHandler.EventRequestAcknowledgeReceived -= onRequest;
+            MessageHandler.EventItemAddedAcknowledge -= onAdded;
+            MessageHandler.EventFileReceivedAcknowledge -= onCached;
             Client?.Close("Job finished");
         }
 

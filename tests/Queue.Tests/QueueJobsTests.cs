@@ -28,7 +28,7 @@ namespace Queue.Tests
                 rig.AddCallManager(sipp.Port);
                 string file = rig.File("three.csv", Header +
                     "Ann,200,0,10,1," + scenario + ",1\n" +
-                    "Bob,486,0,10,1," + scenario + ",2\n" +
+                    "Bob,404,0,10,1," + scenario + ",2\n" +
                     "Cid,,0,10,1," + scenario + ",1\n" +
                     "Dan,408,0,2,1," + scenario + ",1\n");
                 List<Jinfo> messages = new List<Jinfo>();
@@ -49,15 +49,15 @@ namespace Queue.Tests
                 Assert.Equal(QueueItemStates.Successful, ann.QueueItemState);
                 Assert.Equal(QueueItemStates.Unsuccessful, bob.QueueItemState);
                 Assert.Equal(QueueItemStates.Unsuccessful, dan.QueueItemState);
-                // The busy number was dialled again after its pause, once per try.
-                Assert.Equal(2, sipp.Dialled.Count(n => n == "486"));
+                // The refused number was dialled again after its pause, once per try.
+                Assert.Equal(2, sipp.Dialled.Count(n => n == "404"));
                 Assert.Equal(4, sipp.Dialled.Count);
                 Assert.Equal(2, bob.CallStateByAttempts.Count);
 
                 Assert.False(rig.Core.queueManager.IsRunning);
                 Assert.Contains("Queue is NOT running", rig.Command("QUEUE GET STATE"));
                 Jinfo final;
-                lock (messages) final = messages.Last(m => m.INFO == "QUEUE_STATE_ONLINE" && m.INFOVALUE == "FINAL STATES");
+                lock (messages) final = messages.Last(m => m.INFO == "QUEUE_STATE_ONLINE" && m.INFOVALUE == "FINALIZED");
                 Assert.Equal("1", final.INFODICTIONARY["S"]);
                 Assert.Equal("2", final.INFODICTIONARY["U"]);
 
@@ -136,10 +136,10 @@ namespace Queue.Tests
                 string report = null;
                 rig.Core.queueManager.EventQueueManagerReportCompleted += (path, isDataBase) => report = path;
                 rig.Command("QUEUE OPEN", rig.File("stop.csv", Header +
-                    "A,4861,0,5,1," + scenario + ",1\n" +
-                    "B,4862,0,5,1," + scenario + ",1\n" +
-                    "C,4863,0,5,1," + scenario + ",1\n" +
-                    "D,4864,0,5,1," + scenario + ",1\n"));
+                    "A,4041,0,5,1," + scenario + ",1\n" +
+                    "B,4042,0,5,1," + scenario + ",1\n" +
+                    "C,4043,0,5,1," + scenario + ",1\n" +
+                    "D,4044,0,5,1," + scenario + ",1\n"));
                 // Unlicensed, the started queue waits without dialling.
                 rig.Command("START ALL ITEMS");
                 QueueItem a = rig.Core.QueueItems[0], b = rig.Core.QueueItems[1], c = rig.Core.QueueItems[2], d = rig.Core.QueueItems[3];
@@ -161,7 +161,7 @@ namespace Queue.Tests
                 Assert.All(rig.Core.QueueItems, i => Assert.Equal(QueueItemStates.Unsuccessful, i.QueueItemState));
                 int dialled = sipp.Dialled.Count;
                 Assert.False(Wait.Until(() => sipp.Dialled.Count > dialled, 2500));
-                Assert.DoesNotContain("4862", sipp.Dialled);
+                Assert.DoesNotContain("4042", sipp.Dialled);
             }
         }
 
@@ -174,9 +174,9 @@ namespace Queue.Tests
                 rig.AddCallManager(sipp.Port);
                 string scenario = TestScenario.Tone();
                 rig.Command("QUEUE OPEN", rig.File("again.csv", Header +
-                    "A,4861,0,5,1," + scenario + ",1\n" +
-                    "B,4862,0,5,1," + scenario + ",1\n" +
-                    "C,4863,0,5,1," + scenario + ",1\n"));
+                    "A,4041,0,5,1," + scenario + ",1\n" +
+                    "B,4042,0,5,1," + scenario + ",1\n" +
+                    "C,4043,0,5,1," + scenario + ",1\n"));
                 // As a finished queue leaves them: A aborted, B and C successful; the client
                 // marks B.
                 rig.Core.QueueItems[0].QueueItemState = QueueItemStates.Aborted;
@@ -186,7 +186,7 @@ namespace Queue.Tests
 
                 Assert.Contains("Selected items count: 1", rig.Command("START SELECTED ITEMS"));
                 Assert.True(Wait.Until(() => rig.Core.QueueItems[1].QueueItemState == QueueItemStates.Unsuccessful, 10000), rig.Text);
-                Assert.Equal(new[] { "4862" }, sipp.Dialled);
+                Assert.Equal(new[] { "4042" }, sipp.Dialled);
                 Assert.Equal(QueueItemStates.Aborted, rig.Core.QueueItems[0].QueueItemState);
             }
         }
@@ -275,7 +275,7 @@ namespace Queue.Tests
                     rig.Core.queueManager.EventQueueManagerReportCompleted += (name, isDataBase) => reported = isDataBase;
                     rig.Command("QUEUE OPEN", rig.File("db.csv", Header +
                         "Ann,200,0,10,1," + scenario + ",1\n" +
-                        "Bob,486,0,10,1," + scenario + ",1\n"));
+                        "Bob,404,0,10,1," + scenario + ",1\n"));
                     rig.Command("START ALL ITEMS");
                     Assert.True(Wait.Until(() => reported, 30000), rig.Text);
                     Assert.Equal(new[] { QueueItemStates.Successful, QueueItemStates.Unsuccessful }, rig.Core.QueueItems.Select(i => i.QueueItemState).ToArray());

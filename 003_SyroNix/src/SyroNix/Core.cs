@@ -793,7 +793,18 @@ namespace SyroNix
                 {
                     SetActiveCallManagers(int.MaxValue);
                 }
-                startStopOperations.StartSelectedItems(false, received);
+                // A new item (added or cloned in the Monitor) comes only with its start: it is added and started.
+                List<QueueItem> added = received.Where(r => QueueItems.Count > 0 && !QueueItems.Any(q => q.ItemID == r.ItemID)).ToList();
+                if (added.Count > 0) itemsCRUD.AddItem(added, userName, clientEndpoint);
+                startStopOperations.StartSelectedItems(false, received.Except(added).ToList());
+            }
+            else if (header == Jheaders.StartAll)
+            {
+                StartSelectedItems(true);
+            }
+            else if (header == Jheaders.StopAll)
+            {
+                StopSelectedItems(true);
             }
             else if (header == Jheaders.JQUEUE_ITEM_START)
             {
@@ -1029,7 +1040,7 @@ namespace SyroNix
                 CLIENTID = "SYSTEM",
                 INFO = info,
                 INFOVALUE = value,
-                INFOARGS = new List<string>() { arg }
+                INFODICTIONARY = new Dictionary<string, string>() { { "DATA", arg } }
             };
             On_EventDataTick(jinfo.SerializeObjectNoCache(), false, false);
         }

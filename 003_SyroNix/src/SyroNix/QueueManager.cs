@@ -188,6 +188,9 @@ namespace SyroNix
             Q_Timer?.Start();
             RepeatTimer?.Start();
             KeyWaitTimer?.Start();
+            // A queue with no file behind it (its items sent by a client, or run again after its
+            // report) is named as rows without a queue name are, so its report is named too.
+            if (string.IsNullOrEmpty(core.queueData.QueueName)) core.queueData.QueueName = "QUEUE_" + DateTime.Now.ToString("dd-MM-yyyy HH_mm_ss");
             core.queueData.RunningQueueName = core.queueData.QueueName;
             IsRunning = true;
             QueueIsFinalized = false;
@@ -1036,7 +1039,7 @@ namespace SyroNix
             Jinfo infoData = new Jinfo()
             {
                 INFO = "QUEUE_STATE_ONLINE",
-                INFOVALUE = IsFinalized ? "FINAL STATES" : "IN_PROGRESS",
+                INFOVALUE = IsFinalized ? "FINALIZED" : "IN_PROGRESS",
                 INFODICTIONARY = new Dictionary<string, string>()
             };
             infoData.INFODICTIONARY.Add("I", states[0].ToString());

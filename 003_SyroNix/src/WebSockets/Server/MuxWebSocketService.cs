@@ -320,6 +320,9 @@ namespace WebSockets.Server
                     LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\nFile received: " + jfileIntent.FILENAME + "\r\nLength: " + jfileIntent.FILELENGTH + "\r\n" + jfileIntent.INSTRUCTION);
                 }
                 EventFileDownloaded?.Invoke(jfileIntent, _connectionDetails.TcpClient.Client.RemoteEndPoint.ToString());
+                // The client sends its next file when this one is confirmed.
+                jfileIntent.Header = Jheaders.JSOUND_FILE_WAS_SENT_BY_CLIENT_TO_SERVER;
+                Send(jfileIntent.SerializeObjectNoCache());
                 jfileIntent = null;
             }
             else

@@ -240,7 +240,8 @@ namespace WebSockets.Server.WebSocket
                 }
                 else if (jheader.Header == Jheaders.JQUEUE_START || jheader.Header == Jheaders.JQUEUE_ITEM_START || jheader.Header == Jheaders.JQUEUE_ITEM_STOP
                     || jheader.Header == Jheaders.JQUEUE_ITEM_STOPSUCCESSFUL || jheader.Header == Jheaders.JQUEUE_ITEM_RESET
-                    || jheader.Header == Jheaders.JQUEUE_ITEMS_EDITED || jheader.Header == Jheaders.JQUEUE_ITEMS_REMOVED)
+                    || jheader.Header == Jheaders.JQUEUE_ITEMS_EDITED || jheader.Header == Jheaders.JQUEUE_ITEMS_REMOVED
+                    || jheader.Header == Jheaders.StartAll || jheader.Header == Jheaders.StopAll)
                 {
                     // The Monitor's item requests: the core applies them and sends the changed items back.
                     Jqueue jqueue = (Jqueue)GetJsonObject(typeof(Jqueue), data);
