@@ -8,7 +8,7 @@ namespace GlobalTypes
         /// are aliases.
         /// </summary>
         public enum CallStates { idle, trying, ringing, answeredRinging, answered, talk, hold, transfer, failed, canceled, ending, byeByRemote, dtmfReceived, undefined,
-            Ended, Hangup, IvrStarted, HandShaking, AfterCall,
+            Ended, Hangup, IvrStarted, HandShaking,
             CALL_INITIAL, CALL_INVITE_NOSIPACC, CALL_INVITE_ERROR, CALL_WAITING_QUEUE, CALL_ERROR_QUEUE,
             ALERTING, IN_PROGRESS, IVR, INITIALIZED, UNREGISTERED, RELESED, NOCALL,
             none, restoreConnection, restoreinProgress, gsmdisconnect, callRejected, rejectedBYmultyDalling,
@@ -25,7 +25,7 @@ namespace GlobalTypes
             CallEnding = ending, Terminating = ending,
             calldiconnectedbyabonent = byeByRemote,
             Undefined = undefined, UNDEFINED = undefined, NotSet = undefined,
-            Terminated = Ended, TERMINATED = Ended, Closed = Ended,
+            Terminated = Ended, TERMINATED = Ended, Closed = Ended, AfterCall = Ended,
             HANGED_UP = Hangup }
         public enum CallResults { idle, inProgress, answered, listened, confirmed, successful, unsuccessful, serverError,
             Undefined, BUSY, ERROR, START, WAITING,

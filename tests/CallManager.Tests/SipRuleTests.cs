@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using CallManager.Media;
+using GlobalTypes.Call;
 using GlobalTypes.Configurations.SIP;
 using NAudio.Wave;
 using SIPSorcery.Net;
@@ -16,7 +17,7 @@ namespace CallManagerTests
     /// <summary>
     /// The SIP and media rules the call jobs rest on: the digest answer to a challenge, the SDP
     /// offer and how an answer is applied, a transaction that gets no answer, a datagram that is
-    /// no SIP message.
+    /// no SIP message, the answer to a BYE.
     /// </summary>
     public class SipRuleTests
     {
@@ -118,6 +119,54 @@ namespace CallManagerTests
                 finally
                 {
                     media.EndCall();
+                    callManager.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A leg hung up here is finished once, by the hang-up: the callee's answer to the BYE,
+        /// however soon it comes, neither ends the leg or the call again nor takes the hang-up's
+        /// place.
+        /// </summary>
+        [Fact]
+        public void CallHungUpHereEndsOnceHoweverSoonTheByeIsAnswered()
+        {
+            using (Sipp sipp = new Sipp("uas_answer.xml", calls: 3))
+            {
+                CallManager.CallManager callManager = Env.Manager(Env.Account(sipp.Port));
+                BlockingCollection<CallStates> answered = new BlockingCollection<CallStates>();
+                ConcurrentQueue<string> legsEnded = new ConcurrentQueue<string>();
+                int hungUp = 0, callsEnded = 0;
+                callManager.EventCallStateChanged += (state, account, item, code) =>
+                {
+                    if (state == CallStates.DestinationAnswer)
+                        answered.Add(state);
+                    if (state == CallStates.Hangup)
+                        Interlocked.Increment(ref hungUp);
+                };
+                callManager.sipClient.EventSipCallEnded += id => legsEnded.Enqueue(id);
+                callManager.EventCallManagerCallEnd += item => Interlocked.Increment(ref callsEnded);
+                try
+                {
+                    for (int call = 1; call <= 3; call++)
+                    {
+                        callManager.Call("200");
+                        CallStates state;
+                        Assert.True(answered.TryTake(out state, 10000));
+                        callManager.Bye(null);
+                        Assert.True(Env.WaitFor(() => callsEnded >= call, 5000));
+                    }
+                    // sipp has answered every BYE and waited 2 s more.
+                    Assert.True(sipp.Completed(10000));
+
+                    Assert.Equal(3, callsEnded);
+                    Assert.Equal(3, hungUp);
+                    Assert.Equal(3, legsEnded.Distinct().Count(id => !string.IsNullOrEmpty(id)));
+                    Assert.Equal(3, legsEnded.Count);
+                }
+                finally
+                {
                     callManager.Dispose();
                 }
             }

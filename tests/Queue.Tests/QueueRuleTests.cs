@@ -9,8 +9,8 @@ using Xunit;
 namespace Queue.Tests
 {
     /// <summary>
-    /// The dialer's rules: the order items are dialled in, the redial strategies, the licensed
-    /// number of call managers and the timeouts of stuck calls.
+    /// The dialer's rules: the order items are dialled in, the redial strategies, the busy
+    /// wrap-up, the licensed number of call managers and the timeouts of stuck calls.
     /// </summary>
     public class QueueRuleTests
     {
@@ -44,21 +44,21 @@ namespace Queue.Tests
                 rig.AddCallManager(sipp.Port);
                 string scenario = TestScenario.Tone();
                 string file = rig.File("order.csv", Header +
-                    "A,4861,5,5,1," + scenario + ",1\n" +
-                    "B,4862,1,5,1," + scenario + ",1\n" +
-                    "C,4863,1,5,1," + scenario + ",1\n" +
-                    "D,4864,0,5,1," + scenario + ",1\n");
+                    "A,4041,5,5,1," + scenario + ",1\n" +
+                    "B,4042,1,5,1," + scenario + ",1\n" +
+                    "C,4043,1,5,1," + scenario + ",1\n" +
+                    "D,4044,0,5,1," + scenario + ",1\n");
                 rig.Command("QUEUE OPEN", file);
                 rig.Command("START ALL ITEMS");
 
                 Assert.True(Wait.Until(() => sipp.Dialled.Count == 4, 20000), string.Join(",", sipp.Dialled));
-                Assert.Equal(new[] { "4864", "4862", "4863", "4861" }, sipp.Dialled);
+                Assert.Equal(new[] { "4044", "4042", "4043", "4041" }, sipp.Dialled);
             }
         }
 
         [Theory]
-        [InlineData(0, "4862")]
-        [InlineData(1, "4861")]
+        [InlineData(0, "4042")]
+        [InlineData(1, "4041")]
         public void RedialStrategyChoosesWhichRepeatComesFirst(int strategy, string first)
         {
             using (Sipp sipp = new Sipp("uas_queue.xml", 2))
@@ -67,15 +67,34 @@ namespace Queue.Tests
                 rig.AddCallManager(sipp.Port);
                 rig.Core.settings.Strategy = strategy;
                 // Both wait to be redialled; the first in the file has had one attempt more.
-                QueueItem a = Item(rig, "A", "4861", 1, QueueItemStates.ReadyToSetRepeatTimer);
+                QueueItem a = Item(rig, "A", "4041", 1, QueueItemStates.ReadyToSetRepeatTimer);
                 a.QueueItemInfo.SummaryAttempts = 1;
-                Item(rig, "B", "4862", 2, QueueItemStates.ReadyToSetRepeatTimer);
+                Item(rig, "B", "4042", 2, QueueItemStates.ReadyToSetRepeatTimer);
 
                 rig.Core.queueManager.StartTimers();
                 Assert.True(Wait.Until(() => sipp.Dialled.Count == 2, 15000), string.Join(",", sipp.Dialled));
                 // The full loop gives every number its attempt before any gets one more; the
                 // repeated-attempts strategy redials in order as soon as a line is free.
                 Assert.Equal(first, sipp.Dialled[0]);
+            }
+        }
+
+        [Fact]
+        public void BusyNumberIsRedialledAfterItsWrapUpBeforeATryIsSpent()
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", 3))
+            using (QueueRig rig = new QueueRig(1))
+            {
+                rig.AddCallManager(sipp.Port);
+                rig.Command("QUEUE OPEN", rig.File("busy.csv", Header + "A,486,0,5,1," + TestScenario.Tone() + ",1\n"));
+                rig.Command("START ALL ITEMS");
+                QueueItem item = rig.Core.QueueItems[0];
+
+                // The first two busy answers keep the item's one try; the third spends it.
+                Assert.True(Wait.Until(() => item.QueueItemState == QueueItemStates.Unsuccessful, 30000), rig.Text);
+                Assert.Equal(new[] { "486", "486", "486" }, sipp.Dialled);
+                Assert.Equal(new[] { "A1:", "A1.U1:", "A1.U2:" }, item.CallStateByAttempts.Select(a => a.Substring(0, a.IndexOf(':') + 1)));
+                Assert.Equal(0, item.QueueItemOptions.Tries);
             }
         }
 
@@ -88,7 +107,7 @@ namespace Queue.Tests
                 CallManager.CallManager first = rig.AddCallManager(sipp.Port);
                 rig.AddCallManager(sipp.Port);
                 string scenario = TestScenario.Tone();
-                rig.Command("QUEUE OPEN", rig.File("two.csv", Header + "A,4861,0,5,1," + scenario + ",1\nB,4862,0,5,1," + scenario + ",1\n"));
+                rig.Command("QUEUE OPEN", rig.File("two.csv", Header + "A,4041,0,5,1," + scenario + ",1\nB,4042,0,5,1," + scenario + ",1\n"));
 
                 // No licence: the queue says so and places no call.
                 string free = rig.Command("QUEUE GET FREE CM");

@@ -38,8 +38,8 @@ namespace SIPSorcery.SIP
             };
         }
 
-        /// <summary>Sends BYE in the dialogue (retransmitted until answered); its response reaches the transport's
-        /// SIPTransportResponseReceived like any response of no transaction.</summary>
+        /// <summary>Sends BYE in the dialogue (retransmitted until answered); its response ends that transaction and is not
+        /// passed on to the transport's SIPTransportResponseReceived.</summary>
         public void Hangup(SIPTransport sipTransport, SIPEndPoint outboundProxy)
         {
             CSeq = CSeq + 1;
@@ -54,7 +54,6 @@ namespace SIPSorcery.SIP
             SIPDNSLookupResult lookup = sipTransport.GetRequestEndPoint(bye, outboundProxy, false);
             if (lookup.LookupError != null) throw new ApplicationException("Could not resolve the BYE destination: " + lookup.LookupError);
             SIPNonInviteTransaction byeTransaction = sipTransport.CreateNonInviteTransaction(bye, lookup.GetSIPEndPoint(), local, outboundProxy);
-            byeTransaction.PassResponsesUp = true;
             byeTransaction.SendReliableRequest();
         }
     }

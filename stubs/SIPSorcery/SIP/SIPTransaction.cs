@@ -22,7 +22,6 @@ namespace SIPSorcery.SIP
         internal SIPEndPoint LocalSIPEndPoint;
         internal SIPEndPoint OutboundProxy;
         internal virtual bool IsServerTransaction { get { return false; } }
-        internal bool PassResponsesUp;
 
         public SIPRequest TransactionRequest { get; private set; }
         public SIPResponse TransactionFinalResponse { get; protected set; }

@@ -345,7 +345,6 @@ namespace SIPSorcery.SIP
                 if (transaction != null && !transaction.IsServerTransaction && transaction.TransactionRequest.Header.CallId == response.Header.CallId)
                 {
                     transaction.OnResponse(response);
-                    if (transaction.PassResponsesUp) Raise(() => SIPTransportResponseReceived?.Invoke(localEndPoint, remoteEndPoint, response));
                 }
                 else
                 {
