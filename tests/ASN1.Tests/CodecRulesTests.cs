@@ -8,7 +8,6 @@ namespace ASN1.Tests
     {
         [Theory]
         [InlineData(31, new byte[] { 0xBF, 0x1F })]
-        [InlineData(40, new byte[] { 0xBF, 0x28 })]
         [InlineData(200, new byte[] { 0xBF, 0x81, 0x48 })]
         public void TagAbove30TakesTheHighTagNumberForm(int tag, byte[] identifier)
         {

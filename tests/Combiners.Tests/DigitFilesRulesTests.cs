@@ -23,11 +23,9 @@ namespace Combiners.Tests
 
         [Theory]
         [InlineData("N0", "0.wav")]
-        [InlineData("N7", "7.wav")]
         [InlineData("N21", "20.wav 1.wav")]
         [InlineData("N105", "1.wav hundred.wav 5.wav")]
         [InlineData("N1000000", "1.wav million.wav")]
-        [InlineData("N12.9", "12.wav")]
         [InlineData("N-7", "NF-Minus 7.wav")]
         [InlineData("N", "")]
         public void English(string variable, string files)

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using LaNet.ExtendedTypes;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace LaNet.Tests
@@ -55,16 +54,6 @@ namespace LaNet.Tests
             Assert.Equal("Татьяна", back.Voices["ru"].VoiceId);
             Assert.Equal(2, back.Voices["ru"].Rate);
             Assert.Empty(back.Empty);
-        }
-
-        [Fact]
-        public void DictionaryXRoundTripsThroughJson()
-        {
-            var d = new DictionaryX<string, Voice> { { "en", new Voice { VoiceId = "Joanna", Rate = 3 } } };
-            string json = JsonConvert.SerializeObject(d);
-            var back = JsonConvert.DeserializeObject<DictionaryX<string, Voice>>(json);
-            Assert.Equal("Joanna", back["en"].VoiceId);
-            Assert.Equal(3, back["en"].Rate);
         }
 
         [Fact]

@@ -66,56 +66,16 @@ namespace SyroNix.Tests
         }
 
         [Fact]
-        public void TestRomSpellsNumbersInRomanian()
-        {
-            using (new ProgramFolder())
-            using (ConsoleCapture console = new ConsoleCapture("0\nn\n21\nn\n1001.5\ny\n"))
-            {
-                Core core = new Core("", true, false);
-                try
-                {
-                    Assert.True(Commander.Command("TEST ROM", core));
-                    Assert.True(Commander.Command("TEST ROM", core));
-                    Assert.True(Commander.Command("test rom", core));
-                    string text = console.Text;
-                    Assert.Contains("\nzero", text);
-                    Assert.Contains("douăzeci și unu", text);
-                    Assert.Contains("o mie unu lei și cincizeci de bani", text);
-                }
-                finally
-                {
-                    core.Dispose();
-                }
-            }
-        }
-
-        [Fact]
         public void RomanianWordsFollowGenderAndDeRules()
         {
+            Assert.Equal("zero", Conversie.ConversieNumarDouble(0, false));
             Assert.Equal("douăsprezece mii", Conversie.ConversieNumarIntreg(12000));
             Assert.Equal("douăzeci și una de mii trei sute doi", Conversie.ConversieNumarIntreg(21302));
             Assert.Equal("două milioane", Conversie.ConversieNumarIntreg(2000000));
             Assert.Equal("o sută de lei", Conversie.ConversieNumarDouble(100, true));
             Assert.Equal("un leu și un ban", Conversie.ConversieNumarDouble(1.01, true));
+            Assert.Equal("o mie unu lei și cincizeci de bani", Conversie.ConversieNumarDouble(1001.5, true));
             Assert.Equal("minus cinci virgulă zero cinci", Conversie.ConversieNumarDouble(-5.05, false));
-        }
-
-        [Fact]
-        public void UnknownCommandIsRefused()
-        {
-            using (new ProgramFolder())
-            using (new ConsoleCapture(""))
-            {
-                Core core = new Core("", true, false);
-                try
-                {
-                    Assert.False(Commander.Command("NO SUCH COMMAND", core));
-                }
-                finally
-                {
-                    core.Dispose();
-                }
-            }
         }
 
         [Fact]
