@@ -76,7 +76,7 @@ namespace GlobalTypes
 
             // Server queue-set requests and their answers
             JQUEUEREPEAT, JQUEUEREPEAT_ACKNOWLEDGE, JQUEUE_THIS_ITEM_SENT, JQUEUE_THIS_ITEM_SENT_ACK,
-            JQUEUEREPEAT_MNY, JQUEUEREPEAT_MNY_FINAL, JQUEUEREPEAT_ACKNOWLEDGE_MNY, JQUEUEREPEAT_ACKNOWLEDGE_FINAL,
+            JQUEUEREPEAT_MNY, JQUEUEREPEAT_MNY_FINAL, JQUEUEREPEAT_ACKNOWLEDGE_FINAL,
             JQUEUEBREAK, JQUEUEBREAK_ACKNOWLEDGE, JQUEUENEXT, JQUEUENEXT_ACKNOWLEDGE,
             JQUEUE_CLEAR_SETS, JQUEUE_CLEAR_SETS_SENT_TO_SERVER,
             JQUEUEREDIAL_NO_ANSWER, JQUEUEREDIAL_NO_ANSWER_SENT_TO_SERVER, JQUEUEREDIAL_BUSY, JQUEUEREDIAL_BUSY_SENT_TO_SERVER,
@@ -90,6 +90,7 @@ namespace GlobalTypes
             // The names the server and the clients use for the members above: one number per message.
             LOGIN = Login,
             LOGIN_ACK = LoginAck, LOGINRESULT = LoginAck,
+            JQUEUEREPEAT_ACKNOWLEDGE_MNY = JQUEUEREPEAT_MNY,
             GET_CHANGES = NeedCurrentQueue,
             GET_CHANGES_FORCE = NeedWholeCurrentQueue,
             JQUEUELOAD_GETCHANGES = NeedCurrentQueueAck, QUEUE = NeedCurrentQueueAck,

@@ -39,22 +39,22 @@ namespace GlobalTypes
                 // Ready and the states up to Aborted can be started again; Completed and those
                 // after it are finished.
                 Ready, ReadyToSetRepeatTimer, Queued, QUEUE_ITEM_STATE_GETTING_RESULT, QUEUE_ITEM_STATE_WAIT_RESULT, Aborted,
-                Completed, EMPTY, QUEUE_ITEM_STATE_ERROR, QN_DISABLED, QN_ANYWAYDISABLED, QN_INPROGRESS_STATIC, QN_SCENARIO_SENT,
+                Completed, EMPTY, QN_DISABLED, QN_ANYWAYDISABLED, QN_INPROGRESS_STATIC, QN_SCENARIO_SENT,
 
                 Idle = idle, IDLE = idle,
                 WaitForStart = waitStart,
-                Successful = successful, Successfull = successful, QN_SUCCESSFUL = successful,
-                Unsuccessful = unsuccessful, Unsuccsessful = unsuccessful, QN_UNSUCCESSFUL = unsuccessful,
+                Successful = successful, Successfull = successful, QN_SUCCESSFUL = successful, QUEUE_ITEM_STATE_COMPLETE = successful,
+                Unsuccessful = unsuccessful, Unsuccsessful = unsuccessful, QN_UNSUCCESSFUL = unsuccessful, QUEUE_ITEM_STATE_ERROR = unsuccessful,
                 InProgress = inProgress, Performing = inProgress, QN_INPROGRESS = inProgress, QUEUE_ITEM_STATE_IN_PROCESS = inProgress,
-                Waiting = wait, QUEUE_ITEM_STATE_WAITING_2_HANDLE = wait,
+                Waiting = wait,
                 ReadyToRepeat = readyToRepeat,
                 PlusWrapUp = wrapUp,
                 OnHold = paused,
                 IncompleteIvrStructure = incorrectScenario,
-                ReadyToStart = Ready,
+                ReadyToStart = Ready, QUEUE_ITEM_STATE_WAITING_2_HANDLE = Ready,
                 // The manager's WAITING: an item the queue dials once started.
                 WAITING = Ready,
-                DONE = Completed, QN_FINALIZED = Completed, QUEUE_ITEM_STATE_COMPLETE = Completed
+                DONE = Completed, QN_FINALIZED = Completed
             }
 
              

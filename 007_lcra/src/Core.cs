@@ -10,7 +10,7 @@ namespace lcra
 {
     /// <summary>
     /// The licence of one server type on this machine: reads it through KeyActivatedCheck,
-    /// activates a key (stores it with its machine-bound activation record in HKLM) and clears it.
+    /// refuses activation (the licence decoding is a stand-in that accepts no key) and clears it.
     /// </summary>
     public class Core
     {
@@ -51,9 +51,8 @@ namespace lcra
         }
 
         /// <summary>
-        /// Stores a key that decodes as a licence, with the activation record (the machine-bound
-        /// secret and today's day number), then reads the licence back. A key that does not decode
-        /// is refused and nothing is stored. oldKey is kept for the caller.
+        /// A key that does not decode is refused. Nothing is ever stored: the licence is read back
+        /// as it stands in the registry. oldKey is kept for the caller.
         /// </summary>
         public Tuple<string, int[], Options[]> ActivateKey(string regKey, string appLogFile, string errorLogFile, string oldKey)
         {
@@ -68,12 +67,6 @@ namespace lcra
                     LogUtils.WriteLog("Activation. ", activationResult, true, appLogFile ?? "lcraLog.txt");
                     return null;
                 }
-
-                string record = EnrDcr.EnrResult(SetLicense.ApplyRule(regKey, mid) + DateTimeInt.DateTimeToInt()[0]);
-                using (RegistryKey licKey = Registry.LocalMachine.CreateSubKey(LicRegKey()))
-                    licKey.SetValue("rkey", regKey);
-                using (RegistryKey actKey = Registry.LocalMachine.CreateSubKey(ActivationRegKey()))
-                    actKey.SetValue("A", record);
 
                 Tuple<string, int[], Options[]> license = GetLicenses();
                 activationResult = license == null ? "Key not activated." : "Key activated: " + actState;

@@ -102,13 +102,13 @@ namespace SyroNix
 
             foreach (Queue.Item.QueueItem item in core.QueueItems)
             {
-                if (item.QueueItemState == Queue.Item.QueueItemStates.Successful)
+                if (item.QueueItemState == Queue.Item.QueueItemStates.QUEUE_ITEM_STATE_COMPLETE)
                     ++itemsComplete;
 
-                if (item.QueueItemState == Queue.Item.QueueItemStates.Unsuccessful)
+                if (item.QueueItemState == Queue.Item.QueueItemStates.QUEUE_ITEM_STATE_ERROR)
                     ++itemsErrors;
 
-                if (item.QueueItemState == Queue.Item.QueueItemStates.ReadyToStart)
+                if (item.QueueItemState == Queue.Item.QueueItemStates.QUEUE_ITEM_STATE_WAITING_2_HANDLE)
                     ++itemsWaiting2Handle;
 
                 if (item.QueueItemState == Queue.Item.QueueItemStates.QUEUE_ITEM_STATE_IN_PROCESS

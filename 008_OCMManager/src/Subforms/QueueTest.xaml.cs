@@ -439,8 +439,7 @@ namespace OCM_Manager.Subforms
             {
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                // Appended items are copied into the existing queue. The cast requires QueueItems
-                // to be a BlockingCollection.
+                // Appended items are copied into the existing queue.
                 var queueItems = CsvWorker.ImportQueue(openFileDlg.FileName, xCore.settings, server:true);
                 foreach (QueueItem queueItem in queueItems)
                 {

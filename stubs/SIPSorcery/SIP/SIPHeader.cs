@@ -134,7 +134,6 @@ namespace SIPSorcery.SIP
             return new SIPFromHeader(SIPUserField.Parse(fromHeader));
         }
 
-        internal string FromName { get { return UserField.Name; } }
         public SIPURI FromURI { get { return UserField.URI; } set { UserField.URI = value; } }
 
         public string FromTag
@@ -162,8 +161,6 @@ namespace SIPSorcery.SIP
         {
             return new SIPToHeader(SIPUserField.Parse(toHeader));
         }
-
-        internal SIPURI ToURI { get { return UserField.URI; } }
 
         public string ToTag
         {

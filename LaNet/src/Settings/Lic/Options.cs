@@ -13,13 +13,6 @@ namespace LaNet.Settings.Lic
         {
         }
 
-        public Options(string name, int value, bool trial)
-        {
-            this.name = name;
-            this.value = value;
-            this.trial = trial;
-        }
-
         public override bool Equals(object obj)
         {
             Options other = obj as Options;
