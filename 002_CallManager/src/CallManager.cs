@@ -12,6 +12,7 @@ using SIPSorcery.Sys;
 using CallManager.IVR;
 using CallManager.Signaling;
 using LaNet.Integration;
+using GlobalTypes;
 using GlobalTypes.Call;
 using GlobalTypes.AppData;
 using GlobalTypes.Configurations.AppSettings;
@@ -638,7 +639,7 @@ namespace CallManager
             if (settings.LogLevel > 4 || RegistrationData.LogCategories.Contains(LogCategory.Calls))
             {
                 TcpConsole.WriteLine("\r\nCALL MANAGER:\r\nCall Ended Event Received.\r\nCall UniqueID: " + RunningItem.QueueItemCall.ItemID.ToString() 
-                    + "\r\nCall State: " + RunningItem.QueueItemCall.CallState.ToString() + "\r\nCall Sip Call ID: " + RunningItem.QueueItemCall.SipCallId + "\r\nCall Entered Buttons: " + RunningItem.QueueItemCall.EnteredButtons + "\r\nCall Result: " + RunningItem.QueueItemCall.CallResult.ToString());
+                    + "\r\nCall State: " + RunningItem.QueueItemCall.CallState.PlainName() + "\r\nCall Sip Call ID: " + RunningItem.QueueItemCall.SipCallId + "\r\nCall Entered Buttons: " + RunningItem.QueueItemCall.EnteredButtons + "\r\nCall Result: " + RunningItem.QueueItemCall.CallResult.PlainName());
             }
             // A 401 on the call restarts registration, so the next call can authenticate.
             if (RunningItem.QueueItemCall.ResponseCode == 401)
@@ -666,15 +667,15 @@ namespace CallManager
         }
 
         /// <summary>
-        /// The handler removes itself, so it runs once per ring timer. A call still in Calling is
-        /// cancelled; any other state gets a BYE.
+        /// The handler removes itself, so it runs once per ring timer. A call still calling or
+        /// ringing is cancelled; any other state gets a BYE.
         /// </summary>
         private void Call_EventRingTimeExpired(Call call)
         {
             if (RunningItem.QueueItemCall != null)
             {
                 RunningItem.QueueItemCall.EventRingTimeExpired -= Call_EventRingTimeExpired;
-                if (RunningItem.QueueItemCall.CallState == GlobalTypes.Call.CallStates.Calling)
+                if (RunningItem.QueueItemCall.CallState == GlobalTypes.Call.CallStates.Calling || RunningItem.QueueItemCall.CallState == GlobalTypes.Call.CallStates.Ringing)
                 {
                     CancelCall(RunningItem.QueueItemCall);
                 }
@@ -980,8 +981,8 @@ namespace CallManager
         {
             if (settings.LogLevel > 3)
             {
-                TcpConsole.WriteLine("Call Cancel Command Received.\r\nCall State: " + RunningItem.QueueItemCall.CallState.ToString()  + "\r\nCall uniqueID: " + RunningItem.QueueItemCall.SipCallId
-                    + "\r\nCall Result: " + RunningItem.QueueItemCall.CallResult.ToString());
+                TcpConsole.WriteLine("Call Cancel Command Received.\r\nCall State: " + RunningItem.QueueItemCall.CallState.PlainName()  + "\r\nCall uniqueID: " + RunningItem.QueueItemCall.SipCallId
+                    + "\r\nCall Result: " + RunningItem.QueueItemCall.CallResult.PlainName());
             }
 
             if (ivr != null)
@@ -1049,7 +1050,7 @@ namespace CallManager
             if (settings.LogLevel > 2 || RegistrationData.LogCategories.Contains(LogCategory.Calls))
             {
                 TcpConsole.WriteLine(DateTime.Now.ToString() + "\r\n");
-                TcpConsole.WriteLine("\r\nCALL MANAGER.\r\n\tSET STATUS HANDLER: " + text + "\r\n\tCall State: " + callState.ToString() + " Response Code: " + sipResponseCode.ToString());
+                TcpConsole.WriteLine("\r\nCALL MANAGER.\r\n\tSET STATUS HANDLER: " + text + "\r\n\tCall State: " + callState.PlainName() + " Response Code: " + sipResponseCode.ToString());
             }
 
 

@@ -35,8 +35,8 @@ namespace GlobalTypes
         /// The action a call offers next. The manager's names: UNDEFINED before a call (Call),
         /// CALL while dialling (Cancel), HANG once answered (Bye).
         /// </summary>
-        public enum CallControlAction { Call, Cancel, Bye, Undefined, Nothing, Reject, CURRENT,
-            CALL = Cancel, HANG = Bye, UNDEFINED = Call, Idle = Nothing }
+        public enum CallControlAction { Call, Cancel, Bye, Undefined, Nothing, CURRENT,
+            CALL = Cancel, HANG = Bye, UNDEFINED = Call, Idle = Nothing, Reject = Cancel }
         public delegate void RingTimeExpiredHandler(Call call);
     }
 

@@ -15,8 +15,9 @@ namespace GlobalTypes
             /// as 501, and the members before finished count up from zero.
             /// </summary>
             public enum QueueStates { idle, loaded, started,startedByUser, stoppedByUser, userAction, running, paused, finished=200, errorIntegrationFailed=500, noitems,
-                Prepared, Stopped, ScenarioOrCSVFilesNotExists, Processing, Finalized, Pausing, Resuming,
-                Idle = idle, Running = running, RUNNING = running, Finished = finished }
+                Processing, Finalized, Pausing, Resuming,
+                Idle = idle, Running = running, RUNNING = running, Finished = finished,
+                Prepared = started, Stopped = errorIntegrationFailed, ScenarioOrCSVFilesNotExists = noitems }
          
         }
 

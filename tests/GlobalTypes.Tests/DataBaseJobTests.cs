@@ -16,17 +16,13 @@ namespace GlobalTypes.Tests
 {
     public class DataBaseJobTests
     {
-        private const string Columns = "\"Callee\" text, \"CalleeId\" text, \"Queue\" text, \"QueueId\" text, \"Phones\" text, \"GroupName\" text, \"Priority\" text, \"Variables\" text, \"Prefix\" text, \"RingTime\" text, \"PauseTime\" text, \"Scenario\" text, \"Attempts\" text, \"ListenPercents\" text, \"ConfirmButton\" text, \"ItemStart\" text, \"IsRecordRequired\" text, \"RequestId\" text";
-
         [SkippableFact]
         public void QueueIsWrittenToTheInputTableReadBackAndReported()
         {
             using (var pg = new PgServer())
             using (var dir = new WorkDir())
             {
-                pg.Execute("CREATE TABLE ocm_input (id serial, " + Columns + ", \"State\" integer, \"IsAppend\" boolean)");
-                pg.Execute("CREATE TABLE ocm_report (" + Columns + ", \"ItemId\" text, \"QueueStart\" text, \"QueueEnd\" text, \"QueueItems\" text, \"AnsweredPhone\" text, \"AnswerTime\" text, \"State\" text, \"ListenedTime_ms\" text, \"ErrorCode\" text, \"IsConfirmed\" text, \"RecordFile\" text, \"EnqueueTime\" text, \"StartTime\" text, \"EnteredButtons\" text, \"CollectedKeys\" text, \"IsTransfered\" text, \"TransferDest\" text, \"IsNewState\" text)");
-                pg.Execute("CREATE TABLE ocm_userkeys (userid text, keys text)");
+                pg.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")));
                 dir.Wav(Path.Combine("Sounds", "greet.wav"));
                 new IvrConfiguration().SetNewDefault("greet", PhoneKey.Star);
                 pg.Execute("INSERT INTO ocm_userkeys VALUES ('0601', '1234')");
@@ -62,7 +58,7 @@ namespace GlobalTypes.Tests
                 DataBaseJob.EventDatabaseReportCompleted += name => reported = name;
                 DataBaseJob.ProcessQueueData(queue, true);
                 Assert.Equal(pg.Database, reported);
-                Assert.Equal("2", pg.Scalar("SELECT \"QueueItems\" FROM ocm_report WHERE \"Queue\" = 'camp'"));
+                Assert.Equal(2, pg.Scalar("SELECT \"QueueItems\" FROM ocm_report WHERE \"Queue\" = 'camp'"));
 
                 Assert.True(IvrGlobalEvents.OnEventDB_ValidationRequested(new List<PhoneKey> { PhoneKey.One, PhoneKey.Two, PhoneKey.Three, PhoneKey.Four, PhoneKey.Hash }, "0601"));
                 Assert.False(IvrGlobalEvents.OnEventDB_ValidationRequested(new List<PhoneKey> { PhoneKey.One, PhoneKey.Two }, "0601"));

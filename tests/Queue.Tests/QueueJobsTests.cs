@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ClosedXML.Excel;
 using GlobalTypes.Interaction;
 using GlobalTypes.Queue.Item;
@@ -52,6 +53,8 @@ namespace Queue.Tests
                 // The refused number was dialled again after its pause, once per try.
                 Assert.Equal(2, sipp.Dialled.Count(n => n == "404"));
                 Assert.Equal(4, sipp.Dialled.Count);
+                // The number that only rings is cancelled at its ring time.
+                Assert.Equal(new[] { "408" }, sipp.Sent("CANCEL"));
                 Assert.Equal(2, bob.CallStateByAttempts.Count);
 
                 Assert.False(rig.Core.queueManager.IsRunning);
@@ -64,12 +67,18 @@ namespace Queue.Tests
                 Assert.True(File.Exists(report), report);
                 using (XLWorkbook book = new XLWorkbook(report))
                 {
-                    Dictionary<string, QueueItemStates> results = book.Worksheet("Items").RowsUsed().Skip(1)
-                        .ToDictionary(r => r.Cell(2).GetString(), r => (QueueItemStates)Enum.Parse(typeof(QueueItemStates), r.Cell(11).GetString()));
-                    Assert.Equal(QueueItemStates.Successful, results["Ann"]);
-                    Assert.Equal(QueueItemStates.Unsuccessful, results["Bob"]);
-                    Assert.Equal(QueueItemStates.Unsuccessful, results["Dan"]);
+                    // States by their plain names.
+                    Dictionary<string, string> results = book.Worksheet("Items").RowsUsed().Skip(1).ToDictionary(r => r.Cell(2).GetString(), r => r.Cell(11).GetString());
+                    Assert.Equal("successful", results["Ann"]);
+                    Assert.Equal("unsuccessful", results["Bob"]);
+                    Assert.Equal("unsuccessful", results["Dan"]);
                     Assert.Equal(4, book.Worksheet("Cals").RowsUsed().Count() - 1);
+                    // The queue's start row names the queue and its start; the last row is its end.
+                    IXLRow start = book.Worksheet("Queue").Row(2), end = book.Worksheet("Queue").LastRowUsed();
+                    Assert.StartsWith("three_", start.Cell(2).GetString());
+                    Assert.Equal("started", start.Cell(3).GetString());
+                    Assert.False(start.Cell(1).IsEmpty());
+                    Assert.Equal("finished", end.Cell(3).GetString());
                 }
             }
         }
@@ -136,10 +145,10 @@ namespace Queue.Tests
                 string report = null;
                 rig.Core.queueManager.EventQueueManagerReportCompleted += (path, isDataBase) => report = path;
                 rig.Command("QUEUE OPEN", rig.File("stop.csv", Header +
-                    "A,4041,0,5,1," + scenario + ",1\n" +
-                    "B,4042,0,5,1," + scenario + ",1\n" +
-                    "C,4043,0,5,1," + scenario + ",1\n" +
-                    "D,4044,0,5,1," + scenario + ",1\n"));
+                    "A,4081,0,5,1," + scenario + ",1\n" +
+                    "B,4082,0,5,1," + scenario + ",1\n" +
+                    "C,4083,0,5,1," + scenario + ",1\n" +
+                    "D,4084,0,5,1," + scenario + ",1\n"));
                 // Unlicensed, the started queue waits without dialling.
                 rig.Command("START ALL ITEMS");
                 QueueItem a = rig.Core.QueueItems[0], b = rig.Core.QueueItems[1], c = rig.Core.QueueItems[2], d = rig.Core.QueueItems[3];
@@ -161,7 +170,16 @@ namespace Queue.Tests
                 Assert.All(rig.Core.QueueItems, i => Assert.Equal(QueueItemStates.Unsuccessful, i.QueueItemState));
                 int dialled = sipp.Dialled.Count;
                 Assert.False(Wait.Until(() => sipp.Dialled.Count > dialled, 2500));
-                Assert.DoesNotContain("4042", sipp.Dialled);
+                Assert.DoesNotContain("4082", sipp.Dialled);
+                // The call still ringing when the user stopped it was cancelled.
+                Assert.Equal(sipp.Dialled, sipp.Sent("CANCEL"));
+
+                // The finished queue is finalized once; a queue opened after it is the one shown.
+                report = null;
+                rig.Command("STOP ALL ITEMS");
+                Assert.False(Wait.Until(() => report != null, 2000), report);
+                rig.Command("QUEUE OPEN", rig.File("next.csv", Header + "E,4085,0,5,1," + scenario + ",1\n"));
+                Assert.False(rig.Core.queueManager.QueueIsFinalized);
             }
         }
 
@@ -253,21 +271,8 @@ namespace Queue.Tests
             using (PgDatabase db = new PgDatabase())
             using (Sipp sipp = new Sipp("uas_queue.xml", 2))
             {
-                db.Execute("CREATE TABLE ocm_report (\"Callee\" text, \"CalleeId\" text, \"ItemId\" text, \"Queue\" text, \"QueueId\" text, \"QueueStart\" text, " +
-                    "\"QueueEnd\" text, \"QueueItems\" text, \"AnsweredPhone\" text, \"AnswerTime\" text, \"Attempts\" text, \"State\" text, \"ListenedTime_ms\" text, " +
-                    "\"ErrorCode\" text, \"IsConfirmed\" text, \"RecordFile\" text, \"EnqueueTime\" text, \"StartTime\" text, \"EnteredButtons\" text, " +
-                    "\"CollectedKeys\" text, \"IsTransfered\" text, \"TransferDest\" text, \"IsNewState\" text)");
-                Dictionary<string, string> settings = new Dictionary<string, string>
-                {
-                    ["UseDB"] = "true",
-                    ["PG_IP"] = db.Server.Host,
-                    ["PG_Port"] = db.Server.Port.ToString(),
-                    ["PG_Login"] = db.Server.Username,
-                    ["PG_BaseName"] = db.Name,
-                    ["PG_TableName"] = "ocm_input",
-                    ["MS_TableName"] = "ocm_input"
-                };
-                using (QueueRig rig = new QueueRig(1, settings))
+                db.CreateTables();
+                using (QueueRig rig = new QueueRig(1, db.Settings()))
                 {
                     string scenario = TestScenario.Tone();
                     rig.AddCallManager(sipp.Port);
@@ -283,10 +288,10 @@ namespace Queue.Tests
                     // One row per item, brought up to date when it ends; only the answered one has an answer time.
                     foreach (QueueItem item in rig.Core.QueueItems)
                     {
-                        string where = " FROM ocm_report WHERE \"ItemId\" = '" + item.ItemID + "'";
-                        Assert.Equal(1L, db.Scalar("SELECT count(*)" + where));
-                        Assert.Equal(((int)item.QueueItemState).ToString(), db.Scalar("SELECT \"State\"" + where));
-                        Assert.Equal(item.QueueItemInfo.CalleeName == "Ann", db.Scalar("SELECT \"AnswerTime\"" + where) is string);
+                        const string where = " FROM ocm_report WHERE \"ItemId\" = @p0";
+                        Assert.Equal(1L, db.Scalar("SELECT count(*)" + where, item.ItemID.ToString()));
+                        Assert.Equal((int)item.QueueItemState, db.Scalar("SELECT \"State\"" + where, item.ItemID.ToString()));
+                        Assert.Equal(item.QueueItemInfo.CalleeName == "Ann", db.Scalar("SELECT \"AnswerTime\"" + where, item.ItemID.ToString()) is DateTime);
                     }
                 }
             }
@@ -297,20 +302,8 @@ namespace Queue.Tests
         {
             using (PgDatabase db = new PgDatabase())
             {
-                db.Execute("CREATE TABLE ocm_input (id serial, \"Callee\" text, \"CalleeId\" text, \"Queue\" text, \"Phones\" text, \"GroupName\" text, " +
-                    "\"Priority\" text, \"Variables\" text, \"Prefix\" text, \"RingTime\" text, \"PauseTime\" text, \"Scenario\" text, \"Attempts\" text, " +
-                    "\"ListenPercents\" text, \"ConfirmButton\" text, \"ItemStart\" text, \"IsRecordRequired\" text, \"State\" integer, \"IsAppend\" boolean)");
-                Dictionary<string, string> settings = new Dictionary<string, string>
-                {
-                    ["UseDB"] = "true",
-                    ["PG_IP"] = db.Server.Host,
-                    ["PG_Port"] = db.Server.Port.ToString(),
-                    ["PG_Login"] = db.Server.Username,
-                    ["PG_BaseName"] = db.Name,
-                    ["PG_TableName"] = "ocm_input",
-                    ["MS_TableName"] = "ocm_input"
-                };
-                using (QueueRig rig = new QueueRig(0, settings))
+                db.CreateTables();
+                using (QueueRig rig = new QueueRig(0, db.Settings()))
                 {
                     string scenario = TestScenario.Tone();
                     rig.Command("UPLOAD DB INPUT", rig.File("input.csv",
@@ -330,5 +323,49 @@ namespace Queue.Tests
                 }
             }
         }
+
+        #region Database input
+
+        /// <summary>
+        /// Rows a program puts into the input table are read every update interval, dialled and reported in
+        /// the report table; a row that asks to append joins the queue.
+        /// </summary>
+        [SkippableFact]
+        public void DataBaseInputRowsAreDialledAndReported()
+        {
+            using (PgDatabase db = new PgDatabase())
+            using (Sipp sipp = new Sipp("uas_queue.xml", 4))
+            {
+                db.CreateTables();
+                Dictionary<string, string> settings = db.Settings();
+                settings["UpdateInterval"] = "1";
+                using (QueueRig rig = new QueueRig(2, settings))
+                {
+                    string scenario = TestScenario.Tone();
+                    rig.AddCallManager(sipp.Port);
+                    rig.AddCallManager(sipp.Port);
+                    // As the service starts it.
+                    typeof(SyroNix.Core).GetMethod("StartDataBaseInput", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rig.Core, null);
+                    const string insert = "INSERT INTO ocm_input (\"Callee\", \"Phones\", \"Scenario\", \"RingTime\", \"PauseTime\", \"Attempts\", \"RequestId\", \"IsAppend\") VALUES ";
+                    // Ring time 10 s, pause 1 s, one try.
+                    db.Execute(insert + "(@p0, @p1, @p9, @p10, @p11, @p11, @p2, @p12), (@p3, @p4, @p9, @p10, @p11, @p11, @p5, @p12), (@p6, @p7, @p9, @p10, @p11, @p11, @p8, @p12)",
+                        "Ann", "200", 1L, "Bob", "404", 2L, "Cid", "4081", 3L, scenario, 10, 1, false);
+                    const string state = "SELECT \"State\" FROM ocm_report WHERE \"RequestId\" = @p0";
+                    Assert.True(Wait.Until(() => Equals(db.Scalar(state, 1L), (int)QueueItemStates.Successful), 30000), rig.Text);
+                    Assert.Equal(new[] { "Ann", "Bob", "Cid" }, rig.Core.QueueItems.Select(i => i.QueueItemInfo.CalleeName));
+
+                    // Cid still rings: the row that asks to append joins the running queue.
+                    db.Execute(insert + "(@p0, @p1, @p2, @p3, @p4, @p4, @p5, @p6)", "Dan", "202", scenario, 10, 1, 4L, true);
+                    Assert.True(Wait.Until(() => !rig.Core.queueManager.IsRunning && Equals(db.Scalar(state, 3L), (int)QueueItemStates.Unsuccessful), 30000), rig.Text);
+                    Assert.Equal(new[] { "Ann", "Bob", "Cid", "Dan" }, rig.Core.FinalQueueItemsSnapshot.Select(i => i.QueueItemInfo.CalleeName));
+                    Assert.Equal((int)QueueItemStates.Unsuccessful, db.Scalar(state, 2L));
+                    Assert.Equal((int)QueueItemStates.Successful, db.Scalar(state, 4L));
+                    Assert.Equal(new[] { "200", "202", "404", "4081" }, sipp.Dialled.OrderBy(n => n));
+                    Assert.Equal(0L, db.Scalar("SELECT count(*) FROM ocm_input WHERE \"State\" = 1"));
+                }
+            }
+        }
+
+        #endregion
     }
 }

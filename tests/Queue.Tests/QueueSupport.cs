@@ -208,19 +208,21 @@ namespace Queue.Tests
         /// <summary>
         /// The numbers dialled, in the order the INVITEs came.
         /// </summary>
-        public List<string> Dialled
+        public List<string> Dialled => Sent("INVITE");
+
+        /// <summary>
+        /// The numbers that requests of this method went to, in the order they came.
+        /// </summary>
+        public List<string> Sent(string method)
         {
-            get
+            string text = string.Empty;
+            if (File.Exists(log))
             {
-                string text = string.Empty;
-                if (File.Exists(log))
-                {
-                    using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                    using (StreamReader reader = new StreamReader(stream))
-                        text = reader.ReadToEnd();
-                }
-                return Regex.Matches(text, "^INVITE sip:([^@]+)@", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+                using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (StreamReader reader = new StreamReader(stream))
+                    text = reader.ReadToEnd();
             }
+            return Regex.Matches(text, "^" + method + " sip:([^@]+)@", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToList();
         }
 
         private static int FreeUdpPort()
@@ -273,17 +275,44 @@ namespace Queue.Tests
             Execute(Server.ConnectionString, "CREATE DATABASE " + Name);
         }
 
-        public void Execute(string sql)
+        /// <summary>
+        /// The settings file's elements that put the core on this database.
+        /// </summary>
+        public Dictionary<string, string> Settings()
         {
-            Execute(new NpgsqlConnectionStringBuilder(Server.ConnectionString) { Database = Name }.ConnectionString, sql);
+            return new Dictionary<string, string>
+            {
+                ["UseDB"] = "true",
+                ["PG_IP"] = Server.Host,
+                ["PG_Port"] = Server.Port.ToString(),
+                ["PG_Login"] = Server.Username,
+                ["PG_BaseName"] = Name,
+                ["PG_TableName"] = "ocm_input",
+                ["MS_TableName"] = "ocm_input"
+            };
         }
 
-        public object Scalar(string sql)
+        /// <summary>
+        /// The tables of the schema shipped beside the program.
+        /// </summary>
+        public void CreateTables()
+        {
+            Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")));
+        }
+
+        /// <param name="values">the values of @p0, @p1, …</param>
+        public void Execute(string sql, params object[] values)
+        {
+            Execute(new NpgsqlConnectionStringBuilder(Server.ConnectionString) { Database = Name }.ConnectionString, sql, values);
+        }
+
+        /// <param name="values">the values of @p0, @p1, …</param>
+        public object Scalar(string sql, params object[] values)
         {
             using (NpgsqlConnection connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Server.ConnectionString) { Database = Name }.ConnectionString))
             {
                 connection.Open();
-                using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+                using (NpgsqlCommand command = Command(connection, sql, values))
                     return command.ExecuteScalar();
             }
         }
@@ -294,14 +323,22 @@ namespace Queue.Tests
             Execute(Server.ConnectionString, "DROP DATABASE IF EXISTS " + Name + " WITH (FORCE)");
         }
 
-        private static void Execute(string connectionString, string sql)
+        private static void Execute(string connectionString, string sql, params object[] values)
         {
             using (NpgsqlConnection connection = new NpgsqlConnection(connectionString))
             {
                 connection.Open();
-                using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+                using (NpgsqlCommand command = Command(connection, sql, values))
                     command.ExecuteNonQuery();
             }
+        }
+
+        private static NpgsqlCommand Command(NpgsqlConnection connection, string sql, object[] values)
+        {
+            NpgsqlCommand command = new NpgsqlCommand(sql, connection);
+            for (int i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("p" + i, values[i]);
+            return command;
         }
     }
 }

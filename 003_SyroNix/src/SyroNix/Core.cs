@@ -155,6 +155,11 @@ namespace SyroNix
         private Thread commandThread;
         private System.Timers.Timer licenseTimer;
         private System.Threading.Timer reconnectTimer;
+        private System.Threading.Timer dataBaseInputTimer;
+        /// <summary>
+        /// Rows read from the database input to be loaded as the queue once no queue runs.
+        /// </summary>
+        private BlockingList<QueueItem> dataBaseInputItems;
 
         /// <summary>
         /// File intents sent and not yet acknowledged, by intent id.
@@ -232,6 +237,7 @@ namespace SyroNix
 
                 int activated = SetActiveCallManagers(int.MaxValue);
                 TcpConsole.WriteLine("Number of CM activated: " + activated);
+                StartDataBaseInput();
 
                 // netsh exists on Windows only.
                 if (RegistrationData.IsService && Environment.OSVersion.Platform == PlatformID.Win32NT)
@@ -736,7 +742,7 @@ namespace SyroNix
 
             if (RegistrationData.LogLevel >= 4 || RegistrationData.LogCategories.Contains(LogCategory.ITEM))
             {
-                TcpConsole.WriteLine("Item " + queueItem.OrderNumber + " " + queueItem.QueueItemInfo?.CalleeName + " changed " + e?.PropertyName + ": " + queueItem.QueueItemState);
+                TcpConsole.WriteLine("Item " + queueItem.OrderNumber + " " + queueItem.QueueItemInfo?.CalleeName + " changed " + e?.PropertyName + ": " + queueItem.QueueItemState.PlainName());
             }
 
             SendItems(Jheaders.QUEUEITEMCHANGE, new List<QueueItem>() { queueItem }, false);
@@ -850,10 +856,11 @@ namespace SyroNix
         }
 
         /// <summary>
-        /// Loads a queue file into the queue, as QUEUE OPEN does, and starts it when the settings
-        /// ask to start on download.
+        /// Loads a queue file, or the items given (read from the database input table it names),
+        /// into the queue, as QUEUE OPEN does, and starts it when the settings ask to start on
+        /// download.
         /// </summary>
-        private void LoadQueueFile(string fullPath)
+        private void LoadQueueFile(string fullPath, BlockingList<QueueItem> items = null)
         {
             if (queueManager.IsRunning)
             {
@@ -861,7 +868,7 @@ namespace SyroNix
                 return;
             }
 
-            BlockingList<QueueItem> items = CsvWorker.ImportQueue(fullPath, settings, true);
+            items = items ?? CsvWorker.ImportQueue(fullPath, settings, true);
             if (items == null)
             {
                 TcpConsole.WriteLine("Error with queue file parsing. Path: " + fullPath);
@@ -876,6 +883,9 @@ namespace SyroNix
                 xlsxReport = new XlsxReport(settings.FullLogFile);
             }
             QueueItems = items;
+            // A queue loaded after a finished one is the queue the clients see.
+            queueManager.QueueIsFinalized = false;
+            FinalQueueItemsSnapshot = null;
             foreach (QueueItem item in QueueItems)
             {
                 item.EventItemStateChanged += ItemChangedItsStateHandler;
@@ -887,6 +897,75 @@ namespace SyroNix
             {
                 int n = StartSelectedItems(true);
                 TcpConsole.WriteLine("Selected items count: " + (n == -1 ? "Zero!!!" : n.ToString()));
+            }
+        }
+
+        #endregion
+
+        #region Database input
+
+        /// <summary>
+        /// Every UpdateInterval seconds, with the database in use, the new rows of the input table
+        /// become queue items.
+        /// </summary>
+        private void StartDataBaseInput()
+        {
+            long interval = (long)(settings.UpdateInterval * 1000);
+            dataBaseInputTimer = new System.Threading.Timer(ReadDataBaseInput, new object(), interval, interval);
+        }
+
+        /// <summary>
+        /// The rows are added to the running queue when one of them asks to append (IsAppend) and
+        /// loaded as the queue otherwise, once no queue runs.
+        /// </summary>
+        private void ReadDataBaseInput(object state)
+        {
+            // A read still going skips this tick.
+            if (!settings.UseDB || !Monitor.TryEnter(state))
+            {
+                return;
+            }
+            try
+            {
+                string table = settings.UseMS_DB ? settings.MS_TableName : settings.PG_TableName;
+                using (System.Data.DataTable rows = DataBaseJob.GetNewItems(table))
+                {
+                    if (rows != null && rows.Rows.Count > 0)
+                    {
+                        BlockingList<QueueItem> items = new DataTableWorker().ImportQueue(rows, settings);
+                        if (Convert.ToBoolean(rows.ExtendedProperties["IsAppend"]) && queueManager.IsRunning)
+                        {
+                            // Ready to be dialled, as the items of a started queue are.
+                            foreach (QueueItem item in items)
+                            {
+                                item.QueueItemState = QueueItemStates.Ready;
+                            }
+                            itemsCRUD.AddItem(items.ToList(), table);
+                        }
+                        else
+                        {
+                            dataBaseInputItems = dataBaseInputItems ?? new BlockingList<QueueItem>();
+                            foreach (QueueItem item in items)
+                            {
+                                item.OrderNumber = dataBaseInputItems.Count + 1;
+                                dataBaseInputItems.Add(item);
+                            }
+                        }
+                    }
+                }
+                if (dataBaseInputItems != null && !queueManager.IsRunning)
+                {
+                    LoadQueueFile(table, dataBaseInputItems);
+                    dataBaseInputItems = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                TcpConsole.WriteLine("Database input error: " + ex.Message);
+            }
+            finally
+            {
+                Monitor.Exit(state);
             }
         }
 
@@ -1112,6 +1191,7 @@ namespace SyroNix
 
             licenseTimer?.Stop();
             licenseTimer?.Dispose();
+            dataBaseInputTimer?.Dispose();
 
             if (queueManager != null)
             {

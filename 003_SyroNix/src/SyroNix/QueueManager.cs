@@ -511,7 +511,7 @@ namespace SyroNix
                             {
                                 if (AppData.RegistrationData.LogLevel > 4 || AppData.RegistrationData.LogCategories.Contains(LogCategory.QUEUEMANAGER))
                                 {
-                                    TcpConsole.WriteLine("Weird item in progress: Account: " + item.QueueItemCall.AccountName + "\r\nCall State: " + item.QueueItemCall.CallState.ToString() + "\r\nItem Repeat Timer Set: " + item.IsRepeatTimeSet);
+                                    TcpConsole.WriteLine("Weird item in progress: Account: " + item.QueueItemCall.AccountName + "\r\nCall State: " + item.QueueItemCall.CallState.PlainName() + "\r\nItem Repeat Timer Set: " + item.IsRepeatTimeSet);
                                 }
                                 // This path sets ReadyToRepeat without changing the phone or
                                 // tries, so the same number is dialed again.
@@ -659,7 +659,7 @@ namespace SyroNix
             if (AppData.RegistrationData.LogCategories.Contains(LogCategory.QUEUEMANAGER))
             {
                 int freeCM = 0;
-                TcpConsole.WriteLine("\r\nQueue Manager Timer Tick processed in " + (DateTime.Now - dtStartOfProcessing).TotalMilliseconds.ToString() + " ms." + "\r\nIdle Started: " + idleStarted.ToString() + "\r\nIdle Failed to start: " + idleStartedFailed.ToString() + "\r\nReady To Repeat Started: " + rtrStarted.ToString() + "\r\nReady To Repeat Failed to start: " + rtrStartedFailed.ToString() + "\r\nChanged to [readyToRepeat] : " + rtrSet.ToString() + "\r\nIn Progress : " + inProgress.ToString() + "\r\nPaused Before next Call : " + pausedB4NextCall.ToString() + "\r\nUnsuccessful Not Removed : " + unsuccessfulNotRemoved.ToString() + "\r\nTotal processed: " + total.ToString() + "\r\nTotal passed: " + loopcount.ToString() + "\r\nQueue State: " + ManagerQueueState.ToString()
+                TcpConsole.WriteLine("\r\nQueue Manager Timer Tick processed in " + (DateTime.Now - dtStartOfProcessing).TotalMilliseconds.ToString() + " ms." + "\r\nIdle Started: " + idleStarted.ToString() + "\r\nIdle Failed to start: " + idleStartedFailed.ToString() + "\r\nReady To Repeat Started: " + rtrStarted.ToString() + "\r\nReady To Repeat Failed to start: " + rtrStartedFailed.ToString() + "\r\nChanged to [readyToRepeat] : " + rtrSet.ToString() + "\r\nIn Progress : " + inProgress.ToString() + "\r\nPaused Before next Call : " + pausedB4NextCall.ToString() + "\r\nUnsuccessful Not Removed : " + unsuccessfulNotRemoved.ToString() + "\r\nTotal processed: " + total.ToString() + "\r\nTotal passed: " + loopcount.ToString() + "\r\nQueue State: " + ManagerQueueState.PlainName()
                     + "\r\nFree CM: " + (freeCM = core.GetFreeCmNr(freeCM)).ToString());
             }
 
@@ -672,7 +672,7 @@ namespace SyroNix
         {
             if (AppData.RegistrationData.LogLevel > 2 || AppData.RegistrationData.LogCategories.Contains(LogCategory.EVENT))
             {
-                TcpConsole.WriteLine("\r\nQUEUE MANAGER.\r\nEvent CALL ENDED received from Call Manager: " + item.QueueItemCall.AccountID.ToString() + "\r\nCall UniqueID: " + item.QueueItemCall.SipCallId + "\r\nCall State: " + item.QueueItemCall.CallState.ToString() + "\r\nCall Result: " + item.QueueItemCall.CallResult.ToString());
+                TcpConsole.WriteLine("\r\nQUEUE MANAGER.\r\nEvent CALL ENDED received from Call Manager: " + item.QueueItemCall.AccountID.ToString() + "\r\nCall UniqueID: " + item.QueueItemCall.SipCallId + "\r\nCall State: " + item.QueueItemCall.CallState.PlainName() + "\r\nCall Result: " + item.QueueItemCall.CallResult.PlainName());
             }
 
             // BusyAttempts starts at 3, so the suffix shows busy retries used. Example:
@@ -814,7 +814,7 @@ namespace SyroNix
 
             if (AppData.RegistrationData.LogLevel > 2 || AppData.RegistrationData.LogCategories.Contains(LogCategory.EVENT))
             {
-                TcpConsole.WriteLine("Item Call Is Ended. Info: " + item.QueueItemInfo.CalleeName + " Phone: " + item.CurrentPhone + " Result: " + item.QueueItemState.ToString() + "\r\nAttempts Left: " + item.QueueItemOptions.Tries.ToString() + " from " + item.QueueItemOptions.OriginalTries.ToString() + " Summary Attempts: " + item.QueueItemInfo.SummaryAttempts.ToString() + "\r\nCollected Keys " + (item.QueueItemCall.CallNodeActionsWithCollectedKeys != null ? GetCollectedKeys(item.QueueItemCall.CallNodeActionsWithCollectedKeys) : "No keys collected."));
+                TcpConsole.WriteLine("Item Call Is Ended. Info: " + item.QueueItemInfo.CalleeName + " Phone: " + item.CurrentPhone + " Result: " + item.QueueItemState.PlainName() + "\r\nAttempts Left: " + item.QueueItemOptions.Tries.ToString() + " from " + item.QueueItemOptions.OriginalTries.ToString() + " Summary Attempts: " + item.QueueItemInfo.SummaryAttempts.ToString() + "\r\nCollected Keys " + (item.QueueItemCall.CallNodeActionsWithCollectedKeys != null ? GetCollectedKeys(item.QueueItemCall.CallNodeActionsWithCollectedKeys) : "No keys collected."));
             }
         }
 
@@ -862,7 +862,7 @@ namespace SyroNix
             {
                 if (core.settings.LogLevel >= 1)
                 {
-                    TcpConsole.WriteLine("Dequeueing Item... Priority: " + item.QueueItemInfo.Priority.ToString() + " Enqueue List Index: " + item.EnqueueListIndex.ToString() + " Nr: " + item.OrderNumber.ToString() + " State: " + item.QueueItemState.ToString());
+                    TcpConsole.WriteLine("Dequeueing Item... Priority: " + item.QueueItemInfo.Priority.ToString() + " Enqueue List Index: " + item.EnqueueListIndex.ToString() + " Nr: " + item.OrderNumber.ToString() + " State: " + item.QueueItemState.PlainName());
                 }
                 EventItemCallCompletelyCanceled?.Invoke(item.ItemID);
             }
@@ -1122,6 +1122,7 @@ namespace SyroNix
                     // The call-end handler is detached first and attached again after dialing, so
                     // the manager never holds it twice.
                     callManager.EventCallManagerCallEnd -= ItemCallEnding;
+                    callManager.EventCallStateChanged -= ItemCallStateChanged;
                     // A negative Tries other than -999 is treated as unset and defaults to 3
                     // tries.
                     if (item.QueueItemOptions.Tries < 0)
@@ -1156,6 +1157,7 @@ namespace SyroNix
                     }
 
                     callManager.EventCallManagerCallEnd += ItemCallEnding;
+                    callManager.EventCallStateChanged += ItemCallStateChanged;
                 }
             }
 
@@ -1180,6 +1182,7 @@ namespace SyroNix
                     return false;
                 }
                 callManager.EventCallManagerCallEnd -= ItemCallEnding;
+                callManager.EventCallStateChanged -= ItemCallStateChanged;
                 callManager.IsFree = false;
                 item.QueueItemState = QueueItemStates.Performing;
                 item.QueueItemCall.ItemID = item.ItemID;
@@ -1201,8 +1204,18 @@ namespace SyroNix
                     TcpConsole.WriteLine("Couldn't start ready to repeat item call! " + item.CurrentPhone);
                 }
                 callManager.EventCallManagerCallEnd += ItemCallEnding;
+                callManager.EventCallStateChanged += ItemCallStateChanged;
             }
             return success;
+        }
+
+        /// <summary>
+        /// The call manager's state changes reach the item's call, so its action follows the call
+        /// (Cancel while it is trying or ringing, Bye once answered).
+        /// </summary>
+        private void ItemCallStateChanged(CallStates callState, Guid accountID, Guid itemID, int sipResponseCode)
+        {
+            core.QueueItems.FirstOrDefault(i => i.QueueItemCall.AccountID == accountID && i.ItemID == itemID)?.QueueItemCall.SetCallState(callState, itemID, sipResponseCode);
         }
 
         private void StopInProgressItemCall(QueueItem item)
@@ -1214,12 +1227,12 @@ namespace SyroNix
             if (item.QueueItemCall.CallAction == CallControlAction.Reject)
             {
                 item.QueueItemCall.AccountName = string.Empty;
-                GetCallManager(item.QueueItemCall.AccountID).CancelCall(item.QueueItemCall.AccountID);
+                GetCallManager(item.QueueItemCall.AccountID)?.CancelCall(item.QueueItemCall.AccountID);
             }
             else if (item.QueueItemCall.CallAction == CallControlAction.Bye)
             {
                 item.QueueItemCall.AccountName = string.Empty;
-                GetCallManager(item.QueueItemCall.AccountID).Bye(item.QueueItemCall.AccountID);
+                GetCallManager(item.QueueItemCall.AccountID)?.Bye(item.QueueItemCall.AccountID);
             }
             else if (item.QueueItemCall.CallAction == CallControlAction.Nothing)
             {
@@ -1463,11 +1476,11 @@ namespace SyroNix
                     return CheckCurrentPhoneAndTries(item);
                 }
             }
-            TcpConsole.WriteLine("Unresolved Item State. Set to [unsuccessful]" + "\r\nItem State: " + item.QueueItemState.ToString() +
-                "\r\nCall Item ID: " + item.QueueItemCall.ItemID.ToString() + "\r\nCall State: " + callState.ToString() + "\r\nCall Result: " + callResult.ToString() +
+            TcpConsole.WriteLine("Unresolved Item State. Set to [unsuccessful]" + "\r\nItem State: " + item.QueueItemState.PlainName() +
+                "\r\nCall Item ID: " + item.QueueItemCall.ItemID.ToString() + "\r\nCall State: " + callState.PlainName() + "\r\nCall Result: " + callResult.PlainName() +
                 "\r\nItem Call Phone: " + item.QueueItemCall.Phone + "\r\nItem Call CM Account ID: " + item.QueueItemCall.AccountID.ToString() +
                 "\r\nItem Call CM Account Name: " + item.QueueItemCall.AccountName +
-                "\r\nItem Call Call Action: " + item.QueueItemCall.CallAction.ToString() +
+                "\r\nItem Call Call Action: " + item.QueueItemCall.CallAction.PlainName() +
                 "\r\nItem Call Response Code: " + item.QueueItemCall.ResponseCode.ToString() +
                 "\r\nItem Call Sip Call ID: " + item.QueueItemCall.SipCallId + "\r\nItem Call Sip Call Start Time: " + item.QueueItemCall.CallStartTime.ToString() +
                 "\r\nItem Call Sip Call Answer Time: " + item.QueueItemCall.CallAnswerTime.ToString() +

@@ -386,8 +386,8 @@ namespace SyroNix
                 }
             }
 
-            // After stopping, the queue is restarted if any item is still enqueued, else it is
-            // marked not running, finalized and set to Finalized.
+            // After stopping, the queue is restarted if any item is still enqueued, else a queue
+            // still running is marked not running, finalized and set to Finalized (once).
             if (IsAnyItemEnqueued())
             {
                 core.queueManager.StartTimers(stopAll ? StartStopModes.QueueAll : StartStopModes.QueueNew);
@@ -395,7 +395,7 @@ namespace SyroNix
                 core.queueManager.IsRunning = true;
                 return n;
             }
-            else
+            else if (core.queueManager.IsRunning && !core.queueManager.QueueIsFinalized)
             {
                 core.queueManager.IsRunning = false;
                 TcpConsole.WriteLine("\r\nThere are not any items in queue! Queue has to be finalized.");
@@ -403,6 +403,7 @@ namespace SyroNix
                 core.queueManager.ManagerQueueState = Queue.QueueStates.Finalized;
                 return n;
             }
+            return n;
         }
         /// <summary>
         /// Funkcija pauzira rad Queue manager-a

@@ -309,7 +309,7 @@ namespace GlobalTypes.Call
             // The "Timer started" field is always empty.
             res = string.Format("\r\nItem ID: {0} \r\nSip Call Id: {1} \r\nPhone: {2} \r\nCall State: {3} \r\nCall Result: {4} \r\nTimer started: {5}",
                 this.ItemID.ToString(),
-                this.SipCallId, this.Phone,this.CallState.ToString(),this.CallResult.ToString(), string.Empty);
+                this.SipCallId, this.Phone,this.CallState.PlainName(),this.CallResult.PlainName(), string.Empty);
             return res;
         }
         public bool IsRingEventSet { get; set; }

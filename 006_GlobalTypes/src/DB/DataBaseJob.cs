@@ -240,6 +240,10 @@ namespace GlobalTypes.DB {
                             }
 
                             foreach (DataRow dr in dt.Rows) {
+                                // IsAppend as in the SQL Server branch.
+                                if (!Convert.ToBoolean(dt.ExtendedProperties["IsAppend"])) {
+                                    dt.ExtendedProperties["IsAppend"] = (dr["IsAppend"] != DBNull.Value && Convert.ToBoolean(dr["IsAppend"]) == true);
+                                }
                                 dr["State"] = 0; // Set state From NEW to INPROGRESS for avoid race condition
                             }
                         }

@@ -129,7 +129,7 @@ namespace GlobalTypes.XLSX_Reports
                 row["Answered Phone"] = string.Empty;
                 row["Answer Time"] = item.QueueItemCall.CallAnswerTime;
                 row["Attempts"] = item.QueueItemInfo.SummaryAttempts;
-                row["Result"] = item.UncompatibleScenario ? "INCORRECT SCENARIO!" : item.QueueItemState.ToString();
+                row["Result"] = item.UncompatibleScenario ? "INCORRECT SCENARIO!" : item.QueueItemState.PlainName();
                 row["Enqueue Time"] = item.EnqueueueTime;
                 row["Start Time"] = item.QueueItemStart;
                 // UpdateValues later rewrites this cell with the per-attempt codes appended after
@@ -189,7 +189,7 @@ namespace GlobalTypes.XLSX_Reports
                 row["QueueItems"] = queueData.ItemsQty;
                 row["Answered Phone"] = "";
                 row["Answer Time"] = null ;
-                row["State"] = queueData.State;
+                row["State"] = queueData.State.PlainName();
                 row["Record File"] = "";
                 row["Start Time"] = null;
                 row["Entered Buttons"] = "";
@@ -215,7 +215,7 @@ namespace GlobalTypes.XLSX_Reports
                 {
                     row["Timestamp"] = queueData.StartTime;
                     row["Queue"] = queueData.QueueName;
-                    row["Action"] = queueData.State;
+                    row["Action"] = queueData.State.PlainName();
                 }
 
                 if (queueData.State == Queue.Queue.QueueStates.finished)
@@ -224,7 +224,7 @@ namespace GlobalTypes.XLSX_Reports
                     // written as 02:05:03.
                     var spent = TimeSpan.FromSeconds((queueData.EndTime - queueData.StartTime).TotalSeconds);
                         row["Timestamp"] = queueData.EndTime;
-                        row["Action"] = queueData.State;
+                        row["Action"] = queueData.State.PlainName();
                         // DataRow looks up column names case-insensitively when only one column
                         // matches, so this reaches "Total items".
                         row["Total Items"] = queueData.ItemsQty;
@@ -263,7 +263,7 @@ namespace GlobalTypes.XLSX_Reports
                     row["Group"] = item.QueueItemInfo.Group;
                     row["Attempts"] = item.QueueItemInfo.SummaryAttempts;
                     // A deleted item reports "removed" whatever its last state was.
-                    row["Result"] = item.IsDeleted ? QueueItemStates.removed.ToString() : (item.QueueItemState == QueueItemStates.incorrectScenario ? "INCORRECT SCENARIO!" : item.QueueItemState.ToString());
+                    row["Result"] = item.IsDeleted ? QueueItemStates.removed.ToString() : (item.QueueItemState == QueueItemStates.incorrectScenario ? "INCORRECT SCENARIO!" : item.QueueItemState.PlainName());
                     row["Listened Time, ms"] = Helpers.Helpers.GetListenedTime(item.QueueItemCall);
                     row["Call state by attempts"] = Helpers.Helpers.GetCallStatesByAttempt(item);
                     row["Error Code"] = $"[{item.ErrorCode.ToString()}]{item.AttemptsErrorCodes}";

@@ -903,6 +903,8 @@ namespace SyroNix.CLI
                                     LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\nError with CSV file parsing. Path: " + Path.GetFullPath(fileN));
                                     break;
                                 }
+                                core.queueManager.QueueIsFinalized = false;
+                                core.FinalQueueItemsSnapshot = null;
                                 foreach (QueueItem item in core.QueueItems)
                                 {
                                     item.EventItemStateChanged += core.ItemChangedItsStateHandler;
@@ -923,7 +925,7 @@ namespace SyroNix.CLI
                         int IND = 0;
                         foreach (QueueItem item in core.QueueItems)
                         {
-                            LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState));
+                            LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState.PlainName()));
                             IND++;
                         }
                         LaNet.TCP.TcpConsole.TcpConsole.WriteLine("Total items: " + core.QueueItems.Count);
@@ -934,7 +936,7 @@ namespace SyroNix.CLI
                         {
                             if(item.ErrorCode != 0)
                             {
-                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4} Error Code: {5}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState, item.ErrorCode));
+                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4} Error Code: {5}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState.PlainName(), item.ErrorCode));
                                 IND1++;
                             }
 
@@ -953,7 +955,7 @@ namespace SyroNix.CLI
                             }
                             if (item.QueueItemState == QueueItemStates.Idle)
                             {
-                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Scenario: {6} Item State: {4} Tries: {5}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone == null ? "": item.CurrentPhone + "  " + item.QueueItemInfo.ItemPhonesString, item.QueueItemState, item.QueueItemOptions.OriginalTries, item.QueueItemOptions.ScenarioName));
+                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Scenario: {6} Item State: {4} Tries: {5}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone == null ? "": item.CurrentPhone + "  " + item.QueueItemInfo.ItemPhonesString, item.QueueItemState.PlainName(), item.QueueItemOptions.OriginalTries, item.QueueItemOptions.ScenarioName));
                                 IND2++;
                             }
 
@@ -978,11 +980,11 @@ namespace SyroNix.CLI
                                     item.OrderNumber, 
                                     item.QueueItemInfo.CalleeName, 
                                     item.CurrentPhone + "  [" + item.QueueItemInfo.ItemPhonesString + "]", 
-                                    item.QueueItemState, item.QueueItemInfo.SummaryAttempts, 
+                                    item.QueueItemState.PlainName(), item.QueueItemInfo.SummaryAttempts, 
                                     item.QueueItemOptions.OriginalTries,
                                     item.QueueItemOptions.ScenarioName,
                                     item.QueueItemCall == null ? "No" : "Yes",
-                                    item.QueueItemCall == null ? "" : item.QueueItemCall.CallState.ToString(),
+                                    item.QueueItemCall == null ? "" : item.QueueItemCall.CallState.PlainName(),
                                     item.QueueItemCall == null ? "" : item.QueueItemCall.CallStartTime.ToString()
                                     ));
                                 IND3++;
@@ -997,7 +999,7 @@ namespace SyroNix.CLI
                         {
                             if (item.QueueItemState == QueueItemStates.Successful)
                             {
-                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState));
+                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState.PlainName()));
                                 IND4++;
                             }
 
@@ -1011,7 +1013,7 @@ namespace SyroNix.CLI
                         {
                             if (item.QueueItemState == QueueItemStates.Unsuccsessful)
                             {
-                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState));
+                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState.PlainName()));
                                 IND5++;
                             }
 
@@ -1024,7 +1026,7 @@ namespace SyroNix.CLI
                         {
                             if (item.QueueItemState == QueueItemStates.Waiting)
                             {
-                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState));
+                                LaNet.TCP.TcpConsole.TcpConsole.WriteLine(string.Format("Priority: {0} in list number {1} Callee: {2} Phones: {3} Item State: {4}\r\n ", item.QueueItemInfo.Priority, item.OrderNumber, item.QueueItemInfo.CalleeName, item.CurrentPhone, item.QueueItemState.PlainName()));
                                 IND6++;
                             }
 

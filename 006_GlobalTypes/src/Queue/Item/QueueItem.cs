@@ -590,6 +590,7 @@ namespace GlobalTypes.Queue.Item
             info.Prefix = QueueItemInfo.Prefix;
             info.Group = QueueItemInfo.Group;
             info.Priority = QueueItemInfo.Priority;
+            info.RequestId = QueueItemInfo.RequestId;
 
             if (!update)
                 info.SummaryAttempts = QueueItemInfo.SummaryAttempts;
