@@ -156,7 +156,8 @@ namespace CallManagerTests
                     Assert.Equal("Busy", Helpers.GetSipStateText(item.QueueItemCall.ResponseCode, "en"));
                     Assert.Null(item.QueueItemCall.CallAnswerTime);
                     Assert.NotEqual(CallResults.Successful, item.QueueItemCall.CallResult);
-                    Assert.True(callManager.IsFree);
+                    // The manager is free once the end event has been handled.
+                    Assert.True(SpinWait.SpinUntil(() => callManager.IsFree, 2000));
                 }
                 finally
                 {

@@ -89,6 +89,26 @@ namespace CallManagerTests
         }
 
         /// <summary>
+        /// A scenario made from a wav in Sounds, as SCENARIO FROM WAV and the queue's wav items
+        /// make it (its message file written as "Sounds\&lt;name&gt;.wav"), plays the wav.
+        /// </summary>
+        [Fact]
+        public void ScenarioMadeFromAWavPlaysTheWav()
+        {
+            string wav = "wav-" + Guid.NewGuid().ToString("N") + ".wav";
+            Directory.CreateDirectory("Sounds");
+            File.Copy(Env.Tone(1000, 1.5), Path.Combine("Sounds", wav));
+            IvrConfiguration scenario = new IvrConfiguration().SetWavBased(wav, PhoneKey.None);
+            Assert.Equal("Sounds\\" + wav, scenario.steps[0].Nodes[0].MessageFile);
+            using (IvrCall call = new IvrCall(scenario.ScenarioName))
+            {
+                call.Start();
+                Assert.True(call.Ended.WaitOne(10000));
+                Assert.True(call.Rtp.ShareOfTone(0, 1000) > 0.9);
+            }
+        }
+
+        /// <summary>
         /// Key 2 leads from the 1 kHz node to the 500 Hz node; its timer exit hangs up.
         /// </summary>
         private static string TwoNodeScenario()

@@ -125,6 +125,30 @@ namespace CallManagerTests
         }
 
         /// <summary>
+        /// Two calls at once, on two call managers as a queue runs them, each offer a port of
+        /// their own, though both start looking at the same configured port.
+        /// </summary>
+        [Fact]
+        public void SimultaneousCallsOfferDifferentRtpPorts()
+        {
+            CallManager.CallManager first = Env.Manager(Env.Account(5999)), second = Env.Manager(Env.Account(5999));
+            MediaManager one = new MediaManager(first), other = new MediaManager(second);
+            try
+            {
+                one.NewCall("200", false);
+                other.NewCall("201", false);
+                Assert.NotEqual(one.GetSDP(false).Media[0].Port, other.GetSDP(false).Media[0].Port);
+            }
+            finally
+            {
+                one.EndCall();
+                other.EndCall();
+                first.Dispose();
+                second.Dispose();
+            }
+        }
+
+        /// <summary>
         /// A leg hung up here is finished once, by the hang-up: the callee's answer to the BYE,
         /// however soon it comes, neither ends the leg or the call again nor takes the hang-up's
         /// place.

@@ -25,6 +25,9 @@ namespace GlobalTypes.Tests
 
                 Assert.Contains("promo", IvrScenarios.GetScenariosList(dir.File("Scenarios")));
                 var loaded = (IvrConfiguration)Serializaton.DeserializeXmlToObj(Path.Combine("Scenarios", "promo.scn"));
+                // Two calls starting at once load it at the same time.
+                using (new FileStream(Path.Combine("Scenarios", "promo.scn"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.NotNull(Serializaton.DeserializeXmlToObj(Path.Combine("Scenarios", "promo.scn")));
                 IvrNodeBase node = loaded.steps.Single().Nodes.Single();
                 IvrAction action = node.NodeActions.Single();
                 Assert.Equal(IvrActions.CheckSequence, action.actionType);

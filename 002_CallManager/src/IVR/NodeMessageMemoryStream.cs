@@ -22,7 +22,7 @@ namespace CallManager.IVR
             ms = new MemoryStream();
             if (!useTts)
             {
-                using (GlobalTypes.IVR.WavInMemoryAssembler wavAssembler = new GlobalTypes.IVR.WavInMemoryAssembler(file, ""))
+                using (GlobalTypes.IVR.WavInMemoryAssembler wavAssembler = new GlobalTypes.IVR.WavInMemoryAssembler(file.Replace('\\', Path.DirectorySeparatorChar), ""))
                 {
                     // Only a stream longer than the 44-byte WAV header is copied, so a header-only
                     // file leaves the prompt empty.

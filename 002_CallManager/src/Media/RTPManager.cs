@@ -81,6 +81,7 @@ namespace CallManager.Media
                 try
                 {
                     Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    socket.ExclusiveAddressUse = true;
                     socket.Bind(new IPEndPoint(localAddress, port));
                     m_rtpSocket = socket;
                 }

@@ -56,7 +56,7 @@ namespace GlobalTypes.Configurations
             {
                 // Any failure, such as a missing file or a type mismatch, returns null. Callers
                 // cannot tell which one happened.
-                using (var objStream = new FileStream(fileName, FileMode.Open))
+                using (var objStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     var myXMLObj = new XmlSerializer(typeof_settings);
                     settings = myXMLObj.Deserialize(objStream);

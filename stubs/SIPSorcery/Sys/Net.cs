@@ -42,6 +42,7 @@ namespace SIPSorcery.Sys.Net
                 {
                     using (var probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
                     {
+                        probe.ExclusiveAddressUse = true;
                         probe.Bind(new IPEndPoint(IPAddress.Any, port));
                         return port;
                     }
