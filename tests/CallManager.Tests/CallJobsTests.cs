@@ -8,6 +8,7 @@ using GlobalTypes.Call;
 using GlobalTypes.Configurations.SIP;
 using GlobalTypes.IVR;
 using GlobalTypes.Queue.Item;
+using Shared;
 using Xunit;
 
 namespace CallManagerTests

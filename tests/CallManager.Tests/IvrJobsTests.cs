@@ -9,6 +9,7 @@ using GlobalTypes.Helpers;
 using GlobalTypes.IVR;
 using GlobalTypes.Queue.Item;
 using NAudio.Wave;
+using Shared;
 using Xunit;
 
 namespace CallManagerTests

@@ -10,6 +10,7 @@ using GlobalTypes.Call;
 using GlobalTypes.Configurations.SIP;
 using NAudio.Wave;
 using SIPSorcery.Net;
+using Shared;
 using Xunit;
 
 namespace CallManagerTests

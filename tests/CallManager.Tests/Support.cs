@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using System.Threading;
 using GlobalTypes.AppData;
 using GlobalTypes.Configurations.AppSettings;
@@ -79,28 +78,6 @@ namespace CallManagerTests
                 while (clock.ElapsedMilliseconds < next)
                     Thread.Sleep(1);
                 GlobalEvents.On_EventPacketTimerTick(null, new HighResolutionTimerElapsedEventArgs(clock.ElapsedMilliseconds - next));
-            }
-        }
-
-        private static int nextPort = 20000 + Process.GetCurrentProcess().Id % 1000 * 10;
-
-        /// <summary>
-        /// A free UDP port below the ephemeral range, so that no socket bound to port 0 takes it
-        /// before sipp binds it.
-        /// </summary>
-        public static int FreeUdpPort()
-        {
-            while (true)
-            {
-                int port = Interlocked.Increment(ref nextPort);
-                try
-                {
-                    using (new UdpClient(new IPEndPoint(IPAddress.Loopback, port)))
-                        return port;
-                }
-                catch (SocketException)
-                {
-                }
             }
         }
 
@@ -203,89 +180,6 @@ namespace CallManagerTests
         public static IvrAction Action(IvrActions type, ExitPointer exits, params PhoneKey[] keys)
         {
             return new IvrAction(string.Empty, keys.ToList(), type, exits);
-        }
-    }
-
-    /// <summary>
-    /// A sipp peer on 127.0.0.1 running one of the scenarios in stubs/sipp, with its messages
-    /// traced to a file.
-    /// </summary>
-    internal sealed class Sipp : IDisposable
-    {
-        private readonly Process process;
-        private readonly string log;
-        public readonly int Port;
-
-        public Sipp(string scenario, string arguments = "", int calls = 1)
-        {
-            Port = Env.FreeUdpPort();
-            int mediaPort = Env.FreeUdpPort();
-            log = Path.Combine(Env.Work, Path.GetFileNameWithoutExtension(scenario) + "-" + Port + ".log");
-            ProcessStartInfo start = new ProcessStartInfo("sipp",
-                "-sf " + Path.Combine(Env.Root, "stubs", "sipp", scenario) + " -i 127.0.0.1 -p " + Port + " -mp " + mediaPort +
-                " -m " + calls + " -nostdin -timeout 30s -trace_msg -message_file " + log + " " + arguments)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            process = Process.Start(start);
-            process.OutputDataReceived += (s, e) => { };
-            process.ErrorDataReceived += (s, e) => { if (e.Data != null) File.AppendAllText(log + ".err", e.Data + "\n"); };
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-            Env.WaitFor(() => process.HasExited || IsBound(Port), 3000);
-        }
-
-        /// <summary>
-        /// Whether a UDP socket is bound to the port on 127.0.0.1, read from /proc/net/udp so that
-        /// looking does not take the port itself.
-        /// </summary>
-        private static bool IsBound(int port)
-        {
-            string local = "0100007F:" + port.ToString("X4");
-            return File.ReadAllLines("/proc/net/udp").Any(line => line.Contains(" " + local + " "));
-        }
-
-        /// <summary>
-        /// True when sipp ran its scenario through for every call.
-        /// </summary>
-        public bool Completed(int milliseconds)
-        {
-            return process.WaitForExit(milliseconds) && process.ExitCode == 0;
-        }
-
-        public string Messages
-        {
-            get
-            {
-                if (!File.Exists(log))
-                    return string.Empty;
-                using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                using (StreamReader reader = new StreamReader(stream))
-                    return reader.ReadToEnd();
-            }
-        }
-
-        /// <summary>
-        /// The messages sipp received, in order.
-        /// </summary>
-        public string[] Received
-        {
-            get { return Regex.Split(Messages, "-{20,}").Where(m => m.Contains("message received")).ToArray(); }
-        }
-
-        public void Dispose()
-        {
-            try
-            {
-                if (!process.HasExited)
-                    process.Kill();
-                process.WaitForExit(2000);
-            }
-            catch (InvalidOperationException)
-            {
-            }
         }
     }
 

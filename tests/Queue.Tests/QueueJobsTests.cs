@@ -21,7 +21,7 @@ namespace Queue.Tests
         [Fact]
         public void OpenedQueueIsDialledToItsFinalStatesAndReported()
         {
-            using (Sipp sipp = new Sipp("uas_queue.xml", 4))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 4))
             using (QueueRig rig = new QueueRig(2))
             {
                 string scenario = TestScenario.Tone();
@@ -137,7 +137,7 @@ namespace Queue.Tests
         [Fact]
         public void StoppedItemsAreNotDialledAndStopAllEndsTheQueue()
         {
-            using (Sipp sipp = new Sipp("uas_queue.xml", 2))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 2))
             using (QueueRig rig = new QueueRig(0))
             {
                 rig.AddCallManager(sipp.Port);
@@ -186,7 +186,7 @@ namespace Queue.Tests
         [Fact]
         public void StartSelectedItemsRedialsOnlyTheMarkedItem()
         {
-            using (Sipp sipp = new Sipp("uas_queue.xml", 1))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 1))
             using (QueueRig rig = new QueueRig(1))
             {
                 rig.AddCallManager(sipp.Port);
@@ -269,7 +269,7 @@ namespace Queue.Tests
         public void DataBaseReportHoldsTheAnsweredAndTheUnansweredItem()
         {
             using (PgDatabase db = new PgDatabase())
-            using (Sipp sipp = new Sipp("uas_queue.xml", 2))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 2))
             {
                 db.CreateTables();
                 using (QueueRig rig = new QueueRig(1, db.Settings()))
@@ -334,7 +334,7 @@ namespace Queue.Tests
         public void DataBaseInputRowsAreDialledAndReported()
         {
             using (PgDatabase db = new PgDatabase())
-            using (Sipp sipp = new Sipp("uas_queue.xml", 4))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 4))
             {
                 db.CreateTables();
                 Dictionary<string, string> settings = db.Settings();

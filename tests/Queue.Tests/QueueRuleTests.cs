@@ -38,7 +38,7 @@ namespace Queue.Tests
         [Fact]
         public void LowerPriorityNumberIsDialledFirstThenTheFileOrder()
         {
-            using (Sipp sipp = new Sipp("uas_queue.xml", 4))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 4))
             using (QueueRig rig = new QueueRig(1))
             {
                 rig.AddCallManager(sipp.Port);
@@ -61,7 +61,7 @@ namespace Queue.Tests
         [InlineData(1, "4041")]
         public void RedialStrategyChoosesWhichRepeatComesFirst(int strategy, string first)
         {
-            using (Sipp sipp = new Sipp("uas_queue.xml", 2))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 2))
             using (QueueRig rig = new QueueRig(1))
             {
                 rig.AddCallManager(sipp.Port);
@@ -82,7 +82,7 @@ namespace Queue.Tests
         [Fact]
         public void BusyNumberIsRedialledAfterItsWrapUpBeforeATryIsSpent()
         {
-            using (Sipp sipp = new Sipp("uas_queue.xml", 3))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 3))
             using (QueueRig rig = new QueueRig(1))
             {
                 rig.AddCallManager(sipp.Port);
@@ -101,7 +101,7 @@ namespace Queue.Tests
         [Fact]
         public void CallManagersBeyondTheLicensedCountAreNeverUsed()
         {
-            using (Sipp sipp = new Sipp("uas_queue.xml", 2))
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 2))
             using (QueueRig rig = new QueueRig(0))
             {
                 CallManager.CallManager first = rig.AddCallManager(sipp.Port);

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -169,92 +165,6 @@ namespace Queue.Tests
                 Serializaton.SerializeObjToXml(configuration, Path.Combine("Scenarios", name + ".scn"));
             }
             return name;
-        }
-    }
-
-    /// <summary>
-    /// The sipp peer (Debian sip-tester) on 127.0.0.1 running a scenario of stubs/sipp, its
-    /// messages traced to a file.
-    /// </summary>
-    internal sealed class Sipp : IDisposable
-    {
-        private readonly Process process;
-        private readonly string log;
-        public readonly int Port;
-
-        public Sipp(string scenario, int calls)
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "SyroNix.slnx")))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            Port = FreeUdpPort();
-            log = Path.Combine(Path.GetTempPath(), "queue-sipp-" + Port + "-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".log");
-            ProcessStartInfo start = new ProcessStartInfo("sipp",
-                "-sf " + Path.Combine(root, "stubs", "sipp", scenario) + " -i 127.0.0.1 -p " + Port + " -mp " + FreeUdpPort() +
-                " -m " + calls + " -nostdin -timeout 60s -trace_msg -message_file " + log)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            process = Process.Start(start);
-            process.OutputDataReceived += (s, e) => { };
-            process.ErrorDataReceived += (s, e) => { };
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-            Wait.Until(() => process.HasExited || !CanBind(Port), 3000);
-        }
-
-        /// <summary>
-        /// The numbers dialled, in the order the INVITEs came.
-        /// </summary>
-        public List<string> Dialled => Sent("INVITE");
-
-        /// <summary>
-        /// The numbers that requests of this method went to, in the order they came.
-        /// </summary>
-        public List<string> Sent(string method)
-        {
-            string text = string.Empty;
-            if (File.Exists(log))
-            {
-                using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                using (StreamReader reader = new StreamReader(stream))
-                    text = reader.ReadToEnd();
-            }
-            return Regex.Matches(text, "^" + method + " sip:([^@]+)@", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToList();
-        }
-
-        private static int FreeUdpPort()
-        {
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-        }
-
-        private static bool CanBind(int port)
-        {
-            try
-            {
-                using (new UdpClient(new IPEndPoint(IPAddress.Loopback, port)))
-                    return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
-
-        public void Dispose()
-        {
-            try
-            {
-                if (!process.HasExited)
-                    process.Kill();
-                process.WaitForExit(2000);
-            }
-            catch (InvalidOperationException)
-            {
-            }
         }
     }
 
