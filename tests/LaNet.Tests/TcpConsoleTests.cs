@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Shared;
 using Xunit;
 using LaNet.TCP.TcpConsole;
 
@@ -120,6 +121,34 @@ namespace LaNet.Tests
             }
         }
 
+        [Fact]
+        public void TwoServersOnOneHostAnswerDiscoveryOnTheirOwnPorts()
+        {
+            TcpConsole first = new TcpConsole("LaNetTest", false, 5000, FreePortPair(), 10000);
+            TcpConsole second = new TcpConsole("LaNetTest", false, 5000, FreePortPair(), 10000);
+            try
+            {
+                Assert.NotEqual(first.UdpPort, second.UdpPort);
+                using (ProtocolDriver toFirst = ProtocolDriver.Connect(first))
+                using (ProtocolDriver toSecond = ProtocolDriver.Connect(second))
+                {
+                    Assert.Equal(new[] { "LaNetTest", "127.0.0.1", first.TcpPort.ToString(), "5000" }, toFirst.Answer);
+                    Assert.Equal(new[] { "LaNetTest", "127.0.0.1", second.TcpPort.ToString(), "5000" }, toSecond.Answer);
+                    Assert.True(SpinWait.SpinUntil(() => first.RemoteConnected && second.RemoteConnected, Wait));
+                    // The second one made is the one the static methods use.
+                    toSecond.Send("GET LIC");
+                    Task<string> line = Task.Run(() => TcpConsole.ReadLine());
+                    Assert.True(line.Wait(Wait), "no command line arrived");
+                    Assert.Equal("GET LIC", line.Result);
+                }
+            }
+            finally
+            {
+                second.Stop();
+                first.Stop();
+            }
+        }
+
         /// <summary>
         /// A TCP port p with p and p + 50 (the client's back-channel) free on this host.
         /// </summary>
@@ -197,72 +226,6 @@ namespace LaNet.Tests
                 try { if (!process.WaitForExit(3000)) process.Kill(); } catch { }
                 process.Dispose();
                 try { Directory.Delete(folder, true); } catch { }
-            }
-        }
-
-        /// <summary>
-        /// The client's side of the protocol on 127.0.0.1, for the paths the real client cannot be
-        /// made to take (no heartbeat answer, a goodbye while connected).
-        /// </summary>
-        private sealed class ProtocolDriver : IDisposable
-        {
-            private UdpClient udp;
-            private TcpClient cmd;
-            private TcpClient output;
-            private int serverUdpPort;
-
-            public static ProtocolDriver Connect(TcpConsole tc)
-            {
-                ProtocolDriver d = new ProtocolDriver();
-                d.serverUdpPort = tc.UdpPort;
-                d.udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-                d.udp.Client.ReceiveTimeout = 5000;
-                int myPort = ((IPEndPoint)d.udp.Client.LocalEndPoint).Port;
-                d.SendUdp("Remote Console Started. Listen UDP at: 127.0.0.1:" + myPort);
-                IPEndPoint from = null;
-                string[] answer = Encoding.UTF8.GetString(d.udp.Receive(ref from)).Split(':');
-                // name:serverIp:tcpPort:connectWindowMs, from the address that reaches us.
-                Assert.Equal(new[] { "LaNetTest", "127.0.0.1", tc.TcpPort.ToString(), "5000" }, answer);
-                int tcpPort = Convert.ToInt32(answer[2]);
-
-                TcpListener back = new TcpListener(IPAddress.Loopback, tcpPort + 50);
-                back.Start();
-                try
-                {
-                    d.cmd = new TcpClient();
-                    d.cmd.Connect(IPAddress.Loopback, tcpPort);
-                    byte[] handshake = Encoding.UTF8.GetBytes("127.0.0.1");
-                    d.cmd.GetStream().Write(handshake, 0, handshake.Length);
-                    Task<TcpClient> accept = back.AcceptTcpClientAsync();
-                    Assert.True(accept.Wait(5000), "the server did not connect back");
-                    d.output = accept.Result;
-                    d.output.ReceiveTimeout = 5000;
-                }
-                finally
-                {
-                    back.Stop();
-                }
-                return d;
-            }
-
-            public void SendUdp(string text)
-            {
-                byte[] data = Encoding.UTF8.GetBytes(text);
-                udp.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, serverUdpPort));
-            }
-
-            public string ReadOutput()
-            {
-                byte[] buffer = new byte[4096];
-                int n = output.GetStream().Read(buffer, 0, buffer.Length);
-                return Encoding.UTF8.GetString(buffer, 0, n);
-            }
-
-            public void Dispose()
-            {
-                output?.Close();
-                cmd?.Close();
-                udp?.Close();
             }
         }
     }

@@ -158,6 +158,22 @@ namespace Queue.Tests
         }
     
         [Fact]
+        public void DebugLogItemDumpsAnItemThatHasNotBeenAnswered()
+        {
+            using (QueueRig rig = new QueueRig(0))
+            {
+                string name = "debug" + Guid.NewGuid().ToString("N");
+                Item(rig, name, "301", 1, QueueItemStates.Idle);
+                rig.Command("DEBUG LOG ITEM", "0");
+                string folder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "Debug");
+                Func<string> dump = () => System.IO.Directory.GetFiles(folder).Select(System.IO.File.ReadAllText).FirstOrDefault(t => t.Contains(name));
+                Assert.True(Wait.Until(() => dump() != null, 10000), "no dump of the item");
+                Assert.Matches(@"CallAnswerTime +\r", dump());
+                Assert.Contains("QUEUE CALL INFO", dump());
+            }
+        }
+
+        [Fact]
         public void CallCommandsTakeOnlyTheNumberOfAnActiveCallManager()
         {
             using (QueueRig rig = new QueueRig(1))

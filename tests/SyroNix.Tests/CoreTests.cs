@@ -66,6 +66,32 @@ namespace SyroNix.Tests
         }
 
         [Fact]
+        public void RemoteQuitEndsTheRemoteSessionAndTheLocalConsoleReadsOn()
+        {
+            using (new ProgramFolder())
+            using (ConsoleCapture console = new ConsoleCapture())
+            {
+                Core core = new Core("", false, false);
+                try
+                {
+                    using (ProtocolDriver remote = ProtocolDriver.Connect(TcpConsole.Current))
+                    {
+                        Assert.True(Wait.Until(() => TcpConsole.Current.RemoteConnected, 10000));
+                        remote.Send("QUIT");
+                        Assert.True(Wait.Until(() => !TcpConsole.Current.RemoteConnected, 10000), console.Text);
+                    }
+                    int from = console.Length;
+                    console.Type("GET LIC");
+                    Assert.True(Wait.Until(() => console.Text.Substring(from).Contains("LNF"), 10000), console.Text);
+                }
+                finally
+                {
+                    core.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public void RomanianWordsFollowGenderAndDeRules()
         {
             Assert.Equal("zero", Conversie.ConversieNumarDouble(0, false));

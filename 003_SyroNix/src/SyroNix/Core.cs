@@ -56,7 +56,7 @@ namespace SyroNix
         /// Folder the web server serves its pages from, with its trailing separator: the routes add
         /// names to it both with and without a leading one.
         /// </summary>
-        public static string WebRoot = AppDomain.CurrentDomain.BaseDirectory + "WebRoot" + Path.DirectorySeparatorChar;
+        public static string WebRoot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebRoot") + Path.DirectorySeparatorChar;
 
         public static string ivrScenariosFolder = "Scenarios";
 
@@ -380,12 +380,11 @@ namespace SyroNix
                 {
                     if (Starter.tcpConsole != null && Starter.tcpConsole.RemoteConnected)
                     {
-                        // Ends the remote session: the console starts over and waits for a client.
+                        // Ends the remote session: the console and its local reader stay and wait for a client.
                         TcpConsole.WriteLine("Session closed.");
                         // Gives the goodbye time to reach the client before the session ends.
                         Thread.Sleep(500);
-                        Starter.tcpConsole.Stop();
-                        Starter.tcpConsole = new TcpConsole("SyroNix", !RegistrationData.IsService);
+                        Starter.tcpConsole.EndSession();
                         continue;
                     }
                     if (!RegistrationData.IsService)

@@ -54,9 +54,7 @@ namespace SyroNix
                             {
                                 if (excluded.Contains(f.Name))
                                     continue;
-                                // A null property value throws here, which counts as a failed try
-                                // and starts the retry.
-                                tempStr.Append("\r" + f.Name.PadRight(60, ' ') + f.GetValue(item).ToString());
+                                tempStr.Append("\r" + f.Name.PadRight(60, ' ') + f.GetValue(item)?.ToString());
                             }
 
                             {

@@ -81,15 +81,18 @@ namespace LaNet.TCP.TcpConsole
 
             for (int n = 0; n < UdpPortCount && udp == null; n++)
             {
+                // Bound exclusively, so a port another server holds is skipped (Mono would share it).
+                UdpClient u = new UdpClient(AddressFamily.InterNetwork) { ExclusiveAddressUse = true };
                 try
                 {
-                    UdpClient u = new UdpClient(new IPEndPoint(IPAddress.Any, FirstUdpPort + n));
+                    u.Client.Bind(new IPEndPoint(IPAddress.Any, FirstUdpPort + n));
                     udp = u;
                     UdpPort = FirstUdpPort + n;
                     TcpPort = firstTcpPort + n;
                 }
                 catch (SocketException)
                 {
+                    u.Close();
                 }
             }
 
@@ -156,6 +159,14 @@ namespace LaNet.TCP.TcpConsole
             }
             EndSession(session);
             lines.CompleteAdding();
+        }
+
+        /// <summary>
+        /// Ends the remote session only; the console keeps answering discovery.
+        /// </summary>
+        public void EndSession()
+        {
+            EndSession(session);
         }
 
         private void Output(string text, bool newLine)
