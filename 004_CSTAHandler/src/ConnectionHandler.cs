@@ -115,13 +115,7 @@ namespace CSTAHandler
                     if (message != null)
                     {
                         message.ByteMessage = buffer;
-                        // Each handler gets the message on its own, so one that throws does not
-                        // keep it from the handlers after it.
-                        foreach (MessageHandler handler in Tick.GetInvocationList())
-                        {
-                            try { handler(message); }
-                            catch (Exception ex) { LaNet.Log.LogUtils.WriteErrLog(ex, "Message handler error:\r\n" + ex.StackTrace, true, "tcpConnectorError.txt"); }
-                        }
+                        Tick(message);
                     }
                 }
         }

@@ -1,4 +1,4 @@
-// Stand-in for DtmfDetection (not served): Goertzel filters on the eight DTMF frequencies, block by block.
+// Stand-in for DtmfDetection (not available as a package): Goertzel filters on the eight DTMF frequencies, block by block.
 using System;
 
 namespace DtmfDetection

@@ -1,4 +1,4 @@
-// Stand-in for DtmfDetection (not served): the tones a detector reports.
+// Stand-in for DtmfDetection (not available as a package): the tones a detector reports.
 namespace DtmfDetection
 {
     /// <summary>The sixteen keypad keys, numbered like GlobalTypes.IVR.PhoneKey (0-9, Star 10, Hash 11, A-D 12-15, None 16),

@@ -1,4 +1,4 @@
-// Stand-in for the integration server (a host, not served): a plain XML-over-TCP server on 127.0.0.1 for trying
+// Stand-in for the integration server (a host, not available as a package): a plain XML-over-TCP server on 127.0.0.1 for trying
 // SyroNix's connector. Messages are LaNet xmlBuilder documents (MESSAGE/CTG/...), UTF-8, each ended by one NUL
 // byte, as LaNet.TCP.BralerioAppsSyncClient frames them. On connect it asks for a login (SETUP PLSLOGIN with a
 // CHECK number, CSTA_STATUS and SOCKET_ID) and approves it only for its configured user: the login name, the MD5

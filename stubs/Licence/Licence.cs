@@ -1,5 +1,5 @@
 // Stand-in for the licence decoding and rules of LaNet (their formats are not in the repo, so
-// they are not served). IT ALWAYS REFUSES: no licence value decodes, no activation record
+// they are not available as a package). IT ALWAYS REFUSES: no licence value decodes, no activation record
 // decrypts, no rule yields a secret, so no key is valid and none can be made. The program reports
 // itself unlicensed. Compiled into LaNet.dll by LaNet/LaNet.csproj.
 using System;

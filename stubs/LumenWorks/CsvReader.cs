@@ -1,4 +1,4 @@
-// Stand-in for the LumenWorks CSV reader (not served): reads delimited records with RFC 4180 quoting
+// Stand-in for the LumenWorks CSV reader (not available as a package): reads delimited records with RFC 4180 quoting
 // ("..." fields, doubled quotes inside, delimiters and line breaks inside quotes), only the members CsvWorker calls.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the Amazon Polly client (AWSSDK.Polly, not served; a cloud service): the members GlobalTypes calls.
+// Stand-in for the Amazon Polly client (AWSSDK.Polly, not available as a package; a cloud service): the members GlobalTypes calls.
 // Voices are the espeak-ng voices of this machine (stable order); speech is synthesised locally by espeak-ng.
 // Pcm output is headerless signed 16-bit little-endian mono at the requested SampleRate (16000 when unset).
 using System;

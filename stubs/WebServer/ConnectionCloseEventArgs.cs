@@ -1,4 +1,4 @@
-// Stand-in for the WebSockets.Server web framework (not served): raised once when a web socket connection ends.
+// Stand-in for the WebSockets.Server web framework (not available as a package): raised once when a web socket connection ends.
 using System;
 
 namespace WebSockets.Events

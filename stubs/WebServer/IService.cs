@@ -1,4 +1,4 @@
-// Stand-in for the WebSockets.Server web framework (not served): the connection kinds, the service a connection is
+// Stand-in for the WebSockets.Server web framework (not available as a package): the connection kinds, the service a connection is
 // handed to, the factory that makes it and the logger it writes to.
 using System;
 using System.Collections.Generic;

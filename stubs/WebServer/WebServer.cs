@@ -1,4 +1,4 @@
-// Stand-in for the WebSockets.Server web framework (not served): listens on a port; a web socket upgrade goes to the
+// Stand-in for the WebSockets.Server web framework (not available as a package): listens on a port; a web socket upgrade goes to the
 // service the factory makes (kept in openConnections while it lives), any other request to the SimHttpServer routes.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the WebSockets.Server web framework (not served): the RFC 6455 frame opcodes.
+// Stand-in for the WebSockets.Server web framework (not available as a package): the RFC 6455 frame opcodes.
 namespace WebSockets.Common
 {
     public enum WebSocketOpCode

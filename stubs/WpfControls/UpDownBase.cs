@@ -1,4 +1,4 @@
-// Stand-in for the Extended WPF Toolkit (Xceed, not served): a text box holding a nullable Value, bound two-way by
+// Stand-in for the Extended WPF Toolkit (Xceed, not available as a package): a text box holding a nullable Value, bound two-way by
 // default, with a Minimum; Up/Down keys step the value. Only the members 008_OCMManager's XAML and code use.
 using System;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Stand-in for Ookii.Dialogs.Wpf (not served): VistaFolderBrowserDialog over the Windows Forms folder dialog, with
+// Stand-in for Ookii.Dialogs.Wpf (not available as a package): VistaFolderBrowserDialog over the Windows Forms folder dialog, with
 // the members 008_OCMManager's code uses.
 using System;
 using System.Windows;

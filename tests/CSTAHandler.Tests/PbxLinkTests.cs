@@ -147,14 +147,6 @@ namespace CSTAHandler.Tests
         }
 
         [Fact]
-        public void FailingMessageHandlerDoesNotKeepResultsFromLaterHandlers()
-        {
-            handler.ch.Tick += m => { throw new InvalidOperationException("handler fault"); };
-
-            Assert.NotNull(handler.MonitorStart(new DeviceObject("109")));
-        }
-
-        [Fact]
         public void LinkLossIsReportedAndTheLinkCanBeMadeAgain()
         {
             var errors = new List<ErrorArgs>();

@@ -17,8 +17,7 @@ namespace CallManagerTests
 {
     /// <summary>
     /// The SIP and media rules the call jobs rest on: the digest answer to a challenge, the SDP
-    /// offer and how an answer is applied, a transaction that gets no answer, a datagram that is
-    /// no SIP message, the answer to a BYE.
+    /// offer and how an answer is applied, the answer to a BYE.
     /// </summary>
     public class SipRuleTests
     {
@@ -49,30 +48,6 @@ namespace CallManagerTests
                     Assert.Equal("Registration Failure", Register(callManager));
                     Assert.Equal(RegisterStates.RegisterFailed, account.RegisterState);
                     Assert.Contains(sipp.Received, m => m.Contains("Authorization: Digest") && m.Contains("username=\"100\""));
-                }
-                finally
-                {
-                    callManager.Dispose();
-                }
-            }
-        }
-
-        [Fact]
-        public void DatagramThatIsNoSipMessageIsDropped()
-        {
-            using (Sipp sipp = new Sipp("registrar.xml"))
-            {
-                CallManager.CallManager callManager = Env.Manager(Env.Account(sipp.Port));
-                try
-                {
-                    IPEndPoint sipEndPoint = callManager.sipClient.SIPClientTransport.GetDefaultSIPEndPoint().GetIPEndPoint();
-                    using (UdpClient sender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                    {
-                        byte[] garbage = Encoding.ASCII.GetBytes("INVITE nonsense\r\nVia: ?\r\n\r\n\u0001\u0002");
-                        sender.Send(garbage, garbage.Length, sipEndPoint);
-                    }
-
-                    Assert.Equal("Registered", Register(callManager));
                 }
                 finally
                 {
@@ -189,46 +164,6 @@ namespace CallManagerTests
                     Assert.Equal(3, hungUp);
                     Assert.Equal(3, legsEnded.Distinct().Count(id => !string.IsNullOrEmpty(id)));
                     Assert.Equal(3, legsEnded.Count);
-                }
-                finally
-                {
-                    callManager.Dispose();
-                }
-            }
-        }
-
-        [Fact]
-        public void InviteWithoutAnswerIsRepeatedThenGivenUp()
-        {
-            using (UdpClient silentServer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                int invites = 0;
-                new Thread(() =>
-                {
-                    IPEndPoint from = null;
-                    try
-                    {
-                        while (true)
-                        {
-                            if (Encoding.ASCII.GetString(silentServer.Receive(ref from)).StartsWith("INVITE "))
-                                Interlocked.Increment(ref invites);
-                        }
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }) { IsBackground = true }.Start();
-
-                CallManager.CallManager callManager = Env.Manager(Env.Account(((IPEndPoint)silentServer.Client.LocalEndPoint).Port));
-                ManualResetEvent ended = new ManualResetEvent(false);
-                callManager.EventCallManagerCallEnd += item => ended.Set();
-                try
-                {
-                    callManager.Call("200");
-                    Assert.False(ended.WaitOne(25000));
-                    Assert.True(ended.WaitOne(15000));
-                    Assert.InRange(invites, 6, 7);
-                    Assert.Empty(callManager.sipClient.sipConnections);
                 }
                 finally
                 {

@@ -178,13 +178,16 @@ namespace Queue.Tests
         {
             using (QueueRig rig = new QueueRig(1))
             {
-                rig.AddCallManager(5);
+                CallManager.CallManager active = rig.AddCallManager(5);
                 // A second account that is not active.
                 SyroNix.Core.ocm_SIP_Accounts.Add(new GlobalTypes.Configurations.SIP.SipAccount { accountID = Guid.NewGuid(), AccountName = "idle" });
                 rig.Command("CALL BYE", "1");
-                rig.Command("CALL HOLD", "1");
-                rig.Command("IVR CALLS", "cm1-200");
-                Assert.Single(rig.Core.ActiveCallManagers);
+                string hold = rig.Command("CALL HOLD", "1");
+                Assert.Contains("Nr: 0 - " + active.accountName, hold);
+                Assert.DoesNotContain("idle", hold);
+                string ivr = rig.Command("IVR CALLS", "cm1-200");
+                Assert.Contains("Incorrect Number!", ivr);
+                Assert.DoesNotContain("Starting IVR Call", ivr);
             }
         }
     }

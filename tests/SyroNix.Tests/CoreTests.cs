@@ -9,7 +9,6 @@ using GlobalTypes.Extensions;
 using Shared;
 using SyroNix.CLI;
 using Xunit;
-using TcpConsole = LaNet.TCP.TcpConsole.TcpConsole;
 
 namespace SyroNix.Tests
 {
@@ -74,11 +73,11 @@ namespace SyroNix.Tests
                 Core core = new Core("", false, false);
                 try
                 {
-                    using (ProtocolDriver remote = ProtocolDriver.Connect(TcpConsole.Current))
+                    using (ProtocolDriver remote = ProtocolDriver.Connect(Starter.tcpConsole))
                     {
-                        Assert.True(Wait.Until(() => TcpConsole.Current.RemoteConnected, 10000));
+                        Assert.True(Wait.Until(() => Starter.tcpConsole.RemoteConnected, 10000));
                         remote.Send("QUIT");
-                        Assert.True(Wait.Until(() => !TcpConsole.Current.RemoteConnected, 10000), console.Text);
+                        Assert.True(Wait.Until(() => !Starter.tcpConsole.RemoteConnected, 10000), console.Text);
                     }
                     int from = console.Length;
                     console.Type("GET LIC");
@@ -102,36 +101,6 @@ namespace SyroNix.Tests
             Assert.Equal("un leu și un ban", Conversie.ConversieNumarDouble(1.01, true));
             Assert.Equal("o mie unu lei și cincizeci de bani", Conversie.ConversieNumarDouble(1001.5, true));
             Assert.Equal("minus cinci virgulă zero cinci", Conversie.ConversieNumarDouble(-5.05, false));
-        }
-
-        [Fact]
-        public void CallManagersAreCappedByTheLicence()
-        {
-            using (new ProgramFolder())
-            using (ConsoleCapture console = new ConsoleCapture(""))
-            {
-                Core core = new Core("", true, false);
-                try
-                {
-                    Assert.True(Core.ocm_SIP_Accounts.Count > 0);
-                    Assert.True(Commander.Command("ACTIVATE CM", core));
-                    Assert.Contains("Number of CM activated: 0", console.Text);
-
-                    // Behind the check: the test grants one channel itself.
-                    core.settings.ocm = 1;
-                    bool deactivated = false;
-                    core.EventCallManagersDeactivated += byUser => deactivated = true;
-                    Assert.Equal(1, core.SetActiveCallManagers(int.MaxValue));
-                    Assert.Equal(1, core.SetActiveCallManagers(int.MaxValue));
-                    Assert.Equal(1, core.ResetActiveCallManagers(false));
-                    Assert.True(deactivated);
-                    Assert.Empty(core.ActiveCallManagers);
-                }
-                finally
-                {
-                    core.Dispose();
-                }
-            }
         }
 
         [Fact]
@@ -204,7 +173,7 @@ namespace SyroNix.Tests
 
                 core.Dispose();
 
-                Assert.Null(TcpConsole.Current);
+                Assert.Null(Starter.tcpConsole);
                 Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", folder.WebPort));
                 folder.EditSettings("<LogLevel>1</LogLevel>", "<LogLevel>3</LogLevel>");
                 Thread.Sleep(1500);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Text;
 using System.Threading;
 using GlobalTypes.Interaction;
 using LaNet.Utilits;
@@ -23,20 +22,17 @@ namespace WebServer.Tests
         private readonly WebSocket ws;
         private readonly List<string> texts = new List<string>();
         private readonly List<byte[]> binaries = new List<byte[]>();
-        private readonly List<string> pings = new List<string>();
         private int textsTaken;
         private int binariesTaken;
 
         public MonitorClient(int port, string path = "/setuplongtimeconnection")
         {
             ws = new WebSocket("ws://127.0.0.1:" + port + path);
-            ws.EmitOnPing = true;
             ws.OnMessage += (sender, e) =>
             {
                 lock (texts)
                 {
-                    if (e.IsPing) pings.Add(Encoding.UTF8.GetString(e.RawData));
-                    else if (e.IsText) texts.Add(e.Data);
+                    if (e.IsText) texts.Add(e.Data);
                     else if (e.IsBinary) binaries.Add(e.RawData);
                     Monitor.PulseAll(texts);
                 }
@@ -46,11 +42,7 @@ namespace WebServer.Tests
             Assert.True(ws.IsAlive, "web socket did not open");
         }
 
-        public bool IsAlive => ws.IsAlive;
-
         public void Send(string text) => ws.Send(text);
-
-        public void Send(byte[] data) => ws.Send(data);
 
         public void Send(Jheader message) => ws.Send(JsonConvert.SerializeObject(message));
 
@@ -67,7 +59,7 @@ namespace WebServer.Tests
         /// <summary>
         /// The Monitor's login: PASSWORD is the MD5 of the password, SCHECK the MD5 of the negated random number.
         /// </summary>
-        public Jlogin Login(string login, string password, int? scheckRnd = null)
+        public Jlogin Login(string login, string password)
         {
             int rnd = Random();
             Send(new Jlogin
@@ -75,7 +67,7 @@ namespace WebServer.Tests
                 Header = Jheaders.LOGIN,
                 SELECTEDLOGIN = login,
                 PASSWORD = EnrMD5.Result(password),
-                SCHECK = EnrMD5.Result((Convert.ToInt64(scheckRnd ?? rnd) * -1).ToString()),
+                SCHECK = EnrMD5.Result((Convert.ToInt64(rnd) * -1).ToString()),
                 ENDPOIINT = "127.0.0.1:0",
                 CLIENTTYPE = "PRIVOLOR"
             });
@@ -119,12 +111,6 @@ namespace WebServer.Tests
         public byte[] NextBinary(int timeoutMs = Timeout)
         {
             return Take(binaries, ref binariesTaken, timeoutMs);
-        }
-
-        public string FirstPing(int timeoutMs = Timeout)
-        {
-            int taken = 0;
-            return Take(pings, ref taken, timeoutMs);
         }
 
         private T Take<T>(List<T> list, ref int taken, int timeoutMs)

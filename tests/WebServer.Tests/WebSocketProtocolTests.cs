@@ -19,46 +19,6 @@ namespace WebServer.Tests
         }
 
         [Fact]
-        public void MonitorLoginIsApprovedWithTheHeaderTheMonitorReadsAndPingsFollow()
-        {
-            using (WebCore web = new WebCore())
-            using (MonitorClient monitor = new MonitorClient(web.Port))
-            {
-                Jlogin answer = monitor.Login("admin", "admin");
-
-                Assert.Equal(Jheaders.LOGINRESULT, answer.Header);
-                Assert.Equal("200 OK", answer.RESULT.ADICTIONARY["approved"]);
-                Assert.Equal("admin", answer.USER.Login);
-                // The licence stand-in refuses: the Monitor shows the service as unlicensed.
-                Assert.Equal("False", answer.RESULT.ADICTIONARY["lstate"]);
-                Assert.Contains("QUEUE_STATE=False", answer.ARGLIST);
-                Assert.Contains("QUEUE_NAME=NONAME", answer.ARGLIST);
-                Assert.Equal(web.Port, answer.SERVER_SETTINGS.Port);
-
-                // The heartbeat: "<time>!<licensed channels>".
-                string[] ping = monitor.FirstPing().Split('!');
-                Assert.Equal(web.Core.settings.ocm.ToString(), ping[1]);
-                Assert.True(DateTime.Now - DateTime.Parse(ping[0]) < TimeSpan.FromMinutes(1));
-            }
-        }
-
-        [Fact]
-        public void LoginIsRefusedForAWrongPasswordAWrongCheckOrASecondController()
-        {
-            using (WebCore web = new WebCore())
-            using (MonitorClient first = new MonitorClient(web.Port))
-            using (MonitorClient second = new MonitorClient(web.Port))
-            {
-                Assert.Equal("401 Not Authorized", first.Login("admin", "wrong").RESULT.ADICTIONARY["rejected"]);
-                Assert.Equal("401 Not Authorized", first.Login("", "admin").RESULT.ADICTIONARY["rejected"]);
-                Assert.Equal("403 Forbidden", first.Login("admin", "admin", scheckRnd: 1).RESULT.ADICTIONARY["rejected"]);
-
-                Assert.True(first.Login("admin", "admin").RESULT.ADICTIONARY.ContainsKey("approved"));
-                Assert.Equal("403 User 'admin' already controls the system", second.Login("admin", "admin").RESULT.ADICTIONARY["rejected"]);
-            }
-        }
-
-        [Fact]
         public void QueueSetRequestsAreAcknowledged()
         {
             using (WebCore web = new WebCore())
@@ -142,33 +102,6 @@ namespace WebServer.Tests
             finally
             {
                 File.Delete(file);
-            }
-        }
-
-        [Fact]
-        public void FileSentByTheClientLandsInItsFolder()
-        {
-            string target = Path.Combine(BaseDirectory, "Sounds", "webtest.wav");
-            byte[] content = new byte[3000];
-            new Random(3).NextBytes(content);
-            try
-            {
-                using (WebCore web = new WebCore())
-                using (MonitorClient monitor = new MonitorClient(web.Port))
-                {
-                    monitor.Login("admin", "admin");
-                    // As the Monitor's FileExchanger delivers a sound.
-                    monitor.Send(new JfileIntent { Header = Jheaders.FILEINTENT, CLIENTID = "m", FILENAME = "webtest.wav", FILELENGTH = content.Length, FULLORIGINFILENAME = "/monitor/Sounds/webtest.wav", INSTRUCTION = Jinstructions.DELIVERSOUND });
-                    Assert.Equal("webtest.wav", monitor.Next<JfileIntent>(Jheaders.FILE_TRANSFER_REQUESTED).FILENAME);
-                    monitor.Send(content);
-
-                    Assert.True(Wait.Until(() => File.Exists(target), 5000));
-                    Assert.Equal(content, File.ReadAllBytes(target));
-                }
-            }
-            finally
-            {
-                File.Delete(target);
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for DtmfDetection (not served): watches live audio (a BufferedWaveProvider or an IWaveIn) for DTMF tones.
+// Stand-in for DtmfDetection (not available as a package): watches live audio (a BufferedWaveProvider or an IWaveIn) for DTMF tones.
 using System;
 using System.Threading;
 using NAudio.Wave;

@@ -1,4 +1,4 @@
-// Stand-in for the Amazon Polly client (AWSSDK.Polly, not served): the request, response and voice types GlobalTypes uses.
+// Stand-in for the Amazon Polly client (AWSSDK.Polly, not available as a package): the request, response and voice types GlobalTypes uses.
 using System.Collections.Generic;
 using System.IO;
 

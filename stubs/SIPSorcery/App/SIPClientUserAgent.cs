@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): the client user agent that places a call (INVITE, digest, CANCEL) and its call descriptor.
+// Stand-in for SIPSorcery (not available as a package): the client user agent that places a call (INVITE, digest, CANCEL) and its call descriptor.
 using System;
 using System.Collections.Generic;
 using System.Net;

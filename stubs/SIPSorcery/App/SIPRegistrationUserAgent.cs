@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): the agent that keeps one account registered (REGISTER, digest, refresh, unregister).
+// Stand-in for SIPSorcery (not available as a package): the agent that keeps one account registered (REGISTER, digest, refresh, unregister).
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): the server user agent that answers, redirects or rejects an incoming INVITE.
+// Stand-in for SIPSorcery (not available as a package): the server user agent that answers, redirects or rejects an incoming INVITE.
 using System.Collections.Generic;
 using SIPSorcery.Sys;
 

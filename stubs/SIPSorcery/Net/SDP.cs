@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): SDP session descriptions, parsed and written (RFC 4566), audio only.
+// Stand-in for SIPSorcery (not available as a package): SDP session descriptions, parsed and written (RFC 4566), audio only.
 using System;
 using System.Collections.Generic;
 using System.Linq;

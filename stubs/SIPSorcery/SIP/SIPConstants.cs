@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): SIP enums, timer values, tags and branches.
+// Stand-in for SIPSorcery (not available as a package): SIP enums, timer values, tags and branches.
 using System;
 using System.Collections.Generic;
 using SIPSorcery.Sys;

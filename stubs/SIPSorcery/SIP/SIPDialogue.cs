@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): the dialogue of an answered call, SDP address mangling and digest answers.
+// Stand-in for SIPSorcery (not available as a package): the dialogue of an answered call, SDP address mangling and digest answers.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

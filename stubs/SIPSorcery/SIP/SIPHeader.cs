@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): SIP header fields and their parsing.
+// Stand-in for SIPSorcery (not available as a package): SIP header fields and their parsing.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): SIP requests and responses, parsed from and written to text.
+// Stand-in for SIPSorcery (not available as a package): SIP requests and responses, parsed from and written to text.
 using System;
 using System.Text;
 using SIPSorcery.Sys;

@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): RFC 3261 client and server transactions over UDP with their retransmission timers.
+// Stand-in for SIPSorcery (not available as a package): RFC 3261 client and server transactions over UDP with their retransmission timers.
 using System;
 using System.Threading;
 using SIPSorcery.Sys;

@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): UDP channels, the transport that matches messages to transactions, and host resolution.
+// Stand-in for SIPSorcery (not available as a package): UDP channels, the transport that matches messages to transactions, and host resolution.
 using System;
 using System.Collections.Generic;
 using System.Linq;

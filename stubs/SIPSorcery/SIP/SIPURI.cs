@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): SIP end points and URIs.
+// Stand-in for SIPSorcery (not available as a package): SIP end points and URIs.
 using System;
 using System.Net;
 using SIPSorcery.Sys;

@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): host look-ups and free UDP ports.
+// Stand-in for SIPSorcery (not available as a package): host look-ups and free UDP ports.
 using System;
 using System.Collections.Generic;
 using System.Linq;

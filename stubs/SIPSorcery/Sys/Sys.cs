@@ -1,4 +1,4 @@
-// Stand-in for SIPSorcery (not served): the small Sys helpers CallManager calls.
+// Stand-in for SIPSorcery (not available as a package): the small Sys helpers CallManager calls.
 using System;
 using System.Net;
 using System.Net.NetworkInformation;

@@ -1,4 +1,4 @@
-// Stand-in for the SimHttpServer routing API (not served): serves the file under BasePath that the request path names.
+// Stand-in for the SimHttpServer routing API (not available as a package): serves the file under BasePath that the request path names.
 using System;
 using System.IO;
 using SimHttpServer.Models;

@@ -1,4 +1,4 @@
-// Stand-in for the SimHttpServer routing API (not served): splits a form body (name=value&...) into its parameters.
+// Stand-in for the SimHttpServer routing API (not available as a package): splits a form body (name=value&...) into its parameters.
 using System.Collections.Generic;
 
 namespace SimHttpServer.Helpers

@@ -1,4 +1,4 @@
-// Stand-in for the SimHttpServer routing API (not served): reads an HTTP/1.1 request from a stream, finds its route
+// Stand-in for the SimHttpServer routing API (not available as a package): reads an HTTP/1.1 request from a stream, finds its route
 // and writes the response.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the SimHttpServer routing API (not served): one parsed HTTP/1.1 request.
+// Stand-in for the SimHttpServer routing API (not available as a package): one parsed HTTP/1.1 request.
 using System.Collections.Generic;
 
 namespace SimHttpServer.Models

@@ -1,4 +1,4 @@
-// Stand-in for the SimHttpServer routing API (not served): the answer a route gives.
+// Stand-in for the SimHttpServer routing API (not available as a package): the answer a route gives.
 using System;
 using System.Collections.Generic;
 using System.Text;

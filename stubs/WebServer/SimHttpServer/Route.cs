@@ -1,4 +1,4 @@
-// Stand-in for the SimHttpServer routing API (not served): a route is a method and a regex on the request path.
+// Stand-in for the SimHttpServer routing API (not available as a package): a route is a method and a regex on the request path.
 using System;
 
 namespace SimHttpServer.Models

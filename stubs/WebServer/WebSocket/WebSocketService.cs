@@ -1,4 +1,4 @@
-// Stand-in for the WebSockets.Server web framework (not served): one RFC 6455 web socket connection. The constructor
+// Stand-in for the WebSockets.Server web framework (not available as a package): one RFC 6455 web socket connection. The constructor
 // answers the upgrade handshake; Respond reads frames and hands text, binary and pong frames to the virtual On...
 // methods, answers pings and closes; Send writes unmasked frames.
 using System;

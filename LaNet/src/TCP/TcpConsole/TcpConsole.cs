@@ -49,11 +49,6 @@ namespace LaNet.TCP.TcpConsole
         private volatile Session session;
         private volatile bool stopped;
 
-        /// <summary>
-        /// The instance the static methods use, or null.
-        /// </summary>
-        public static TcpConsole Current => current;
-
         /// <summary>UDP port this server answers discovery on (60656..60675).</summary>
         public int UdpPort { get; private set; }
 
