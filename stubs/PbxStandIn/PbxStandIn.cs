@@ -1,12 +1,15 @@
-// Stand-in for the PBX (a device, not served): a plain CSTA server on 127.0.0.1 for trying
+// Stand-in for the PBX (a device, not available as a package): a plain CSTA server on 127.0.0.1 for trying
 // CSTAHandler and SyroNix. It reads the project's wire format (2-byte big-endian length, then one
 // BER PDU: ACSE AARQ or a ROSE APDU), decodes each request with ASN1 and answers from what it was
 // sent: association, monitor start/stop with cross references, the vendor system-data queries
 // (device states, system time, region code), MakeCall and GenerateDigits. After a MakeCall it
-// reports ServiceInitiated, Originated and Delivered events to the monitors of the two devices,
-// then, a set time later, Established (the called device answered; by default it never does),
-// and it sends a SystemStatus (Ready) invoke a second after association and then at a set interval. Other
-// operations are rejected (unrecognized operation). Vendor numbers come from the CSTAHandler enums.
+// reports ServiceInitiated, Originated and Delivered events to the monitors of the two devices on
+// every link (whichever client made the call), then, a set time later, Established (the called
+// device answered; by default it never does), and a set time after Delivered ConnectionCleared
+// (the calling device hung up; by default it never does). A call to a device in a call gets a
+// Failed event instead of Delivered. It sends a SystemStatus (Ready) invoke a second after
+// association and then at a set interval. Other operations are rejected (unrecognized operation).
+// Vendor numbers come from the CSTAHandler enums.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +36,7 @@ namespace PbxStandIn
         // CSTA application context the association request must name (1.3.12.0.218).
         private static readonly byte[] CstaContext = { 0x2B, 0x0C, 0x00, 0x81, 0x5A };
 
-        private readonly int firstDevice, lastDevice, statusSeconds, answerMilliseconds;
+        private readonly int firstDevice, lastDevice, statusSeconds, answerMilliseconds, clearMilliseconds;
         private readonly Action<string> log;
         private TcpListener listener;
         private readonly List<Session> sessions = new List<Session>();
@@ -43,13 +46,17 @@ namespace PbxStandIn
 
         /// <summary>
         /// answerMilliseconds: time from Delivered to Established; Timeout.Infinite: no answer.
+        /// clearMilliseconds: time from Delivered to ConnectionCleared (a call not answered by then
+        /// never is); Timeout.Infinite: the call is never cleared.
         /// </summary>
-        public PbxStandIn(int firstDevice, int lastDevice, int statusSeconds, Action<string> log, int answerMilliseconds = Timeout.Infinite)
+        public PbxStandIn(int firstDevice, int lastDevice, int statusSeconds, Action<string> log, int answerMilliseconds = Timeout.Infinite,
+            int clearMilliseconds = Timeout.Infinite)
         {
             this.firstDevice = firstDevice;
             this.lastDevice = lastDevice;
             this.statusSeconds = statusSeconds;
             this.answerMilliseconds = answerMilliseconds;
+            this.clearMilliseconds = clearMilliseconds;
             this.log = log ?? (s => { });
         }
 
@@ -80,6 +87,24 @@ namespace PbxStandIn
         {
             int n;
             return int.TryParse(device, out n) && n >= firstDevice && n <= lastDevice && n.ToString() == device;
+        }
+
+        /// <summary>
+        /// Sends a call-control event report to every monitor of the device, on every link.
+        /// </summary>
+        private void Report(string device, CallControlEvents evt, params byte[][] body)
+        {
+            Session[] all;
+            lock (sessions)
+                all = sessions.ToArray();
+            foreach (Session s in all)
+            {
+                try
+                {
+                    s.Report(device, evt, body);
+                }
+                catch (Exception) { }
+            }
         }
 
         private void Accept()
@@ -298,34 +323,57 @@ namespace PbxStandIn
                     return;
                 }
                 string callId;
+                bool busy;
                 lock (pbx.calls)
                 {
                     callId = (++pbx.callCounter).ToString("X4");
-                    pbx.calls[callId] = new[] { calling, called };
+                    busy = pbx.calls.Values.Any(c => c.Contains(called));
+                    if (!busy)
+                        pbx.calls[callId] = new[] { calling, called };
                 }
                 Write(ResultPdu(id, 10, Seq(Connection(callId, calling))));
-                pbx.log("call " + callId + ": " + calling + " -> " + called);
+                pbx.log("call " + callId + ": " + calling + " -> " + called + (busy ? " (busy)" : ""));
 
-                Report(calling, CallControlEvents.serviceInitiated, Connection(callId, calling), Device(3, calling),
+                pbx.Report(calling, CallControlEvents.serviceInitiated, Connection(callId, calling), Device(3, calling),
                     State(LocalConnectionStates.initiated), Cause(EventCauses.newCall));
-                Report(calling, CallControlEvents.originated, Connection(callId, calling), Device(3, calling), Device(2, called),
+                pbx.Report(calling, CallControlEvents.originated, Connection(callId, calling), Device(3, calling), Device(2, called),
                     State(LocalConnectionStates.connected), Cause(EventCauses.newCall));
+                if (busy)
+                {
+                    pbx.Report(calling, CallControlEvents.failed, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called), Device(8, called),
+                        State(LocalConnectionStates.fail), Cause(EventCauses.busy));
+                    return;
+                }
                 foreach (string device in new[] { calling, called })
-                    Report(device, CallControlEvents.delivered, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called),
+                    pbx.Report(device, CallControlEvents.delivered, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called),
                         State(device == called ? LocalConnectionStates.alerting : LocalConnectionStates.connected), Cause(EventCauses.newCall));
                 Task.Delay(pbx.answerMilliseconds).ContinueWith(_ => Answer(callId, calling, called));
+                Task.Delay(pbx.clearMilliseconds).ContinueWith(_ => Clear(callId, calling, called));
             }
 
             // The called device answers: Established to the monitors of both devices.
             private void Answer(string callId, string calling, string called)
             {
+                lock (pbx.calls)
+                    if (!pbx.calls.ContainsKey(callId))
+                        return;
                 try
                 {
                     foreach (string device in new[] { calling, called })
-                        Report(device, CallControlEvents.established, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called),
+                        pbx.Report(device, CallControlEvents.established, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called),
                             State(LocalConnectionStates.connected), Cause(EventCauses.normal));
                 }
                 catch (Exception) { }
+            }
+
+            // The calling device hangs up: ConnectionCleared to the monitors of both devices.
+            private void Clear(string callId, string calling, string called)
+            {
+                lock (pbx.calls)
+                    pbx.calls.Remove(callId);
+                foreach (string device in new[] { calling, called })
+                    pbx.Report(device, CallControlEvents.connectionCleared, Connection(callId, calling), Device(3, calling),
+                        State(LocalConnectionStates._null), Cause(EventCauses.normalClearing));
             }
 
             // GenerateDigits: 30{ 6B connection, 16 digits } -> NULL when the call exists.
@@ -345,9 +393,9 @@ namespace PbxStandIn
             }
 
             /// <summary>
-            /// Sends a call-control event report to every monitor of the device.
+            /// Sends a call-control event report to every monitor of the device on this link.
             /// </summary>
-            private void Report(string device, CallControlEvents evt, params byte[][] body)
+            public void Report(string device, CallControlEvents evt, params byte[][] body)
             {
                 List<string> xrefs;
                 lock (monitors)

@@ -1,10 +1,15 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using CSTAHandler;
 using GlobalTypes.AppData;
+using GlobalTypes.Call;
+using GlobalTypes.Configurations.IVR;
+using GlobalTypes.IVR;
 using GlobalTypes.Integration;
+using NAudio.Wave;
 using Shared;
 using SyroNix;
 using Xunit;
@@ -103,6 +108,90 @@ namespace Connector.Tests
                 }
                 finally
                 {
+                    core.Dispose();
+                    pbx.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void CallMadeByAnotherPbxClientStartsTheWaitingIvr()
+        {
+            // The called device answers 300 ms after ringing.
+            PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 60, null, 300);
+            int port = pbx.Start(0);
+            using (Sipp sipp = new Sipp("uas_answer.xml"))
+            using (new LinkFolder(false, port, sipServer: "127.0.0.1:" + sipp.Port))
+            using (ConsoleCapture console = new ConsoleCapture())
+            {
+                Core core = new Core("", false, false);
+                PBXHandler phone = new PBXHandler("127.0.0.1", port);
+                try
+                {
+                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
+                    core.settings.ocm = 1;
+                    core.SetActiveCallManagers(1);
+                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
+                    Assert.Equal(ConnectionResult.CSTA_CONNECTED, phone.Connect());
+
+                    // The IVR call to 102 (its scenario plays half a second of a wav; hearing 80 % of
+                    // it makes the call successful) is answered and waits for the PBX's signal.
+                    Directory.CreateDirectory("Sounds");
+                    using (WaveFileWriter wav = new WaveFileWriter(Path.Combine("Sounds", "pbxsignal.wav"), new WaveFormat(8000, 16, 1)))
+                        wav.Write(new byte[8000], 0, 8000);
+                    string scenario = new IvrConfiguration().SetWavBased("pbxsignal.wav", PhoneKey.None).ScenarioName;
+                    CallManager.CallManager cm = core.ActiveCallManagers[0];
+                    foreach (string line in new[] { "IVR CALL", "0", "102", scenario })
+                        console.Type(line);
+                    Assert.True(Wait.Until(() => cm.callState == CallStates.answered, 20000), console.Text);
+                    Assert.Null(cm.ivr.CurrentNode);
+
+                    // The phone of extension 101 calls 102, as another client of the PBX sees it.
+                    Assert.NotNull(new MakeCall(new DeviceObject("101"), new DeviceObject("102"), phone.ch).MakeMakeCall());
+                    Assert.True(console.WaitFor("Synchro Datas match at Established Event.", 20000), console.Text);
+                    Assert.True(Wait.Until(() => cm.RunningItem.QueueItemCall.CallResult == CallResults.Successful, 20000), console.Text);
+                }
+                finally
+                {
+                    phone.Close();
+                    core.Dispose();
+                    pbx.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void CallClearedBeforeTheAnswerDeactivatesTheCallManagersRequest()
+        {
+            // Never answered: the caller hangs up 300 ms after ringing.
+            PbxStandIn.PbxStandIn pbx = new PbxStandIn.PbxStandIn(100, 199, 60, null, Timeout.Infinite, 300);
+            int port = pbx.Start(0);
+            using (new LinkFolder(false, port))
+            using (ConsoleCapture console = new ConsoleCapture())
+            {
+                Core core = new Core("", false, false);
+                PBXHandler phone = new PBXHandler("127.0.0.1", port);
+                try
+                {
+                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
+                    core.settings.ocm = 1;
+                    core.SetActiveCallManagers(1);
+                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
+                    Assert.Equal(ConnectionResult.CSTA_CONNECTED, phone.Connect());
+
+                    // What the call manager records when its call to 102 starts; the phone of 101
+                    // then calls 102 through another client's link.
+                    CallManager.CallManager cm = core.ActiveCallManagers[0];
+                    cm.cstaSynchroData = new CstaSynchroData(-1, "101", "102", cm.AccountID, DateTime.Now, string.Empty);
+                    ConnectionID call = new MakeCall(new DeviceObject("101"), new DeviceObject("102"), phone.ch).MakeMakeCall();
+
+                    Assert.True(console.WaitFor("On ConnectionCleared Event. SDR deactivated for call: caller: 101 to callee: 102", 20000), console.Text);
+                    Assert.Equal(call.CallID.CallId, cm.cstaSynchroData.CallID);
+                    Assert.True(cm.cstaSynchroData.MarkedToDelete);
+                }
+                finally
+                {
+                    phone.Close();
                     core.Dispose();
                     pbx.Stop();
                 }

@@ -19,7 +19,8 @@ namespace Connector.Tests
         private readonly string accountsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ocmsipaccounts.xml");
         private readonly string originalAccounts;
 
-        public LinkFolder(bool integrationServer, int linkPort, int cstaStatusTickTime = 120000)
+        /// <param name="sipServer">the account's SIP server, e.g. a sipp peer's "127.0.0.1:port"</param>
+        public LinkFolder(bool integrationServer, int linkPort, int cstaStatusTickTime = 120000, string sipServer = "127.0.0.1")
         {
             originalAccounts = File.Exists(accountsPath) ? File.ReadAllText(accountsPath) : null;
 
@@ -39,7 +40,7 @@ namespace Connector.Tests
                 Extension = "101",
                 ID = "101",
                 Password = "101",
-                Server = "127.0.0.1",
+                Server = sipServer,
                 IvrStartByCCC = true
             };
             XmlObjectSerialization.SerializeObjSettings("ocmsipaccounts.xml", new List<SipAccount> { account });
