@@ -357,13 +357,9 @@ namespace PbxStandIn
                 lock (pbx.calls)
                     if (!pbx.calls.ContainsKey(callId))
                         return;
-                try
-                {
-                    foreach (string device in new[] { calling, called })
-                        pbx.Report(device, CallControlEvents.established, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called),
-                            State(LocalConnectionStates.connected), Cause(EventCauses.normal));
-                }
-                catch (Exception) { }
+                foreach (string device in new[] { calling, called })
+                    pbx.Report(device, CallControlEvents.established, Connection(callId, called), Device(3, called), Device(1, calling), Device(2, called),
+                        State(LocalConnectionStates.connected), Cause(EventCauses.normal));
             }
 
             // The calling device hangs up: ConnectionCleared to the monitors of both devices.

@@ -34,6 +34,18 @@ namespace Connector.Tests
             return PBXWorker.MOList.ToList().Any(m => m.DirectoryNumber == device);
         }
 
+        /// <summary>
+        /// Waits for the link, grants one channel behind the licence check and waits until the
+        /// call manager's extension 101 is monitored.
+        /// </summary>
+        private static void ActivateOneCallManagerOnTheLink(Core core, ConsoleCapture console)
+        {
+            Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
+            core.settings.ocm = 1;
+            core.SetActiveCallManagers(1);
+            Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
+        }
+
         [Fact]
         public void WorkerMonitorsTheCallManagersExtensionAndMatchesItsCall()
         {
@@ -88,10 +100,7 @@ namespace Connector.Tests
                 Core core = new Core("", false, false);
                 try
                 {
-                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
-                    core.settings.ocm = 1;
-                    core.SetActiveCallManagers(1);
-                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
+                    ActivateOneCallManagerOnTheLink(core, console);
 
                     // The call manager's own handler goes on to its running queue item and IVR, which
                     // this test has none of, so the test listens on the provider in its place.
@@ -128,10 +137,7 @@ namespace Connector.Tests
                 PBXHandler phone = new PBXHandler("127.0.0.1", port);
                 try
                 {
-                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
-                    core.settings.ocm = 1;
-                    core.SetActiveCallManagers(1);
-                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
+                    ActivateOneCallManagerOnTheLink(core, console);
                     Assert.Equal(ConnectionResult.CSTA_CONNECTED, phone.Connect());
 
                     // The IVR call to 102 (its scenario plays half a second of a wav; hearing 80 % of
@@ -173,10 +179,7 @@ namespace Connector.Tests
                 PBXHandler phone = new PBXHandler("127.0.0.1", port);
                 try
                 {
-                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
-                    core.settings.ocm = 1;
-                    core.SetActiveCallManagers(1);
-                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
+                    ActivateOneCallManagerOnTheLink(core, console);
                     Assert.Equal(ConnectionResult.CSTA_CONNECTED, phone.Connect());
 
                     // What the call manager records when its call to 102 starts; the phone of 101
@@ -210,10 +213,7 @@ namespace Connector.Tests
                 Core core = new Core("", false, false);
                 try
                 {
-                    Assert.True(Wait.Until(() => core.PbxWorker.pbxHandler != null && core.PbxWorker.pbxHandler.IsConnected, 40000), console.Text);
-                    core.settings.ocm = 1;
-                    core.SetActiveCallManagers(1);
-                    Assert.True(Wait.Until(() => Monitored("101"), 40000), console.Text);
+                    ActivateOneCallManagerOnTheLink(core, console);
                     PBXWorker first = core.PbxWorker;
 
                     pbx.Stop();
