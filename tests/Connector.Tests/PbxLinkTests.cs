@@ -58,8 +58,9 @@ namespace Connector.Tests
                 Core core = new Core("", false, false);
                 try
                 {
-                    // Connected: the delta to the PBX's clock is taken.
-                    Assert.True(Wait.Until(() => RegistrationData.timeDelta < TimeSpan.FromSeconds(1), 40000), console.Text);
+                    // Connected: the delta to the PBX's clock is taken. The PBX sends its time in whole
+                    // seconds, so the delta holds the dropped fraction plus the round trip: 0 to under 2 s.
+                    Assert.True(Wait.Until(() => RegistrationData.timeDelta >= TimeSpan.Zero && RegistrationData.timeDelta < TimeSpan.FromSeconds(2), 40000), console.Text);
                     Assert.True(core.PbxWorker.pbxHandler.IsConnected);
 
                     // Behind the licence check: the test grants one channel itself.

@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using ClosedXML.Excel;
+using GlobalTypes.Call;
 using GlobalTypes.Interaction;
 using GlobalTypes.Queue.Item;
+using Newtonsoft.Json;
 using Shared;
 using Xunit;
 
@@ -206,6 +208,142 @@ namespace Queue.Tests
                 Assert.True(Wait.Until(() => rig.Core.QueueItems[1].QueueItemState == QueueItemStates.Unsuccessful, 10000), rig.Text);
                 Assert.Equal(new[] { "4042" }, sipp.Dialled);
                 Assert.Equal(QueueItemStates.Aborted, rig.Core.QueueItems[0].QueueItemState);
+            }
+        }
+
+        /// <summary>
+        /// A request of the Monitor's item commands as the web socket server hands it on: the
+        /// items as the Monitor serializes them, marked selected.
+        /// </summary>
+        private static void MonitorRequest(QueueRig rig, Jheaders header, params QueueItem[] items)
+        {
+            foreach (QueueItem item in items) item.IsSelected = true;
+            Jqueue sent = JsonConvert.DeserializeObject<Jqueue>(JsonConvert.SerializeObject(new Jqueue { Header = header, CLIENTID = "m", ITEMS = items.ToList() }));
+            rig.Core.QueueItemsChangeRequestReceivedHandler(sent, sent.ITEMS, sent, "127.0.0.1:1");
+        }
+
+        [Fact]
+        public void ItemsStartedAloneOrAsASelectionAreDialledOnce()
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 3))
+            using (QueueRig rig = new QueueRig(2))
+            {
+                rig.AddCallManager(sipp.Port);
+                rig.AddCallManager(sipp.Port);
+                string scenario = TestScenario.Tone();
+                rig.Command("QUEUE OPEN", rig.File("items.csv", Header +
+                    "Ann,2071,0,10,1," + scenario + ",1\n" +
+                    "Bob,2072,0,10,1," + scenario + ",1\n" +
+                    "Cy,4085,0,20,1," + scenario + ",1\n"));
+                QueueItem ann = rig.Core.QueueItems[0], bob = rig.Core.QueueItems[1], cy = rig.Core.QueueItems[2];
+
+                // The item menu's Start item, with the item idle as loaded.
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, cy);
+                Assert.True(Wait.Until(() => sipp.Dialled.Contains("4085"), 10000), rig.Text);
+                // Started again while it rings, it is not dialled twice.
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, cy);
+                Assert.False(Wait.Until(() => sipp.Dialled.Count > 1, 2500), rig.Text);
+                // The main menu's Start selected.
+                MonitorRequest(rig, Jheaders.JQUEUE_START, bob);
+                Assert.True(Wait.Until(() => bob.QueueItemState == QueueItemStates.Successful, 15000), rig.Text);
+                Assert.Equal(new[] { "4085", "2072" }, sipp.Dialled);
+                Assert.Equal(QueueItemStates.Idle, ann.QueueItemState);
+            }
+        }
+
+        [Fact]
+        public void PausedItemIsResumedAndAnAddedItemIsDialled()
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 4))
+            using (QueueRig rig = new QueueRig(3))
+            {
+                rig.AddCallManager(sipp.Port);
+                rig.AddCallManager(sipp.Port);
+                rig.AddCallManager(sipp.Port);
+                string scenario = TestScenario.Tone();
+                rig.Command("QUEUE OPEN", rig.File("pause.csv", Header +
+                    "Cy,4085,0,20,1," + scenario + ",1\n" +
+                    "Fay,4086,0,30,1," + scenario + ",1\n"));
+                QueueItem cy = rig.Core.QueueItems[0], fay = rig.Core.QueueItems[1];
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, cy, fay);
+                Assert.True(Wait.Until(() => cy.QueueItemCall.CallState == CallStates.Ringing, 10000), rig.Text);
+
+                // Pause (a stop) ends the ringing call; Resume (a start) dials it again.
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_STOP, cy);
+                Assert.True(Wait.Until(() => sipp.Sent("CANCEL").Contains("4085") && cy.QueueItemCall.CallState == CallStates.Ended, 10000), rig.Text);
+                Assert.Equal(QueueItemStates.Unsuccessful, cy.QueueItemState);
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, cy);
+                Assert.True(Wait.Until(() => sipp.Dialled.Count(n => n == "4085") == 2, 10000), rig.Text);
+
+                // An item added in the Monitor comes with its start while the queue runs.
+                QueueItem dee = new QueueItem { ItemID = Guid.NewGuid(), QueueItemState = QueueItemStates.IDLE };
+                dee.QueueItemInfo.CalleeName = "Dee";
+                dee.QueueItemInfo.ItemPhonesString = "2073";
+                dee.QueueItemOptions.RingTime = 10;
+                dee.QueueItemOptions.ScenarioName = scenario;
+                MonitorRequest(rig, Jheaders.JQUEUE_START, dee);
+                Assert.True(Wait.Until(() => rig.Core.QueueItems.Any(i => i.ItemID == dee.ItemID && i.QueueItemState == QueueItemStates.Successful), 15000), rig.Text);
+                Assert.Equal(new[] { "2073", "4085", "4085", "4086" }, sipp.Dialled.OrderBy(n => n));
+            }
+        }
+
+        [Fact]
+        public void RestartedItemIsDialledAgainFromItsFirstTry()
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 4))
+            using (QueueRig rig = new QueueRig(2))
+            {
+                rig.AddCallManager(sipp.Port);
+                rig.AddCallManager(sipp.Port);
+                string scenario = TestScenario.Tone();
+                rig.Command("QUEUE OPEN", rig.File("restart.csv", Header +
+                    "Ann,2071,0,10,1," + scenario + ",2\n" +
+                    "Cy,4085,0,20,1," + scenario + ",2\n"));
+                QueueItem ann = rig.Core.QueueItems[0], cy = rig.Core.QueueItems[1];
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, ann, cy);
+                Assert.True(Wait.Until(() => ann.QueueItemState == QueueItemStates.Successful, 15000), rig.Text);
+
+                // A finished item.
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_RESET, ann);
+                Assert.True(Wait.Until(() => sipp.Dialled.Count(n => n == "2071") == 2 && ann.QueueItemState == QueueItemStates.Successful, 15000), rig.Text);
+
+                // An item whose call is up: the call is cancelled and the item dialled anew.
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_RESET, cy);
+                Assert.True(Wait.Until(() => sipp.Dialled.Count(n => n == "4085") == 2, 10000), rig.Text);
+                Assert.Equal(new[] { "4085" }, sipp.Sent("CANCEL"));
+                Assert.Equal(2, cy.QueueItemOptions.Tries);
+                Assert.Equal(QueueItemStates.Performing, cy.QueueItemState);
+                Assert.Equal(4, sipp.Dialled.Count);
+            }
+        }
+
+        [Fact]
+        public void ItemStoppedAsSuccessfulStaysSuccessful()
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 1))
+            using (QueueRig rig = new QueueRig(1))
+            {
+                rig.AddCallManager(sipp.Port);
+                string scenario = TestScenario.Tone();
+                List<Jinfo> messages = new List<Jinfo>();
+                string report = null;
+                rig.Core.queueManager.EventQueueMessage += info => { lock (messages) messages.Add(info); };
+                rig.Core.queueManager.EventQueueManagerReportCompleted += (path, isDataBase) => report = path;
+                rig.Command("QUEUE OPEN", rig.File("asok.csv", Header + "Cy,4085,0,20,1," + scenario + ",1\n"));
+                QueueItem cy = rig.Core.QueueItems[0];
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, cy);
+                Assert.True(Wait.Until(() => cy.QueueItemCall.CallState == CallStates.Ringing, 10000), rig.Text);
+
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_STOPSUCCESSFUL, cy);
+                Assert.True(Wait.Until(() => report != null, 15000), rig.Text);
+                Assert.Equal(new[] { "4085" }, sipp.Sent("CANCEL"));
+                Assert.Equal(QueueItemStates.Successful, cy.QueueItemState);
+                Jinfo final;
+                lock (messages) final = messages.Last(m => m.INFO == "QUEUE_STATE_ONLINE" && m.INFOVALUE == "FINALIZED");
+                Assert.Equal("1", final.INFODICTIONARY["S"]);
+                Assert.Equal("0", final.INFODICTIONARY["U"]);
+                using (XLWorkbook book = new XLWorkbook(report))
+                    Assert.Equal("successful", book.Worksheet("Items").Row(2).Cell(11).GetString());
             }
         }
 

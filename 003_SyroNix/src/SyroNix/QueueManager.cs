@@ -852,9 +852,9 @@ namespace SyroNix
                 DataBaseJob.ProcessItem(item, true);
             }
 
-            // A call still active is torn down through its call manager. Only an already idle or
-            // failed call raises the "completely canceled" event here.
-            if (item.QueueItemCall.CallState != CallStates.Error && item.QueueItemCall.CallState != CallStates.Idle)
+            // A call still active is torn down through its call manager. Only an already idle,
+            // failed or ended call raises the "completely canceled" event here.
+            if (item.QueueItemCall.CallState != CallStates.Error && item.QueueItemCall.CallState != CallStates.Idle && item.QueueItemCall.CallState != CallStates.Ended)
             {
                 StopInProgressItemCall(item);
             }

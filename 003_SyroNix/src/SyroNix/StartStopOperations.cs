@@ -88,10 +88,11 @@ namespace SyroNix
                     {
                         foreach (var item in core.QueueItems)
                         {
-                            // The received item itself, when it is Successfull, Aborted or
+                            // The received item itself, when it is Idle, Successfull, Aborted or
                             // Ready, is enqueued.
                             if (recItem.ItemID == item.ItemID &&
-                                (item.QueueItemState == QueueItemStates.Successfull ||
+                                (item.QueueItemState == QueueItemStates.Idle ||
+                                item.QueueItemState == QueueItemStates.Successfull ||
                                 item.QueueItemState == QueueItemStates.Aborted ||
                                 item.QueueItemState == QueueItemStates.Ready))
                             {
@@ -157,14 +158,14 @@ namespace SyroNix
             {
                 if (item.ItemID == tempItem.ItemID)
                 {
-                    // Relies on the enum order: states up to Aborted can be restarted, and
-                    // anything from Ready through Aborted is reset to Ready first.
-                    if (item.QueueItemState <= QueueItemStates.Aborted)
+                    // Relies on the enum order: states up to Aborted can be restarted and are
+                    // reset to Ready on the list item, which is the one enqueued; an item whose
+                    // call is still up (even one being stopped) is left to it.
+                    GlobalTypes.Call.CallStates call = tempItem.QueueItemCall.CallState;
+                    if (tempItem.QueueItemState <= QueueItemStates.Aborted &&
+                        (call == GlobalTypes.Call.CallStates.Idle || call == GlobalTypes.Call.CallStates.Error || call == GlobalTypes.Call.CallStates.Ended))
                     {
-                        // The state is read and reset on the passed item, while the list item with
-                        // the same ID is the one enqueued.
-                        if (item.QueueItemState > QueueItemStates.Ready && item.QueueItemState <= QueueItemStates.Aborted)
-                            item.QueueItemState = QueueItemStates.Ready;
+                        tempItem.QueueItemState = QueueItemStates.Ready;
                         tempItem.IsSelected = true;
                         core.queueManager.EnqueueItem(tempItem);
                         TcpConsole.WriteLine("Items Enqueued. Nr " + n.ToString() +
@@ -222,9 +223,9 @@ namespace SyroNix
                 if (item.ItemID == tempItem.ItemID)
                 {
                     // State is set to Successfull before the dequeue so the dequeue sees the item
-                    // as finished.
+                    // as finished; stopped by the user, the call's end leaves it so.
                     tempItem.QueueItemState = QueueItemStates.Successfull;
-                    core.queueManager.DequeueItem(tempItem);
+                    core.queueManager.DequeueItem(tempItem, true);
                     tempItem.IsSelected = false;
                     n++;
                     break;
@@ -245,10 +246,18 @@ namespace SyroNix
                 if (item.ItemID == tempItem.ItemID)
                 {
                     // Subscribes before dequeuing so the completion event for this dequeue cannot
-                    // be missed; the handler unsubscribes itself, so each restart adds one
-                    // subscription.
-                    core.queueManager.EventItemCallCompletelyCanceled += ReenqueuedItemEventItemCallCompletelyCanceled;
-                    core.queueManager.DequeueItem(tempItem);
+                    // be missed; the handler takes only this item's event and then unsubscribes,
+                    // so each restart adds one subscription. Stopped by the user, an item whose
+                    // call is up ends with its call, and the event follows.
+                    ItemCallCompletelyCanceledHandler restarted = null;
+                    restarted = itemID =>
+                    {
+                        if (itemID != tempItem.ItemID) return;
+                        core.queueManager.EventItemCallCompletelyCanceled -= restarted;
+                        ReenqueuedItemEventItemCallCompletelyCanceled(itemID);
+                    };
+                    core.queueManager.EventItemCallCompletelyCanceled += restarted;
+                    core.queueManager.DequeueItem(tempItem, true);
 
                     n++;
                     break;
@@ -271,9 +280,6 @@ namespace SyroNix
 
         private void ReenqueuedItemEventItemCallCompletelyCanceled(Guid itemID)
         {
-            // Unsubscribe first so the handler runs once per restart, whatever item ID the event
-            // carries.
-            core.queueManager.EventItemCallCompletelyCanceled -= ReenqueuedItemEventItemCallCompletelyCanceled;
             foreach (var item in core.QueueItems)
             {
                 if (item.ItemID == itemID)
