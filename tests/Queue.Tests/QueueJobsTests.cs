@@ -310,10 +310,11 @@ namespace Queue.Tests
                 // An item whose call is up: the call is cancelled and the item dialled anew.
                 MonitorRequest(rig, Jheaders.JQUEUE_ITEM_RESET, cy);
                 Assert.True(Wait.Until(() => sipp.Dialled.Count(n => n == "4085") == 2, 10000), rig.Text);
-                Assert.Equal(new[] { "4085" }, sipp.Sent("CANCEL"));
                 Assert.Equal(2, cy.QueueItemOptions.Tries);
+                // Past its repeat pause, with a call manager free, it is still in its one call.
+                Assert.False(Wait.Until(() => sipp.Dialled.Count > 4, 3000), rig.Text);
+                Assert.Equal(new[] { "4085" }, sipp.Sent("CANCEL"));
                 Assert.Equal(QueueItemStates.Performing, cy.QueueItemState);
-                Assert.Equal(4, sipp.Dialled.Count);
             }
         }
 

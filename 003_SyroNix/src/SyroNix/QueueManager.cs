@@ -749,7 +749,8 @@ namespace SyroNix
         }
 
         /// <summary>
-        /// Matches by ItemID and resets the stored item to a fresh state with its original tries.
+        /// Matches by ItemID and resets the stored item to a fresh state with its original tries,
+        /// to be dialled at once (no repeat pause, which would turn it to a redial in its call).
         /// The report is written from the passed instance, which may differ from the one in the
         /// list.
         /// </summary>
@@ -767,7 +768,6 @@ namespace SyroNix
                     qitem.QueueItemInfo.State = CallResults.Idle;
                     qitem.QueueItemOptions.Tries = item.QueueItemOptions.OriginalTries;
                     qitem.QueueItemInfo.SummaryAttempts = 0;
-                    item.StartRepeatTimer();
                     break;
                 }
             }
@@ -784,7 +784,7 @@ namespace SyroNix
 
         /// <summary>
         /// Applies the call outcome unless the item was stopped by the user. That user stop already
-        /// set the final state and must not be overwritten.
+        /// set the final state and must not be overwritten; a stopped item is dequeued.
         /// </summary>
         private void ResolveAndDequeue(CallStates callState, CallResults callResult, QueueItem item)
         {
@@ -792,7 +792,7 @@ namespace SyroNix
             {
                 item.QueueItemState = ResolveItemResult(item, callState, callResult);
             }
-            if (item.QueueItemState == QueueItemStates.Successful || item.QueueItemState == QueueItemStates.Unsuccessful)
+            if (item.IsForcedStop || item.QueueItemState == QueueItemStates.Successful || item.QueueItemState == QueueItemStates.Unsuccessful)
             {
                 // Unlimited (-999) items are never dequeued on a final result. They are put back
                 // to repeat with a timer.

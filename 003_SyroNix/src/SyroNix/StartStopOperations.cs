@@ -247,8 +247,9 @@ namespace SyroNix
                 {
                     // Subscribes before dequeuing so the completion event for this dequeue cannot
                     // be missed; the handler takes only this item's event and then unsubscribes,
-                    // so each restart adds one subscription. Stopped by the user, an item whose
-                    // call is up ends with its call, and the event follows.
+                    // so each restart adds one subscription. Stopped, an item whose call is up
+                    // stays in progress (the queue goes on) until its call ends, and the event
+                    // follows.
                     ItemCallCompletelyCanceledHandler restarted = null;
                     restarted = itemID =>
                     {
@@ -257,7 +258,8 @@ namespace SyroNix
                         ReenqueuedItemEventItemCallCompletelyCanceled(itemID);
                     };
                     core.queueManager.EventItemCallCompletelyCanceled += restarted;
-                    core.queueManager.DequeueItem(tempItem, true);
+                    tempItem.IsForcedStop = true;
+                    core.queueManager.DequeueItem(tempItem);
 
                     n++;
                     break;
@@ -285,10 +287,10 @@ namespace SyroNix
                 if (item.ItemID == itemID)
                 {
                     item.QueueItemAction = QueueItemActions.None;
-                    item.QueueItemState = QueueItemStates.Ready;
                     item.QueueItemInfo.State = GlobalTypes.Call.CallResults.Idle;
                     // Retries, attempt count and call data are reset so the item restarts as new,
-                    // not as a continuation.
+                    // not as a continuation. The re-enqueue makes it ready last, so the queue
+                    // dials it only once all is reset.
                     item.QueueItemOptions.Tries = item.QueueItemOptions.OriginalTries;
                     item.QueueItemInfo.SummaryAttempts = 0;
                     item.QueueItemCall.ResetCall();
