@@ -854,7 +854,7 @@ namespace SyroNix
 
             // A call still active is torn down through its call manager. Only an already idle,
             // failed or ended call raises the "completely canceled" event here.
-            if (item.QueueItemCall.CallState != CallStates.Error && item.QueueItemCall.CallState != CallStates.Idle && item.QueueItemCall.CallState != CallStates.Ended)
+            if (IsCallUp(item))
             {
                 StopInProgressItemCall(item);
             }
@@ -866,6 +866,15 @@ namespace SyroNix
                 }
                 EventItemCallCompletelyCanceled?.Invoke(item.ItemID);
             }
+        }
+
+        /// <summary>
+        /// Whether the item's call is still up: neither idle, failed nor ended.
+        /// </summary>
+        public static bool IsCallUp(QueueItem item)
+        {
+            CallStates callState = item.QueueItemCall.CallState;
+            return callState != CallStates.Error && callState != CallStates.Idle && callState != CallStates.Ended;
         }
 
         /// <summary>

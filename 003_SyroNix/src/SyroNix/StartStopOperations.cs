@@ -161,9 +161,7 @@ namespace SyroNix
                     // Relies on the enum order: states up to Aborted can be restarted and are
                     // reset to Ready on the list item, which is the one enqueued; an item whose
                     // call is still up (even one being stopped) is left to it.
-                    GlobalTypes.Call.CallStates call = tempItem.QueueItemCall.CallState;
-                    if (tempItem.QueueItemState <= QueueItemStates.Aborted &&
-                        (call == GlobalTypes.Call.CallStates.Idle || call == GlobalTypes.Call.CallStates.Error || call == GlobalTypes.Call.CallStates.Ended))
+                    if (tempItem.QueueItemState <= QueueItemStates.Aborted && !QueueManager.IsCallUp(tempItem))
                     {
                         tempItem.QueueItemState = QueueItemStates.Ready;
                         tempItem.IsSelected = true;
