@@ -31,7 +31,8 @@ namespace Connector.Tests
 
         private static bool Monitored(string device)
         {
-            return PBXWorker.MOList.ToList().Any(m => m.DirectoryNumber == device);
+            // Enumeration walks a snapshot; ToList read the count and copied apart, racing the monitors being added.
+            return PBXWorker.MOList.Any(m => m.DirectoryNumber == device);
         }
 
         /// <summary>
