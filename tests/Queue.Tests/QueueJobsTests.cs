@@ -319,6 +319,32 @@ namespace Queue.Tests
         }
 
         [Fact]
+        public void ItemsStartedOrRestartedAfterTheQueueFinishedAreDialled()
+        {
+            using (Sipp sipp = new Sipp("uas_queue.xml", calls: 3))
+            using (QueueRig rig = new QueueRig(1))
+            {
+                rig.AddCallManager(sipp.Port);
+                string scenario = TestScenario.Tone();
+                rig.Command("QUEUE OPEN", rig.File("finished.csv", Header +
+                    "Ann,2071,0,10,1," + scenario + ",1\n" +
+                    "Bob,2072,0,10,1," + scenario + ",1\n"));
+                QueueItem ann = rig.Core.QueueItems[0], bob = rig.Core.QueueItems[1];
+                Func<bool> finished = () => rig.Core.queueManager.QueueIsFinalized && rig.Core.ActiveCallManagers.Count == 0;
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, ann);
+                Assert.True(Wait.Until(() => ann.QueueItemState == QueueItemStates.Successful && finished(), 15000), rig.Text);
+
+                // Start item on an item not dialled yet.
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, bob);
+                Assert.True(Wait.Until(() => bob.QueueItemState == QueueItemStates.Successful && finished(), 15000), rig.Text);
+                // Restart item on a finished one.
+                MonitorRequest(rig, Jheaders.JQUEUE_ITEM_RESET, ann);
+                Assert.True(Wait.Until(() => sipp.Dialled.Count == 3, 15000), rig.Text);
+                Assert.Equal(new[] { "2071", "2072", "2071" }, sipp.Dialled);
+            }
+        }
+
+        [Fact]
         public void ItemStoppedAsSuccessfulStaysSuccessful()
         {
             using (Sipp sipp = new Sipp("uas_queue.xml", calls: 1))

@@ -792,12 +792,14 @@ namespace SyroNix
             Jheaders header = jheader.Header;
             string userName = loggedInUserName;
 
+            // A finished queue has closed the call managers: a start opens them again.
+            if ((header == Jheaders.JQUEUE_START || header == Jheaders.JQUEUE_ITEM_START || header == Jheaders.JQUEUE_ITEM_RESET) && ActiveCallManagers.Count == 0)
+            {
+                SetActiveCallManagers(int.MaxValue);
+            }
+
             if (header == Jheaders.JQUEUE_START)
             {
-                if (ActiveCallManagers.Count == 0)
-                {
-                    SetActiveCallManagers(int.MaxValue);
-                }
                 // A new item (added or cloned in the Monitor) comes only with its start: it is added and started.
                 List<QueueItem> added = received.Where(r => QueueItems.Count > 0 && !QueueItems.Any(q => q.ItemID == r.ItemID)).ToList();
                 if (added.Count > 0) itemsCRUD.AddItem(added, userName, clientEndpoint);
