@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Text;
 using ASN1;
 using Xunit;
 
@@ -30,6 +32,25 @@ namespace ASN1.Tests
             TLV decoded = new TLV(encoded);
             Assert.Equal(value, decoded.TLVList[0].Value);
             Assert.Equal(7, UniversalTypes.FromByteArrayToInt(decoded.TLVList[1].Value));
+        }
+
+        [Fact]
+        public void NegativeIntegerKeepsItsSign()
+        {
+            byte[] encoded = UniversalTypes.EncodeInteger(-129);
+
+            Assert.Equal(new byte[] { 0x02, 0x02, 0xFF, 0x7F }, encoded);
+            Assert.Equal(-129, UniversalTypes.FromByteArrayToInt(new TLV(encoded).Value));
+        }
+
+        [Fact]
+        public void GeneralizedTimeKeepsItsSecondsAndReadsAZone()
+        {
+            GeneralizedTime sent = new GeneralizedTime(new DateTime(2026, 12, 13, 21, 45, 7));
+            Assert.Equal("2026/12/13 21:45:07", new GeneralizedTime(new TLV(sent.EncodedByteArray)).DispalyString);
+
+            byte[] utc = UniversalTypes.EncodeTLV(Encoding.ASCII.GetBytes("20261213214507Z"), TagClass.UNIVERSAL, TagForm.Primitive, (int)TagValues.GeneralizedTime);
+            Assert.Equal("2026/12/13 21:45:07", new GeneralizedTime(new TLV(utc)).DispalyString);
         }
     }
 }

@@ -31,6 +31,7 @@ namespace ASN1
             list.AddRange(EncodeInt(time.Day));
             list.AddRange(EncodeInt(time.Hour));
             list.AddRange(EncodeInt(time.Minute));
+            list.AddRange(EncodeInt(time.Second));
 
             EncodedByteArray = UniversalTypes.EncodeTLV(list.ToArray(), TagClass.UNIVERSAL, TagForm.Primitive, (int)TagValues.GeneralizedTime);
         }
@@ -41,7 +42,8 @@ namespace ASN1
 
             stringTime = UniversalTypes.GetOctetStringHexCHar(tlv.Value);
 
-            int tempLength = this.stringTime.Length;
+            int timeEnd = this.stringTime.IndexOfAny(new[] { 'Z', '+', '-', '.', ',' });
+            int tempLength = timeEnd < 0 ? this.stringTime.Length : timeEnd;
 
             Year = this.stringTime.Substring(tempLength - 14, 4);
             Month = this.stringTime.Substring(tempLength - 10, 2);
