@@ -25,6 +25,7 @@ namespace ASN1
             {
                 foreach (byte i in message)
                     stringResult += Convert.ToString(i, 2).PadLeft(8, '0');
+                stringResult = stringResult.PadLeft(32, '1');
             }
 
             result = Convert.ToInt32(stringResult, 2);
@@ -43,8 +44,10 @@ namespace ASN1
             string preResult = Convert.ToString(number, 2);
 
             //Add 0s in FRONT of the string to round the number of bits in multiples of 8
-            int remainder = 8 - preResult.Length % 8;
+            int remainder = number < 0 ? 0 : 8 - preResult.Length % 8;
             preResult = preResult.PadLeft(preResult.Length + remainder, '0');
+            while (number < 0 && preResult.Length > 8 && preResult.StartsWith("111111111"))
+                preResult = preResult.Substring(8);
 
             //Find how many bytes we need for the result
             int numberOfBytes = preResult.Length / 8;
@@ -105,7 +108,7 @@ namespace ASN1
 
         public static byte[] EncodeBitString(string value)
         {
-            var tmpLength = 8 - value.Length % 8;
+            var tmpLength = (8 - value.Length % 8) % 8;
             var tmpString = value.PadRight(value.Length + tmpLength, '0');
 
             List<byte> tmpList = new List<byte>();
@@ -374,7 +377,7 @@ namespace ASN1
                 buffer = new byte[2];
                 Array.Copy(array, buffer, array.Length);
 
-                return BitConverter.ToInt16(buffer, 0);
+                return BitConverter.ToUInt16(buffer, 0);
             }
         }
     }
