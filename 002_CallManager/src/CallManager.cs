@@ -453,6 +453,7 @@ namespace CallManager
                 
                 RunningItem.QueueItemCall.StopRingTimer();
                 SetStatusText("No call destination was specified.", null, GlobalTypes.Call.CallStates.NotSet);
+                SIPCallEnded(RunningItem.QueueItemCall.SipCallId);
                 
             }
             else
@@ -491,12 +492,12 @@ namespace CallManager
                 // example, "9" + "" + "5551234" dials "95551234".
                 string callId = sipClient.Call(sipAccount.Prefix + RunningItem.QueueItemCall.Prefix + RunningItem.QueueItemCall.Phone, false);
 
-                // An empty call ID is recorded as response 500. SIPCallEnded then carries on only
-                // if this value equals the stored SipCallId.
+                // An empty call ID is recorded as response 500, and the running item is ended
+                // under its stored SipCallId.
                 if (string.IsNullOrEmpty(callId))
                 {
                     RunningItem.QueueItemCall.ResponseCode = 500;
-                    SIPCallEnded(callId);
+                    SIPCallEnded(RunningItem.QueueItemCall.SipCallId);
                 }
             }
         }

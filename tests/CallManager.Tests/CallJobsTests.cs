@@ -159,6 +159,12 @@ namespace CallManagerTests
                     Assert.NotEqual(CallResults.Successful, item.QueueItemCall.CallResult);
                     // The manager is free once the end event has been handled.
                     Assert.True(SpinWait.SpinUntil(() => callManager.IsFree, 2000));
+
+                    // An item with no phone ends at once and frees the manager too.
+                    ended.Reset();
+                    Assert.True(callManager.IvrCall(Item("", 20)));
+                    Assert.True(ended.WaitOne(5000));
+                    Assert.True(SpinWait.SpinUntil(() => callManager.IsFree, 2000));
                 }
                 finally
                 {
