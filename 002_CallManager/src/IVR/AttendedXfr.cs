@@ -45,25 +45,26 @@ namespace CallManager.IVR
 		public void StartTransfer()
 		{
 			string held_id;
+			noAnswerWaitEvent = new AutoResetEvent(false);                  // allocate event
 
 			// The destination is dialled only when a hold returns an ID, which happens only in
 			// AttendedXfr mode. The no-answer thread below starts either way.
 			if (!string.IsNullOrEmpty(held_id = HoldCall()))
 				CallTransferDestination(destination);
 
-			// WaitOne's result is ignored, so these steps run both when NodeKeyWaitTime expires
-			// and when Close or the call-ended handler sets the event.
+			// These steps run only when NodeKeyWaitTime expires before REFER was sent; Close and
+			// the call-ended handler end the wait by setting the event.
 			Thread NoAnswerThread = new Thread(() =>
 			{
-				// The event is null until this thread runs; callers use ?. so a Set that comes
-				// earlier does nothing.
-				noAnswerWaitEvent = new AutoResetEvent(false);                  // allocate event
-				noAnswerWaitEvent.WaitOne(node.NodeKeyWaitTime);                // set wait event the wait
+				if (noAnswerWaitEvent.WaitOne(node.NodeKeyWaitTime))            // set wait event the wait
+					return;
 
 				if (node.ivr.callManager.settings.LogLevel > 2)
 				    LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\n****** No Answer Thread wait expired. Canceled. Exiting. ******");
 
 				node.ivr.callManager.sipClient.EventTransferDestinationIsBusy -= SipUserAgent_EventTransferDestinationIsBusy;
+				if (IsActivated)
+					return;
 				
 				// The call-ended handler clears this ID before setting the event, so that path
 				// skips this hangup.
@@ -110,6 +111,7 @@ namespace CallManager.IVR
 			{
 				node.ivr.callManager.sipClient.EventNotifyOnRefer += EventNotifyOnReferHandler;                                                    //Register to Notify Event
 				node.ivr.callManager.sipClient.ReferCallReplaces(destination, TransferringConnectionID, replaces);
+				IsActivated = true;
 			}
 		}
 
@@ -193,6 +195,8 @@ namespace CallManager.IVR
 		/// <param name="callID"></param>
 		void Uac_CallAnswered(int responseCode, string callID)
 		{
+			if (callID != TransferredConnectionID)
+				return;
 			// Unsubscribing first means only the first answer triggers a REFER.
 			node.ivr.callManager.sipClient.EventCallAnswer -= Uac_CallAnswered;                                                         // UNSUBSCRIBE CallResponse event
 
