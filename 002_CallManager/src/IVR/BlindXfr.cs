@@ -61,7 +61,10 @@ namespace CallManager.IVR
 				EventTransferCompleted?.Invoke(ExitModes.OnSuccess, null);
 			}
 			else
+			{
 				Console.WriteLine("Server not supports REFER.");
+				EventTransferCompleted?.Invoke(ExitModes.OnError, null);
+			}
 		}
 
 		public void Dispose()
