@@ -41,13 +41,13 @@ namespace CallManager.IVR
                         if (!string.IsNullOrEmpty(numberCombinedFromNumberList))
                         {
                             CombineVariableMessages combinedVarMsg = new CombineVariableMessages(numberCombinedFromNumberList, nodeLanguage);
-                            replaceMessage = replaceMessage.Replace(item.Value, combinedVarMsg.actionTtsMessage);
+                            replaceMessage = ReplacePlaceholder(replaceMessage, item.Value, combinedVarMsg.actionTtsMessage);
                         }
                         else
                             if (ivr.call.VariableString.Split('%').Length > itemValue)
                         {
                             CombineVariableMessages combinedVarMsg = new CombineVariableMessages(ivr.call.VariableString.Split('%')[itemValue], nodeLanguage);
-                            replaceMessage = replaceMessage.Replace(item.Value, combinedVarMsg.actionTtsMessage);
+                            replaceMessage = ReplacePlaceholder(replaceMessage, item.Value, combinedVarMsg.actionTtsMessage);
                         }
                         
 
@@ -55,6 +55,12 @@ namespace CallManager.IVR
                 }
             }
             return replaceMessage;
+        }
+
+        private static string ReplacePlaceholder(string text, string placeholder, string value)
+        {
+            string pattern = Regex.Escape(placeholder) + (placeholder.Length < 4 ? "(?![0-9])" : "");
+            return Regex.Replace(text, pattern, m => value);
         }
     }
 }
