@@ -94,24 +94,25 @@ namespace CallManager.IVR
                 {
                     sample[y] = data[x];
                     sample[y + 1] = data[x + 1];
+                    position = x + 2;
 
                     y += 2;
                     if (y == 320)
                     {
                         EventMessageSampleReady?.Invoke(this, new WaveInEventArgs(sample, 0), -1);
                         y = 0;
-                        position = x + 2;
-
-                        // Completion is checked only after a full packet is sent. The handler then
-                        // unsubscribes itself, so no later tick reads past read.
-                        if (position >= read)
-                        {
-                            EventMessagePlayComplete?.Invoke(this);
-                            GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
-                            IsPlaying = false;
-                        }
                         break;
                     }
+                }
+
+                // Completion is checked once all data has been consumed. The handler then
+                // unsubscribes itself, so no later tick reads past read.
+                if (position >= read)
+                {
+                    y = 0;
+                    EventMessagePlayComplete?.Invoke(this);
+                    GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
+                    IsPlaying = false;
                 }
             }
         }
@@ -125,6 +126,8 @@ namespace CallManager.IVR
         {
             VariableFileName = fileName;
             IsPlayVar = isPlayVar;
+            position = 0;
+            y = 0;
             if (useTTS && !string.IsNullOrEmpty(ttsText))
             {
                 if (settings.UseAwsTTS)
@@ -157,6 +160,7 @@ namespace CallManager.IVR
                 EventMessagePlayComplete?.Invoke(this);
                 GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
                 IsPlaying = false;
+                return;
             }
             else if (!string.IsNullOrEmpty(fileName))
             {
@@ -175,6 +179,10 @@ namespace CallManager.IVR
                 {
                     // Read failures are logged, not rethrown.
                     TcpConsole.WriteLine($"Play Message. Wav File Reasing Error.\r\n{exx.Message}");
+                    EventMessagePlayComplete?.Invoke(this);
+                    GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
+                    IsPlaying = false;
+                    return;
                 }
             }
             else
@@ -182,6 +190,7 @@ namespace CallManager.IVR
                 EventMessagePlayComplete?.Invoke(this);
                 GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
                 IsPlaying = false;
+                return;
             }
 
             // Each += adds a separate handler. Subscribing again without removing the old one
