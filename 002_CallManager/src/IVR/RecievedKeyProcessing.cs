@@ -98,7 +98,7 @@ namespace CallManager.IVR
                     result.Action = tillKeyAction;
                     if (node.NodeCollectedKeys.Count > tillKeyAction.MaximumNimerOfCollectedKeys)
                     {
-                        for (int i = node.NodeCollectedKeys.Count; i >= tillKeyAction.MaximumNimerOfCollectedKeys; i--)
+                        for (int i = node.NodeCollectedKeys.Count; i > tillKeyAction.MaximumNimerOfCollectedKeys; i--)
                         {
                             if (i != 0)
                                 node.NodeCollectedKeys.RemoveAt(i - 1);
