@@ -47,13 +47,14 @@ namespace CallManager.IVR
 
     public void StartTransfer()
     {
+      noAnswerWaitEvent = new AutoResetEvent(false);
       TransferIt();
       // Besides the timeout, Close and the call-ended handler end this wait by setting the event.
-      // The code after it runs either way.
+      // The code after it runs only when the wait times out.
       Thread thread = new Thread(() =>
       {
-        noAnswerWaitEvent = new AutoResetEvent(false);
-        noAnswerWaitEvent.WaitOne(node.NodeKeyWaitTime);
+        if (noAnswerWaitEvent.WaitOne(node.NodeKeyWaitTime))
+          return;
         if (node.ivr.callManager.settings.LogLevel > 2)
           TcpConsole.WriteLine("\r\n****** No Answer Thread wait expired. Canceled. Exiting. ******");
 
@@ -240,6 +241,7 @@ namespace CallManager.IVR
       EventTransferCompleted -= node.Transfer_EventTransferCompleted;
       node.ivr.callManager.sipClient.EventCallAnswer -= Uac_CallAnswered;
       node.ivr.callManager.sipClient.EventCallFailed -= Uac_CallFailed;
+      node.ivr.callManager.sipClient.EventTransferFailed -= SipUserAgent_EventTransferFailed;
       node.ivr.callManager.sipClient.EventTransferDestinationIsBusy -= SipUserAgent_EventTransferDestinationIsBusy;
       node.ivr.callManager.sipClient.EventSipCallEnded -= SipUserAgent_EventCallEnded;
       // Wakes the no-answer thread so it does not wait out its full time.
