@@ -1444,13 +1444,15 @@ namespace CallManager.Signaling
 				if (sipResponse.Header.ContentType != sdpMimeContentType)
 				{
 					EventStatusMessage.Invoke("Call was hungup as the answer response content type was not recognised: " + sipResponse.Header.ContentType + ". :(", sipResponse.Header.CallId, CallStates.Cancelled, (int)sipResponse.StatusCode, 0);
-					Hangup();
+					HangupAndRemoveConnection(sipResponse.Header.CallId);
+					CallFinished(sipResponse);
 				}
 
 				else if (sipResponse.Body.IsNullOrBlank())
 				{
 					EventStatusMessage.Invoke("Call was hungup as the answer response had an empty SDP payload. :(", sipResponse.Header.CallId, CallStates.Cancelled, (int)sipResponse.StatusCode, 0);
-					Hangup();
+					HangupAndRemoveConnection(sipResponse.Header.CallId);
+					CallFinished(sipResponse);
 				}
 
 				else
@@ -1744,11 +1746,14 @@ namespace CallManager.Signaling
 
 			cancelCallTokenSource.Cancel();
 
-			sipConnections[callID].uac.CallAnswered -= new SIPCallResponseDelegate(CallAnswered);
-			sipConnections[callID].uac.CallFailed -= new SIPCallFailedDelegate(CallFailed);
-			sipConnections[callID].uac.CallRinging -= new SIPCallResponseDelegate(CallRinging);
-			sipConnections[callID].uac.CallTrying -= new SIPCallResponseDelegate(CallTrying);
-			sipConnections[callID].uac = null;
+			if (CheckSipConnectionExists(callID) && sipConnections[callID].uac != null)
+			{
+				sipConnections[callID].uac.CallAnswered -= new SIPCallResponseDelegate(CallAnswered);
+				sipConnections[callID].uac.CallFailed -= new SIPCallFailedDelegate(CallFailed);
+				sipConnections[callID].uac.CallRinging -= new SIPCallResponseDelegate(CallRinging);
+				sipConnections[callID].uac.CallTrying -= new SIPCallResponseDelegate(CallTrying);
+				sipConnections[callID].uac = null;
+			}
 
 			m_uas = null;
 
