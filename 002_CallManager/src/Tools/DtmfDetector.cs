@@ -63,9 +63,9 @@ namespace CallManager.Tools
                 analyzer.DtmfToneStopped += On_EventCapturedDtmfTone;
                 analyzer.StartBufferReading();
             }
-            catch
+            catch (Exception ex)
             {
-
+                TcpConsole.WriteLine("Inband DTMF detector could not start at SipClient of " + accountName + " Call Manager: " + ex.Message);
             }
         }
 
@@ -75,11 +75,11 @@ namespace CallManager.Tools
         {
             if(startStop == true)
             {
-                analyzer.StartBufferReading();
+                analyzer?.StartBufferReading();
             }
             else
             {
-                analyzer.StopBufferReading();
+                analyzer?.StopBufferReading();
             }
         }
 
@@ -110,6 +110,19 @@ namespace CallManager.Tools
                 {
 
                 }
+            }
+            if(loopback != null)
+            {
+                try
+                {
+                    loopback.StopRecording();
+                    loopback.Dispose();
+                }
+                catch
+                {
+
+                }
+                loopback = null;
             }
         }
 
