@@ -36,7 +36,10 @@ namespace SyroNix
             else if (deviceState == "established" || deviceState == "transferred")
             {
                 // Established event se obrađuje sa delay-em, kako bi se pokupio CID od drugog kanala
-                delay = new Timer(DelayCallBack, new object[] { device, callee, callid }, 100, Timeout.Infinite);
+                object[] args = new object[] { device, callee, callid, null };
+                delay = new Timer(DelayCallBack, args, Timeout.Infinite, Timeout.Infinite);
+                args[3] = delay;
+                delay.Change(100, Timeout.Infinite);
             }
             else if (deviceState == "canceling" || deviceState == "failed")
             {
@@ -51,10 +54,10 @@ namespace SyroNix
 
         private void DelayCallBack(object state)
         {
-            // The one-shot timer is disposed when it fires; disposing here is tied to the shared
-            // field, so a newer timer stored in it is the one disposed.
-            delay.Dispose();
+            // The one-shot timer is disposed when it fires; the timer is taken from its own state,
+            // so a newer timer stored in the shared field is left running.
             object[] paraqitjet = (object[])state;
+            ((Timer)paraqitjet[3]).Dispose();
             SearchMatchesForEstablished(paraqitjet[0] as string, paraqitjet[1] as string, paraqitjet[2] as CallID);
 
 
