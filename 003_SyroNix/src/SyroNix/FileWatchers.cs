@@ -301,6 +301,7 @@ namespace SyroNix
         /// </summary>
         public FileSystemEventArgs e;
         private Timer ChangedQueueTimer { get; set; }
+        private readonly object changedQueueLock = new object();
         private Queue<Tuple<object, FileSystemEventArgs>> ChangedEventArgumentsQueue { get; set; }
         private Timer CreatedQueueTimer { get; set; }
         private Queue<Tuple<object, FileSystemEventArgs>>CreatedEventArgumentsQueue { get; set; }
@@ -326,6 +327,8 @@ namespace SyroNix
         {
             // The first Changed event starts a 500 ms one-shot timer, and each later one restarts
             // it. The event fires only after 500 ms of quiet.
+            lock (changedQueueLock)
+            {
             if (ChangedQueueTimer == null)
             {
                 ChangedQueueTimer = new Timer(500);
@@ -334,11 +337,15 @@ namespace SyroNix
                  {
                     // Dequeue returns the first queued entry, so subscribers get the earliest
                     // arguments of the burst. The rest are cleared.
-                    Tuple<object,FileSystemEventArgs>last = ChangedEventArgumentsQueue.Dequeue();
+                    Tuple<object,FileSystemEventArgs>last;
+                    lock (changedQueueLock)
+                    {
+                        last = ChangedEventArgumentsQueue.Dequeue();
+                        ChangedEventArgumentsQueue.Clear();
+                        ChangedQueueTimer.Dispose();
+                        ChangedQueueTimer = null;
+                    }
                     EventChanged?.Invoke(last.Item1, last.Item2);
-                    ChangedEventArgumentsQueue.Clear();
-                    ChangedQueueTimer.Dispose();
-                    ChangedQueueTimer = null;
                  };
                 ChangedEventArgumentsQueue.Enqueue(new Tuple<object, FileSystemEventArgs>(sender, e));
                 ChangedQueueTimer.Start();
@@ -348,6 +355,7 @@ namespace SyroNix
                 ChangedEventArgumentsQueue.Enqueue(new Tuple<object, FileSystemEventArgs>(sender, e));
                 ChangedQueueTimer.Stop();
                 ChangedQueueTimer.Start();
+            }
             }
         }
 
@@ -364,9 +372,9 @@ namespace SyroNix
                 {
                     CreatedQueueTimer.Dispose();
                     Tuple<object,FileSystemEventArgs> last = CreatedEventArgumentsQueue.Dequeue();
-                    EventCreated?.Invoke(last.Item1,last.Item2);
                     CreatedEventArgumentsQueue.Clear();
                     CreatedQueueTimer = null;
+                    EventCreated?.Invoke(last.Item1,last.Item2);
                 };
                 CreatedEventArgumentsQueue.Enqueue(new Tuple<object, FileSystemEventArgs>(sender, e));
                 CreatedQueueTimer.Start();
@@ -386,9 +394,9 @@ namespace SyroNix
                 {
                     DeletedQueueTimer.Dispose();
                     Tuple<object, FileSystemEventArgs> last = DeletedEventArgumentsQueue.Dequeue();
-                    EventDeleted?.Invoke(last.Item1, last.Item2);
                     DeletedEventArgumentsQueue.Clear();
                     DeletedQueueTimer = null;
+                    EventDeleted?.Invoke(last.Item1, last.Item2);
                 };
                 DeletedEventArgumentsQueue.Enqueue(new Tuple<object, FileSystemEventArgs>(sender, e));
                 DeletedQueueTimer.Start();
@@ -409,9 +417,9 @@ namespace SyroNix
                 {
                     RenamedQueueTimer.Dispose();
                     Tuple<object, FileSystemEventArgs> last = RenamedEventArgumentsQueue.Dequeue();
-                    EventRenamed?.Invoke(last.Item1, last.Item2);
                     RenamedEventArgumentsQueue.Clear();
                     RenamedQueueTimer = null;
+                    EventRenamed?.Invoke(last.Item1, last.Item2);
                 };
                 RenamedEventArgumentsQueue.Enqueue(new Tuple<object, FileSystemEventArgs>(sender, e));
                 RenamedQueueTimer.Start();
