@@ -148,6 +148,7 @@ namespace SyroNix
             else if (type is string)
             {
                 // is reconnect
+                reconnect:
                 TcpConsole.WriteLine("Trying to reconnect to PBX... ");
                 if (ConnectPbxHandler() == ConnectionResult.CSTA_CONNECTED)
                 {
@@ -171,12 +172,11 @@ namespace SyroNix
                     TcpConsole.WriteLine("Cannot reconnect to PBX at this endpoint: " + settings.SrvIP + ":" + settings.SrvPort + ". " + cResult);
                     RegistrationData.CstaReady = "NoPBX";
                     FullLog.LogEvent("PBX at " + settings.SrvIP + ":" + settings.SrvPort + " reconnection result:", cResult + " after " + (20 - attempts) + " unsuccessful attempts.");
-                    // The counter is reset before recursing so the next round gets a full 20
-                    // tries; the recursion repeats with no limit until the PBX answers, each round
+                    // The counter is reset before repeating so the next round gets a full 20
+                    // tries; the rounds repeat with no limit until the PBX answers, each round
                     // taking up to 20 sleeps.
                     attempts = 20;
-                    // Any string selects the reconnect branch; the value itself is never read.
-                    CstaConnect("125");
+                    goto reconnect;
                 }
              }
             else
