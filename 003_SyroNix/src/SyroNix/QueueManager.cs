@@ -113,6 +113,7 @@ namespace SyroNix
         public string ReportDataTableName { get; set; }
 
         private int lastCheckedManagerIdx = 0;
+        private int qTimerTickRunning = 0;
 
         public QueueManager(Core core)
         {
@@ -325,6 +326,13 @@ namespace SyroNix
         /// </summary>
         private void Q_Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // Only one tick runs at a time. A tick raised while another is still running is skipped.
+            if (System.Threading.Interlocked.CompareExchange(ref qTimerTickRunning, 1, 0) != 0)
+            {
+                return;
+            }
+            try
+            {
             DateTime dtStartOfProcessing = DateTime.Now;
             int total = 0;
 
@@ -666,6 +674,11 @@ namespace SyroNix
             // total is 0 only when no item needs further work. FinalizeQueue then stops the timers
             // and writes the reports; otherwise it only sends live progress.
             FinalizeQueue(total, false);
+            }
+            finally
+            {
+                System.Threading.Interlocked.Exchange(ref qTimerTickRunning, 0);
+            }
         }
 
         public void ItemCallEnding(QueueItem item)
