@@ -413,7 +413,7 @@ namespace SyroNix
                                         + "\r\nCall State: " + item.QueueItemCall.CallState.ToString()
                                         + "\r\nItem Repeat Timer Set: " + item.IsRepeatTimeSet.ToString());
                                 }
-                                if (item.QueueItemOptions.Tries > 0)
+                                if (item.QueueItemOptions.Tries > 0 || item.QueueItemOptions.Tries == DialMode_BusyForPauseonly)
                                 {
                                     item.QueueItemState = QueueItemStates.IS_IN_TIME;
                                 }
@@ -425,7 +425,7 @@ namespace SyroNix
                             }
                             else if (string.IsNullOrEmpty(item.QueueItemCall.AccountName) && item.QueueItemCall.CallState == CallStates.Idle)
                             {
-                                if (item.QueueItemOptions.Tries > 0)
+                                if (item.QueueItemOptions.Tries > 0 || item.QueueItemOptions.Tries == DialMode_BusyForPauseonly)
                                 {
                                     item.QueueItemState = CheckCurrentPhoneAndTries(item);
                                 }
@@ -436,7 +436,7 @@ namespace SyroNix
                             }
                             else if (!string.IsNullOrEmpty(item.QueueItemCall.AccountName) && item.QueueItemCall.CallState == CallStates.Ended)
                             {
-                                if (item.QueueItemOptions.Tries > 0)
+                                if (item.QueueItemOptions.Tries > 0 || item.QueueItemOptions.Tries == DialMode_BusyForPauseonly)
                                 {
                                     item.QueueItemState = CheckCurrentPhoneAndTries(item);
 
@@ -448,7 +448,7 @@ namespace SyroNix
                             }
                             else if (!string.IsNullOrEmpty(item.QueueItemCall.AccountName) && item.QueueItemCall.CallState == CallStates.Trying && (DateTime.Now - item.QueueItemCall.CallStartTime) > TimeSpan.FromSeconds(90.0))
                             {
-                                if (item.QueueItemOptions.Tries > 0)
+                                if (item.QueueItemOptions.Tries > 0 || item.QueueItemOptions.Tries == DialMode_BusyForPauseonly)
                                 {
                                     item.QueueItemState = CheckCurrentPhoneAndTries(item);
 
