@@ -1,6 +1,7 @@
 using GlobalTypes;
 using CSTAHandler;
 using System.Threading;
+using System.Collections.Generic;
 using CSTAHandler.SolbetorSpecificPrivateData;
 using System.Linq;
 using TcpConsole = LaNet.TCP.TcpConsole;
@@ -12,6 +13,7 @@ namespace SyroNix
     /// </summary>
     public class StartStopMonitor
     {
+        private static readonly HashSet<string> pendingDevices = new HashSet<string>();
         /// <summary>
         /// starts monitoring for specified device
         /// </summary>
@@ -20,13 +22,20 @@ namespace SyroNix
         public void StartStation(string device, PBXWorker core)
         {
             // The duplicate check runs before the thread starts and the entry is added only when
-            // the thread finishes, so two quick calls for one device can both get past it.
-            if (!CheckDeviceIsInList(device))
+            // the thread finishes, so the device is held as pending while its thread runs.
+            bool claimed;
+            lock (pendingDevices)
+            {
+                claimed = !CheckDeviceIsInList(device) && pendingDevices.Add(device);
+            }
+            if (claimed)
             {
                 // Each station starts on its own background thread, so the caller does not wait on
                 // the PBX round trips and entries reach MOList in no fixed order.
                 Thread monitorThread = new Thread(delegate ()
                 {
+                    try
+                    {
 
                     MonitorCrossRefID Mcrid = core.pbxHandler.MonitorStart(new DeviceObject(device));
 
@@ -40,8 +49,12 @@ namespace SyroNix
                     var dev = core.pbxHandler.SolbetorGetSystemDataDeviceStates(new DeviceObject(device))?.FirstOrDefault(s => s.Number == device.ToString());
 
                     // When no state entry is found, the monitor already started on the PBX is not
-                    // added to MOList, so it is not tracked.
-                    if (dev == null) return;
+                    // added to MOList, so it is stopped again.
+                    if (dev == null)
+                    {
+                        core.pbxHandler.StopMonitor(Mcrid);
+                        return;
+                    }
 
                     if (Mcrid != null)
                     {
@@ -64,6 +77,14 @@ namespace SyroNix
                     {
                         TcpConsole.TcpConsole.WriteLine("Couldn't start Station Monitor for " + device);
                         FullLog.LogEvent("\nCouldn't start Station Monitor for " + device);
+                    }
+                    }
+                    finally
+                    {
+                        lock (pendingDevices)
+                        {
+                            pendingDevices.Remove(device);
+                        }
                     }
                 });
                 // As a background thread it does not keep the process alive when the service
