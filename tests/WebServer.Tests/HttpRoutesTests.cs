@@ -32,6 +32,10 @@ namespace WebServer.Tests
                 Assert.Contains("font-family", css);
                 Assert.EndsWith(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebRoot", "CSS", "selectfc.css")), css);
                 Assert.Contains("<Settings", Http.Get(web.BaseUrl + "/Config/settings.xml"));
+
+                // A socket that has not signed in controls nothing: the page still signs in.
+                using (MonitorClient idle = new MonitorClient(web.Port))
+                    Assert.Contains("id=\"configtext\"", PostLoginKeepingController(web, idle));
             }
         }
 

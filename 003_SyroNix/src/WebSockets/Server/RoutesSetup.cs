@@ -261,12 +261,14 @@ namespace WebSockets.Server
             string content = string.Empty;
             if (Authorization.CheckLoginMD5(username, md5text, SyroNix.Core.rnd) == AuthResult.accepted)
             {
+                bool activeSessionFound = false;
                 if (WebServer.openConnections.Count > 0)
                 {
                     foreach (IService service in WebServer.openConnections)
                     {
                         if (!string.IsNullOrEmpty(((MuxWebSocketService)service)._connectionDetails.md5text))
                         {
+                            activeSessionFound = true;
                             using (FileStream fs = File.Open(SyroNix.Core.WebRoot + "\\JS\\forceban.asp", FileMode.Open))
                             using (StreamReader reader = new StreamReader(fs, Encoding.UTF8))
                             {
@@ -275,7 +277,7 @@ namespace WebSockets.Server
                         }
                     }
                 }
-                else
+                if (!activeSessionFound)
                 {
                     Helper.SetupRights(SyroNix.Core.WebRoot, username, Authorization.psw);
                     using (FileStream fs = File.Open(SyroNix.Core.WebRoot + "\\JS\\smdrmux_conf.asp", FileMode.Open))
