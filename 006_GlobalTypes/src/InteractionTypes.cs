@@ -90,7 +90,6 @@ namespace GlobalTypes
             // The names the server and the clients use for the members above: one number per message.
             LOGIN = Login,
             LOGIN_ACK = LoginAck, LOGINRESULT = LoginAck,
-            JQUEUEREPEAT_ACKNOWLEDGE_MNY = JQUEUEREPEAT_MNY,
             GET_CHANGES = NeedCurrentQueue,
             GET_CHANGES_FORCE = NeedWholeCurrentQueue,
             JQUEUELOAD_GETCHANGES = NeedCurrentQueueAck, QUEUE = NeedCurrentQueueAck,

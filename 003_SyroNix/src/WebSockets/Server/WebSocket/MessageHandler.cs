@@ -155,7 +155,7 @@ namespace WebSockets.Server.WebSocket
                     Jqueue jqueue = (Jqueue)GetJsonObject(typeof(Jqueue), data);
                     EventQueueItemChangesReceived?.Invoke(jqueue, jqueue.ITEMS, jheader, muxWebSocketService._connectionDetails.TcpClient.Client.RemoteEndPoint.ToString());
                     Jheader aheader = new Jheader();
-                    aheader.Header = jheader.Header == Jheaders.JQUEUEREPEAT_ACKNOWLEDGE_MNY ? Jheaders.JQUEUEREPEAT_ACKNOWLEDGE : Jheaders.JQUEUEREPEAT_ACKNOWLEDGE_FINAL;
+                    aheader.Header = jheader.Header == Jheaders.JQUEUEREPEAT_MNY ? Jheaders.JQUEUEREPEAT_ACKNOWLEDGE : Jheaders.JQUEUEREPEAT_ACKNOWLEDGE_FINAL;
                     result = JsonExtensions.SerializeObjectNoCache<Jheader>(aheader);
                 }
                 else if (jheader.Header == Jheaders.JQUEUEBREAK || jheader.Header == Jheaders.JQUEUENEXT)
