@@ -124,7 +124,7 @@ namespace CSTAHandler
         {
             if (incomingTLV.Tag.TagValue == 11)
                 return UniversalTypes.EncodeTLV(incomingTLV.Value, TagClass.CONTEXT_SPECIFIC, TagForm.CONSTRUCTED, implicitTag);
-            return UniversalTypes.EncodeTLV(encodedByteArray, TagClass.CONTEXT_SPECIFIC, TagForm.CONSTRUCTED, implicitTag);
+            return UniversalTypes.EncodeTLV(incomingTLV.byteArray.ToArray(), TagClass.CONTEXT_SPECIFIC, TagForm.CONSTRUCTED, implicitTag);
         }
 
         /// <summary>
