@@ -108,6 +108,12 @@ namespace CSTAHandler
             }
             // A buffer that decodes to null is dropped silently; the raw bytes are attached to the
             // message before Tick sees it.
+            if (buffer != null && size >= 0 && size < buffer.Length)
+            {
+                byte[] received = new byte[size];
+                Array.Copy(buffer, received, size);
+                buffer = received;
+            }
             Message message = new Message().Decode(buffer, this);
             
                 if (Tick != null)
@@ -139,6 +145,8 @@ namespace CSTAHandler
         {
             if (!ConnectionOpened)
                 return true;
+            AssocciationSuccess = false;
+            waitForReply.Reset();
             this.Tick += new MessageHandler(WaitForReply);
             byte[] abrtMessage = new byte[]{0x00,0x25,0x60,0x23,0x80,0x02,0x07,0x80,0xa1,0x07,
                 0x06,0x05,0x2b,0x0c,0x00,0x81,0x5a,0xbe,0x14,0x28,
