@@ -35,8 +35,8 @@ namespace CSTAHandler
         public override string GetMessageDescription()
         {
             // The cross reference is shown here as characters, not as hex.
-            return string.Format(base.GetMessageDescription() + "\n Data Collected\n" +
-                " Dcoll CrossRefID:"+dcollCrossRefID.Chars+"\n"+" Digits Collected:"+digitsData);
+            return base.GetMessageDescription() + "\n Data Collected\n" +
+                " Dcoll CrossRefID:"+dcollCrossRefID.Chars+"\n"+" Digits Collected:"+digitsData;
         }
     }
 }
