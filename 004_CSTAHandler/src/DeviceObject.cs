@@ -169,12 +169,18 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// Compares by Number only, so an object that is not a DeviceObject, or null, throws;
-        /// GetHashCode is not overridden to match.
+        /// Compares by Number only; an object that is not a DeviceObject, or null, is not equal;
+        /// GetHashCode is overridden to match.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return this.Number == (obj as DeviceObject).Number;
+            DeviceObject other = obj as DeviceObject;
+            return other != null && this.Number == other.Number;
+        }
+
+        public override int GetHashCode()
+        {
+            return Number == null ? 0 : Number.GetHashCode();
         }
 
         /// <summary>
