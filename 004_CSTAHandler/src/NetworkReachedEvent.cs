@@ -69,7 +69,7 @@ namespace CSTAHandler
         }
         public override string GetMessageDescription()
         {
-            // The connection, network interface, state and cause are dereferenced without checks,
+            // The connection, network interface and cause are dereferenced without checks,
             // so this throws if any of them is absent.
             String s = string.Format(base.GetMessageDescription() + "\n Network Reached Event:(" + argument.TLVList.Count.ToString() +
                                 ")\n      Outbound ConnectionID: CallID:" + outboundConnection.CallID.CallIDString +
@@ -81,7 +81,8 @@ namespace CSTAHandler
                 s += String.Format("\n      Called Device:" + CalledDevice.Number, new object[0]);
             if (lastRedirectionDevice != null)
                 s += String.Format("\n      Last Redirecion Device:" + lastRedirectionDevice.Number, new object[0]);
-            s += String.Format("\n      Local Connection State: " + localConnectionState.State.ToString(), new object[0]);
+            if (localConnectionState != null)
+                s += String.Format("\n      Local Connection State: " + localConnectionState.State.ToString(), new object[0]);
             s += String.Format("\n      Event Cause:" + eventCause.Cause.ToString(), new object[0]);
             return s;
         
