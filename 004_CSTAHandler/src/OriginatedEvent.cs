@@ -94,7 +94,7 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// Dereferences originatedConnection, CallingDevice, localConnectionState and eventCause
+        /// Dereferences originatedConnection, CallingDevice and eventCause
         /// without null checks, so an event that lacks any of those tags throws here.
         /// </summary>
         public override string GetMessageDescription()
@@ -109,7 +109,8 @@ namespace CSTAHandler
                 s += string.Format("\n      Called Device:" + CalledDevice.Number);
 
 
-            s += string.Format("\n      Local Connection State: " + localConnectionState.State.ToString());
+            if (localConnectionState != null)
+                s += string.Format("\n      Local Connection State: " + localConnectionState.State.ToString());
             s += string.Format("\n      Event Cause:" + eventCause.Cause.ToString());
 
             if (associatedCallingDevice != null)
