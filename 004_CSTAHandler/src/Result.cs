@@ -53,8 +53,8 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// Expects tlvList[0] to be the invoke ID and tlvList[1] to hold at least two children;
-        /// fewer children throws on indexing rather than leaving argument null.
+        /// Expects tlvList[0] to be the invoke ID and tlvList[1] to hold the opcode and an optional
+        /// result argument; without the argument, argument is left null.
         /// </summary>
         internal override void Populate(List<TLV> tlvList)
         {
@@ -64,7 +64,7 @@ namespace CSTAHandler
 
             opcode = UniversalTypes.FromByteArrayToInt(tlvList[1].TLVList[0].Value);
 
-            if (tlvList[1].TLVList[1] != null)
+            if (tlvList[1].TLVList.Count > 1 && tlvList[1].TLVList[1] != null)
                 argument = tlvList[1].TLVList[1];
 
 
