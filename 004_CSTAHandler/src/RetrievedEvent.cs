@@ -64,7 +64,7 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// No null checks, so every stored field must have been present in the event.
+        /// Only the local connection state is checked for null, so every other stored field must have been present in the event.
         /// </summary>
         public override string GetMessageDescription()
         {
@@ -73,7 +73,7 @@ namespace CSTAHandler
                 + "\n      Retrieved ConnectionID: CallID:" + retrievedConnection.CallID.CallIDString 
                 + ", Local device: "+retrievedConnection.LocalDeviceID.Number
                 + "\n      Retrieving Device: " + retrievingDevice.Number
-                + "\n      Local Connection State: " + localConnectionState.State.ToString()
+                + "\n      Local Connection State: " + (localConnectionState != null ? localConnectionState.State.ToString() : "")
                 + "\n      Event Cause:" + eventCause.Cause.ToString());
 
         }
