@@ -339,7 +339,8 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
             if (!(message is SolbetorContainerControlLinkedReply)) return;
             SolbetorContainerControlLinkedReply TEvent = message as SolbetorContainerControlLinkedReply;
             // Replies for other requests are skipped by comparing the cross-reference strings; if
-            // the result gave no cross reference this fails with a null error.
+            // the result gave no cross reference the reply is skipped.
+            if (serviceCrossRefID == null) return;
             if (TEvent.serviceCrossRefID.ServiceCrossRefString == serviceCrossRefID.ServiceCrossRefString)
             {
                 if (solbetorContainerInfoList == null)
@@ -359,9 +360,10 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
 
                 }
             }
-            // The last-segment flag is checked for every linked reply, including replies that
-            // belong to other requests.
-            if ((message as SolbetorContainerControlLinkedReply).lastSegment == true)
+            // The last-segment flag is checked only for linked replies that belong to this
+            // request.
+            if ((message as SolbetorContainerControlLinkedReply).lastSegment == true
+                && TEvent.serviceCrossRefID.ServiceCrossRefString == serviceCrossRefID.ServiceCrossRefString)
             {
                 StopCollectingLinkedReplies();
                 // This removes a new delegate instance; delegate equality matches on target and
@@ -681,9 +683,9 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
 
         internal override void getResult(Message message)
         {
-            // This does not check the type; a message that is not an EscapeServiceResult causes a
-            // null error here.
-            this.activeDevice = (message as EscapeServiceResult).activeDevice;
+            // The active device is only read when the message is an EscapeServiceResult.
+            if (message is EscapeServiceResult)
+                this.activeDevice = (message as EscapeServiceResult).activeDevice;
  	        base.getResult(message);
         }
 
