@@ -574,8 +574,9 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorSystemData
         private void GetFcoKeyList(TLV tlv)
         {
             FcoKeyInfoList = new List<SolbetorFcoKeyInfo>();
-            // There is no null check here, so a reply with no entries throws instead of giving an
-            // empty list. GetCosSetting, GetDayNightMode and GetFeatureList behave the same way.
+            // A reply with no entries gives an empty list. GetCosSetting, GetDayNightMode and
+            // GetFeatureList behave the same way.
+            if (tlv.TLVList[0].TLVList != null)
             foreach (TLV item in tlv.TLVList[0].TLVList)
             {
                 SolbetorFcoKeyInfo entry = new SolbetorFcoKeyInfo(item);
@@ -627,6 +628,7 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorSystemData
         {
             if (SolbetorCosDataList == null)
                 SolbetorCosDataList = new List<SolbetorCosData>();
+            if (tlv.TLVList[0].TLVList != null)
             foreach (TLV item in tlv.TLVList[0].TLVList)
             {
                 SolbetorCosData c = new SolbetorCosData(item);
@@ -716,6 +718,7 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorSystemData
             if (SolbetorDayNightModeList == null)
                 SolbetorDayNightModeList = new List<SolbetorDayNightMode>();
 
+            if (tlv.TLVList[0].TLVList != null)
             foreach (TLV sub in tlv.TLVList[0].TLVList)
             {
                 SolbetorDayNightMode s = new SolbetorDayNightMode(sub);
@@ -845,6 +848,7 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorSystemData
             if (SolbetorFeatureList == null)
                 SolbetorFeatureList = new List<SolbetorFeatureListEntry>();
 
+            if (tlv.TLVList[0].TLVList != null)
             foreach (TLV sub in tlv.TLVList[0].TLVList)
             {
                 SolbetorFeatureListEntry f = new SolbetorFeatureListEntry(sub);
