@@ -91,8 +91,8 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorSystemData
         {
             string str = "";
             str += "GroupNo:" + groupNo.ToString();
-            // When the reply has no tag 1, deviceID is null and this line throws.
-            str += ";DeviceID:" + deviceID.Number;
+            // When the reply has no tag 1, deviceID is null and the device number is left empty.
+            str += ";DeviceID:" + deviceID?.Number;
             str += ";Name:" + Name;
             str += ";FloatingNumber:" + FloatingNumber;
             str += ";GroupType:" + GroupType.ToString();
