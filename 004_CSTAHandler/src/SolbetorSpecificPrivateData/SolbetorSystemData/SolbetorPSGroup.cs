@@ -39,7 +39,7 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorSystemData
             displayString = displayString + "GroupNr:" + GroupNo.ToString();
             displayString = displayString + "DeviceID:" + DeviceID.Number;
             displayString = displayString + "Name:" + Name;
-            displayString += memberList.GetDisplayString ();
+            if (memberList != null) displayString += memberList.GetDisplayString ();
 
             return displayString;
          }
