@@ -97,7 +97,7 @@ namespace CSTAHandler
         public override string GetMessageDescription()
         {
             // Shows the ID as characters. StartCDRTransmissionResult shows its own ID as hex.
-            return string.Format(base.GetMessageDescription() + "\n Start Data Collection Succeeded\n Data Collection Cross Ref ID:" + dcollCrossRefID.Chars);
+            return string.Format("{0}\n Start Data Collection Succeeded\n Data Collection Cross Ref ID:{1}", base.GetMessageDescription(), dcollCrossRefID.Chars);
              
         }
     }
