@@ -76,6 +76,8 @@ namespace CSTAHandler
                     this.tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                     this.tcpClient.Connect(this.IpAddress, this.Port);
                     this.networkStream = this.tcpClient.GetStream();
+                    this.allUndevidedMessages = null;
+                    this.lengthOfUndevidedMessages = 0;
                     this.isConnected = true;
                     listenThread = new Thread(readMessages);
                     listenThread.Name = "New CSTA listen thread";
@@ -86,18 +88,21 @@ namespace CSTAHandler
                 }
                 else
                 {
-                    // IsAvailable only returns once a ping succeeds, so this branch can block here
-                    // until the host answers.
+                    // IsAvailable sends a single ping; if the host does not answer, no reconnect
+                    // is attempted.
                     if (this.IsAvailable())
                     {
                         // The old client is closed and replaced because a closed TcpClient cannot
                         // be connected again.
-                        tcpClient.Close();
+                        TcpClient oldClient = tcpClient;
                         this.tcpClient = new TcpClient();
+                        oldClient.Close();
                         this.tcpClient.SendTimeout = 1000;
                         this.tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                         this.tcpClient.Connect(this.IpAddress, this.Port);
                         this.networkStream = this.tcpClient.GetStream();
+                        this.allUndevidedMessages = null;
+                        this.lengthOfUndevidedMessages = 0;
                         this.isConnected = true;
                         listenThread = new Thread(readMessages);
                         listenThread.Name = "Reconnected CSTA listen thread";
@@ -107,7 +112,7 @@ namespace CSTAHandler
                         return (int)RetVal.RET_SUCCESS;
                     }
                     else
-                        return (int)RetVal.RET_SUCCESS;
+                        return (int)RetVal.RET_FAILED;
                 }
             }
             catch (SocketException ex)
@@ -139,15 +144,17 @@ namespace CSTAHandler
         /// </summary>
         private void readMessages()
         {
+            TcpClient client = this.tcpClient;
+            NetworkStream stream = this.networkStream;
             try
             {
-                while (this.isConnected)
+                while (this.isConnected && client == this.tcpClient)
                 {
                     Byte[] recievedMesage = new Byte[4096];
                     // Read may return part of a message or several messages, so the bytes are
                     // appended to the buffer and checked for whole messages before anything is
                     // delivered.
-                    int i = this.networkStream.Read(recievedMesage, 0, 4096);
+                    int i = stream.Read(recievedMesage, 0, 4096);
                     // Zero bytes means the peer closed the connection; throwing here sends the
                     // loop into the link-down path.
                     if (i == 0)
@@ -163,6 +170,8 @@ namespace CSTAHandler
             }
             catch (System.IO.IOException ex)
             {
+                if (this.tcpClient != null && client != this.tcpClient)
+                    return;
                 this.isConnected = false;
                 LaNet.Log.LogUtils.WriteErrLog(ex, "Read Message IO Exception:\r\n" + ex.StackTrace, true, "tcpConnectorError.txt");
                 this.Callback((int)Events.LOGICAL_LINK_DOWN, new Byte[0], 0, (int)LinkDownReasons.LINK_NORMAL);
@@ -387,18 +396,15 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// Pings repeatedly until a reply succeeds; it never returns false, and a Ping exception
-        /// propagates to Open's catch.
+        /// Sends one ping and reports whether it succeeded; a Ping exception propagates to Open's
+        /// catch.
         /// </summary>
         private bool IsAvailable()
         {
             PingReply repiley;
-            do
-            {
-                Ping pingSender = new Ping();
-                repiley = pingSender.Send(this.IpAddress);
-            } while (repiley.Status != IPStatus.Success);
-            return true;
+            Ping pingSender = new Ping();
+            repiley = pingSender.Send(this.IpAddress);
+            return repiley.Status == IPStatus.Success;
         }
 
         public CallbackDelegate Callback
