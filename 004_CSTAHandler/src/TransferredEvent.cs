@@ -67,7 +67,7 @@ namespace CSTAHandler
 
         public override string GetMessageDescription()
         {
-            // Every field except secondaryOldCall is assumed present. If any is missing, the
+            // Every field except secondaryOldCall and localConnectionState is assumed present. If any is missing, the
             // description throws a NullReferenceException.
             string displayMessage = string.Format(base.GetMessageDescription() + "\n Transfered Event:(" + argument.TLVList.Count + ")" +
                         "\n      Primary Old Call: CallID:" + primaryOldCall.CallID.CallIDString + ", Local device: " + primaryOldCall.LocalDeviceID.Number);
@@ -78,7 +78,8 @@ namespace CSTAHandler
             displayMessage += string.Format("\n      Transfered Connections List:");
             foreach(ConnectionListEntry connention in transferredConnections)
                 displayMessage += connention.Display();
-            displayMessage += string.Format("\n      Local Connection State: " + localConnectionState.State.ToString());
+            if (localConnectionState != null)
+                displayMessage += string.Format("\n      Local Connection State: " + localConnectionState.State.ToString());
             displayMessage += string.Format("\n      Event Cause:" + eventCause.Cause.ToString());
             return displayMessage;
             
