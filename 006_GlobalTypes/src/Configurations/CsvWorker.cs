@@ -530,6 +530,7 @@ namespace GlobalTypes.Configurations
                                     else
                                     {
                                         item.QueueItemOptions.ScenarioName = "default";
+                                        isHashKeyWasSet = false;
                                     }
                                     break;
                                 case "TRIES":
