@@ -59,6 +59,9 @@ namespace GlobalTypes.Configurations
             try
             {
                 int i = 0;
+                string defaultQueueName = "QUEUE_" + DateTime.Now.Day.ToString() + "-" + DateTime.Now.Month.ToString() + "-" +
+                                        DateTime.Now.Year.ToString() + " " + DateTime.Now.Hour.ToString() + "_" + DateTime.Now.Minute.ToString()
+                                        + "_" + DateTime.Now.Second.ToString();
                 foreach (DataRow dr in queueTable.Rows)
                 {
                     i++;
@@ -137,14 +140,11 @@ namespace GlobalTypes.Configurations
                     }
                     else
                     {
-                        // Rows without a queue name get a timestamped name built when the row is
-                        // read, so rows without a queue name that are read in different seconds
-                        // land in different queues.
+                        // Rows without a queue name get one timestamped name built when the import
+                        // starts, so all such rows of one import land in the same queue.
                         queueItem.Queue = new GlobalTypes.Queue.Queue.QueueData
                         {
-                            QueueName = "QUEUE_" + DateTime.Now.Day.ToString() + "-" + DateTime.Now.Month.ToString() + "-" +
-                                        DateTime.Now.Year.ToString() + " " + DateTime.Now.Hour.ToString() + "_" + DateTime.Now.Minute.ToString()
-                                        + "_" + DateTime.Now.Second.ToString()
+                            QueueName = defaultQueueName
                         };
                     }
 
@@ -427,11 +427,10 @@ namespace GlobalTypes.Configurations
 
                             queueItem.QueueItemCall.RecordRequired = isrecordrequired;
 
-                            if (isrecordrequired)
+                            if (isrecordrequired && settings != null)
                             {
-                                // Unlike the "1" branch below, this path reads
-                                // settings.RecordsPath without a null check, so a "true" cell with
-                                // null settings throws and ends the whole import.
+                                // Like the "1" branch below, the folder is only created when
+                                // settings are given.
                                 if (!System.IO.Directory.Exists(settings.RecordsPath + "\\" + queueItem.Queue.QueueName))
                                 {
                                     System.IO.Directory.CreateDirectory(settings.RecordsPath + "\\" + queueItem.Queue.QueueName);
@@ -499,10 +498,8 @@ namespace GlobalTypes.Configurations
 
                     #region Creating custom scenario
 
-                    // settings is dereferenced here without a null check whenever a wav-based
-                    // scenario is required, so a row whose scenario cell holds ".wav" needs
-                    // non-null settings.
-                    if (isWavBasedScenarioRequired && settings.IsScenarioHasToBeCreated)
+                    // A wav-based scenario is only created when settings are given and ask for it.
+                    if (isWavBasedScenarioRequired && settings != null && settings.IsScenarioHasToBeCreated)
                     {
                         var setter = new ItemWaveBasedScenarioSetter();
                         setter.SetScenario(queueItem, confirmButton, confirmButtons, confirmTime, wav_based_scenarios, server);
