@@ -298,12 +298,11 @@ namespace GlobalTypes.Configurations
                     {
                         if (!String.IsNullOrEmpty(node.MessageFile))
                         {
-                            // The file may be found by its own path, but its format is always read
-                            // from "Sounds\" plus the bare file name. For example, "C:\rec\hi.wav"
-                            // is checked as "Sounds\hi.wav".
+                            // The file may be found by its own path or under "Sounds\", and its
+                            // format is read from the path where it was found.
                             if ((File.Exists(node.MessageFile)) || (File.Exists("Sounds\\" + node.MessageFile)))
                             {
-                                if (!ivrConfig.CheckPcmFormat("Sounds\\" + Path.GetFileName(node.MessageFile)))
+                                if (!ivrConfig.CheckPcmFormat(File.Exists(node.MessageFile) ? node.MessageFile : "Sounds\\" + node.MessageFile))
                                 {
                                     fail = new WavFileFailure()
                                     {
@@ -542,8 +541,8 @@ namespace GlobalTypes.Configurations
                         foreach (IvrNodeBase node in nodes)
                         {
                             // The language match uses the same prefix rule as the per-node checks.
-                            // A voice with a null language code throws here.
-                            int cnt = settings.WinLangVoice.Values.Where(v => v.LanguageCode.StartsWith(node.language)).Count();
+                            // A voice with a null language code is skipped.
+                            int cnt = settings.WinLangVoice.Values.Where(v => v.LanguageCode != null && v.LanguageCode.StartsWith(node.language)).Count();
                             if (cnt == 0)
                             {
                                 // Here BranchName and StepName hold the numeric step and node
