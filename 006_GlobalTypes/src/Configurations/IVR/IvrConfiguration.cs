@@ -566,16 +566,16 @@ namespace GlobalTypes.Configurations.IVR
                     string wav = "Sounds\\" + Path.GetFileName(WavFileName);
                     // A ".wav" source has the same name as the output. It is renamed with a
                     // leading underscore first, so ffmpeg reads "Sounds\_x.wav" and writes
-                    // "Sounds\x.wav" instead of reading and writing the same file. The check is
-                    // case-sensitive, so ".WAV" is not renamed.
-                    if ((Path.GetExtension(WavFileName) == ".wav"))
-                    {
-                        File.Move("Sounds\\" + Path.GetFileName(WavFileName), "Sounds\\_" + Path.GetFileName(WavFileName));
-                        wav = "Sounds\\_" + Path.GetFileName(WavFileName);
-                    }
-
+                    // "Sounds\x.wav" instead of reading and writing the same file. The check
+                    // ignores case, so ".WAV" is renamed too.
                     try
                     {
+                        if (string.Equals(Path.GetExtension(WavFileName), ".wav", StringComparison.OrdinalIgnoreCase))
+                        {
+                            File.Move("Sounds\\" + Path.GetFileName(WavFileName), "Sounds\\_" + Path.GetFileName(WavFileName));
+                            wav = "Sounds\\_" + Path.GetFileName(WavFileName);
+                        }
+
                         using (Process myProcess = new Process())
                         {
                             myProcess.StartInfo.FileName = "ffmpeg.exe";
@@ -606,8 +606,8 @@ namespace GlobalTypes.Configurations.IVR
                     catch (Exception)
                     {
                         // Any exception in this block is only written to the console, and
-                        // WavFileName keeps its old value. A ".wav" source has already been moved
-                        // to its "_" name by then.
+                        // WavFileName keeps its old value. A ".wav" source may already have been
+                        // moved to its "_" name by then.
                         Console.WriteLine("ffmpeg convertion failed!");
                     }
                 }
