@@ -136,12 +136,14 @@ namespace GlobalTypes.Configurations
 
                     for (int j = 0; j < headers.Length; j++)
                     {
-                        // REQUESTID has no case here, so that column is always left empty on save
-                        // even though SetHeaders lists it.
+                        // Each header listed by SetHeaders has a case here.
                         switch (headers[j])
                         {
                             case "CALLEENAME":
                                 workbook.Worksheet(1).Cell(rowNumber, j + 1).Value = queueItem.QueueItemInfo.CalleeName;
+                                break;
+                            case "REQUESTID":
+                                workbook.Worksheet(1).Cell(rowNumber, j + 1).Value = queueItem.QueueItemInfo.RequestId.ToString();
                                 break;
                             case "ITEMPHONESSTRING":
                                 // The phone cell is set to text so that leading zeros and long
@@ -575,8 +577,9 @@ namespace GlobalTypes.Configurations
                                     else
                                     {
                                         // A blank scenario cell becomes "default".
-                                        // IsWavBasedScenario keeps the value from an earlier row.
+                                        // IsWavBasedScenario is cleared so an earlier row's value does not carry over.
                                         queueItem.QueueItemOptions.ScenarioName = "default";
+                                        IsWavBasedScenario = false;
                                     }
 
                                     break;
