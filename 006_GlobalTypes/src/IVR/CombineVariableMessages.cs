@@ -52,7 +52,7 @@ namespace GlobalTypes.IVR
                     {
                         // Convert.ToInt16 throws when the rest is not a number or does not fit in
                         // 16 bits.
-                        int varIndex = Convert.ToInt16(action.ActionVariable.Remove(0, 1));
+                        int varIndex = string.IsNullOrEmpty(action.ActionVariable) ? 0 : Convert.ToInt16(action.ActionVariable.Remove(0, 1));
 
                         if (varIndex >= 1 && varIndex <= 100)
                         {
@@ -95,9 +95,9 @@ namespace GlobalTypes.IVR
 
                         if (varIndex >= 101 && varIndex <= 200)
                         {
-                            if (ivrLocalVariables != null && ivrLocalVariables.Count > 0)
+                            if (ivrLocalVariables != null && ivrLocalVariables.Count > 0 && ivrLocalVariables.ContainsKey(action.ActionVariable))
                             {
-                                // The indexer throws KeyNotFoundException if the key is missing.
+                                // The indexer is read only when the key is present.
                                 string nodeVariableValue = ivrLocalVariables[action.ActionVariable];
                                 DynamicDataGetter ddg = new DynamicDataGetter();
                                 actionTtsMessage = ddg.AssemblySound(action, node.NodeName, nodeVariableValue, node.language, justCheck: false);
