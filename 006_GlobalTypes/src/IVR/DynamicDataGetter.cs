@@ -155,7 +155,7 @@ namespace GlobalTypes.IVR
                     {
                         if (action.UseTts)
                         {
-                            action.messTtsText = date.Date.ToString();
+                            action.messTtsText = date.ToShortTimeString();
                             assembledFileName = action.messTtsText;
                         }
                     }
