@@ -161,25 +161,22 @@ namespace GlobalTypes.IVR
                 }
 
                 // The clearing pass runs first so that a pointer equal to the old point is set to
-                // -1 and not shifted. Only pointers whose node and step are both greater move back
-                // by one in each number.
+                // -1 and not shifted. Only pointers in the same step with a greater node number
+                // move back by one node.
                 foreach (var action in NodeActions)
                 {
-                    if (action.exitPointer.OnSuccessPoint.NodeNumber > oldNodePoint.NodeNumber && action.exitPointer.OnSuccessPoint.StepNumber > oldNodePoint.StepNumber)
+                    if (action.exitPointer.OnSuccessPoint.NodeNumber > oldNodePoint.NodeNumber && action.exitPointer.OnSuccessPoint.StepNumber == oldNodePoint.StepNumber)
                     {
-                        action.exitPointer.OnSuccessPoint.StepNumber += -1;
                         action.exitPointer.OnSuccessPoint.NodeNumber += -1;
                     }
 
-                    if (action.exitPointer.OnTimerPoint.NodeNumber > oldNodePoint.NodeNumber && action.exitPointer.OnTimerPoint.StepNumber > oldNodePoint.StepNumber)
+                    if (action.exitPointer.OnTimerPoint.NodeNumber > oldNodePoint.NodeNumber && action.exitPointer.OnTimerPoint.StepNumber == oldNodePoint.StepNumber)
                     {
-                        action.exitPointer.OnTimerPoint.StepNumber += -1;
                         action.exitPointer.OnTimerPoint.NodeNumber += -1;
                     }
 
-                    if (action.exitPointer.OnErrorPoint.NodeNumber > oldNodePoint.NodeNumber && action.exitPointer.OnErrorPoint.StepNumber > oldNodePoint.StepNumber)
+                    if (action.exitPointer.OnErrorPoint.NodeNumber > oldNodePoint.NodeNumber && action.exitPointer.OnErrorPoint.StepNumber == oldNodePoint.StepNumber)
                     {
-                        action.exitPointer.OnErrorPoint.StepNumber += -1;
                         action.exitPointer.OnErrorPoint.NodeNumber += -1;
                     }
                 }
