@@ -53,6 +53,11 @@ namespace GlobalTypes.IVR
                     // letter after that. For "%1N12", the piece "1N12" gives "N12", so the letter
                     // is "N" and the value is "12".
                     var indOfLetter = GetIndexOfFirstLetter(actions.Remove(0, 1));
+                    if (indOfLetter == actions.Length - 1)
+                    {
+                        result += "Var Type not defined" + "\r\n";
+                        continue;
+                    }
 
                     letter = actions.Remove(0, 1)[indOfLetter].ToString();
                     varValue = actions.Remove(0, 1).Remove(0, indOfLetter + 1);
@@ -76,7 +81,7 @@ namespace GlobalTypes.IVR
             foreach (var chr in input)
             {
                 // char.IsLetter is never true for ':' or '-'. If no letter is found, the method
-                // returns input.Length, and indexing with that throws.
+                // returns input.Length, which the caller reports as an undefined type.
                 if (char.IsLetter(chr) && chr != ':' && chr != '-')
                     return i;
                 i++;
