@@ -216,6 +216,13 @@ namespace GlobalTypes.Queue.Item
         bool uncompatibleScenario;
 
     /// <summary>
+    /// Состояние обработки до установки признака несовместимого сценария
+    /// </summary>
+    [CsvIgnore]
+    [JsonIgnore]
+    QueueItemStates stateBeforeUncompatible;
+
+    /// <summary>
     /// Признак того, что сценарий не может выполняться
     /// </summary>
     public bool UncompatibleScenario
@@ -223,10 +230,11 @@ namespace GlobalTypes.Queue.Item
       get { return uncompatibleScenario; }
       set
       {
-        // prevState is the state at the moment of this set. After an earlier true it is already
-        // incorrectScenario and stays so when the flag is cleared. The false branch still
-        // reassigns it, which refreshes StateChangeTimestamp.
-        QueueItemStates prevState = QueueItemState;
+        // prevState is the state held before an earlier true, while the item is still in
+        // incorrectScenario; otherwise it is the state at the moment of this set. The false
+        // branch still reassigns it, which refreshes StateChangeTimestamp.
+        QueueItemStates prevState = (uncompatibleScenario && QueueItemState == QueueItemStates.incorrectScenario) ? stateBeforeUncompatible : QueueItemState;
+        stateBeforeUncompatible = prevState;
         uncompatibleScenario = value;
         if (value)
           QueueItemState = QueueItemStates.incorrectScenario;
