@@ -31,7 +31,7 @@ namespace GlobalTypes.Tests
                 File.WriteAllText("q.csv", Header + "\r\n" +
                     "Ann,0601;0602,G1,2,%1N12,9,20,40,greet,4,70,*,\r\n" +
                     "Bob,,G1,1,,,20,40,greet,3,70,,\r\n" +
-                    "\"Cid, Jr\",0603,,,,,,,nosuch,,,,\r\n", Encoding.UTF8);
+                    "\"Cid, Jr\",0603;,,,,,,,nosuch,,,,\r\n", Encoding.UTF8);
 
                 var settings = new Settings();
                 new CsvWorker(settings);
@@ -46,6 +46,7 @@ namespace GlobalTypes.Tests
                 Assert.Equal("STAR", ann.QueueItemOptions.ConfirmButton.ToUpper());
                 Assert.False(ann.UncompatibleScenario, ann.ScenarioErrorTooltip);
                 Assert.Equal("Cid, Jr", cid.QueueItemInfo.CalleeName);
+                Assert.Equal(new[] { "0603" }, cid.QueueItemInfo.ItemPhones.Select(p => p.Phone));   // no empty phone after the last ";"
                 Assert.True(cid.UncompatibleScenario);             // its scenario does not exist
                 Assert.Equal(3, cid.QueueItemOptions.Tries);       // default tries from the settings
 
@@ -87,11 +88,13 @@ namespace GlobalTypes.Tests
                 Assert.Equal(2, items[1].QueueItemInfo.ItemPhones.Count);
                 Assert.All(items, i => Assert.False(i.UncompatibleScenario, i.ScenarioErrorTooltip));
 
+                items[1].QueueItemInfo.RequestId = 77;
                 new XlsxWorker(settings).SaveQueueToXlsx(items, dir.File("out.xlsx"));
                 BlockingList<QueueItem> again = new XlsxWorker(settings).ImportQueue(dir.File("out.xlsx"), settings);
                 Assert.Equal(new[] { "Ann", "Dan" }, again.Select(i => i.QueueItemInfo.CalleeName));
                 Assert.Equal("0604;0605", again[1].QueueItemInfo.ItemPhonesString);
                 Assert.Equal(25, again[1].QueueItemOptions.RingTime);
+                Assert.Equal(77, again[1].QueueItemInfo.RequestId);
             }
         }
 

@@ -173,13 +173,13 @@ namespace GlobalTypes.Queue.Item
             {
               // The raw segment is compared with phones already stored, so "111;111" adds one
               // phone when RestoreZero is false.
-              if (ItemPhones.Where(item => !string.IsNullOrEmpty(item.Phone) && item.Phone == phonestring.Split(';')[i]).Count() == 0)
+              if (!string.IsNullOrEmpty(phonestring.Split(';')[i]) && ItemPhones.Where(item => !string.IsNullOrEmpty(item.Phone) && item.Phone == phonestring.Split(';')[i]).Count() == 0)
               {
                 ItemPhones.Add(new QueueItemPhone
                 {
                   Phone = phonestring.Split(';')[i].StartsWith("0") || AppData.RegistrationData.RestoreZero == false ? phonestring.Split(';')[i] : "0" + phonestring.Split(';')[i],
                   Attempts = 0,
-                  IsCurrent = i == 0
+                  IsCurrent = ItemPhones.Count == 0
                 });
               }
             }
