@@ -183,7 +183,10 @@ namespace GlobalTypes.TTS
                                 {
                                     WaveFileWriter.CreateWaveFile(saveFile.FileName, rr);
                                 }
-                                catch (Exception) { }
+                                catch (Exception ex)
+                                {
+                                    Console.WriteLine("Writting " + saveFile.FileName + " wav file error.\r\n" + ex.Message);
+                                }
                             }
                         }
                     }
