@@ -321,6 +321,8 @@ namespace GlobalTypes.XLSX_Reports
         {
             Thread thread = new Thread(() =>
             {
+                try
+                {
                 using (XLWorkbook wb = new XLWorkbook())
                 {
                     DateTime startTime = DateTime.Now;
@@ -340,13 +342,15 @@ namespace GlobalTypes.XLSX_Reports
                         Directory.CreateDirectory(reportPath);
                     // The dated folder comes from the helper.
                     reportFullPath = Path.Combine(Helpers.Helpers.SetDatedDirectiories(reportPath), $"{reportFileName}.xlsx");
-                    // An exception from SaveAs is not caught on this thread, and the completion
+                    // An exception from SaveAs is logged on this thread, and the completion
                     // event is then not raised.
                     wb.SaveAs(reportFullPath);
                     TcpConsole.WriteLine($"File recorded in {((DateTime.Now - startTime).TotalMilliseconds).ToString()} ms.");
 
                     EventReportRecordCompleted?.Invoke();
                 }
+                }
+                catch (Exception ex) { TcpConsole.WriteLine($"Report write error!\n{ex.Message}"); }
             }) { IsBackground = false };
             thread.Start();
 
