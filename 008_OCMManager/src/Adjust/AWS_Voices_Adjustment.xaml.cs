@@ -185,9 +185,10 @@ namespace OCM_Manager.Adjust
         {
             if (awsSelected)
             {
-                // SelectedItem is null after the list is cleared or emptied, and the Id lookup on
-                // the next line then throws.
+                // SelectedItem is null after the list is cleared or emptied, so the handler returns
+                // before the Id lookup.
                 selectedAwsVoice = (Voice)((ListBox)sender).SelectedItem;
+                if (selectedAwsVoice == null) return;
                 // Setting the slider before the label and text means the stored rate is what Apply
                 // writes back unless changed.
                 sldrRate.Value = Convert.ToDouble(managerUI.settings.AwsLangVoice[selectedAwsVoice.Id].Rate);
@@ -197,6 +198,7 @@ namespace OCM_Manager.Adjust
             else
             {
                 selectedWinVoice = (InstalledVoice)((ListBox)sender).SelectedItem;
+                if (selectedWinVoice == null) return;
                 sldrRate.Value = Convert.ToDouble(managerUI.settings.WinLangVoice[selectedWinVoice.VoiceInfo.Id].Rate);
                 lblSelectedVoiceValue.Content = ((InstalledVoice)((ListBox)sender).SelectedItem).VoiceInfo.Description;
                 PlaceTestText(null, selectedWinVoice);
