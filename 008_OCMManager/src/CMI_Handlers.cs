@@ -25,8 +25,9 @@ namespace OCM_Manager
         }
         public void cmiDeleteItem_Click(object sender, RoutedEventArgs e)
         {
-            // The ID is read before the prompt and is not used afterwards; the cast throws if
+            // The ID is read before the prompt and is not used afterwards; the handler returns if
             // nothing is selected.
+            if (queueTestUI.lvCalls.SelectedItem == null) return;
             Guid delItemGuid = ((QueueItem)queueTestUI.lvCalls.SelectedItem).ItemID;
 
             if (MessageBox.Show(App.Current.FindResource("ConfirmDelete").ToString(), App.Current.FindResource("Delete").ToString().ToUpper(), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
