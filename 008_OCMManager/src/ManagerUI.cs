@@ -428,11 +428,17 @@ namespace OCM_Manager
                 return;
             } else {
                 settings.SrvIP = tbxServIP.Text;
-                settings.SrvPort = int.Parse(tbxServPort.Text);
+                int srvPort;
+                if (int.TryParse(tbxServPort.Text, out srvPort)) {
+                    settings.SrvPort = srvPort;
+                }
                 if (cmbxMyIP.SelectedItem != null) {
                     settings.MyIP = cmbxMyIP.SelectedItem.ToString();
                 }
-                settings.Port = int.Parse(tbxWSPort.Text);
+                int wsPort;
+                if (int.TryParse(tbxWSPort.Text, out wsPort)) {
+                    settings.Port = wsPort;
+                }
                 settings.IsCarmonaUsed = (bool)rbtCarmona.IsChecked;
                 settings.Akey = tbxAkey.Text;
                 settings.Skey = tbxSkey.Text;
