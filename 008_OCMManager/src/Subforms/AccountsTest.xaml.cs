@@ -169,9 +169,9 @@ namespace OCM_Manager.Subforms
                         CallManager.CallManager cm = null;
                         // Each account gets its own call manager unless it is both multichannel
                         // and options-allowed. Such accounts reuse the first manager already
-                        // created for that kind, which must exist earlier in the loop; if none
-                        // exists, FirstOrDefault returns null and the handler subscription throws.
-                        if (!sipAccount.IsMultichannel || !sipAccount.IsOptionsAllowed)
+                        // created for that kind; the first such account creates that manager.
+                        if (!sipAccount.IsMultichannel || !sipAccount.IsOptionsAllowed
+                            || !core.ActiveCallManagers.Any(cmsa => cmsa.sipAccount.IsOptionsAllowed == true && cmsa.sipAccount.IsMultichannel == true))
                         {
                             cm = new CallManager.CallManager(managerUI.settings, sipAccount, null);
                             cm.EventCallStateChanged += new CallStatetHandler(CallStateChanged);
