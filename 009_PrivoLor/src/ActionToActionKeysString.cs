@@ -46,8 +46,7 @@ namespace PrivoLor
 
         object IValueConverter.ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Symbols become enum names first, so "*" and "#" can parse as PhoneKey members.
-            string keys = value.ToString().Replace("*", "Star").Replace("#", "Hash");
+            string keys = value.ToString();
             // Text without commas is split per character: "123" becomes "1,2,3", while a lone Star
             // or Hash stays whole.
             if (!keys.Contains(",") && keys != "Hash" && keys != "Star")
@@ -59,6 +58,8 @@ namespace PrivoLor
                 }
                 keys = nKeys.TrimEnd(',');
             }
+            // Symbols become enum names, so "*" and "#" can parse as PhoneKey members.
+            keys = keys.Replace("*", "Star").Replace("#", "Hash");
             List<PhoneKey> actionKeys = new List<PhoneKey>();
             foreach (var key in keys.Split(','))
             {
