@@ -68,7 +68,7 @@ namespace PrivoLor
             }
             if (itemToEdit != null)
             {
-                itemCopy = itemToEdit;
+                itemCopy = new QueueItem();
                 itemToEdit.CopyToInstance(itemCopy, false);
             }
             else
