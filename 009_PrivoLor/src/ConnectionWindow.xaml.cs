@@ -388,8 +388,10 @@ namespace PrivoLor
                     connectionArgs.SelectedLogin = selectedLogin;
                     connectionArgs.ServerIP = serverIP;
                     connectionArgs.ServerPort = serverPort;
-                    // Both handlers are static events and are added again on every attempt. They
-                    // are removed only in the login-result and connection-error handlers.
+                    // Both handlers are static events. They are removed before being added on
+                    // each attempt, in the login-result and connection-error handlers, and on close.
+                    MessageHandler.EventLoginResultReceived -= MessageHandler_EventLoginResultReceived;
+                    WS_Client.EventConnectionError -= WS_Client_EventConnectionError;
                     MessageHandler.EventLoginResultReceived += MessageHandler_EventLoginResultReceived;
                     WS_Client.EventConnectionError += WS_Client_EventConnectionError;
                     wsThread =
@@ -432,6 +434,8 @@ namespace PrivoLor
 
         private void Connection_Closing(object sender, CancelEventArgs e)
         {
+            MessageHandler.EventLoginResultReceived -= MessageHandler_EventLoginResultReceived;
+            WS_Client.EventConnectionError -= WS_Client_EventConnectionError;
             progressTimer?.Dispose();
         }
 
@@ -443,6 +447,7 @@ namespace PrivoLor
         private void MessageHandler_EventLoginResultReceived(Jlogin loginResult)
         {
             MessageHandler.EventLoginResultReceived -= MessageHandler_EventLoginResultReceived;
+            WS_Client.EventConnectionError -= WS_Client_EventConnectionError;
             if (loginResult.RESULT.ADICTIONARY.ContainsKey("approved"))
             {
                 WS_Client.OnEventConnectionChanged(ConnectionStates.opened, loginResult);
