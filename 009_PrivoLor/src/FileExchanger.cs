@@ -130,7 +130,7 @@ namespace PrivoLor
         /// <summary>
         /// Sends every local .scn file the server does not list (names compared case-insensitively)
         /// plus every .scn file in Modified, then runs the sound check and finally deletes the
-        /// Modified .scn files.
+        /// Modified .scn files the server acknowledged.
         /// </summary>
         public void CheckScenarioFilesToSend()
         {
@@ -172,6 +172,7 @@ namespace PrivoLor
                 }
             }
             #endregion
+            List<string> deliveredScenarios = new List<string>();
             if (toSendScenarios.Count > 0)
             {
                 // Without change rights the operator is warned and the method returns before the
@@ -205,23 +206,25 @@ namespace PrivoLor
                         waitAckEvent = new System.Threading.AutoResetEvent(false);
                         MessageHandler.EventFileReceivedAcknowledge += FileReceivedByServer;
                         monitorUI.wsClient.ws?.Send(JfileI.SerializeObjectNoCache());
-                        waitAckEvent.WaitOne(10000);
+                        if (waitAckEvent.WaitOne(10000))
+                            deliveredScenarios.Add(fName);
                         MessageHandler.EventFileReceivedAcknowledge -= FileReceivedByServer;
                     }
                 }   
             }
-            // Modified files are deleted only after both scenario and sound sends have finished or
-            // timed out.
+            // Acknowledged modified files are deleted only after both scenario and sound sends have
+            // finished or timed out.
             CheckSoundFilesToSend();
             foreach (string fName in modifArr)
             {
-                File.Delete(fName);
+                if (deliveredScenarios.Contains(Path.GetFileName(fName)))
+                    File.Delete(fName);
             }
         }
 
         /// <summary>
         /// Sends sound files the server lacks or holds with an older write time, plus audio files
-        /// from Modified, then deletes those Modified files; without change rights it does nothing.
+        /// from Modified, then deletes those the server acknowledged; without change rights it does nothing.
         /// </summary>
         public void CheckSoundFilesToSend()
         {
@@ -275,6 +278,7 @@ namespace PrivoLor
             }
             #endregion
 
+            List<string> deliveredSounds = new List<string>();
             if (toSendSounds.Count > 0)
             {
                 foreach (string fName in toSendSounds)
@@ -292,14 +296,16 @@ namespace PrivoLor
                         waitAckEvent = new System.Threading.AutoResetEvent(false);
                         MessageHandler.EventFileReceivedAcknowledge += FileReceivedByServer;
                         monitorUI.wsClient.ws?.Send(JfileI.SerializeObjectNoCache());
-                        waitAckEvent.WaitOne(10000);
+                        if (waitAckEvent.WaitOne(10000))
+                            deliveredSounds.Add(fName);
                         MessageHandler.EventFileReceivedAcknowledge -= FileReceivedByServer;
                     }
                 }
             }
             foreach (string fName in modifArr)
             {
-                File.Delete(fName);
+                if (deliveredSounds.Contains(Path.GetFileName(fName)))
+                    File.Delete(fName);
             }
         }
 
