@@ -40,12 +40,11 @@ namespace PrivoLor.Helpers
                 }
                 string wavFile = "";
                 
-                // Assumes at least one step with at least one node and a non-null MessageFile,
-                // otherwise this throws. The "Sounds\" prefix is removed, so "Sounds\hello.wav"
-                // becomes "hello.wav". This also runs for TTS scenarios, so those can be queued a
-                // second time with a sound file.
-                wavFile = ivrConfiguration.steps[0].Nodes[0].MessageFile.Replace("Sounds\\", "");
-                if (!String.IsNullOrEmpty(scenarioName) && !String.IsNullOrEmpty(wavFile))
+                // Assumes at least one step with at least one node, otherwise this throws; a null
+                // MessageFile gives no sound file. The "Sounds\" prefix is removed, so "Sounds\hello.wav"
+                // becomes "hello.wav". TTS scenarios are not queued here with a sound file.
+                wavFile = ivrConfiguration.steps[0].Nodes[0].MessageFile?.Replace("Sounds\\", "");
+                if (!ivrConfiguration.UseTTS && !String.IsNullOrEmpty(scenarioName) && !String.IsNullOrEmpty(wavFile))
                 {
                     monitorUI.fileExchanger.DelayedCheckStart(scenarioName + ".scn", wavFile);
                 }
