@@ -1046,7 +1046,9 @@ namespace PrivoLor {
                 onDemandUpdateTimer.Stop();
                 onDemandUpdateTimer.Dispose();
                 onDemandUpdateTimer = null;
-                imgTimedUpdate.Visibility = Visibility.Collapsed;
+                this.Dispatcher.Invoke(() => {
+                    imgTimedUpdate.Visibility = Visibility.Collapsed;
+                });
             }
         }
 
