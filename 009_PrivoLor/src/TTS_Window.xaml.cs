@@ -126,6 +126,7 @@ namespace PrivoLor
                         this.lbxSelectedVoices.Items.Add(item);
                     }
                     // Тон не предусмотрен
+                    this.sldrRate.IsEnabled = true;
                     this.sldrPitch.IsEnabled = false;
                 }                                
             }
