@@ -17,8 +17,10 @@ namespace PrivoLor
 
             if (value is string && !string.IsNullOrEmpty(value.ToString()))
             {
-                // Enum.Parse throws on a string that names no enum member.
-                ivrAction = (IvrActions)Enum.Parse(typeof(IvrActions), value.ToString());
+                // A string that names no enum member leaves the action as None.
+                IvrActions parsedAction;
+                if (Enum.TryParse(value.ToString(), out parsedAction))
+                    ivrAction = parsedAction;
             }
 
             if (value is IvrActions)
