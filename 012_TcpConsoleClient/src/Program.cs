@@ -102,8 +102,15 @@ namespace TcpConsoleClient
             // A value that is not numeric leaves the console encodings unchanged.
             if (Int32.TryParse(useCp, out cps))
             {
-                Console.OutputEncoding = System.Text.Encoding.GetEncoding(cps);
-                Console.InputEncoding = System.Text.Encoding.GetEncoding(cps);
+                try
+                {
+                    Console.OutputEncoding = System.Text.Encoding.GetEncoding(cps);
+                    Console.InputEncoding = System.Text.Encoding.GetEncoding(cps);
+                }
+                catch (Exception)
+                {
+                    Console.WriteLine("Unsupported code page: " + cps);
+                }
             }
             Console.WriteLine("Check cyrillic: Проверка - кирилица.");
 
@@ -135,6 +142,7 @@ namespace TcpConsoleClient
 
             //write down available network intrfaces
             int chooseNIC = -1;
+            Dictionary<int, IPAddress> nicAddresses = new Dictionary<int, IPAddress>();
 
             // Only non-loopback interfaces are listed. Their IPv4 addresses are appended to
             // myIpadrList in the order they are printed.
@@ -153,6 +161,8 @@ namespace TcpConsoleClient
                         {
                             Console.WriteLine(ip.Address.ToString());
                             myIpadrList.Add(ip.Address);
+                            if (!nicAddresses.ContainsKey(n))
+                                nicAddresses.Add(n, ip.Address);
                         }
                     }
                 }
@@ -166,13 +176,13 @@ namespace TcpConsoleClient
                 startRow = Console.CursorTop;
                 try
                 {
-                    // The number entered is used as an index into myIpadrList. Non-numeric or
-                    // out-of-range input throws, is caught, and the prompt repeats.
+                    // The number entered is the printed NIC number and selects that card's first
+                    // IPv4 address. Non-numeric or unknown input throws, is caught, and the prompt repeats.
                     chooseNIC = Convert.ToInt16(choise);
-                    myIpAddress = myIpadrList[chooseNIC].ToString();
+                    myIpAddress = nicAddresses[chooseNIC].ToString();
                     // Broadcasts are sent from this address on udpPort, which ties discovery to
                     // the chosen card.
-                    localUDP_Endpoint = new IPEndPoint(myIpadrList[chooseNIC], udpPort);
+                    localUDP_Endpoint = new IPEndPoint(nicAddresses[chooseNIC], udpPort);
                 }
                 catch
                 {
@@ -290,7 +300,11 @@ namespace TcpConsoleClient
 
                     if (connectParams.Length == 3)
                     {
-                        Connect(connectParams[1], Convert.ToInt32(connectParams[2]), null);
+                        int port;
+                        if (Int32.TryParse(connectParams[2], out port))
+                            Connect(connectParams[1], port, null);
+                        else
+                            Console.WriteLine("Invalid port!!!");
                     }
                     if (connectParams.Length == 4)
                     {
@@ -319,6 +333,7 @@ namespace TcpConsoleClient
                         Connect(connectParams[1], Convert.ToInt32(connectParams[2])
                             , null);
                     }
+                    continue;
                 }
 
                 // "exit" tells the server "remoteClosed" and closes the sockets without the UDP
@@ -327,10 +342,14 @@ namespace TcpConsoleClient
                 {
                     currentCmd = "remoteClosed";
                     Send(currentCmd);
-                    sendStream.Close();
-                    sender.Close();
-                    receiverStream.Close();
-                    receiver.Stop();
+                    if (sendStream != null)
+                        sendStream.Close();
+                    if (sender != null)
+                        sender.Close();
+                    if (receiverStream != null)
+                        receiverStream.Close();
+                    if (receiver != null)
+                        receiver.Stop();
                     return;
                 }
 
@@ -340,10 +359,14 @@ namespace TcpConsoleClient
                 {
                     currentCmd = "console";
                     Send(currentCmd);
-                    sendStream.Close();
-                    sender.Close();
-                    receiverStream.Close();
-                    receiver.Stop();
+                    if (sendStream != null)
+                        sendStream.Close();
+                    if (sender != null)
+                        sender.Close();
+                    if (receiverStream != null)
+                        receiverStream.Close();
+                    if (receiver != null)
+                        receiver.Stop();
                     return;
                 }
 

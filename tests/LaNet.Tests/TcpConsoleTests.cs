@@ -24,11 +24,12 @@ namespace LaNet.Tests
         [Fact]
         public void RealClientFindsServerSendsCommandAndGetsReply()
         {
-            IPAddress nic = NetworkInterface.GetAllNetworkInterfaces()
-                .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                .SelectMany(n => n.GetIPProperties().UnicastAddresses)
+            NetworkInterface[] cards = NetworkInterface.GetAllNetworkInterfaces();
+            int nicNumber = Array.FindIndex(cards, n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback
+                && n.GetIPProperties().UnicastAddresses.Any(a => a.Address.AddressFamily == AddressFamily.InterNetwork));
+            IPAddress nic = nicNumber < 0 ? null : cards[nicNumber].GetIPProperties().UnicastAddresses
                 .Select(a => a.Address)
-                .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+                .First(a => a.AddressFamily == AddressFamily.InterNetwork);
             Assert.True(nic != null, "the client lists only non-loopback IPv4 addresses; this host has none");
 
             TcpConsole tc = new TcpConsole("LaNetTest", false, 30000, FreePortPair(), 500);
@@ -41,8 +42,8 @@ namespace LaNet.Tests
                 client.WaitFor("Select color");
                 client.Send("");
                 client.WaitFor("Select NIC to start");
-                // The answer is an index into the IPv4 addresses as listed.
-                client.Send("0");
+                // The answer is the NIC number printed next to the card.
+                client.Send(nicNumber.ToString());
                 // The client shows the first server that answers (others on this host may answer
                 // first); ours has opened its port on the discovery either way.
                 client.WaitFor("Available server: ");
