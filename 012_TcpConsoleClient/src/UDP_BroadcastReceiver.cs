@@ -28,6 +28,7 @@ namespace TcpConsoleClient
 			{
 				using (udpBroadcastReceiver = new UdpClient(new IPEndPoint(IPAddress.Parse(ip), udpPort)))
 				{
+					UDP_BroadcastReceivedEvent -= StartTcpConsoleClient.UdpReceiver_UDP_BroadcastReceivedEvent;
 					UDP_BroadcastReceivedEvent += StartTcpConsoleClient.UdpReceiver_UDP_BroadcastReceivedEvent;
 
 					active = true;
