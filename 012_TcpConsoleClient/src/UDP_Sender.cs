@@ -19,6 +19,7 @@ namespace TcpConsoleClient
 		public UDP_Sender(SocketOptionName socketOptoionBroadcast, IPEndPoint localUDP_Endpoint)
 		{
 			sender = new UdpClient();
+			sender.Client.SetSocketOption(SocketOptionLevel.Socket, socketOptoionBroadcast, true);
 			sender.Client.Bind(localUDP_Endpoint);
 		}
 
