@@ -76,7 +76,7 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// Connection, alertingDevice, localConnectionState and eventCause are dereferenced
+        /// Connection, alertingDevice and eventCause are dereferenced
         /// unconditionally, so a report missing any of them throws here; the remaining devices are
         /// printed only when present.
         /// </summary>
@@ -89,7 +89,7 @@ namespace CSTAHandler
                 desc += string.Format("\n      Called Device:" + CalledDevice.Number);
             if (lastRedirectionDevice != null)
                 desc += string.Format("\n      Last Redirecion Device:" + lastRedirectionDevice.Number);
-            desc += string.Format("\n      Local Connection State: " + localConnectionState.State);
+            desc += string.Format("\n      Local Connection State: " + localConnectionState?.State);
             desc += string.Format("\n      Event Cause:" + eventCause.Cause);
             if (associatedCallingDevice != null)
                 desc += string.Format("\n      Associated Calling Device:" + associatedCallingDevice.Number);
@@ -153,12 +153,13 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// Every field is dereferenced without a null check, so all four must have been decoded.
+        /// Every field but the local connection state is dereferenced without a null check, so the
+        /// other three must have been decoded.
         /// </summary>
         public override string GetMessageDescription()
         {
             return string.Format(base.GetMessageDescription() + "\n Connection Cleared Event:(" + argument.TLVList.Count + ")\n      Dropped ConnectionID: CallID:" + droppedConnection.CallID.CallIDString + ", Local device: " + droppedConnection.LocalDeviceID.Number
-                + "\n      Releasing device: " + releasingDevice.Number + "\n      Local Connection State: " + localConnectionState.State + "\n      Event Cause:" + eventCause.Cause);
+                + "\n      Releasing device: " + releasingDevice.Number + "\n      Local Connection State: " + localConnectionState?.State + "\n      Event Cause:" + eventCause.Cause);
         }
         /// <summary>
         /// Shallow copy; the returned object shares its connection and device instances with this

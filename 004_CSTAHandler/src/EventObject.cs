@@ -5,8 +5,8 @@ namespace CSTAHandler
 {
     /// <summary>
     /// Decodes a conferenced event report; fields left unset stay null, and GetMessageDescription
-    /// expects primaryOldCall, conferencingDevice, addedParty, connectionList, localConnectionState
-    /// and eventCause to have been filled.
+    /// expects primaryOldCall, conferencingDevice, addedParty, connectionList and eventCause to
+    /// have been filled.
     /// </summary>
     public class ConferencedEvent : CSTAEventReportArgument
     {
@@ -78,7 +78,7 @@ namespace CSTAHandler
             desc += string.Format("\n      Connection List:");
             foreach (ConnectionListEntry e in connectionList)
                 desc += e.Display();
-            desc += string.Format("\n      Local Connection State: " + localConnectionState.State);
+            desc += string.Format("\n      Local Connection State: " + localConnectionState?.State);
             desc += string.Format("\n      Event Cause:" + eventCause.Cause);
             return desc;
         }

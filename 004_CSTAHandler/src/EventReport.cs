@@ -436,7 +436,7 @@ namespace CSTAHandler
 
         public override string GetMessageDescription()
         {
-            // This assumes the connection, failing device, state and cause were all present, and
+            // This assumes the connection, failing device and cause were all present, and
             // throws if any of them is null.
             String s = String.Format(base.GetMessageDescription() + "\n Failed Event:(" + argument.TLVList.Count.ToString() +
                                 ")\n      Failed ConnectionID: CallID:" + failedConnection.CallID.CallIDString +
@@ -448,7 +448,7 @@ namespace CSTAHandler
                 s += String.Format("\n      Called Device:" + CalledDevice.Number, new object[0]);
             if (lastRedirectionDevice != null)
                 s += String.Format("\n      Last Redirecion Device:" + lastRedirectionDevice.Number, new object[0]);
-            s += String.Format("\n      Local Connection State: " + localConnectionState.State.ToString(), new object[0]);
+            s += String.Format("\n      Local Connection State: " + localConnectionState?.State.ToString(), new object[0]);
             s += String.Format("\n      Event Cause:" + eventCause.Cause.ToString(), new object[0]);
             if (associatedCallingDevice != null)
                 s += String.Format("\n      Associated Calling Device:" + associatedCallingDevice.Number, new object[0]);
@@ -520,12 +520,13 @@ namespace CSTAHandler
         }
         public override string GetMessageDescription()
         {
-            // Every field is dereferenced, so a held event missing any of them makes this throw.
+            // Every field but the local connection state is dereferenced, so a held event missing
+            // any of the others makes this throw.
             return String.Format(base.GetMessageDescription() + "\n Held Event:(" + argument.TLVList.Count.ToString() +
                                 ")\n      Held ConnectionID: CallID:" + heldConnection.CallID.CallIDString +
                                 ", Local device: " + heldConnection.LocalDeviceID.Number +
                                 "\n      Holding device: " + holdingDevice.Number +
-                                "\n      Local Connection State: " + localConnectionState.State.ToString() +
+                                "\n      Local Connection State: " + localConnectionState?.State.ToString() +
                                 "\n      Event Cause:" + eventCause.Cause.ToString(), new object[0]);
         }
     }

@@ -108,7 +108,7 @@ namespace CSTAHandler
        }
 
        /// <summary>
-       /// queuedConnection, queue, callingDevice, localConnectionState and eventCause are used
+       /// queuedConnection, queue, callingDevice and eventCause are used
        /// without null checks; callsInFront reads 0 when tag 1 was constructed or absent.
        /// </summary>
        public override string GetMessageDescription()
@@ -127,7 +127,7 @@ namespace CSTAHandler
            if (lastRedirectionDevice != null)
                s += string.Format("\n     Last Redirecion Device:" + lastRedirectionDevice.Number);
 
-           s += string.Format("\n     Local Connection State: " + localConnectionState.State.ToString());
+           s += string.Format("\n     Local Connection State: " + localConnectionState?.State.ToString());
            s += string.Format("\n     Event Cause:" + eventCause.Cause.ToString());
 
            if (associatedCallingDevice != null)

@@ -697,7 +697,7 @@ namespace CSTAHandler
             
             if (lastRedirectionDevice != null)
                 description += String.Format("\n      Last Redirecion Device:" + lastRedirectionDevice.Number);
-            description += String.Format("\n      Local Connection State: " + localConnectionState.State.ToString());
+            description += String.Format("\n      Local Connection State: " + localConnectionState?.State.ToString());
             description += String.Format("\n      Event Cause:" + eventCause.Cause.ToString());
 
             if (associatedCallingDevice != null)
@@ -800,7 +800,7 @@ namespace CSTAHandler
 
             if (lastRedirectionDevice != null)
                 description += String.Format("\n      Last Redirecion Device:" + lastRedirectionDevice.Number);
-            description += String.Format("\n      Local Connection State: " + localConnectionState.State.ToString());
+            description += String.Format("\n      Local Connection State: " + localConnectionState?.State.ToString());
             description += String.Format("\n      Event Cause:" + eventCause.Cause.ToString());
             
             

@@ -61,7 +61,7 @@ namespace CSTAHandler
         }
 
         /// <summary>
-        /// Throws if any of the connection, initiating device, state or cause tags were absent.
+        /// Throws if any of the connection, initiating device or cause tags were absent.
         /// </summary>
         public override string GetMessageDescription()
         {
@@ -70,7 +70,7 @@ namespace CSTAHandler
                 + "\n      ConnectionID: CallID:" + this.ConnectionID.CallID.CallIDString
                 + ", Local device: " + this.ConnectionID.LocalDeviceID.Number
                 + "\n      Initiating device: " + initiatingDevice.Number
-                + "\n      Local Connection State: " + localConnectionState.State.ToString()
+                + "\n      Local Connection State: " + localConnectionState?.State.ToString()
                 + "\n     Event Cause:" + eventCause.Cause.ToString());
 
         }
