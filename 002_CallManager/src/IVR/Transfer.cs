@@ -202,6 +202,8 @@ namespace CallManager.IVR
 
     private void Uac_CallAnswered(int responseCode, string callID)
     {
+      if (callID != TransferredConnectionID)
+        return;
       // Unsubscribing first keeps a repeated answer event from running this twice.
       node.ivr.callManager.sipClient.EventCallAnswer -= Uac_CallAnswered;
 
