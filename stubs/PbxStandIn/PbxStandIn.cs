@@ -28,7 +28,7 @@ namespace PbxStandIn
 {
     public class PbxStandIn
     {
-        // Operation error codes, numbered as in 004_CSTAHandler/src/OperationError.cs.
+        // Operation error codes, numbered as in CSTAHandler/src/OperationError.cs.
         private const int InvalidCallingDeviceID = 5, InvalidCalledDeviceID = 6, InvalidDeviceID = 12,
             InvalidConnectionID = 13, InvalidParameterValue = 31, InvalidMonitorCrossRefID = 60, InvalidMonitorObject = 62;
         // ROSE reject: invoke problem [1], unrecognizedOperation 1, mistypedArgument 2.

@@ -1,5 +1,5 @@
 // Stand-in for the Extended WPF Toolkit (Xceed, not available as a package): a text box holding a nullable Value, bound two-way by
-// default, with a Minimum; Up/Down keys step the value. Only the members 008_OCMManager's XAML and code use.
+// default, with a Minimum; Up/Down keys step the value. Only the members OCM_Manager's XAML and code use.
 using System;
 using System.Globalization;
 using System.Windows;

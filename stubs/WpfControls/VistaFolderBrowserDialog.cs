@@ -1,5 +1,5 @@
 // Stand-in for Ookii.Dialogs.Wpf (not available as a package): VistaFolderBrowserDialog over the Windows Forms folder dialog, with
-// the members 008_OCMManager's code uses.
+// the members OCM_Manager's code uses.
 using System;
 using System.Windows;
 using System.Windows.Interop;

@@ -177,7 +177,7 @@ namespace LaNet.Tests
         }
 
         /// <summary>
-        /// 012_TcpConsoleClient under mono, in its own working folder, with stdin/stdout redirected.
+        /// TcpConsoleClient under mono, in its own working folder, with stdin/stdout redirected.
         /// </summary>
         private sealed class ClientProcess : IDisposable
         {
