@@ -110,13 +110,21 @@ namespace CallManager.IVR
                 if (position >= read)
                 {
                     y = 0;
-                    EventMessagePlayComplete?.Invoke(this);
-                    GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
-                    IsPlaying = false;
+                    Complete();
                 }
             }
         }
         #endregion
+
+        /// <summary>
+        /// Reports the message played and stops taking timer ticks.
+        /// </summary>
+        private void Complete()
+        {
+            EventMessagePlayComplete?.Invoke(this);
+            GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
+            IsPlaying = false;
+        }
 
         /// <summary>
         /// With TTS enabled, ttsText is synthesized and fileName is only recorded. Without TTS,
@@ -157,9 +165,7 @@ namespace CallManager.IVR
             }
             else if (useTTS && string.IsNullOrEmpty(ttsText))
             {
-                EventMessagePlayComplete?.Invoke(this);
-                GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
-                IsPlaying = false;
+                Complete();
                 return;
             }
             else if (!string.IsNullOrEmpty(fileName))
@@ -179,17 +185,13 @@ namespace CallManager.IVR
                 {
                     // Read failures are logged, not rethrown.
                     TcpConsole.WriteLine($"Play Message. Wav File Reasing Error.\r\n{exx.Message}");
-                    EventMessagePlayComplete?.Invoke(this);
-                    GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
-                    IsPlaying = false;
+                    Complete();
                     return;
                 }
             }
             else
             {
-                EventMessagePlayComplete?.Invoke(this);
-                GlobalEvents.EventPacketTimerTick -= PacketTimer_Elapsed;
-                IsPlaying = false;
+                Complete();
                 return;
             }
 
