@@ -51,5 +51,17 @@ namespace GlobalTypes.Tests
                 Assert.Equal(RegisterStates.UNDEFINED, a.RegisterState);   // run-time state is not saved
             }
         }
+
+        [Fact]
+        public void Base64ObjectIsReadOnlyWhenItIsOfAnExchangedType()
+        {
+            object decoded = null;
+            BinaryObjectSerialization.Deserialization(BinaryObjectSerialization.Serialization(System.Globalization.CultureInfo.GetCultureInfo("ru-RU").DateTimeFormat), ref decoded);
+            Assert.Equal("dd.MM.yyyy", ((System.Globalization.DateTimeFormatInfo)decoded).ShortDatePattern);
+
+            decoded = null;
+            BinaryObjectSerialization.Deserialization(BinaryObjectSerialization.Serialization(new System.Collections.Hashtable { { "key", "value" } }), ref decoded);
+            Assert.Null(decoded);
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace GlobalTypes.Configurations
         public static void Deserialization(string serializedAsString64, ref object deserializedObject)
         {
 
-            IFormatter formatter = new BinaryFormatter();
+            IFormatter formatter = new BinaryFormatter { Binder = new ExchangedTypesBinder() };
             try
             {
                 byte[] serBytes = System.Convert.FromBase64String(serializedAsString64);
@@ -46,6 +46,24 @@ namespace GlobalTypes.Configurations
                 System.Console.WriteLine(e.Message + e.Data);
             }
 
+        }
+
+        /// <summary>
+        /// Lets through only the types that are exchanged in base64: the call synchro data and a
+        /// date and time format (with its calendar). Any other type is refused.
+        /// </summary>
+        private class ExchangedTypesBinder : SerializationBinder
+        {
+            public override System.Type BindToType(string assemblyName, string typeName)
+            {
+                bool mscorlib = assemblyName.StartsWith("mscorlib,");
+                if (typeName == typeof(LaNet.Integration.SynchroData).FullName && assemblyName.StartsWith("LaNet,")
+                    || mscorlib && (typeName == "System.Guid" || typeName.StartsWith("System.Globalization.")))
+                {
+                    return null;
+                }
+                throw new SerializationException("Type not allowed: " + typeName);
+            }
         }
     }
 
