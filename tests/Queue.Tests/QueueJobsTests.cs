@@ -252,6 +252,21 @@ namespace Queue.Tests
         }
 
         [Fact]
+        public void EveryItemStartedOnAnEmptyQueueIsEnqueued()
+        {
+            using (QueueRig rig = new QueueRig(0))
+            {
+                string scenario = TestScenario.Tone();
+                rig.Command("QUEUE OPEN", rig.File("sent.csv", Header + "Ann,2071,0,10,1," + scenario + ",1\nBob,2072,0,10,1," + scenario + ",1\n"));
+                QueueItem[] sent = rig.Core.QueueItems.ToArray();
+                rig.Core.QueueItems.Clear();
+
+                MonitorRequest(rig, Jheaders.JQUEUE_START, sent);
+                Assert.Contains("Selected Item Enqueued. Nr 1 Info: Bob", rig.Text);
+            }
+        }
+
+        [Fact]
         public void PausedItemIsResumedAndAnAddedItemIsDialled()
         {
             using (Sipp sipp = new Sipp("uas_queue.xml", calls: 4))

@@ -114,8 +114,7 @@ namespace SyroNix
                 }
                 else
                 {
-                    // With no local items, received items are enqueued directly, but the break
-                    // below stops after the first one, so at most one is started.
+                    // With no local items, received items are enqueued directly, each of them.
                     foreach (var recItem in receivedItems)
                     {
                         recItem.QueueItemState = QueueItemStates.Ready;
@@ -127,7 +126,6 @@ namespace SyroNix
                                             " Phones: " + recItem.QueueItemInfo.ItemPhonesString +
                                             " Scenario: " + recItem.QueueItemOptions.ScenarioName);
                         n++;
-                        break;
                     }
                 }
             }
