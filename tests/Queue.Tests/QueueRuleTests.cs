@@ -185,7 +185,8 @@ namespace Queue.Tests
                 string hold = rig.Command("CALL HOLD", "1");
                 Assert.Contains("Nr: 0 - " + active.accountName, hold);
                 Assert.DoesNotContain("idle", hold);
-                string ivr = rig.Command("IVR CALLS", "cm1-200");
+                // An entry without a dash, and the empty one after the prompt's trailing comma, are skipped.
+                string ivr = rig.Command("IVR CALLS", "cm1-200,cm0,");
                 Assert.Contains("Incorrect Number!", ivr);
                 Assert.DoesNotContain("Starting IVR Call", ivr);
             }

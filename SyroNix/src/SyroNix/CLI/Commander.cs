@@ -759,7 +759,7 @@ namespace SyroNix.CLI
                         {
                             string cpt = splittedString[i];
                             int cm1 = -1;
-                            if (int.TryParse(cpt.Split('-')[0].Remove(0, 2), out cm1))
+                            if (cpt.IndexOf('-') > 1 && int.TryParse(cpt.Split('-')[0].Remove(0, 2), out cm1))
                             {
                                 if (cm1 >= 0 && cm1 < core.ActiveCallManagers.Count)
                                 {
