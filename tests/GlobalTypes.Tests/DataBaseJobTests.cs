@@ -41,9 +41,11 @@ namespace GlobalTypes.Tests
                 foreach (var item in CsvWorker.ImportQueue("q.csv", settings))
                     Assert.Equal("OK", DataBaseJob.ProcessItemInput(item));
 
+                pg.Execute("INSERT INTO ocm_input (\"Callee\", \"State\") VALUES ('held', 2)");  // not new: not read, not taken
                 DataTable fresh = DataBaseJob.GetNewItems("ocm_input");
                 Assert.Equal(2, fresh.Rows.Count);
                 Assert.Equal(0L, pg.Scalar("SELECT count(*) FROM ocm_input WHERE \"State\" = 1"));   // taken
+                Assert.Equal(1L, pg.Scalar("SELECT count(*) FROM ocm_input WHERE \"State\" = 2"));
                 Assert.Empty(DataBaseJob.GetNewItems("ocm_input").Rows.Cast<DataRow>());
 
                 var items = new DataTableWorker().ImportQueue(fresh, settings);

@@ -202,10 +202,10 @@ namespace GlobalTypes.DB {
                         return dt;
                     }
 
-                    // This UPDATE has no WHERE clause, so it sets State to 0 on every row of the
-                    // table, not only on the rows just read.
-                    string SQL = "UPDATE " + ocmInputTable + " SET State = 0";
+                    // Only the rows just read are set to 0; a row added since stays new.
+                    string SQL = "UPDATE " + ocmInputTable + " SET State = 0 WHERE ID = @id";
                     using (SqlCommand command = new SqlCommand(SQL, connection)) {
+                        command.Parameters.AddWithValue("@id", 0);
                         // Fill opened and closed the connection on its own. The UPDATE needs an
                         // explicit Open, which throws on failure rather than returning.
                         connection.Open();
@@ -217,7 +217,7 @@ namespace GlobalTypes.DB {
                             return null;
                         }
 
-                        try { command.ExecuteNonQuery(); } catch (Exception ex) { TcpConsole.WriteLine("\r\nDB Update error.\r\n" + ex.Message); logger?.Error("DB Update error" + ex); }
+                        try { foreach (DataRow dr in dt.Rows) { command.Parameters["@id"].Value = dr["ID"]; command.ExecuteNonQuery(); } } catch (Exception ex) { TcpConsole.WriteLine("\r\nDB Update error.\r\n" + ex.Message); logger?.Error("DB Update error" + ex); }
                     }
 
                     dt.AcceptChanges();
@@ -252,8 +252,9 @@ namespace GlobalTypes.DB {
                         return dt;
                     }
 
-                    string SQL = "UPDATE " + ocmInputTable + " SET \"State\" = 0";
+                    string SQL = "UPDATE " + ocmInputTable + " SET \"State\" = 0 WHERE ID = @id";
                     using (NpgsqlCommand command = new NpgsqlCommand(SQL, connection)) {
+                        command.Parameters.AddWithValue("@id", 0);
                         connection.Open();
 
                         if (connection.State != ConnectionState.Open) {
@@ -263,7 +264,7 @@ namespace GlobalTypes.DB {
 
                         // Unlike the SQL Server branch, this update is not wrapped in try, so a
                         // failure propagates to the caller and the table is not returned.
-                        command.ExecuteNonQuery();
+                        foreach (DataRow dr in dt.Rows) { command.Parameters["@id"].Value = dr["ID"]; command.ExecuteNonQuery(); }
                     }
 
                     dt.AcceptChanges();
@@ -754,8 +755,9 @@ namespace GlobalTypes.DB {
 
                 string sql = "SELECT MAX(ID) FROM " + tableName;
                 using (SqlCommand command = new SqlCommand(sql, connection)) {
-                    // MAX(ID) is taken over the whole table.
-                    nextID = Convert.ToInt64(command.ExecuteScalar());
+                    // MAX(ID) is taken over the whole table; an empty table has none and gives 0.
+                    object maxID = command.ExecuteScalar();
+                    nextID = maxID == DBNull.Value ? 0 : Convert.ToInt64(maxID);
 
                 }
             }
