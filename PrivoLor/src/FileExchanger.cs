@@ -112,6 +112,7 @@ namespace PrivoLor
                     // Int32.MaxValue bytes (about 2 GB).
                     JfileI.FILELENGTH = Convert.ToInt32(fInfo.Length);
                     JfileI.FULLORIGINFILENAME = fInfo.FullName;
+                    MessageHandler.OfferedFiles.Add(fInfo.FullName);
                     JfileI.INSTRUCTION = Jinstructions.DELIVERSOUND;
 
                     // A fresh event is made per file, and the handler is attached before Send so
@@ -201,6 +202,7 @@ namespace PrivoLor
                         JfileI.FILENAME = fName;
                         JfileI.FILELENGTH = Convert.ToInt32(fInfo.Length);
                         JfileI.FULLORIGINFILENAME = fInfo.FullName;
+                        MessageHandler.OfferedFiles.Add(fInfo.FullName);
                         JfileI.INSTRUCTION = Jinstructions.DELIVERSCENARIO;
 
                         waitAckEvent = new System.Threading.AutoResetEvent(false);
@@ -291,6 +293,7 @@ namespace PrivoLor
                         JfileI.FILENAME = fName;
                         JfileI.FILELENGTH = Convert.ToInt32(fInfo.Length);
                         JfileI.FULLORIGINFILENAME = fInfo.FullName;
+                        MessageHandler.OfferedFiles.Add(fInfo.FullName);
                         JfileI.INSTRUCTION = Jinstructions.DELIVERSOUND;
 
                         waitAckEvent = new System.Threading.AutoResetEvent(false);
@@ -323,6 +326,7 @@ namespace PrivoLor
                     JfileI.FILENAME = scnFile;
                     JfileI.FILELENGTH = Convert.ToInt32(fInfo.Length);
                     JfileI.FULLORIGINFILENAME = fInfo.FullName;
+                    MessageHandler.OfferedFiles.Add(fInfo.FullName);
                     JfileI.INSTRUCTION= Jinstructions.DELIVERSCENARIO;
 
                     waitAckEvent = new System.Threading.AutoResetEvent(false);
@@ -342,6 +346,7 @@ namespace PrivoLor
                     JfileI.FILENAME = wavFile;
                     JfileI.FILELENGTH = Convert.ToInt32(fInfo.Length);
                     JfileI.FULLORIGINFILENAME = fInfo.FullName;
+                    MessageHandler.OfferedFiles.Add(fInfo.FullName);
                     JfileI.INSTRUCTION = Jinstructions.DELIVERSOUND;
 
                     waitAckEvent = new System.Threading.AutoResetEvent(false);

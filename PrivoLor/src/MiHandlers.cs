@@ -258,6 +258,7 @@ namespace PrivoLor
                 INSTRUCTION = Jinstructions.QueueCsvFile,
                 ARGUMENTS = new List<string>() { fileInfo.Name }
             };
+            MessageHandler.OfferedFiles.Add(fileInfo.FullName);
             AutoResetEvent cached = new AutoResetEvent(false);
             WebSockets.MessageProcessor.FileReceivedAcknowledgeHandler onCached = (jfileIntent) => { if (jfileIntent.ID == intent.ID) cached.Set(); };
             MessageHandler.EventFileReceivedAcknowledge += onCached;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using GlobalTypes.Interaction;
 using GlobalTypes.Queue.Item;
+using PrivoLor.WebSockets.MessageProcessor;
 using Shared;
 using Xunit;
 
@@ -124,10 +125,17 @@ namespace Monitor.Tests
                     string local = Path.Combine(clientFolder, "Scenarios", "montest-uploaded.scn");
                     File.WriteAllText(local, "<IvrConfiguration>uploaded</IvrConfiguration>");
                     JfileIntent intent = new JfileIntent { Header = Jheaders.FILEINTENT, CLIENTID = "m", FILENAME = "montest-uploaded.scn", FILELENGTH = (int)new FileInfo(local).Length, FULLORIGINFILENAME = local, INSTRUCTION = Jinstructions.DELIVERSCENARIO };
+                    MessageHandler.OfferedFiles.Add(local);
                     monitor.Send(intent);
                     Assert.True(Wait.Until(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains("uploaded"), 10000));
                     // FileExchanger sends its next file when the server confirms this one (else after 10 s).
                     monitor.Cached.Next(c => c.ID == intent.ID);
+
+                    // A file the client has not offered is not sent when the server asks for it.
+                    string secret = Path.Combine(clientFolder, "Scenarios", "montest-secret.scn");
+                    File.WriteAllText(secret, "<IvrConfiguration>secret</IvrConfiguration>");
+                    monitor.Send(new JfileIntent { Header = Jheaders.FILEINTENT, CLIENTID = "m", FILENAME = "montest-secret.scn", FILELENGTH = (int)new FileInfo(secret).Length, FULLORIGINFILENAME = secret, INSTRUCTION = Jinstructions.DELIVERSCENARIO });
+                    Assert.False(Wait.Until(() => File.Exists(Path.Combine(Path.GetDirectoryName(uploaded), "montest-secret.scn")), 2500));
                 }
             }
             finally
@@ -135,6 +143,7 @@ namespace Monitor.Tests
                 Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 File.Delete(offered);
                 File.Delete(uploaded);
+                File.Delete(Path.Combine(Path.GetDirectoryName(uploaded), "montest-secret.scn"));
                 Directory.Delete(clientFolder, true);
             }
         }

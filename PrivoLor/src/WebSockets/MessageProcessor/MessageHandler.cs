@@ -46,6 +46,12 @@ namespace PrivoLor.WebSockets.MessageProcessor
 
         private JfileIntent jfileIntent;
 
+        /// <summary>
+        /// The files this client has offered the server (their full names); only these are sent
+        /// when the server asks for a file.
+        /// </summary>
+        public static readonly HashSet<string> OfferedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
         public MessageHandler(WebSocket ws, ConnectionArgs connectionArgs)
         {
             this.ws = ws;
@@ -212,9 +218,11 @@ namespace PrivoLor.WebSockets.MessageProcessor
             if (jheader.Header == Jheaders.FILE_TRANSFER_REQUESTED)
             {
                 JfileIntent jfileIntent = (JfileIntent)GetJsonObject(typeof(JfileIntent), data);
-                FileInfo fileInfo = new FileInfo(jfileIntent.FULLORIGINFILENAME);
-                
-                ws?.Send(fileInfo);
+                if (OfferedFiles.Contains(jfileIntent.FULLORIGINFILENAME))
+                {
+                    FileInfo fileInfo = new FileInfo(jfileIntent.FULLORIGINFILENAME);
+                    ws?.Send(fileInfo);
+                }
                 
             };
 
