@@ -12,7 +12,7 @@ namespace SyroNix
 {
     public class DebugUtility
     {
-
+        private static readonly object fileLock = new object();
 
         public DebugUtility(QueueItem item)
         {
@@ -91,8 +91,9 @@ namespace SyroNix
                         // written.
                         break;
                     }
-                    // Writers from different threads can open the same hourly file at the same
-                    // time, so an open can fail with an IOException.
+                    // Writers from different threads share the hourly file, so they write one at a
+                    // time.
+                    lock (fileLock)
                     using (StreamWriter sw = new StreamWriter(fileName, true, Encoding.UTF8))
                     {
                         sw.WriteLine(tempStr.ToString());
