@@ -69,6 +69,7 @@ namespace OCM_Manager
             ItemWindow itemwin = new ItemWindow(qItem);
             // Modal, so the menu cannot start another add until this window closes.
             itemwin.ShowDialog();
+            queueTestUI.xCore.QueueItems.Add(qItem);
         }
         public void cmiPauseItem_Click(object sender, RoutedEventArgs e)
         {
