@@ -534,12 +534,11 @@ namespace CSTAHandler.SolbetorSpecificPrivateData.SolbetorServices
                             else solbetorUM_GroupList.AddRange(solbetorGetSystemDataResp.SolbetorUM_GroupList);
                             break;
                         case SolbetorGetSystemDataRspType.umGMembers:
-                            // For this type only the first segment's member object is stored.
-                            // Later segments do not change it.
                             if (solbetorUM_GrpMembers == null)
                             {
                                 solbetorUM_GrpMembers = solbetorGetSystemDataResp.solbetorUmGroupMembers;
                             }
+                            else solbetorUM_GrpMembers.MemberList.AddRange(solbetorGetSystemDataResp.solbetorUmGroupMembers.MemberList);
                             break;
                     }
                 }
