@@ -53,7 +53,7 @@ namespace ruxxCombiner
             numberWavFilesDictionary.Add("восемьдесят", "80");
             // The key is the exact spelling ProccesNumber emits for 90, so the two must change
             // together or 90 will not be found.
-            numberWavFilesDictionary.Add("девяноста", "90");
+            numberWavFilesDictionary.Add("девяносто", "90");
             numberWavFilesDictionary.Add("сто", "100");
             numberWavFilesDictionary.Add("двести", "200");
             numberWavFilesDictionary.Add("триста", "300");

@@ -440,7 +440,7 @@ namespace ruxxCombiner
                 // applies because value is at least 20 here.
                 if (fPart == 4 || fPart == 1 || fPart == 9)
                 {
-                    if (fPart == 9) num += "девяноста ";
+                    if (fPart == 9) num += "девяносто ";
                     else num += "сорок ";
                 }
                 else

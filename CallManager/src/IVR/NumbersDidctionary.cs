@@ -49,7 +49,7 @@ namespace CallManager.IVR
                 NumbersToWavFilesDictionary.Add("шестьдесят", "60");
                 NumbersToWavFilesDictionary.Add("семьдесят", "70");
                 NumbersToWavFilesDictionary.Add("восемьдесят", "80");
-                NumbersToWavFilesDictionary.Add("девяноста", "90");
+                NumbersToWavFilesDictionary.Add("девяносто", "90");
 
                 NumbersToWavFilesDictionary.Add("сто", "100");
                 NumbersToWavFilesDictionary.Add("двести", "200");
