@@ -2,7 +2,9 @@ using GlobalTypes.Configurations;
 using GlobalTypes.Interaction;
 using GlobalTypes.Queue.Item;
 using LaNet.ExtendedTypes;
+using LaNet.Utilits;
 using Microsoft.Win32;
+using PrivoLor.Data;
 using PrivoLor.Helpers;
 using PrivoLor.WebSockets.MessageProcessor;
 using System;
@@ -92,6 +94,9 @@ namespace PrivoLor
                 {
                     using (WebClient webClient = new WebClient())
                     {
+                        // Signed in as on the web socket: the login and the MD5 of the password.
+                        ConnectionArgs args = monitorUI.wsClient.connectionArgs;
+                        webClient.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(args.SelectedLogin + ":" + EnrMD5.Result(args.Password)));
                         answer = webClient.DownloadString(url);
                     }
                 }

@@ -74,10 +74,23 @@ namespace WebServer.Tests
             {
                 try
                 {
-                    SyroNix.Core.loggedInUserName = "Administrator";
+                    // Not signed in: refused.
+                    Http.Cookie = null;
+                    Assert.Throws<System.Net.WebException>(() => Http.Get(web.BaseUrl + "/restartservice"));
+                    Assert.Equal(0, SyroNix.Initialization.ExitCode);
+
+                    // Signed in on the page, the user has the restart right.
+                    Http.WebLogin(web, "admin", "admin");
                     Assert.Equal("Service restarted.", Http.Get(web.BaseUrl + "/restartservice"));
                     Assert.Equal(1, SyroNix.Initialization.ExitCode);
                     Assert.Equal("Administrator", SyroNix.Initialization.Restarter);
+
+                    // The Monitor's request: its login and the MD5 of its password.
+                    SyroNix.Initialization.ExitCode = 0;
+                    Http.Cookie = null;
+                    string basic = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("admin:" + LaNet.Utilits.EnrMD5.Result("admin")));
+                    Assert.Equal("Service restarted.", Http.Get(web.BaseUrl + "/restartservice", basic));
+                    Assert.Equal(1, SyroNix.Initialization.ExitCode);
                 }
                 finally
                 {

@@ -151,10 +151,17 @@ namespace WebServer.Tests
 
     internal static class Http
     {
-        public static string Get(string url)
+        /// <summary>
+        /// The session cookie of the last accepted login, sent with each GET as the browser does.
+        /// </summary>
+        public static string Cookie;
+
+        public static string Get(string url, string authorization = null)
         {
             using (WebClient client = new WebClient())
             {
+                if (Cookie != null) client.Headers[HttpRequestHeader.Cookie] = Cookie;
+                if (authorization != null) client.Headers[HttpRequestHeader.Authorization] = authorization;
                 return client.DownloadString(url);
             }
         }
@@ -164,7 +171,9 @@ namespace WebServer.Tests
             using (WebClient client = new WebClient())
             {
                 client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                return client.UploadString(url, "POST", body);
+                string answer = client.UploadString(url, "POST", body);
+                if (client.ResponseHeaders["Set-Cookie"] != null) Cookie = client.ResponseHeaders["Set-Cookie"].Split(';')[0];
+                return answer;
             }
         }
 

@@ -25,9 +25,11 @@ namespace PrivoLor.WebSockets
 
         public WebSocket ws;
         private MessageHandler messageHandler;
+        public readonly ConnectionArgs connectionArgs;
 
         public WS_Client(ConnectionArgs connectionArgs)
         {
+            this.connectionArgs = connectionArgs;
             ws = new WebSocket("ws://" + connectionArgs.ServerIP + ":" + connectionArgs.ServerPort + "/setuplongtimeconnection");
             messageHandler = new MessageHandler(ws, connectionArgs);
             ws.EmitOnPing = true;

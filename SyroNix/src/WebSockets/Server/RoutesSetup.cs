@@ -5,11 +5,16 @@ using System.Text;
 using SimHttpServer;
 using SimHttpServer.Models;
 using SimHttpServer.RouteHandlers;
+using GlobalTypes.Configurations.Users;
 
 namespace WebSockets.Server
 {
     class RoutesSetup
     {       
+        // The page's session: the cookie value handed out at its accepted login, and that login.
+        private static string session;
+        private static string sessionLogin;
+
         public static List<Route> Setup()
         {
             var routes = new List<Route>
@@ -259,8 +264,11 @@ namespace WebSockets.Server
             string md5text = parameters["pswencm"];
             SyroNix.Core.currentBrowser = parameters["browser"];
             string content = string.Empty;
-            if (Authorization.CheckLoginMD5(username, md5text, SyroNix.Core.rnd) == AuthResult.accepted)
+            bool accepted = Authorization.CheckLoginMD5(username, md5text, SyroNix.Core.rnd) == AuthResult.accepted;
+            if (accepted)
             {
+                session = Guid.NewGuid().ToString("N");
+                sessionLogin = username;
                 bool activeSessionFound = false;
                 if (WebServer.openConnections.Count > 0)
                 {
@@ -298,8 +306,26 @@ namespace WebSockets.Server
                 ReasonPhrase = "OK",
                 StatusCode = "200"
             };
+            if (accepted) response.Headers.Add("Set-Cookie", "session=" + session + "; Path=/; HttpOnly");
 
             return response;
+        }
+
+        /// <summary>
+        /// The login of the request's sender: the page's by the session cookie of its accepted
+        /// login, another client's by its Basic credentials (the login and the MD5 of the password,
+        /// as its web socket login sends them). Null when the sender has not signed in.
+        /// </summary>
+        private static string SignedInLogin(HttpRequest request)
+        {
+            string value;
+            if (session != null && request.Headers.TryGetValue("Cookie", out value) && value.Contains("session=" + session)) return sessionLogin;
+            if (request.Headers.TryGetValue("Authorization", out value) && value.StartsWith("Basic "))
+            {
+                string[] credentials = Encoding.UTF8.GetString(Convert.FromBase64String(value.Substring(6))).Split(new[] { ':' }, 2);
+                if (credentials.Length == 2 && Authorization.CheckLogin(credentials[0], credentials[1]) == AuthResult.accepted) return credentials[0];
+            }
+            return null;
         }
 
         private static HttpResponse UpgradeToWS(HttpRequest request)
@@ -316,6 +342,7 @@ namespace WebSockets.Server
 
         private static HttpResponse ForceBan(HttpRequest request)
         {
+            if (SignedInLogin(request) == null) return HomeIndex(request);
             On_EventForceBan();
 
             if (File.Exists(SyroNix.Core.WebRoot + "Config\\rights.xml"))
@@ -328,6 +355,11 @@ namespace WebSockets.Server
 
         private static HttpResponse RestartConfirmed(HttpRequest request)
         {
+            User user = OCM_Users.GetUserByLogin(SignedInLogin(request));
+            if (user == null || user.UserRights == null || !user.UserRights.IsServiceRestartEnabled)
+            {
+                return new HttpResponse() { ContentAsUTF8 = "AUTHORIZATION ERROR!", ReasonPhrase = "Forbidden", StatusCode = "403" };
+            }
             On_EventRestarServiceRequest();
 
             HttpResponse response = new HttpResponse()
@@ -342,6 +374,7 @@ namespace WebSockets.Server
 
         private static HttpResponse SignOut(HttpRequest request)
         {
+            session = null;
             if (File.Exists(SyroNix.Core.WebRoot + "Config\\rights.xml"))
             {
                 File.Delete(SyroNix.Core.WebRoot + "Config\\rights.xml");
