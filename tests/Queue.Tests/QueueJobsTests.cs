@@ -316,7 +316,8 @@ namespace Queue.Tests
                     "Cy,4085,0,20,1," + scenario + ",2\n"));
                 QueueItem ann = rig.Core.QueueItems[0], cy = rig.Core.QueueItems[1];
                 MonitorRequest(rig, Jheaders.JQUEUE_ITEM_START, ann, cy);
-                Assert.True(Wait.Until(() => ann.QueueItemState == QueueItemStates.Successful, 15000), rig.Text);
+                // Her call manager is free once the end of her call is handled.
+                Assert.True(Wait.Until(() => ann.QueueItemState == QueueItemStates.Successful && rig.Core.ActiveCallManagers.Any(cm => cm.IsFree), 15000), rig.Text);
 
                 // A finished item.
                 MonitorRequest(rig, Jheaders.JQUEUE_ITEM_RESET, ann);
