@@ -219,6 +219,8 @@ namespace CallManagerTests
                     Assert.Equal("Normal call clearing", Helpers.GetCauseText(item.QueueItemCall.Q850cause, "en"));
                     Assert.NotEqual(CallResults.Successful, item.QueueItemCall.CallResult);
                     Assert.True(sipp.Completed(5000));
+                    // The callee's hold before the hang-up was answered with the call's SDP.
+                    Assert.Contains(sipp.Received, m => m.Contains("SIP/2.0 200") && m.Contains("CSeq: 1 INVITE") && m.Contains("m=audio"));
                 }
                 finally
                 {

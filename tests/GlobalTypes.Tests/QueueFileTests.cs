@@ -95,6 +95,15 @@ namespace GlobalTypes.Tests
                 Assert.Equal("0604;0605", again[1].QueueItemInfo.ItemPhonesString);
                 Assert.Equal(25, again[1].QueueItemOptions.RingTime);
                 Assert.Equal(77, again[1].QueueItemInfo.RequestId);
+
+                // A priority that is no number fails the whole import, and the result says why.
+                using (var wb = new XLWorkbook(dir.File("q.xlsx")))
+                {
+                    wb.Worksheet(1).Cell(3, 4).SetValue("high");
+                    wb.SaveAs(dir.File("bad.xlsx"));
+                }
+                Assert.Null(CsvWorker.ImportQueue(dir.File("bad.xlsx"), settings));
+                Assert.False(string.IsNullOrEmpty(CsvWorker.result));
             }
         }
 

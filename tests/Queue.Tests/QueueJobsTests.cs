@@ -39,6 +39,8 @@ namespace Queue.Tests
                 rig.Core.queueManager.EventQueueMessage += info => { lock (messages) messages.Add(info); };
                 rig.Core.queueManager.EventQueueManagerReportCompleted += (path, isDataBase) => report = path;
 
+                // A file that cannot be read is refused, and the next one opens.
+                Assert.Contains("Error with CSV file parsing", rig.Command("QUEUE OPEN", rig.File("broken.xlsx", "no workbook")));
                 rig.Command("QUEUE OPEN", file);
                 // The row with no phone is not taken.
                 Assert.Equal(new[] { "Ann", "Bob", "Dan" }, rig.Core.QueueItems.Select(i => i.QueueItemInfo.CalleeName));
@@ -491,6 +493,8 @@ namespace Queue.Tests
                         "CALLEENAME,ITEMPHONESSTRING,GROUP,PRIORITY,VARIABLESSTRING,PREFIX,RINGTIME,REPEATPAUSETIME,SCENARIONAME,TRIES,MINLISTENEDPERCENT,CONFIRMBUTTON,QUEUEITEMSTARTSTR\n" +
                         "Ann,0601;0602,G1,1,,,5,1," + scenario + ",4,80,,\nBob,0603,G1,2,,,5,1," + scenario + ",2,80,,\n"));
                     Assert.Equal(2L, db.Scalar("SELECT count(*) FROM ocm_input WHERE \"State\" = 1"));
+                    Assert.Contains("Error with CSV file parsing", rig.Command("UPLOAD DB INPUT", "missing.xlsx"));
+
 
                     string fields = rig.Command("GET DB TABLE FIELDS", "ocm_input");
                     Assert.Contains("Phones", fields);

@@ -1161,8 +1161,7 @@ namespace CallManager.Signaling
 		#region SIPTransport Handler
 		/// <summary>
 		/// Handles requests that arrive outside a user agent. BYE, CANCEL, OPTIONS and NOTIFY are
-		/// answered here, and unknown methods get 405. An INVITE that carries a To tag falls
-		/// through without a response.
+		/// answered here, and unknown methods get 405.
 		/// </summary>
 		private void SIPTransportRequestReceived(SIPEndPoint localSIPEndPoint, SIPEndPoint remoteEndPoint, SIPRequest sipRequest)
 		{
@@ -1232,6 +1231,21 @@ namespace CallManager.Signaling
 					m_sipTransport.SendResponse(just603Response);
 					return;
 				}
+
+				// An INVITE within a tracked call (hold, session refresh) is answered with the
+				// call's current SDP; one within no known call gets 481.
+				UASInviteTransaction reInviteTransaction = m_sipTransport.CreateUASTransaction(sipRequest, remoteEndPoint, localSIPEndPoint);
+				SIPResponse reInviteResponse = SIPTransport.GetResponse(sipRequest, SIPResponseStatusCodesEnum.CallLegTransactionDoesNotExist, null);
+
+				if (sipConnections.ContainsKey(sipRequest.Header.CallId) && sipConnections[sipRequest.Header.CallId].uac?.SIPDialogue != null)
+				{
+					reInviteResponse = SIPTransport.GetResponse(sipRequest, SIPResponseStatusCodesEnum.Ok, null);
+					reInviteResponse.Header.ContentType = sdpMimeContentType;
+					reInviteResponse.Body = sipConnections[sipRequest.Header.CallId].uac.SIPDialogue.SDP;
+				}
+
+				reInviteTransaction.SendFinalResponse(reInviteResponse);
+				return;
 			}
 
 			else if (sipRequest.Method == SIPMethodsEnum.CANCEL)

@@ -244,8 +244,7 @@ namespace GlobalTypes.Configurations
                     int rowsCount = 0;
                     int columnsCount = 0;
                     // LastRowUsed returns null on an empty sheet. The NullReferenceException that
-                    // follows is caught below and turns into an empty list plus a message in
-                    // result.
+                    // follows is caught below and turns into null plus a message in result.
                     rowsCount = workbook.Worksheet(1).LastRowUsed().RowNumber();
                     columnsCount = workbook.Worksheet(1).LastColumnUsed().ColumnNumber();
 
@@ -833,9 +832,10 @@ namespace GlobalTypes.Configurations
             }
             catch (Exception exc)
             {
-                // On failure, the items read before the error are still returned. The caller has
-                // to check result to tell this apart from a full import.
+                // On failure null is returned, as for a file that cannot be read, and result
+                // tells why.
                 result = exc.Message;
+                queueItems = null;
             }
 
             return queueItems;

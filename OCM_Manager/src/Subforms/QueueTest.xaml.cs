@@ -329,8 +329,8 @@ namespace OCM_Manager.Subforms
            
             // The list is detached while the collection is rebuilt and is reattached below.
             lvCalls.ItemsSource = null;
-            // The file must give at least ten lines, or indexing testPhones throws.
-            for (int itemIdx = 0; itemIdx < 10; itemIdx++)
+            // One item for each of the file's first ten lines.
+            for (int itemIdx = 0; itemIdx < 10 && itemIdx < testPhones.Count; itemIdx++)
             {
                 int mngrCount = xCore.ActiveCallManagers.Count;
                 // Every mngrCount-th item goes to group 0 and the rest to group 1. With 3
@@ -421,7 +421,13 @@ namespace OCM_Manager.Subforms
                 xCore.QueueItems.Clear();
                 // The queue object is replaced, so anything still holding the old collection no
                 // longer sees these items. miShowRunning_Click rebinds the list to the new one.
-                xCore.QueueItems = CsvWorker.ImportQueue(openFileDlg.FileName, xCore.settings, server: true);
+                // A file that cannot be read leaves the list empty and says why.
+                xCore.QueueItems = CsvWorker.ImportQueue(openFileDlg.FileName, xCore.settings, server: true) ?? xCore.QueueItems;
+                if (!string.IsNullOrEmpty(CsvWorker.result))
+                {
+                    MessageBox.Show(CsvWorker.result);
+                }
+
 
                 miShowRunning_Click(sender, e);
             }
@@ -441,6 +447,11 @@ namespace OCM_Manager.Subforms
 
                 // Appended items are copied into the existing queue.
                 var queueItems = CsvWorker.ImportQueue(openFileDlg.FileName, xCore.settings, server:true);
+                if (queueItems == null)
+                {
+                    MessageBox.Show(CsvWorker.result);
+                    queueItems = new LaNet.ExtendedTypes.BlockingList<QueueItem>();
+                }
                 foreach (QueueItem queueItem in queueItems)
                 {
                     xCore.QueueItems.Add(queueItem);
@@ -517,19 +528,20 @@ namespace OCM_Manager.Subforms
         }
         private void miRestartSelected_Click(object sender, RoutedEventArgs e)
         {
-            // Attempts, tries and state are reset on every item, selected or not. Only selected
-            // items are moved back into the queue.
+            // Only selected items have attempts, tries and state reset and are moved back into
+            // the queue.
             foreach (QueueItem queueItem in xCore.QueueItems)
             {
                 var item = queueItem;
-                item.QueueItemAction = QueueItemActions.PROCCESS;
-                item.QueueItemState = QueueItemStates.WAITING;
-                item.QueueItemInfo.State = CallResults.WAITING;
-                item.QueueItemOptions.Tries = item.QueueItemOptions.OriginalTries;
-                item.QueueItemInfo.SummaryAttempts = 0;
 
                 if (item.IsSelected)
                 {
+                    item.QueueItemAction = QueueItemActions.PROCCESS;
+                    item.QueueItemState = QueueItemStates.WAITING;
+                    item.QueueItemInfo.State = CallResults.WAITING;
+                    item.QueueItemOptions.Tries = item.QueueItemOptions.OriginalTries;
+                    item.QueueItemInfo.SummaryAttempts = 0;
+
                     // The item is dequeued first so it is never queued twice.
                     xCore.queueManager.DequeueItem(item);
                     xCore.queueManager.EnqueueItem(item);

@@ -352,7 +352,7 @@ namespace SIPSorcery.SIP
             m_transport.SendResponse(response);
         }
 
-        internal void SendFinalResponse(SIPResponse response)
+        public void SendFinalResponse(SIPResponse response)
         {
             lock (m_lock)
             {

@@ -254,7 +254,7 @@ namespace SIPSorcery.SIP
             return transaction;
         }
 
-        internal UASInviteTransaction CreateUASTransaction(SIPRequest sipRequest, SIPEndPoint dstEndPoint, SIPEndPoint localSIPEndPoint)
+        public UASInviteTransaction CreateUASTransaction(SIPRequest sipRequest, SIPEndPoint dstEndPoint, SIPEndPoint localSIPEndPoint)
         {
             var transaction = new UASInviteTransaction(this, sipRequest, dstEndPoint, localSIPEndPoint);
             m_engine.Add(transaction);

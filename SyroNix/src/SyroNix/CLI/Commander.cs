@@ -900,6 +900,7 @@ namespace SyroNix.CLI
 
                                 if (core.QueueItems == null)
                                 {
+                                    core.QueueItems = new LaNet.ExtendedTypes.BlockingList<QueueItem>();
                                     LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\nError with CSV file parsing. Path: " + Path.GetFullPath(fileN));
                                     break;
                                 }
@@ -1629,20 +1630,23 @@ namespace SyroNix.CLI
                             {
                                 if (accToUnreg >= 0 && accToUnreg < core.ActiveCallManagers.Count)
                                 {
-                                    core.ActiveCallManagers[accToUnreg].EventRegistrationResultReceived += delegate (string result, Guid cmAccountID)
+                                    CallManager.CallManager cmToUnreg = core.ActiveCallManagers[accToUnreg];
+                                    CallManager.RegistrationResultHandler unregHandler = null;
+                                    unregHandler = delegate (string result, Guid cmAccountID)
                                     {
-                                        core.ActiveCallManagers[accToUnreg].EventRegistrationResultReceived -= null;
+                                        cmToUnreg.EventRegistrationResultReceived -= unregHandler;
                                         if(result == "Registration Removed")
                                         {
-                                            LaNet.TCP.TcpConsole.TcpConsole.WriteLine("Call Manager " + core.ActiveCallManagers[accToUnreg].sipAccount.AccountName + " Sip Client unregistered.");
-                                            core.ActiveCallManagers[accToUnreg].Close();
-                                            core.ActiveCallManagers.RemoveAt(accToUnreg);
+                                            LaNet.TCP.TcpConsole.TcpConsole.WriteLine("Call Manager " + cmToUnreg.sipAccount.AccountName + " Sip Client unregistered.");
+                                            cmToUnreg.Close();
+                                            core.ActiveCallManagers.Remove(cmToUnreg);
                                         }
                                         else
                                         {
-                                            LaNet.TCP.TcpConsole.TcpConsole.WriteLine("Call Manager " + core.ActiveCallManagers[accToUnreg].sipAccount.AccountName + " Sip Client unregister result: " + result);
+                                            LaNet.TCP.TcpConsole.TcpConsole.WriteLine("Call Manager " + cmToUnreg.sipAccount.AccountName + " Sip Client unregister result: " + result);
                                         }
                                     };
+                                    cmToUnreg.EventRegistrationResultReceived += unregHandler;
                                     core.ActiveCallManagers[accToUnreg].Unregister(core.ActiveCallManagers[accToUnreg].AccountID);
                                 }
                             }
@@ -1661,7 +1665,13 @@ namespace SyroNix.CLI
                         LaNet.TCP.TcpConsole.TcpConsole.WriteLine("Enter file name:");
                         string filen = LaNet.TCP.TcpConsole.TcpConsole.ReadLine();
                         string insResult = "";
-                            foreach(QueueItem item in CsvWorker.ImportQueue(filen, core.settings, true))
+                        var inputItems = CsvWorker.ImportQueue(filen, core.settings, true);
+                        if (inputItems == null)
+                        {
+                            LaNet.TCP.TcpConsole.TcpConsole.WriteLine("\r\nError with CSV file parsing. Path: " + Path.GetFullPath(filen));
+                            break;
+                        }
+                            foreach(QueueItem item in inputItems)
                             {
                                 item.Queue = new QueueData()
                                 {
