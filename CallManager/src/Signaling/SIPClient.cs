@@ -1235,11 +1235,11 @@ namespace CallManager.Signaling
 				// An INVITE within a tracked call (hold, session refresh) is answered with the
 				// call's current SDP; one within no known call gets 481.
 				UASInviteTransaction reInviteTransaction = m_sipTransport.CreateUASTransaction(sipRequest, remoteEndPoint, localSIPEndPoint);
-				SIPResponse reInviteResponse = SIPTransport.GetResponse(sipRequest, SIPResponseStatusCodesEnum.CallLegTransactionDoesNotExist, null);
+				bool inCall = sipConnections.ContainsKey(sipRequest.Header.CallId) && sipConnections[sipRequest.Header.CallId].uac?.SIPDialogue != null;
+				SIPResponse reInviteResponse = SIPTransport.GetResponse(sipRequest, inCall ? SIPResponseStatusCodesEnum.Ok : SIPResponseStatusCodesEnum.CallLegTransactionDoesNotExist, null);
 
-				if (sipConnections.ContainsKey(sipRequest.Header.CallId) && sipConnections[sipRequest.Header.CallId].uac?.SIPDialogue != null)
+				if (inCall)
 				{
-					reInviteResponse = SIPTransport.GetResponse(sipRequest, SIPResponseStatusCodesEnum.Ok, null);
 					reInviteResponse.Header.ContentType = sdpMimeContentType;
 					reInviteResponse.Body = sipConnections[sipRequest.Header.CallId].uac.SIPDialogue.SDP;
 				}
